@@ -1,0 +1,8 @@
+using UnityEngine;
+
+[CreateAssetMenu]
+public class AchievementCard : CardTextData
+{
+    public string rightAchievement;
+    public string leftAchievement;
+}

@@ -1,0 +1,20 @@
+using UnityEngine;
+
+/// <summary>
+/// Holds the title, icon and linked text sections shown by a readme asset.
+/// </summary>
+public class Readme : ScriptableObject
+{
+    public Texture2D icon;
+    public string title;
+    public Section[] sections;
+
+    public bool loadedLayout;
+
+    [System.Serializable]
+    public class Section
+    {
+        public string heading,
+            text, linkText, url;
+    }
+}
