@@ -422,11 +422,11 @@ public class AssetBundleManager : MonoBehaviour
         {
             case 0:
                 _languageName = "en";
-                MenuManager.instance.CorrectTheFontAndAlignment(false, _currentLanguageIndex);
+                MenuManager.instance.CorrectTheFontAndAlignment(false, (byte)_currentLanguageIndex);
                 break;
             case 1:
                 _languageName = "fa";
-                MenuManager.instance.CorrectTheFontAndAlignment(true, _currentLanguageIndex);
+                MenuManager.instance.CorrectTheFontAndAlignment(true, (byte)_currentLanguageIndex);
                 break;
         }
         // At the beginning only the menu is showing, so only its texts are reloaded here; later

@@ -307,8 +307,7 @@ public class StateInnerOutline : MonoBehaviour
 
         if (desiredOwner != null)
         {
-            // selfAttach is false because this component manages registration and removal itself.
-            desiredOwner.AddCutout(_image, this, selfAttach: false);
+            desiredOwner.AddCutout(_image, this);
         }
 
         _highlightCutoutOwner = desiredOwner;

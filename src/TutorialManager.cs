@@ -121,7 +121,7 @@ public class TutorialManager : MonoBehaviour
                 CardController.instance.enabled = false;
                 PointerHand.instance.gameObject.SetActive(true);
                 PointerHand.instance.BackToDefaultPosition();
-                PointerHand.instance.SetTarget(_targetRectTransforms[0]);
+                PointerHand.instance.SetTarget(_targetRectTransforms[0], false);
                 _crossButton.interactable = false;
 
                 CardManager.instance.MapStatus(true);
@@ -135,7 +135,7 @@ public class TutorialManager : MonoBehaviour
                 UpdateTextBoxSize();
                 _animator.SetTrigger("ShowQuestion");
 
-                CardManager.instance.NextCard();
+                CardManager.instance.NextCard(true);
                 break;
             case 2:
                 _nextTutorialState = 200;
@@ -193,7 +193,7 @@ public class TutorialManager : MonoBehaviour
                 await System.Threading.Tasks.Task.Delay(1000);
                 _nextTutorialState = 6;
                 PointerHand.instance.gameObject.SetActive(true);
-                PointerHand.instance.SetTarget(_targetRectTransforms[1]);
+                PointerHand.instance.SetTarget(_targetRectTransforms[1], true);
                 break;
             case 6:
                 _nextTutorialState = 7;
@@ -337,7 +337,7 @@ public class TutorialManager : MonoBehaviour
                     _animator.SetTrigger("ShowQuestion");
                 _cardButton.interactable = true;
                 PointerHand.instance.gameObject.SetActive(true);
-                PointerHand.instance.SetTarget(_targetRectTransforms[4]);
+                PointerHand.instance.SetTarget(_targetRectTransforms[4], false);
                 break;
             case 21:
 
@@ -351,7 +351,7 @@ public class TutorialManager : MonoBehaviour
                 _nextTutorialState = 23;
                 PointerHand.instance.gameObject.SetActive(true);
                 PointerHand.instance.BackToDefaultPosition();
-                PointerHand.instance.SetTarget(_targetRectTransforms[0]);
+                PointerHand.instance.SetTarget(_targetRectTransforms[0], false);
                 _mapButton.interactable = true;
                 
 
@@ -390,7 +390,7 @@ public class TutorialManager : MonoBehaviour
 
             case 26:
                 _nextTutorialState = 200;
-                CardManager.instance.NextCard();
+                CardManager.instance.NextCard(true);
                 // NextCard is called before the delay, and the state stays at 200 for four
                 // seconds. Card input during that time cannot advance the tutorial.
                 await System.Threading.Tasks.Task.Delay(4000);

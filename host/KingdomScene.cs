@@ -1,0 +1,102 @@
+using System.Collections.Generic;
+using System.Linq;
+using RTLTMPro;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+// Scene 1, the kingdom: every manager, the card, the bars, the language choice and the map.
+public static partial class SceneBuilder
+{
+    // Main bundles shipped in StreamingAssets/AssetBundles (files 1..N+1 exist).
+    public const int BundleCount = 2;
+
+    static void BuildKingdom()
+    {
+        Transform c = _canvas;
+        Add<ExceptionLogger>("ExceptionLogger");
+        var ui = Add<UIManager>("UIManager");
+        Set(ui, "_canvas", c.GetComponent<Canvas>());
+        Add<AudioManager>("AudioManager");
+        Add<EventHandler>("EventHandler");
+        Add<MenuManager>("MenuManager");
+        var abm = Add<AssetBundleManager>("AssetBundleManager");
+        Set(abm, "_bundleCount", BundleCount);
+
+        // The card: its Image and Animator are CardManager's play card; CardController moves it.
+        GameObject card = UI("Card", c, typeof(Image), typeof(Animator), typeof(CardController));
+        Rect(card, 0, 0, 720, 1000);
+        var cm = Add<CardManager>("CardManager");
+        Set(cm, "_playcardImage", card.GetComponent<Image>());
+        BuildBars(cm);
+        BuildLanguageChoice(abm);
+
+        Add<GameManager>("GameManager");
+        Add<DeathMenuController>("DeathMenuController");
+        Add<BlackjackManager>("BlackjackManager");
+        Add<Jousting>("Jousting");
+        Add<CloudSpawner>("CloudSpawner");
+        Add<MapEventsHandler>("MapEventsHandler");
+        Add<TutorialManager>("TutorialManager");
+        Add<PointerHand>("PointerHand");
+        Add<WeatherManager>("WeatherManager");
+        BuildMap();
+    }
+
+    // The four party bars: background → bar root → shake target, fillers at half.
+    static void BuildBars(CardManager cm)
+    {
+        var bars = UI("Bars", _canvas).transform;
+        var backgrounds = new Image[4];
+        var fillers = new Image[4];
+        for (int i = 0; i < 4; i++)
+        {
+            var shake = UI("Party" + i, bars).transform;
+            var root = UI("PartyRoot" + i, shake).transform;
+            backgrounds[i] = Add<Image>("PartyBackground" + i, root);
+            fillers[i] = Add<Image>("PartyFiller" + i, root);
+            fillers[i].fillAmount = 0.5f;
+        }
+        backgrounds[3].color = Color.white;
+        Set(cm, "_partyBackgrounds", backgrounds);
+        Set(cm, "_paritesFiller", fillers);
+        Set(cm, "_partiesCircle", Many<Transform>("PartyCircle", 16, bars).Select(t => t.gameObject).ToArray());
+        Set(cm, "_partiesNum", Many<RTLTextMeshPro>("PartyNum", 12, bars).ToList());
+        Set(cm, "_footerBarDesorations", Many<Image>("FooterDecoration", 3, bars));
+        Set(cm, "_barsImages", Many<Image>("BarsImage", 3, bars));
+        Set(cm, "_cardsAccessoryTransforms", Many<Transform>("CardAccessory", 2, bars));
+        Set(cm, "_deathCardSpriteArray", new Sprite[16]);
+        var adding = UI("NewCards", _canvas).transform;
+        Set(cm, "_newCardsAddingToDeck", Many<RectTransform>("NewCard", 5, adding).ToList());
+        Set(cm, "_deathColors", new List<Color> { Color.red });
+        Set(cm, "_avalonColors", new List<Color> { Color.white, Color.yellow, Color.blue });
+        Set(cm, "_audioClips", new List<AudioClip> { AudioClip.CreateBlank("CardClip") });
+        Set(cm, "_charactersSpritesList", Enumerable.Range(0, 4).Select(i => Sprite.CreateBlank("Character" + i, 100, 100)).ToList());
+        Set(cm, "_characterNamesList", Enumerable.Repeat("", 4).ToList());
+        Set(cm, "_inQueueCardsList", new List<CardNumberData>());
+        Set(cm, "_inQueueCardsYears", new List<int>());
+    }
+
+    // The language choice before the game: a dropdown and the Start button.
+    static void BuildLanguageChoice(AssetBundleManager abm)
+    {
+        GameObject selection = UI("LanguageSelection", _canvas);
+        var dropdown = Add<TMP_Dropdown>("LanguageDropdown", selection.transform);
+        dropdown.options.Add(new TMP_Dropdown.OptionData("English"));
+        dropdown.options.Add(new TMP_Dropdown.OptionData("فارسی"));
+        dropdown.onValueChanged.AddListener(abm.ChangeLanguage);
+        Set(abm, "_languageDropdown", dropdown);
+        Set(abm, "_languageSelectionBeginning", selection);
+        Button("StartButton", selection.transform, abm.SetUpGame, () => selection.SetActive(false));
+    }
+
+    static void BuildMap()
+    {
+        var panel = UI("MapPanel", _canvas);
+        var map = UI("Map", panel.transform);
+        Rect(map, 0, 0, 1000, 1000);
+        var wars = Add<WarsManager>("WarsManager");
+        Set(wars, "_map", map.transform);
+        Add<WorldMap>("WorldMap");
+    }
+}

@@ -1,0 +1,38 @@
+using Object = UnityEngine.Object;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using TMPro;
+using UnityEngine;
+using UnityEngine.UI;
+
+// What a player would see, as lines of text: the active texts, the four bars, the year, the map
+// and what the stand-ins recorded.
+public static class ScreenText
+{
+    public static T Field<T>(object target, string name)
+    {
+        for (System.Type t = target.GetType(); t != null; t = t.BaseType)
+        {
+            FieldInfo f = t.GetField(name, BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+            if (f != null) return (T)f.GetValue(target);
+        }
+        return default;
+    }
+
+    public static List<string> Lines()
+    {
+        var lines = new List<string>();
+        foreach (TMP_Text t in Object.FindObjectsByType<TMP_Text>(FindObjectsInactive.Exclude))
+            if (t.enabled && !string.IsNullOrEmpty(t.text)) lines.Add("text " + t.gameObject.name + ": " + t.text.Replace("\n", " / "));
+        CardManager cm = CardManager.instance;
+        if (cm != null)
+        {
+            Image[] fill = Field<Image[]>(cm, "_paritesFiller");
+            lines.Add("bars: land " + fill[0].fillAmount.ToString("0.00") + ", silver " + fill[1].fillAmount.ToString("0.00")
+                + ", army " + fill[2].fillAmount.ToString("0.00") + ", money " + fill[3].fillAmount.ToString("0.00"));
+            lines.Add("year " + Field<int>(cm, "_year") + ", in power " + Field<int>(cm, "_yearInPower"));
+        }
+        return lines;
+    }
+}
