@@ -17,9 +17,16 @@ public static partial class SceneBuilder
         Add<ExceptionLogger>("ExceptionLogger");
         var ui = Add<UIManager>("UIManager");
         Set(ui, "_canvas", c.GetComponent<Canvas>());
+        // Anchors of the side bars and minigame buttons: [0] shown, [1] slid out of the screen.
+        Set(ui, "_leftBarAnchors", new[] { new Vector2(0, 0.12f), new Vector2(-0.12f, 0) });
+        Set(ui, "_rightBarAnchors", new[] { new Vector2(0.88f, 1), new Vector2(1, 1.12f) });
+        Set(ui, "_leftMinigameAnchors", new[] { new Vector2(0, 0.12f), new Vector2(-0.12f, 0) });
+        Set(ui, "_rightMinigameAnchors", new[] { new Vector2(0.88f, 1), new Vector2(1, 1.12f) });
+        Set(ui, "_minigamesVerticalAnchors", new[] { 0.1f, 0.2f });
+
         Add<AudioManager>("AudioManager");
         Add<EventHandler>("EventHandler");
-        Add<MenuManager>("MenuManager");
+        BuildMenu(ui, Add<MenuManager>("MenuManager"));
         var abm = Add<AssetBundleManager>("AssetBundleManager");
         Set(abm, "_bundleCount", BundleCount);
 
@@ -28,19 +35,61 @@ public static partial class SceneBuilder
         Rect(card, 0, 0, 720, 1000);
         var cm = Add<CardManager>("CardManager");
         Set(cm, "_playcardImage", card.GetComponent<Image>());
+        // The question sizes its panel to its text.
+        GameObject question = UI("Question", card.transform, typeof(RTLTextMeshPro), typeof(LayoutElement), typeof(TextMeshProSizeController));
+        Set(cm, "_question", question.GetComponent<RTLTextMeshPro>());
         BuildBars(cm);
         BuildLanguageChoice(abm);
 
-        Add<GameManager>("GameManager");
         Add<DeathMenuController>("DeathMenuController");
         Add<BlackjackManager>("BlackjackManager");
         Add<Jousting>("Jousting");
-        Add<CloudSpawner>("CloudSpawner");
+        BuildClouds();
         Add<MapEventsHandler>("MapEventsHandler");
         Add<TutorialManager>("TutorialManager");
         Add<PointerHand>("PointerHand");
         Add<WeatherManager>("WeatherManager");
         BuildMap();
+        // Last, so that the map's commanders have started when GameManager.Start sets up the game.
+        Add<GameManager>("GameManager");
+    }
+
+    // The in-game menu: its texts (the menu bundle's slots), statistics numbers and sliders.
+    static void BuildMenu(UIManager ui, MenuManager mm)
+    {
+        Transform menu = UI("Menu", _canvas).transform;
+        // Closed, the menu lies left of the screen.
+        ((RectTransform)menu).anchorMin = new Vector2(-1, 0);
+        ((RectTransform)menu).anchorMax = new Vector2(0, 1);
+        ((RectTransform)menu).sizeDelta = Vector2.zero;
+        Set(ui, "_menu", (RectTransform)menu);
+        Set(mm, "_textMeshProsHaveText", Many<RTLTextMeshPro>("MenuText", 45, menu));
+        Set(mm, "_textMeshProsNumbers", Many<RTLTextMeshPro>("MenuNumber", 15, menu));
+        Set(mm, "_menuSliders", Many<Slider>("MenuSlider", 4, menu));
+        Set(mm, "handButtonBorders", Many<Image>("HandButtonBorder", 2, menu).Select(i => i.gameObject).ToArray());
+        var toggle = Add<Toggle>("MedievalFontToggle", menu);
+        toggle.onValueChanged.AddListener(mm.SetMedievalFont);
+        Set(mm, "_medievalFontToggles", new[] { toggle });
+    }
+
+    // The cloud storm over the map: a small pool of clouds, their shadows and the five-tap counter.
+    static void BuildClouds()
+    {
+        var spawner = Add<CloudSpawner>("CloudSpawner");
+        Set(spawner, "_poolSize", 10);
+        Set(spawner, "_cloudParent", (RectTransform)UI("Clouds", _canvas).transform);
+        Set(spawner, "_cloudShadowParent", (RectTransform)UI("CloudShadows", _canvas).transform);
+        GameObject cloud = UI("Cloud", Prefabs, typeof(Image), typeof(Cloud), typeof(Animator));
+        cloud.GetComponent<Animator>().enabled = false;
+        Set(spawner, "_cloudPrefab", cloud.GetComponent<Image>());
+        GameObject storm = UI("StormCloud", Prefabs, typeof(Image), typeof(Cloud), typeof(Animator));
+        storm.GetComponent<Animator>().enabled = false;
+        Set(spawner, "_stormCloudPrefab", storm.GetComponent<Image>());
+        Set(spawner, "_cloudShadowPrefab", Add<Image>("CloudShadow", Prefabs));
+        Set(spawner, "_cloudSprites", Enumerable.Range(0, 3).Select(i => Sprite.CreateBlank("Cloud" + i, 200, 120)).ToArray());
+        Set(spawner, "_cloudSpritesShadows", Enumerable.Range(0, 3).Select(i => Sprite.CreateBlank("CloudShadow" + i, 200, 120)).ToArray());
+        Set(spawner, "_popSFX", new[] { AudioClip.CreateBlank("Pop") });
+        Set(spawner, "_cloudCounter", Many<Image>("CloudCounter", 5, UI("CloudCounters", _canvas).transform));
     }
 
     // The four party bars: background → bar root → shake target, fillers at half.
@@ -88,15 +137,5 @@ public static partial class SceneBuilder
         Set(abm, "_languageDropdown", dropdown);
         Set(abm, "_languageSelectionBeginning", selection);
         Button("StartButton", selection.transform, abm.SetUpGame, () => selection.SetActive(false));
-    }
-
-    static void BuildMap()
-    {
-        var panel = UI("MapPanel", _canvas);
-        var map = UI("Map", panel.transform);
-        Rect(map, 0, 0, 1000, 1000);
-        var wars = Add<WarsManager>("WarsManager");
-        Set(wars, "_map", map.transform);
-        Add<WorldMap>("WorldMap");
     }
 }

@@ -20,11 +20,18 @@ public static class ScreenText
         return default;
     }
 
+    // A text whose centre lies off the screen (a panel slid aside) is not seen.
+    static bool OnScreen(Transform t)
+    {
+        Vector3 p = t.position;
+        return p.x >= 0 && p.x <= Screen.width && p.y >= 0 && p.y <= Screen.height;
+    }
+
     public static List<string> Lines()
     {
         var lines = new List<string>();
         foreach (TMP_Text t in Object.FindObjectsByType<TMP_Text>(FindObjectsInactive.Exclude))
-            if (t.enabled && !string.IsNullOrEmpty(t.text)) lines.Add("text " + t.gameObject.name + ": " + t.text.Replace("\n", " / "));
+            if (t.enabled && !string.IsNullOrEmpty(t.text) && OnScreen(t.transform)) lines.Add("text " + t.gameObject.name + ": " + t.text.Replace("\n", " / "));
         CardManager cm = CardManager.instance;
         if (cm != null)
         {

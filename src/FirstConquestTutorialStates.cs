@@ -1,6 +1,6 @@
 /// <summary>
-/// Tutorial step numbers that card events complete through TutorialManager.NextState: step 21
-/// waits for the return to the cards, step 22 for the way back to the map.
+/// Tutorial step numbers that card events complete through TutorialManager.NextState:
+/// ExcaliburTutorialRetry completes step 21 and ExcaliburTutorialNext step 22.
 /// </summary>
 public enum FirstConquestTutorialStates
 {
