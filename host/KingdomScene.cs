@@ -16,14 +16,6 @@ public static partial class SceneBuilder
         Transform c = _canvas;
         Add<ExceptionLogger>("ExceptionLogger");
         var ui = Add<UIManager>("UIManager");
-        Set(ui, "_canvas", c.GetComponent<Canvas>());
-        // Anchors of the side bars and minigame buttons: [0] shown, [1] slid out of the screen.
-        Set(ui, "_leftBarAnchors", new[] { new Vector2(0, 0.12f), new Vector2(-0.12f, 0) });
-        Set(ui, "_rightBarAnchors", new[] { new Vector2(0.88f, 1), new Vector2(1, 1.12f) });
-        Set(ui, "_leftMinigameAnchors", new[] { new Vector2(0, 0.12f), new Vector2(-0.12f, 0) });
-        Set(ui, "_rightMinigameAnchors", new[] { new Vector2(0.88f, 1), new Vector2(1, 1.12f) });
-        Set(ui, "_minigamesVerticalAnchors", new[] { 0.1f, 0.2f });
-
         Add<AudioManager>("AudioManager");
         Add<EventHandler>("EventHandler");
         BuildMenu(ui, Add<MenuManager>("MenuManager"));
@@ -41,56 +33,15 @@ public static partial class SceneBuilder
         BuildBars(cm);
         BuildLanguageChoice(abm);
 
-        Add<DeathMenuController>("DeathMenuController");
-        Add<BlackjackManager>("BlackjackManager");
-        Add<Jousting>("Jousting");
-        BuildClouds();
-        Add<MapEventsHandler>("MapEventsHandler");
-        Add<TutorialManager>("TutorialManager");
-        Add<PointerHand>("PointerHand");
-        Add<WeatherManager>("WeatherManager");
+        BuildDeath();
+        BuildMinigames();
+        BuildTutorial();
+        BuildWeather();
         BuildMap();
         // Last, so that the map's commanders have started when GameManager.Start sets up the game.
         Add<GameManager>("GameManager");
     }
 
-    // The in-game menu: its texts (the menu bundle's slots), statistics numbers and sliders.
-    static void BuildMenu(UIManager ui, MenuManager mm)
-    {
-        Transform menu = UI("Menu", _canvas).transform;
-        // Closed, the menu lies left of the screen.
-        ((RectTransform)menu).anchorMin = new Vector2(-1, 0);
-        ((RectTransform)menu).anchorMax = new Vector2(0, 1);
-        ((RectTransform)menu).sizeDelta = Vector2.zero;
-        Set(ui, "_menu", (RectTransform)menu);
-        Set(mm, "_textMeshProsHaveText", Many<RTLTextMeshPro>("MenuText", 45, menu));
-        Set(mm, "_textMeshProsNumbers", Many<RTLTextMeshPro>("MenuNumber", 15, menu));
-        Set(mm, "_menuSliders", Many<Slider>("MenuSlider", 4, menu));
-        Set(mm, "handButtonBorders", Many<Image>("HandButtonBorder", 2, menu).Select(i => i.gameObject).ToArray());
-        var toggle = Add<Toggle>("MedievalFontToggle", menu);
-        toggle.onValueChanged.AddListener(mm.SetMedievalFont);
-        Set(mm, "_medievalFontToggles", new[] { toggle });
-    }
-
-    // The cloud storm over the map: a small pool of clouds, their shadows and the five-tap counter.
-    static void BuildClouds()
-    {
-        var spawner = Add<CloudSpawner>("CloudSpawner");
-        Set(spawner, "_poolSize", 10);
-        Set(spawner, "_cloudParent", (RectTransform)UI("Clouds", _canvas).transform);
-        Set(spawner, "_cloudShadowParent", (RectTransform)UI("CloudShadows", _canvas).transform);
-        GameObject cloud = UI("Cloud", Prefabs, typeof(Image), typeof(Cloud), typeof(Animator));
-        cloud.GetComponent<Animator>().enabled = false;
-        Set(spawner, "_cloudPrefab", cloud.GetComponent<Image>());
-        GameObject storm = UI("StormCloud", Prefabs, typeof(Image), typeof(Cloud), typeof(Animator));
-        storm.GetComponent<Animator>().enabled = false;
-        Set(spawner, "_stormCloudPrefab", storm.GetComponent<Image>());
-        Set(spawner, "_cloudShadowPrefab", Add<Image>("CloudShadow", Prefabs));
-        Set(spawner, "_cloudSprites", Enumerable.Range(0, 3).Select(i => Sprite.CreateBlank("Cloud" + i, 200, 120)).ToArray());
-        Set(spawner, "_cloudSpritesShadows", Enumerable.Range(0, 3).Select(i => Sprite.CreateBlank("CloudShadow" + i, 200, 120)).ToArray());
-        Set(spawner, "_popSFX", new[] { AudioClip.CreateBlank("Pop") });
-        Set(spawner, "_cloudCounter", Many<Image>("CloudCounter", 5, UI("CloudCounters", _canvas).transform));
-    }
 
     // The four party bars: background → bar root → shake target, fillers at half.
     static void BuildBars(CardManager cm)
@@ -105,8 +56,10 @@ public static partial class SceneBuilder
             backgrounds[i] = Add<Image>("PartyBackground" + i, root);
             fillers[i] = Add<Image>("PartyFiller" + i, root);
             fillers[i].fillAmount = 0.5f;
+            // Hidden until a card's event shows the bar.
+            backgrounds[i].color = new Color(1, 1, 1, 0);
+            root.gameObject.SetActive(false);
         }
-        backgrounds[3].color = Color.white;
         Set(cm, "_partyBackgrounds", backgrounds);
         Set(cm, "_paritesFiller", fillers);
         Set(cm, "_partiesCircle", Many<Transform>("PartyCircle", 16, bars).Select(t => t.gameObject).ToArray());

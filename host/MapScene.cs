@@ -117,5 +117,6 @@ public static partial class SceneBuilder
         Set(world, "_warRoom", (RectTransform)warRoom.transform);
         Set(world, "_centerChild", (RectTransform)a.transform);
         world.enabled = false;
+        Add<MapEventsHandler>("MapEventsHandler");
     }
 }

@@ -36,8 +36,9 @@ public static class ScreenText
         if (cm != null)
         {
             Image[] fill = Field<Image[]>(cm, "_paritesFiller");
-            lines.Add("bars: land " + fill[0].fillAmount.ToString("0.00") + ", silver " + fill[1].fillAmount.ToString("0.00")
-                + ", army " + fill[2].fillAmount.ToString("0.00") + ", money " + fill[3].fillAmount.ToString("0.00"));
+            string[] names = { "land", "silver", "army", "money" };
+            lines.Add("bars: " + string.Join(", ", Enumerable.Range(0, 4).Select(i =>
+                names[i] + " " + fill[i].fillAmount.ToString("0.00") + (fill[i].gameObject.activeInHierarchy ? "" : " (hidden)"))));
             lines.Add("year " + Field<int>(cm, "_year") + ", in power " + Field<int>(cm, "_yearInPower"));
         }
         return lines;
