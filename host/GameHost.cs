@@ -25,6 +25,10 @@ public static class GameHost
     public static void Start()
     {
         Engine.Reset();
+        InputState.Reset();
+        AssetBundle.UnloadAllAssetBundles(true);
+        AudioSource.history.Clear();
+        Animator.triggerHistory.Clear();
         log.Clear();
         SynchronizationContext.SetSynchronizationContext(Engine.syncContext);
         Application.logMessageReceived -= OnLog;

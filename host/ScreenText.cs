@@ -8,7 +8,7 @@ using UnityEngine.UI;
 
 // What a player would see, as lines of text: the active texts, the four bars, the year, the map
 // and what the stand-ins recorded.
-public static class ScreenText
+public static partial class ScreenText
 {
     public static T Field<T>(object target, string name)
     {
@@ -41,6 +41,10 @@ public static class ScreenText
                 names[i] + " " + fill[i].fillAmount.ToString("0.00") + (fill[i].gameObject.activeInHierarchy ? "" : " (hidden)"))));
             lines.Add("year " + Field<int>(cm, "_year") + ", in power " + Field<int>(cm, "_yearInPower"));
         }
+        MapLines(lines);
+        TutorialLines(lines);
+        WeatherLines(lines);
+        RecordedLines(lines);
         return lines;
     }
 }
