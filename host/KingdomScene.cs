@@ -14,7 +14,8 @@ public static partial class SceneBuilder
     static void BuildKingdom()
     {
         Transform c = _canvas;
-        Add<ExceptionLogger>("ExceptionLogger");
+        // A root object, so that DontDestroyOnLoad keeps it across scenes.
+        new GameObject("ExceptionLogger", typeof(ExceptionLogger));
         var ui = Add<UIManager>("UIManager");
         Add<AudioManager>("AudioManager");
         Add<EventHandler>("EventHandler");
@@ -39,7 +40,8 @@ public static partial class SceneBuilder
         BuildWeather();
         BuildMap();
         // Last, so that the map's commanders have started when GameManager.Start sets up the game.
-        Add<GameManager>("GameManager");
+        var gm = Add<GameManager>("GameManager");
+        Button("NewGameButton", c, () => gm.StartNewGame(1));
     }
 
 
@@ -56,9 +58,6 @@ public static partial class SceneBuilder
             backgrounds[i] = Add<Image>("PartyBackground" + i, root);
             fillers[i] = Add<Image>("PartyFiller" + i, root);
             fillers[i].fillAmount = 0.5f;
-            // Hidden until a card's event shows the bar.
-            backgrounds[i].color = new Color(1, 1, 1, 0);
-            root.gameObject.SetActive(false);
         }
         Set(cm, "_partyBackgrounds", backgrounds);
         Set(cm, "_paritesFiller", fillers);
@@ -89,6 +88,7 @@ public static partial class SceneBuilder
         dropdown.onValueChanged.AddListener(abm.ChangeLanguage);
         Set(abm, "_languageDropdown", dropdown);
         Set(abm, "_languageSelectionBeginning", selection);
-        Button("StartButton", selection.transform, abm.SetUpGame, () => selection.SetActive(false));
+        Button start = Button("StartButton", selection.transform, abm.SetUpGame, () => selection.SetActive(false));
+        Add<TextMeshProUGUI>("StartLabel", start.transform).text = "Start";
     }
 }

@@ -249,8 +249,9 @@ public class CardManager : MonoBehaviour
         // assigns _year here before the next two lines assign it again.
         StartCoroutine(UpdateYearsAnimation(dcm.year - _year, dcm.yearInPower));
 
-        _year = dcm.year;
-        _yearInPower = dcm.yearInPower;
+        // The save holds GetYear() and GetYearInPower(), one more than the stored values.
+        _year = dcm.year - 1;
+        _yearInPower = dcm.yearInPower - 1;
         
         
         _numberShowedCards = dcm.numberShowedCards;

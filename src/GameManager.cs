@@ -85,11 +85,11 @@ public class GameManager : MonoBehaviour
 
     public void StartNewGame(int sceneBuildIndex)
     {
-        // Erases the save keyed by the scene index and unloads all bundles before the scene loads,
-        // so no old data carries over.
+        // Erases the save (slot "0", the one Start loads) and unloads all bundles before the scene
+        // loads, so no old data carries over.
         Debug.Log("NewGame");
         //Destroy Old Data
-        SaveSystem.EraseData(sceneBuildIndex.ToString());
+        SaveSystem.EraseData("0");
         AssetBundleManager.instance.UnloadBundles(true);
         SceneManager.LoadScene(sceneBuildIndex);
     }

@@ -41,7 +41,9 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject._dontDestroy = true;
+            if (go == null) return;
+            if (go.transform.parent != null) Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+            else go._dontDestroy = true;
         }
 
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
@@ -86,7 +88,7 @@ namespace UnityEngine
                 _enabled = value;
                 if (this is MonoBehaviour mb && mb._awoken && _gameObject != null && _gameObject.activeInHierarchy)
                 {
-                    if (value) Engine.Call(mb, "OnEnable"); else Engine.Call(mb, "OnDisable");
+                    if (value) Engine.Enable(mb); else Engine.Disable(mb);
                 }
             }
         }
@@ -95,7 +97,7 @@ namespace UnityEngine
 
     public class MonoBehaviour : Behaviour
     {
-        [NonSerialized] internal bool _awoken, _started;
+        [NonSerialized] internal bool _awoken, _started, _onEnableCalled;
         [NonSerialized] internal List<Coroutine> _coroutines = new List<Coroutine>();
 
         public Coroutine StartCoroutine(IEnumerator routine)
@@ -398,8 +400,12 @@ namespace UnityEngine
             if (mb._awoken) return;
             mb._awoken = true;
             Call(mb, "Awake");
-            if (!mb._destroyed && mb.enabled && mb._gameObject.activeInHierarchy) Call(mb, "OnEnable");
+            if (!mb._destroyed && mb.enabled && mb._gameObject.activeInHierarchy) Enable(mb);
         }
+
+        // OnDisable follows only an OnEnable that ran, as in Unity.
+        internal static void Enable(MonoBehaviour mb) { mb._onEnableCalled = true; Call(mb, "OnEnable"); }
+        internal static void Disable(MonoBehaviour mb) { if (!mb._onEnableCalled) return; mb._onEnableCalled = false; Call(mb, "OnDisable"); }
 
         // Called when a GameObject's active-in-hierarchy state changes.
         internal static void ActiveChanged(GameObject go, bool nowActive)
@@ -410,11 +416,11 @@ namespace UnityEngine
                 if (nowActive)
                 {
                     if (!mb._awoken) { if (_loading > 0) { if (!_deferredAwake.Contains(mb)) _deferredAwake.Add(mb); } else Awaken(mb); }
-                    else if (mb.enabled) Call(mb, "OnEnable");
+                    else if (mb.enabled) Enable(mb);
                 }
                 else
                 {
-                    if (mb._awoken && mb.enabled) Call(mb, "OnDisable");
+                    if (mb._awoken && mb.enabled) Disable(mb);
                     mb.StopAllCoroutines();
                 }
             }
@@ -490,7 +496,7 @@ namespace UnityEngine
         {
             if (c is MonoBehaviour mb && mb._awoken)
             {
-                if (wasActive && mb.enabled) Call(mb, "OnDisable");
+                if (wasActive && mb.enabled) Disable(mb);
                 mb.StopAllCoroutines();
                 Call(mb, "OnDestroy");
             }
