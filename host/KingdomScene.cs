@@ -31,6 +31,25 @@ public static partial class SceneBuilder
         // The question sizes its panel to its text.
         GameObject question = UI("Question", card.transform, typeof(RTLTextMeshPro), typeof(LayoutElement), typeof(TextMeshProSizeController));
         Set(cm, "_question", question.GetComponent<RTLTextMeshPro>());
+        // The answers and the back text are one set of texts on the card, shared by both scripts.
+        var right = Add<RTLTextMeshPro>("RightAnswer", card.transform);
+        var left = Add<RTLTextMeshPro>("LeftAnswer", card.transform);
+        var back = Add<RTLTextMeshPro>("BackText", card.transform);
+        Set(cm, "_rightAnswerText", right);
+        Set(cm, "_leftAnswerText", left);
+        Set(cm, "_backcardText", back);
+        Set(card.GetComponent<CardController>(), "_rightAnswerText", right);
+        Set(card.GetComponent<CardController>(), "_leftAnswerText", left);
+        Set(card.GetComponent<CardController>(), "_backText", back);
+        // The assist Buttons beside the card: a trigger tilts the card, confirm plays it, cancel takes it back.
+        var cc = card.GetComponent<CardController>();
+        foreach (string side in new[] { "Left", "Right" })
+            foreach (string kind in new[] { "Trigger", "Confirm", "Cancel" })
+            {
+                Button b = Button(side + kind + "Button", c);
+                Rect(b.gameObject, side == "Left" ? -440 : 440, kind == "Trigger" ? -650 : kind == "Confirm" ? -780 : -910, 100, 100);
+                Set(cc, "_" + side.ToLower() + kind + "Button", b);
+            }
         BuildBars(cm);
         BuildLanguageChoice(abm);
 

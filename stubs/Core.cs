@@ -227,6 +227,7 @@ namespace UnityEngine
         static LogCallback _log;
         public static event LogCallback logMessageReceived { add => _log += value; remove => _log -= value; }
         internal static Delegate[] logMessageHandlers => _log?.GetInvocationList();
+        internal static void ResetLog() => _log = null;
 
         public static int targetFrameRate = -1;
         public static bool isMobilePlatform => false;
@@ -352,11 +353,18 @@ namespace UnityEngine
         // Resets the engine's static state (tests start each from nothing).
         public static void Reset()
         {
+            // The objects of a run before are gone, as in a fresh program.
+            foreach (GameObject go in _objects)
+            {
+                go._destroyed = true;
+                foreach (Component c in go._components) c._destroyed = true;
+            }
             _objects.Clear(); _destroyQueue.Clear(); _deferredAwake.Clear();
             _pendingScene = -1; _loading = 0;
             Time.time = 0; Time.frameCount = 0;
             PlayerPrefs.Reset();
             SceneManager.Reset();
+            Application.ResetLog();
         }
 
         // While a scene is being built, Awake and OnEnable wait until every object is made and wired.

@@ -15,7 +15,7 @@ public abstract class GameTest : IDisposable
         DataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(DataDir);
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
-        GameHost.realTime = false;
+        GameHost.realTime = Environment.GetEnvironmentVariable("TEST_REALTIME") == "1";
     }
 
     protected void StartGame() => GameHost.Start();

@@ -1,0 +1,108 @@
+using System.IO;
+using TMPro;
+using UnityEngine.UI;
+using Xunit;
+
+// The core loop from the host: start, swipes, years with tax and save, resume, new game, error log.
+public class CoreTests : GameTest
+{
+    static string Text(string name) => GameHost.Find(name).GetComponent<TMP_Text>().text;
+    static float Bar(int party) => SceneBuilder.Get<Image[]>(CardManager.instance, "_paritesFiller")[party].fillAmount;
+    string SavePath => Path.Combine(DataDir, "SaveData", "0.sav");
+
+    void Begin()
+    {
+        StartGame();
+        Run("click StartButton", "wait 4");
+    }
+
+    // Card 1 right, its follow-up, card 2 left (queues card 1002), card 3: the first year ends.
+    void PlayFirstYear() => Run("swipe right", "wait 1", "swipe right", "wait 1", "swipe left", "wait 1", "swipe right", "wait 4");
+
+    [Fact]
+    public void StartShowsEnglishMenuThenTheFirstCard()
+    {
+        StartGame();
+        Assert.Equal("Menu", Text("MenuText0"));
+        Assert.Contains("text StartLabel: Start", Run("show"));
+        Run("click StartButton", "wait 4");
+        Assert.Equal("You wake as the new king. Will you take the crown?", Text("Question"));
+        Assert.Equal("Take it", Text("RightAnswer"));
+        Assert.Equal("106", Text("_yearText"));
+        Assert.False(GameHost.Find("StartButton").activeInHierarchy);
+    }
+
+    [Fact]
+    public void SwipeAppliesTheEffectsAndShowsTheFollowUp()
+    {
+        Begin();
+        float land = Bar(0), money = Bar(3);
+        Run("swipe right", "wait 1");
+        Assert.Equal(land + 0.05f, Bar(0), 3);
+        Assert.Equal(money + 0.05f, Bar(3), 3);
+        Assert.Equal("Thank you, my king. The crown suits you.", Text("Question"));
+    }
+
+    [Fact]
+    public void AssistButtonsPlayOrCancelTheCard()
+    {
+        Begin();
+        Run("click LeftTriggerButton", "wait 1", "click LeftCancelButton", "wait 1");
+        Assert.Equal("You wake as the new king. Will you take the crown?", Text("Question"));
+        Run("click RightTriggerButton", "wait 1", "click RightConfirmButton", "wait 2");
+        Assert.Equal("Thank you, my king. The crown suits you.", Text("Question"));
+    }
+
+    [Fact]
+    public void ThirdMainCardEndsTheYearWithTaxAndSave()
+    {
+        Begin();
+        Run("swipe right", "wait 1", "swipe right", "wait 1", "swipe left", "wait 1");
+        float money = Bar(3);
+        Run("swipe right", "wait 4");
+        Assert.Equal("107", Text("_yearText"));
+        Assert.Equal(money + 0.1f, Bar(3), 3);
+        Assert.Equal(107, SaveSystem.LoadPlayer("0").dataCardManager.year - 1);
+    }
+
+    [Fact]
+    public void RestartResumesTheSavedGame()
+    {
+        Begin();
+        PlayFirstYear();
+        PlayerData saved = SaveSystem.LoadPlayer("0");
+        StartGame();
+        Run("wait 4");
+        Assert.Equal("107", Text("_yearText"));
+        Assert.Equal("1", Text("_yearInPowerText"));
+        // The bars come back as saved; the start of a session taxes the money bar once more.
+        for (int i = 0; i < 3; i++) Assert.Equal(saved.dataCardManager.partysValue[i], Bar(i), 3);
+        Assert.Equal(saved.dataCardManager.partysValue[3] + 0.1f, Bar(3), 3);
+        Assert.False(GameHost.Find("StartButton").activeInHierarchy);
+        Assert.False(string.IsNullOrEmpty(Text("Question")));
+    }
+
+    [Fact]
+    public void NewGameErasesTheSaveAndStartsFresh()
+    {
+        Begin();
+        PlayFirstYear();
+        Assert.True(File.Exists(SavePath));
+        Run("click NewGameButton", "wait 1");
+        Assert.False(File.Exists(SavePath));
+        Assert.True(GameHost.Find("StartButton").activeInHierarchy);
+        Run("click StartButton", "wait 4");
+        Assert.Equal("106", Text("_yearText"));
+        Assert.Equal("You wake as the new king. Will you take the crown?", Text("Question"));
+    }
+
+    [Fact]
+    public void ErrorsAreAppendedToTheErrorLog()
+    {
+        Directory.CreateDirectory(Path.GetDirectoryName(SavePath));
+        File.WriteAllText(SavePath, "not a save");
+        StartGame();
+        Assert.Contains("LOAD FAILED", File.ReadAllText(Path.Combine(DataDir, "error_log.txt")));
+        Assert.True(GameHost.Find("StartButton").activeInHierarchy);
+    }
+}
