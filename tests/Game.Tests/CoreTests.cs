@@ -80,6 +80,8 @@ public class CoreTests : GameTest
         Assert.Equal(saved.dataCardManager.partysValue[3] + 0.1f, Bar(3), 3);
         Assert.False(GameHost.Find("StartButton").activeInHierarchy);
         Assert.False(string.IsNullOrEmpty(Text("Question")));
+        // Two characters were met before the save (the advisor and the steward).
+        Assert.Equal("2", Text("MenuNumber2"));
     }
 
     [Fact]
