@@ -144,7 +144,7 @@ public class DeathMenuController : MonoBehaviour
         foreach (Image c in _redState)
         {
             c.transform.localScale = new Vector3(0.9f, 0.9f, 0.9f);
-            c.color = Color.red;
+            c.color = Color.white;
         }
 
         while (_redStatesBlinking)
@@ -176,6 +176,7 @@ public class DeathMenuController : MonoBehaviour
 
     public void KingComesToAvalon()
     {
+        _avalonCardIndex = 1;
         _isPrepareToReturn = false;
         _yearsOfInAvalon = 0;
         _isQuizTime = true;

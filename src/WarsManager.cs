@@ -1571,7 +1571,6 @@ public class WarsManager : MonoBehaviour
                 soldiers = _stateSoldierDictionary[state].countt;
                 RemoveSoldierFromState(state, soldiers);
             }
-            LostThisState(state, _aEnemyStatesList[i]);
             _warCommandersList[enemyCountry - 1].ConquerThisState(state, _aEnemyStatesList[i]);
             if (soldiers > 0)
                 _warCommandersList[enemyCountry - 1].AddSoldierToState(state, soldiers);
