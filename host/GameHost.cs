@@ -28,6 +28,7 @@ public static class GameHost
         InputState.Reset();
         AssetBundle.UnloadAllAssetBundles(true);
         AudioSource.history.Clear();
+        Steamworks.SteamUserStats.achievements.Clear();
         Animator.triggerHistory.Clear();
         log.Clear();
         SynchronizationContext.SetSynchronizationContext(Engine.syncContext);

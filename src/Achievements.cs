@@ -1,3 +1,5 @@
+using Steamworks;
+
 public static class Achievements
 {
     public const string Excalibur = "EXCALIBUR";
@@ -21,6 +23,9 @@ public static class Achievements
 
     public static void Unlock(string id)
     {
+        if (!SteamManager.Initialized) return;
+        SteamUserStats.SetAchievement(id);
+        SteamUserStats.StoreStats();
     }
 
     /// <summary>

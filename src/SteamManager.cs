@@ -1,3 +1,4 @@
+using Steamworks;
 using UnityEngine;
 
 public class SteamManager : MonoBehaviour
@@ -11,4 +12,10 @@ public class SteamManager : MonoBehaviour
     /// False both when no instance exists and when it has not finished initialising.
     /// </summary>
     public static bool Initialized => instance != null && instance._initialized;
+
+    private void Awake()
+    {
+        instance = this;
+        _initialized = SteamAPI.Init();
+    }
 }
