@@ -41,7 +41,9 @@ namespace UnityEngine
         public static void DontDestroyOnLoad(Object target)
         {
             GameObject go = target as GameObject ?? (target as Component)?.gameObject;
-            if (go != null) go.transform.root.gameObject._dontDestroy = true;
+            // As in Unity, only a root object is kept; a child is not.
+            if (go != null && go.transform.parent != null) Debug.LogWarning("DontDestroyOnLoad only works for root GameObjects or components on root GameObjects.");
+            else if (go != null) go._dontDestroy = true;
         }
 
         public static T[] FindObjectsByType<T>(FindObjectsInactive findObjectsInactive) where T : Object
@@ -350,6 +352,8 @@ namespace UnityEngine
         // Resets the engine's static state (tests start each from nothing).
         public static void Reset()
         {
+            // The last run's objects are gone, as at a new start: references left to them compare null.
+            foreach (var go in _objects) { go._destroyed = true; foreach (var c in go._components) c._destroyed = true; }
             _objects.Clear(); _destroyQueue.Clear(); _deferredAwake.Clear();
             _pendingScene = -1; _loading = 0;
             Time.time = 0; Time.frameCount = 0;

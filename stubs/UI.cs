@@ -61,7 +61,7 @@ namespace UnityEngine.UI
         public void SetIsOnWithoutNotify(bool value) => m_IsOn = value;
     }
 
-    public class Slider : Selectable
+    public class Slider : Selectable, EventSystems.IPointerDownHandler
     {
         public class SliderEvent : UnityEvent<float> { }
         [SerializeField] float m_MinValue;
@@ -78,6 +78,15 @@ namespace UnityEngine.UI
             if (v == m_Value) return;
             m_Value = v;
             if (notify) m_OnValueChanged.Invoke(v);
+        }
+
+        // A press moves the handle to the pointer: the value follows its place from left to right.
+        public void OnPointerDown(EventSystems.PointerEventData eventData)
+        {
+            var corners = new Vector3[4];
+            ((RectTransform)transform).GetWorldCorners(corners);
+            float width = corners[2].x - corners[0].x;
+            value = Mathf.Lerp(m_MinValue, m_MaxValue, width > 0 ? (eventData.position.x - corners[0].x) / width : 0f);
         }
     }
 
