@@ -264,7 +264,7 @@ public class CardManager : MonoBehaviour
         // Reports the full restored counts as if they were new increments. SetupCard later reports
         // single increments of 1.
         MenuManager.instance.NewCardSeen((ushort)_cardsSeenHashSet.Count);
-        MenuManager.instance.NewCharacterSeen((byte)_charactersSeen.Count);
+        MenuManager.instance.NewCharacterSeen((byte)_charactersSeen.FindAll(seen => seen).Count);
 
         for (int i = 0; i < _paritesFiller.Length; i++)
         {

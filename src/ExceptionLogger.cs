@@ -10,10 +10,12 @@ public class ExceptionLogger : MonoBehaviour
     {
         // Keeps the logger across scene loads so the hook stays live for the whole session.
         DontDestroyOnLoad(this);
+        // A logger of each scene load subscribes; removing first keeps one subscription.
+        Application.logMessageReceived -= HandleLog;
         Application.logMessageReceived += HandleLog;
     }
 
-    private void HandleLog(string logString, string stackTrace, LogType type)
+    private static void HandleLog(string logString, string stackTrace, LogType type)
     {
         if (type == LogType.Exception || type == LogType.Error)
         {

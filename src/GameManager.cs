@@ -101,6 +101,8 @@ public class GameManager : MonoBehaviour
 
     public void LoadMainMenu() //Play Again
     {
+        // The map loads its bundles again, which it cannot while they are still loaded.
+        AssetBundle.UnloadAllAssetBundles(true);
         SceneManager.LoadScene((int)SceneList.MainMenu);
     }
 
