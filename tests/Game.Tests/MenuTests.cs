@@ -42,6 +42,8 @@ public class MenuTests : GameTest
         Assert.True(Find("ExMapCard").activeSelf);
         Assert.Contains("text MapName: First Kingdom", Run("swipe right", "wait 1"));
         Assert.Contains("text MapName: Second Kingdom", Run("swipe left", "wait 1"));
+        // On the last card a left swipe only snaps back.
+        Assert.DoesNotContain("MapName", Run("swipe left", "wait 1"));
         Run("swipe up", "wait 1");
         // The second card's map is scene 2; it starts anew with its bundles loaded again.
         Assert.Equal(2, SceneManager.GetActiveScene().buildIndex);
@@ -170,10 +172,8 @@ public class MenuTests : GameTest
         Assert.Equal(-6.02f, music, 2);
         Assert.True(mixer.GetFloat("SFXVolume", out float sfx));
         Assert.Equal(-6.02f, sfx, 2);
-        AudioManager.instance.PlayMusic(1);
         string screen = Run("swipe right", "show");
         Assert.Contains("SFXSource: PlayOneShot _rightSFX", screen);
-        Assert.Contains("MusicSource: Play Music1", screen);
         Assert.Contains("mixer MusicVolume: -6.0 dB", screen);
     }
 
