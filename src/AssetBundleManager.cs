@@ -110,6 +110,7 @@ public class AssetBundleManager : MonoBehaviour
     public void SaveFound(PlayerData.DataAssetBundleManager dabm)
     {
         _languageSelectionBeginning.SetActive(false);
+        _isBeginning = false;
         _currentCardInABundleIndex = dabm.currentCardInABundleIndex;
         _currentBundleIndex = dabm.currentBundleIndex;
         Debug.Log("_currentBundleIndex: "+_currentBundleIndex);

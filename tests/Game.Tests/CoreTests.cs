@@ -107,4 +107,14 @@ public class CoreTests : GameTest
         Assert.Contains("LOAD FAILED", File.ReadAllText(Path.Combine(DataDir, "error_log.txt")));
         Assert.True(GameHost.Find("StartButton").activeInHierarchy);
     }
+
+    [Fact]
+    public void LanguageSwitchAfterAResumeReloadsTheCards()
+    {
+        Begin();
+        PlayFirstYear();
+        StartGame();
+        Run("wait 4", "click MenuButton", "wait 1", "click LanguageDropDown", "wait 1", "click PersianButton", "wait 3");
+        Assert.Equal("مردم پیش از زمستان نان می‌خواهند.", Text("Question"));
+    }
 }
