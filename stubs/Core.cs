@@ -347,9 +347,11 @@ namespace UnityEngine
 
         internal static IEnumerable<GameObject> AllObjects() => _objects.Where(o => !o._destroyed).ToList();
 
-        // Resets the engine's static state (tests start each from nothing).
+        // Resets the engine's static state (tests start each from nothing); the old objects count
+        // as destroyed, so the game's singletons from a run before compare == null.
         public static void Reset()
         {
+            foreach (var o in _objects) { o._destroyed = true; foreach (var c in o._components) c._destroyed = true; }
             _objects.Clear(); _destroyQueue.Clear(); _deferredAwake.Clear();
             _pendingScene = -1; _loading = 0;
             Time.time = 0; Time.frameCount = 0;
