@@ -395,7 +395,7 @@ public class EnemyWarCommander : MonoBehaviour
             temp = (byte)(_money / 100);
             for (int i = 0; i < _militaryBaseOrderedSoldiers.Count; i++)
             {
-                _militaryBaseOrderedSoldiers[i] /= loopNumber;
+                _militaryBaseOrderedSoldiers[i] = (byte)Math.Min(_militaryBaseOrderedSoldiers[i] / loopNumber, temp);
                 temp -= _militaryBaseOrderedSoldiers[i];
             }
             for (byte i = 0; i < temp; i++)
@@ -1003,7 +1003,7 @@ public class EnemyWarCommander : MonoBehaviour
         _stateSoldierDictionary[state] = new SoldierPackWC();
         _stateSoldierDictionary[state].image = WarsManager.instance.DequeueSoldierFromPool();
         bool check = false;
-        _stateSoldierDictionary[state].numText = _stateSoldierDictionary[state].image.transform.parent.GetComponentInChildren<TextMeshProUGUI>();
+        _stateSoldierDictionary[state].numText = _stateSoldierDictionary[state].image.transform.parent.GetComponentInChildren<TextMeshProUGUI>(true);
         // A marker comes from WarsManager's shared pool and goes back there in
         // RemoveSoldierFromState. The marker faces the last foreign neighbour found, or faces
         // forward when there is none.
