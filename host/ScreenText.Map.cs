@@ -3,8 +3,17 @@ using UnityEngine;
 
 public static partial class ScreenText
 {
-    // The screen's lines for each state of the map: its owner and soldiers.
+    // The screen's lines for each state of the map: its owner and soldiers; then the zoom and the
+    // battle lines (ours, the enemy's; "shown" when their Button shows them).
     static void MapLines(List<string> lines)
     {
+        WarsManager wars = WarsManager.instance;
+        if (wars == null || Field<Dictionary<Transform, byte>>(wars, "_countryTransformToByteDictionary") == null) return;
+        foreach (StateButton s in Field<List<StateButton>>(wars, "_stateButtonsList"))
+            lines.Add("state " + s.name + ": " + s.transform.parent.name + ", " + wars.GetSoldiersNumberInState(s) + " soldiers");
+        if (WorldMap.instance != null && WorldMap.instance.gameObject.activeInHierarchy)
+            lines.Add("map scale " + WorldMap.instance.CurrentMapScale.ToString("0.00") + (Field<bool>(WorldMap.instance, "_warRoomShow") ? ", war room" : ""));
+        string Box(string records, string box) => Field<System.Collections.IList>(wars, records).Count + (Field<Transform>(wars, box).gameObject.activeSelf ? " shown" : "");
+        lines.Add("battle lines: ours " + Box("_ourActiveLineHelpers", "_ourLineHelperBox") + ", enemy's " + Box("_enemyActiveLineHelpers", "_enemyLineHelperBox"));
     }
 }

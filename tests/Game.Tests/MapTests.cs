@@ -1,0 +1,242 @@
+using System.Collections.Generic;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// The world map on the smallest map (P: A, B; E: C, D, F), played after the tutorial.
+public class MapTests : GameTest
+{
+    // Tutorial finished (step 32), as a loaded save leaves it: SetNextTutorialState(32) (what a
+    // load calls) runs the step-31 end; the game is saved with its deck past the first bundle's
+    // tutorial card (card 4) and loaded again by a restart.
+    void StartAfterTutorial()
+    {
+        StartGame();
+        Run("click StartButton", "wait 4");
+        TutorialManager.instance.SetNextTutorialState(32);
+        SceneBuilder.Set(AssetBundleManager.instance, "_currentCardInABundleIndex", 4);
+        SaveSystem.SavePlayer("0");
+        Restart();
+    }
+
+    void Restart()
+    {
+        StartGame();
+        Run("wait 4");
+    }
+
+    static StateButton State(string n) => GameHost.Find(n).GetComponent<StateButton>();
+    static string Owner(string n) => State(n).transform.parent.name;
+    static int Soldiers(string n) => WarsManager.instance.GetSoldiersNumberInState(State(n));
+    static T Get<T>(object o, string f) => SceneBuilder.Get<T>(o, f);
+    static EnemyWarCommander Enemy => GameHost.Find("Enemy").GetComponent<EnemyWarCommander>();
+
+    // Opens the map, selects `from`, taps `to` and confirms; a tape drag to the right of
+    // `fewer`·200 px sends that many fewer soldiers than the dial's full count.
+    void Send(string from, string to, int fewer = 0)
+    {
+        Run("click MapButton", "wait 1", "click " + from, "wait 1", "click " + to);
+        if (fewer > 0) Run("drag 100 900 " + (100 + fewer * 200) + " 900", "wait 1");
+        Run("click ConfirmButton", "wait 20");
+    }
+
+    void SwipeToNextYear()
+    {
+        Run("click CardButton", "wait 1");
+        int year = CardManager.instance.GetYear();
+        for (int i = 0; i < 10 && CardManager.instance.GetYear() == year; i++) Run("swipe right", "wait 3");
+        Assert.Equal(year + 1, CardManager.instance.GetYear());
+    }
+
+    [Fact]
+    public void DragPansWithinBoundsAndZoomSwapsTheWarRoom()
+    {
+        StartAfterTutorial();
+        Run("click MapButton", "wait 1", "drag 540 960 740 860");
+        Assert.Equal(new Vector3(200, -100), WorldMap.instance.transform.localPosition);
+        Run("drag 540 960 -2000 960");
+        Assert.Equal(-960f, WorldMap.instance.transform.localPosition.x, 2);
+        string zoomedOut = Run("scroll -100");
+        Assert.Contains("map scale 0.50, war room", zoomedOut);
+        Assert.True(GameHost.Find("WarRoom").activeSelf);
+        Assert.False(Get<bool>(CloudSpawner.instance, "_spawnPermission"));
+        Assert.Contains("map scale 0.75", Run("scroll 100"));
+        Assert.False(GameHost.Find("WarRoom").activeSelf);
+        Assert.True(Get<bool>(CloudSpawner.instance, "_spawnPermission"));
+        Run("pinch 200");
+        Assert.True(WorldMap.instance.CurrentMapScale > 1.1f);
+    }
+
+    [Fact]
+    public void SelectingOwnStatePulsesNeighboursAndShowsItsSoldiers()
+    {
+        StartAfterTutorial();
+        string shown = Run("click MapButton", "wait 1", "click A");
+        Assert.Contains("text OneMove: 8", shown);
+        Assert.Contains("text Asleep: 0", shown);
+        Assert.True(Get<bool>(State("B").GetComponent<StateInnerOutline>(), "_highlightActive"));
+        Assert.True(Get<bool>(State("C").GetComponent<StateInnerOutline>(), "_highlightActive"));
+        Run("click CrossButton");
+        Assert.False(Get<bool>(State("C").GetComponent<StateInnerOutline>(), "_highlightActive"));
+        Assert.False(GameHost.Find("SoldierStatus").activeSelf);
+    }
+
+    [Fact]
+    public void TrainingASoldierCostsSilverAndMoneyAndItSleepsTillNextYear()
+    {
+        StartAfterTutorial();
+        float[] before = CardManager.instance.GetPartysValue();
+        string shown = Run("click MapButton", "wait 1", "click A", "click PlusButton", "click ConfirmButton", "wait 2");
+        Assert.Equal(9, Soldiers("A"));
+        Assert.Contains("text Asleep: 1", shown);
+        float[] after = CardManager.instance.GetPartysValue();
+        Assert.Equal(before[1] - 0.1f, after[1], 3);
+        Assert.Equal(before[3] - 0.1f, after[3], 3);
+        Assert.Equal(before[2] + 0.1f, after[2], 3);
+        var pack = (WarsManager.SoldierPackWM)WarsManager.instance.GetSoldierPack(State("A"));
+        Assert.Equal(8, pack.oneMoveAvailaible);
+        SwipeToNextYear();
+        Assert.Equal(9, pack.oneMoveAvailaible);
+    }
+
+    [Fact]
+    public void TheTapeDialChoosesHowManySoldiersMove()
+    {
+        StartAfterTutorial();
+        Send("A", "B", 5);
+        Assert.Equal(5, Soldiers("A"));
+        Assert.Equal(6, Soldiers("B"));
+    }
+
+    [Fact]
+    public void AttackWonByTheRuleTakesTheStateAndDrawsItsLine()
+    {
+        StartAfterTutorial();
+        // Army 0.5: 3 defenders·1.5 = 4.5 < 5 sent. We lose 3·1.25 → 3; 3·0.5 → 1 retreats to F.
+        Send("A", "C", 3);
+        Assert.Equal("Player", Owner("C"));
+        Assert.Equal(Color.white, State("C").stateImage.color);
+        Assert.Equal(2, Soldiers("C"));
+        Assert.Equal(1, Soldiers("F"));
+        Assert.Equal(new List<int> { 10010 }, MapEventsHandler.instance.GetPendingStartCardIds());
+        Assert.Contains("battle lines: ours 0, enemy's 1 shown", Run("click EnemyLinesButton"));
+        Assert.True(Get<bool>(State("C").GetComponent<StateInnerOutline>(), "_highlightActive"));
+        Assert.Contains("battle lines: ours 0, enemy's 1", Run("click EnemyLinesButton"));
+        Assert.Contains("battle lines: ours 0 shown", Run("click OurLinesButton"));
+    }
+
+    [Fact]
+    public void AttackAtTheRulesEdgeIsLost()
+    {
+        StartAfterTutorial();
+        // 4.5 < 4 fails: the enemy loses 4·0.5 = 2, one of our 4 comes back.
+        Send("A", "C", 4);
+        Assert.Equal("Enemy", Owner("C"));
+        Assert.Equal(1, Soldiers("C"));
+        Assert.Equal(5, Soldiers("A"));
+        Assert.Contains("enemy's 1", Run("show"));
+    }
+
+    [Fact]
+    public void EnemyEarnsPlansBuildsWithinItsMoneyThenTakesAWeakState()
+    {
+        StartAfterTutorial();
+        Send("A", "B");
+        SwipeToNextYear();
+        // Income 100 pays one soldier at the base F; A, now empty, is the plan's target.
+        Assert.Equal(0, Get<int>(Enemy, "_money"));
+        Assert.Equal(1, Soldiers("F"));
+        EnemyWarCommander.WarSides plan = Assert.Single(Enemy.PlannedWars);
+        Assert.Equal(("C", "A"), (plan.ourState.name, plan.enemyState.name));
+        Assert.Equal(1, GameHost.Find("EnemyPlans").transform.childCount);
+        // The year's autosave holds the plan; the next year the enemy attacks from C.
+        Restart();
+        SwipeToNextYear();
+        Assert.Equal("Enemy", Owner("A"));
+        Assert.Equal(3, Soldiers("A"));
+        Assert.Contains(State("A"), Get<List<StateButton>>(Enemy, "_newMilitaryBases"));
+        Assert.Equal(1, WarsManager.instance.NumberOfOurStates);
+    }
+
+    [Fact]
+    public void ConqueringTheExcaliburStateStartsItsQuiz()
+    {
+        StartAfterTutorial();
+        Send("B", "D");
+        Assert.Equal("Player", Owner("D"));
+        Run("click CardButton", "wait 1", "swipe right", "wait 3");
+        Assert.Equal(10031, CardManager.instance.CurrentCardNumbers.id);
+        // Intro, then question 1 right and question 2 left: both worthy.
+        Run("swipe right", "wait 3", "swipe right", "wait 3", "swipe right", "wait 3", "swipe left", "wait 3");
+        Assert.Equal(12031, CardManager.instance.CurrentCardNumbers.id);
+        Assert.Contains(Animator.triggerHistory, t => t.EndsWith(": Excalibur"));
+    }
+
+    [Fact]
+    public void AnUnworthyAnswerGoesBackToTheRetryCard()
+    {
+        StartAfterTutorial();
+        Send("B", "D");
+        // Question 1 left (unworthy), question 2 left (worthy): back to the retry card.
+        Run("click CardButton", "wait 1", "swipe right", "wait 3", "swipe right", "wait 3", "swipe left", "wait 3");
+        Run("swipe left", "wait 3", "swipe left", "wait 3");
+        Assert.Equal(11035, CardManager.instance.CurrentCardNumbers.id);
+        Run("swipe right", "wait 3");
+        Assert.Equal(11033, CardManager.instance.CurrentCardNumbers.id);
+        Assert.DoesNotContain(Animator.triggerHistory, t => t.EndsWith(": Excalibur"));
+    }
+
+    [Fact]
+    public void AConquestRedrawsTheOutlinesAndWipesTheState()
+    {
+        StartAfterTutorial();
+        Vector2 Size(string country) => ((RectTransform)GameHost.Find("Outline_" + country).transform).sizeDelta;
+        Run("click MapButton", "wait 1");
+        float player = Size("Player").x, enemy = Size("Enemy").x;
+        var outline = State("C").GetComponent<StateInnerOutline>();
+        Run("click A", "wait 1", "click C", "click ConfirmButton", "wait 2");
+        Assert.True(Get<bool>(outline, "_wipeActive"));
+        Assert.InRange(Get<float>(outline, "_wipeProgress"), 0.01f, 1f);
+        Run("wait 20");
+        Assert.False(Get<bool>(outline, "_wipeActive"));
+        Assert.Equal(0f, State("C").stateImage.material.GetFloat("_WipeActive"));
+        Assert.Equal(player + 150, Size("Player").x, 2);
+        Assert.Equal(enemy, Size("Enemy").x, 2);
+        Assert.True(GameHost.Find("Fill_Player").GetComponent<RawImage>().enabled);
+    }
+
+    [Fact]
+    public void HandModeMirrorsTheMapToolAndTellsTheMenu()
+    {
+        StartAfterTutorial();
+        var arcs = (RectTransform)GameHost.Find("MapToolArcs").transform;
+        GameObject[] borders = Get<GameObject[]>(MenuManager.instance, "handButtonBorders");
+        Run("click MapButton", "click HandButton");
+        Assert.Equal(new Vector2(-300, -700), arcs.anchoredPosition);
+        Assert.Equal(-1f, arcs.localScale.x);
+        Assert.Equal(400f, ((RectTransform)GameHost.Find("MapButtons").transform).anchoredPosition.x);
+        Assert.True(borders[1].activeSelf);
+        Run("click RightHandButton");
+        Assert.Equal(new Vector2(300, -700), arcs.anchoredPosition);
+        Assert.Equal(1f, arcs.localScale.x);
+        Assert.True(borders[0].activeSelf && !borders[1].activeSelf);
+    }
+
+    [Fact]
+    public void TheMapIsSavedAndRestored()
+    {
+        StartAfterTutorial();
+        Send("A", "C", 3);
+        SwipeToNextYear();
+        string[] before = Run("show").Split('\n').Where(l => l.StartsWith("state ")).ToArray();
+        List<List<StateButton>> borders = Enemy.InBorders;
+        int plans = Enemy.PlannedWars.Count;
+        Restart();
+        Assert.Equal(before, Run("show").Split('\n').Where(l => l.StartsWith("state ")).ToArray());
+        Assert.Equal(borders.Select(l => l.Select(s => s.name)), Enemy.InBorders.Select(l => l.Select(s => s.name)));
+        Assert.Equal(plans, Enemy.PlannedWars.Count);
+        Assert.Contains(State("F"), Get<List<StateButton>>(Enemy, "_militaryBase"));
+        Assert.Contains(State("A"), Get<List<StateButton>>(WarsManager.instance, "_militaryBase"));
+    }
+}
