@@ -350,7 +350,8 @@ namespace UnityEngine
 
         internal static IEnumerable<GameObject> AllObjects() => _objects.Where(o => !o._destroyed).ToList();
 
-        // Resets the engine's static state (tests start each from nothing).
+        // Resets the engine's static state (tests start each from nothing); the old objects count
+        // as destroyed, so the game's singletons from a run before compare == null.
         public static void Reset()
         {
             // The objects of a run before are gone, as in a fresh program.
