@@ -350,6 +350,8 @@ namespace UnityEngine
         // Resets the engine's static state (tests start each from nothing).
         public static void Reset()
         {
+            // The last run's objects count as destroyed, so the game's singletons see them gone.
+            foreach (var go in _objects) { go._destroyed = true; foreach (var c in go._components) c._destroyed = true; }
             _objects.Clear(); _destroyQueue.Clear(); _deferredAwake.Clear();
             _pendingScene = -1; _loading = 0;
             Time.time = 0; Time.frameCount = 0;
