@@ -201,12 +201,12 @@ public class BlackjackManager : MonoBehaviour
         bool dealerAlreadyHadSoftAce = false;
         CardManager.instance.SetupForBlackjack(_cardTexts[4].question.Replace("+", _playerScore.ToString()), _cardTexts[4].rightAnswer, _cardTexts[4].leftAnswer, _cardNums[4]);
         yield return new WaitForSeconds(1f);
+        byte playerSoftAces = _softAceCount;
         _dealerScore = DrawCard(_dealerScore);
-        // The dealer's first card is the only one drawn so far with a score of zero, so any soft
-        // ace now belongs to the dealer.
-        if (_softAceCount > 0)
+        // A soft ace added by this draw belongs to the dealer; the player's own stays counted.
+        if (_softAceCount > playerSoftAces)
         {
-            _softAceCount = 0;
+            _softAceCount = playerSoftAces;
             _dealerAces = 1;
         }
 
@@ -248,11 +248,17 @@ public class BlackjackManager : MonoBehaviour
             // Flips the hidden dealer card: the back is hidden at the halfway turn of 90 degrees.
             yield return FlipAnimation(new Vector2(0.03f, 0.015f), 0.18f, 0.12f);
             
-            // The dealer draws to 17 with no soft-ace reduction, so an ace drawn below 11 always
-            // counts as 11.
+            // The dealer draws to 17; the player's turn is over, so the soft-ace count now holds
+            // the dealer's, and a soft ace drops to 1 when the dealer goes over 21.
+            _softAceCount = (byte)_dealerAces;
             while (_dealerScore < 17)
             {
                 _dealerScore = DrawCard(_dealerScore);
+                if (_dealerScore > 21 && _softAceCount > 0)
+                {
+                    _softAceCount--;
+                    _dealerScore -= 10;
+                }
                 yield return HitIEnumerator(false);
             }
 
