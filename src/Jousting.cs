@@ -128,11 +128,12 @@ public class Jousting : MonoBehaviour
         CardManager.instance.SetBlackJackOrTutorialStatus(true);
         UIManager.instance.ShowMinigamesButton(false);
 
-        // With this party value under 0.05 the joust is refused: a card is shown instead and the
-        // tutorial status is cleared half a second later.
+        // With this party value under 0.05 the joust is refused: a card is shown instead, the
+        // buttons come back and the tutorial status is cleared half a second later.
         if (CardManager.instance.GetPartysValue()[2] < 0.05f)
         {
             CardManager.instance.SetupForBlackjack(_cardTexts[10], _cardNums[10]);
+            UIManager.instance.ShowMinigamesButton(true);
             StartCoroutine(ActiveCardControllerWithDelay());
             StartCoroutine(SetBlackJackOrTutorialStatusWithDelay(false));
         }
@@ -360,7 +361,7 @@ public class Jousting : MonoBehaviour
 
                 // Only the x component of this offset matters for landing on the turn point, but
                 // Vector3.one applies the same amount to y and z too.
-                moveSpeedValue = (_turnPoints[nextTurnPoint].position.x * direction - _us.position.x * direction) * Vector3.one;
+                moveSpeedValue = (_turnPoints[nextTurnPoint].position.x - _us.position.x) * Vector3.one;
                 _us.position += moveSpeedValue;
                 _enemy.position -= moveSpeedValue;
 
