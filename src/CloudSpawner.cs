@@ -101,6 +101,7 @@ public class CloudSpawner : MonoBehaviour
     private bool _preChaosIsRunning = false;
     private Coroutine _spawnerCoroutine;
     private Coroutine _windChangerCoroutine;
+    private Coroutine _idleCounterCoroutine;
     private float _chaosMultiplier = 1;
 
     private Animator _timerAnimator;
@@ -177,10 +178,14 @@ public class CloudSpawner : MonoBehaviour
 
     private void OnEnable()
     {
+        // Disabling does not stop coroutines, so the loops of the last enable are stopped here.
+        if (_spawnerCoroutine != null) StopCoroutine(_spawnerCoroutine);
+        if (_windChangerCoroutine != null) StopCoroutine(_windChangerCoroutine);
+        if (_idleCounterCoroutine != null) StopCoroutine(_idleCounterCoroutine);
         _spawnerCoroutine = StartCoroutine(SpawnClouds());
         _windChangerCoroutine = StartCoroutine(ChangeTheWind());
 
-        StartCoroutine(DeactiveCloudCounterRepeatedly());
+        _idleCounterCoroutine = StartCoroutine(DeactiveCloudCounterRepeatedly());
     }
 
     private void SetupPool()
@@ -271,6 +276,9 @@ public class CloudSpawner : MonoBehaviour
     {
         Debug.Log("CancelCloudChaosEvent");
         StopCoroutine(_spawnerCoroutine);
+        // Every cloud may already be back in the pool when the time runs out.
+        if (_poolQueue.Count == _poolSize)
+            StartCoroutine(LastCloudOfChaos());
 
         _timerAnimator.SetTrigger("TimesUp");
     }
@@ -346,7 +354,7 @@ public class CloudSpawner : MonoBehaviour
                 
                 it.image.enabled = true;
 
-                if(_chaosIsRunning && num / _chanceOfStromCloudeInEvery == 0)
+                if(_chaosIsRunning && num / _cloudSprites.Length == 0)
                 {
                     it.isStorm = true;
                     it.image.color = Color.black;
@@ -422,8 +430,9 @@ public class CloudSpawner : MonoBehaviour
                 _poolQueue.Enqueue(idx);
                 activeClouds.RemoveAt(i);
 
-                // A full pool during a storm means the last cloud has left, which ends the round.
-                if(_chaosIsRunning && _poolQueue.Count == _poolSize)
+                // A full pool once the storm's time is up means the last cloud has left, which ends
+                // the round.
+                if(_chaosIsRunning && _poolQueue.Count == _poolSize && _timerSlider.value >= 1)
                 {
                     StartCoroutine(LastCloudOfChaos());
                 }
@@ -484,6 +493,9 @@ public class CloudSpawner : MonoBehaviour
 
             activeClouds.Add(i);
         }
+        // The faded clouds were queued for reuse when they faded out; back on the map they leave
+        // the queue.
+        _poolQueue = new Queue<int>(System.Linq.Enumerable.Except(_poolQueue, lastFadedOutClouds));
 
         float t = 0f;
         Color c = _pool[0].image.color;
@@ -572,7 +584,10 @@ public class CloudSpawner : MonoBehaviour
             {
                 _lastCloudTappedIn = Time.time;
 
-                _cloudNeedToChaos--;
+                // The count stops at 0 (a storm needs the tutorial's end), as the counter lights
+                // are indexed by it.
+                if (_cloudNeedToChaos > 0)
+                    _cloudNeedToChaos--;
 
                 // Guards index 0, which only the storm-start path lights.
                 if(_cloudNeedToChaos > 0)
@@ -653,7 +668,7 @@ public class CloudSpawner : MonoBehaviour
         activeClouds.Remove(cloudIndex);
         _poolQueue.Enqueue(cloudIndex);
 
-        if(_chaosIsRunning && _poolQueue.Count == _poolSize)
+        if(_chaosIsRunning && _poolQueue.Count == _poolSize && _timerSlider.value >= 1)
         {
             StartCoroutine(LastCloudOfChaos());
         }
@@ -699,6 +714,7 @@ public class CloudSpawner : MonoBehaviour
         _cloudNeedToChaos = 5;
         _chaosIsRunning = false;
         _chaosMultiplier = 1;
+        _spawnCooldown = 5f;
         _buttons.SetActive(true);
 
         yield return new WaitForSeconds(1);
