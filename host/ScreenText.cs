@@ -41,6 +41,7 @@ public static partial class ScreenText
                 names[i] + " " + fill[i].fillAmount.ToString("0.00") + (fill[i].gameObject.activeInHierarchy ? "" : " (hidden)"))));
             lines.Add("year " + Field<int>(cm, "_year") + ", in power " + Field<int>(cm, "_yearInPower"));
         }
+        MinigameLines(lines);
         MapLines(lines);
         TutorialLines(lines);
         WeatherLines(lines);
