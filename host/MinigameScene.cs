@@ -67,7 +67,7 @@ public static partial class SceneBuilder
             Rect(UI(name + "LancePoint", lance.transform), 160, 0, 10, 10);
             return (RectTransform)rider.transform;
         }
-        RectTransform us = Rider("Us", -340, 0), enemy = Rider("Enemy", 340, 180);
+        RectTransform us = Rider("OurRider", -340, 0), enemy = Rider("EnemyRider", 340, 180);
         Set(j, "_parentRectTransform", (RectTransform)field.transform);
         Set(j, "_us", us);
         Set(j, "_enemy", enemy);

@@ -30,7 +30,7 @@ public class MapTests : GameTest
     static string Owner(string n) => State(n).transform.parent.name;
     static int Soldiers(string n) => WarsManager.instance.GetSoldiersNumberInState(State(n));
     static T Get<T>(object o, string f) => SceneBuilder.Get<T>(o, f);
-    static EnemyWarCommander Enemy => GameHost.Find("Enemy").GetComponent<EnemyWarCommander>();
+    static EnemyWarCommander Enemy => Get<List<EnemyWarCommander>>(WarsManager.instance, "_warCommandersList")[0];
 
     // Opens the map, selects `from`, taps `to` and confirms; a tape drag to the right of
     // `fewer`·200 px sends that many fewer soldiers than the dial's full count.
