@@ -73,10 +73,10 @@ public static partial class SceneBuilder
         Set(j, "_enemy", enemy);
         Set(j, "_ourShield", us.GetChild(0));
         Set(j, "_enemyShield", enemy.GetChild(0));
-        Set(j, "_ourLance", field.transform.Find("UsLance"));
-        Set(j, "_enemyLance", field.transform.Find("EnemyLance"));
-        Set(j, "_ourLancePoint", field.transform.Find("UsLance").GetChild(0));
-        Set(j, "_enemyLancePoint", field.transform.Find("EnemyLance").GetChild(0));
+        Set(j, "_ourLance", field.transform.Find("OurRiderLance"));
+        Set(j, "_enemyLance", field.transform.Find("EnemyRiderLance"));
+        Set(j, "_ourLancePoint", field.transform.Find("OurRiderLance").GetChild(0));
+        Set(j, "_enemyLancePoint", field.transform.Find("EnemyRiderLance").GetChild(0));
         Set(j, "_turnPoints", new[] { Rect(UI("TurnPoint0", field.transform), -440, -60, 10, 10), Rect(UI("TurnPoint1", field.transform), 440, -60, 10, 10) });
         Set(j, "_scoresToggle", Many<Toggle>("JoustScore", 18, UI("JoustScoreToggles", UI("JoustScores", field.transform).transform).transform));
         Set(j, "_partiesGameObject", _canvas.Find("Bars").gameObject);
