@@ -142,8 +142,10 @@ public class AssetBundleManager : MonoBehaviour
 
         // Appends a fresh random order of 1.._bundleCount; the first pass from Awake used
         // 0.._bundleCount-1, and LoadAssetBundle adds one to build the file name.
-        _shuffledBundleIndices.AddRange(Enumerable.Range(1, _bundleCount).ToList()
-            .OrderBy(x => Random.value).ToList());
+        List<int> order = Enumerable.Range(1, _bundleCount).OrderBy(x => Random.value).ToList();
+        // A pass may not begin with the bundle that is still loaded, which cannot be loaded twice.
+        if (order[0] == _shuffledBundleIndices[_shuffledBundleIndices.Count - 1]) order.Reverse();
+        _shuffledBundleIndices.AddRange(order);
     }
 
     /// <summary>

@@ -533,6 +533,7 @@ public class CardManager : MonoBehaviour
                 _showCardTexts = _nextCardResult.Item1;
                 _showCardNumbers = _nextCardResult.Item2;
                 _inQueueCardsList.RemoveAt(i);
+                _inQueueCardsYears.RemoveAt(i);
                 _numberMainCardsThisYear++;
                 ReadyForNextYear();
                 //check if miss to visit map for three turns

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using TMPro;
 using UnityEngine.UI;
@@ -116,5 +117,20 @@ public class CoreTests : GameTest
         StartGame();
         Run("wait 4", "click MenuButton", "wait 1", "click LanguageDropDown", "wait 1", "click PersianButton", "wait 3");
         Assert.Equal("مردم پیش از زمستان نان می‌خواهند.", Text("Question"));
+    }
+
+    [Fact]
+    public void LongPlayDrawsEveryBundleAndKeepsTheQueueInStep()
+    {
+        ResumeAfterTutorial();
+        CardManager cm = CardManager.instance;
+        for (int i = 0; i < 30; i++)
+        {
+            Run("swipe right", "wait 3");
+            Assert.Equal(SceneBuilder.Get<List<CardNumberData>>(cm, "_inQueueCardsList").Count, SceneBuilder.Get<List<int>>(cm, "_inQueueCardsYears").Count);
+        }
+        // A new pass never asks for the bundle that is still loaded.
+        Assert.DoesNotContain(GameHost.log, l => l.StartsWith("Error"));
+        Assert.True(cm.GetYear() > 115);
     }
 }

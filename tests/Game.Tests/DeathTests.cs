@@ -16,14 +16,6 @@ public class DeathTests : GameTest
     static CardTextData[] AvalonTexts => SceneBuilder.Get<CardTextData[]>(DeathMenuController.instance, "_cardTexts");
     static int Year => SceneBuilder.Get<int>(Cards, "_year");
 
-    // A game past its tutorial: what a loaded save calls (the tutorial's last step ends it).
-    void StartAfterTutorial()
-    {
-        StartGame();
-        Run("click StartButton", "wait 4");
-        TutorialManager.instance.SetNextTutorialState(32);
-    }
-
     void Drive(byte party, float to)
     {
         Cards.AddToParty(party, to - Fill(party));

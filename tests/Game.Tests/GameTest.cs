@@ -20,6 +20,25 @@ public abstract class GameTest : IDisposable
 
     protected void StartGame() => GameHost.Start();
 
+    // The tutorial finished, as a loaded save leaves it: SetNextTutorialState(32), the call a load
+    // makes, runs the step-31 end in every manager.
+    protected void StartAfterTutorial()
+    {
+        StartGame();
+        Run("click StartButton", "wait 4");
+        TutorialManager.instance.SetNextTutorialState(32);
+    }
+
+    // The same, saved with the deck past the first bundle's tutorial card (card 4) and loaded by a restart.
+    protected void ResumeAfterTutorial()
+    {
+        StartAfterTutorial();
+        SceneBuilder.Set(AssetBundleManager.instance, "_currentCardInABundleIndex", 4);
+        SaveSystem.SavePlayer("0");
+        StartGame();
+        Run("wait 4");
+    }
+
     protected string Run(params string[] commands) => string.Join("\n", commands.Select(GameHost.Run));
 
     public virtual void Dispose()

@@ -7,19 +7,6 @@ using Xunit;
 // The world map on the smallest map (P: A, B; E: C, D, F), played after the tutorial.
 public class MapTests : GameTest
 {
-    // Tutorial finished (step 32), as a loaded save leaves it: SetNextTutorialState(32) (what a
-    // load calls) runs the step-31 end; the game is saved with its deck past the first bundle's
-    // tutorial card (card 4) and loaded again by a restart.
-    void StartAfterTutorial()
-    {
-        StartGame();
-        Run("click StartButton", "wait 4");
-        TutorialManager.instance.SetNextTutorialState(32);
-        SceneBuilder.Set(AssetBundleManager.instance, "_currentCardInABundleIndex", 4);
-        SaveSystem.SavePlayer("0");
-        Restart();
-    }
-
     void Restart()
     {
         StartGame();
@@ -52,7 +39,7 @@ public class MapTests : GameTest
     [Fact]
     public void DragPansWithinBoundsAndZoomSwapsTheWarRoom()
     {
-        StartAfterTutorial();
+        ResumeAfterTutorial();
         Run("click MapButton", "wait 1", "drag 540 960 740 860");
         Assert.Equal(new Vector3(200, -100), WorldMap.instance.transform.localPosition);
         Run("drag 540 960 -2000 960");
@@ -71,7 +58,7 @@ public class MapTests : GameTest
     [Fact]
     public void SelectingOwnStatePulsesNeighboursAndShowsItsSoldiers()
     {
-        StartAfterTutorial();
+        ResumeAfterTutorial();
         string shown = Run("click MapButton", "wait 1", "click A");
         Assert.Contains("text OneMove: 8", shown);
         Assert.Contains("text Asleep: 0", shown);
@@ -85,7 +72,7 @@ public class MapTests : GameTest
     [Fact]
     public void TrainingASoldierCostsSilverAndMoneyAndItSleepsTillNextYear()
     {
-        StartAfterTutorial();
+        ResumeAfterTutorial();
         float[] before = CardManager.instance.GetPartysValue();
         string shown = Run("click MapButton", "wait 1", "click A", "click PlusButton", "click ConfirmButton", "wait 2");
         Assert.Equal(9, Soldiers("A"));
@@ -103,7 +90,7 @@ public class MapTests : GameTest
     [Fact]
     public void TheTapeDialChoosesHowManySoldiersMove()
     {
-        StartAfterTutorial();
+        ResumeAfterTutorial();
         Send("A", "B", 5);
         Assert.Equal(5, Soldiers("A"));
         Assert.Equal(6, Soldiers("B"));
@@ -112,7 +99,7 @@ public class MapTests : GameTest
     [Fact]
     public void AttackWonByTheRuleTakesTheStateAndDrawsItsLine()
     {
-        StartAfterTutorial();
+        ResumeAfterTutorial();
         // Army 0.5: 3 defenders·1.5 = 4.5 < 5 sent. We lose 3·1.25 → 3; 3·0.5 → 1 retreats to F.
         Send("A", "C", 3);
         Assert.Equal("Player", Owner("C"));
@@ -129,7 +116,7 @@ public class MapTests : GameTest
     [Fact]
     public void AttackAtTheRulesEdgeIsLost()
     {
-        StartAfterTutorial();
+        ResumeAfterTutorial();
         // 4.5 < 4 fails: the enemy loses 4·0.5 = 2, one of our 4 comes back.
         Send("A", "C", 4);
         Assert.Equal("Enemy", Owner("C"));
@@ -141,7 +128,7 @@ public class MapTests : GameTest
     [Fact]
     public void EnemyEarnsPlansBuildsWithinItsMoneyThenTakesAWeakState()
     {
-        StartAfterTutorial();
+        ResumeAfterTutorial();
         Send("A", "B");
         SwipeToNextYear();
         // Income 100 pays one soldier at the base F; A, now empty, is the plan's target.
@@ -162,7 +149,7 @@ public class MapTests : GameTest
     [Fact]
     public void ConqueringTheExcaliburStateStartsItsQuiz()
     {
-        StartAfterTutorial();
+        ResumeAfterTutorial();
         Send("B", "D");
         Assert.Equal("Player", Owner("D"));
         Run("click CardButton", "wait 1", "swipe right", "wait 3");
@@ -176,7 +163,7 @@ public class MapTests : GameTest
     [Fact]
     public void AnUnworthyAnswerGoesBackToTheRetryCard()
     {
-        StartAfterTutorial();
+        ResumeAfterTutorial();
         Send("B", "D");
         // Question 1 left (unworthy), question 2 left (worthy): back to the retry card.
         Run("click CardButton", "wait 1", "swipe right", "wait 3", "swipe right", "wait 3", "swipe left", "wait 3");
@@ -190,7 +177,7 @@ public class MapTests : GameTest
     [Fact]
     public void AConquestRedrawsTheOutlinesAndWipesTheState()
     {
-        StartAfterTutorial();
+        ResumeAfterTutorial();
         Vector2 Size(string country) => ((RectTransform)GameHost.Find("Outline_" + country).transform).sizeDelta;
         Run("click MapButton", "wait 1");
         float player = Size("Player").x, enemy = Size("Enemy").x;
@@ -209,7 +196,7 @@ public class MapTests : GameTest
     [Fact]
     public void HandModeMirrorsTheMapToolAndTellsTheMenu()
     {
-        StartAfterTutorial();
+        ResumeAfterTutorial();
         var arcs = (RectTransform)GameHost.Find("MapToolArcs").transform;
         GameObject[] borders = Get<GameObject[]>(MenuManager.instance, "handButtonBorders");
         Run("click MapButton", "click HandButton");
@@ -226,7 +213,7 @@ public class MapTests : GameTest
     [Fact]
     public void TheMapIsSavedAndRestored()
     {
-        StartAfterTutorial();
+        ResumeAfterTutorial();
         Send("A", "C", 3);
         SwipeToNextYear();
         string[] before = Run("show").Split('\n').Where(l => l.StartsWith("state ")).ToArray();

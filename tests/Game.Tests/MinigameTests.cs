@@ -17,14 +17,6 @@ public class MinigameTests : GameTest
     static float Bar(int i) => CardManager.instance.GetPartysValue()[i];
     static bool StormRunning => Get<bool>(Clouds, "_chaosIsRunning");
 
-    // The games open after the tutorial; it is ended as a loaded save does, with the state after
-    // its last step (GameManager.SetUpCardManager → TutorialManager.SetNextTutorialState).
-    void StartAfterTutorial()
-    {
-        StartGame();
-        Run("click StartButton", "wait 4");
-        TutorialManager.instance.SetNextTutorialState(32);
-    }
 
     static bool Until(Func<bool> done, float seconds)
     {
