@@ -69,7 +69,7 @@ public class GameManager : MonoBehaviour
             if (MapEventsHandler.instance != null)
                 MapEventsHandler.instance.SaveFound(_playerData.dataMapEvents);
             CardManager.instance.SaveFound(_playerData.dataCardManager);
-            WeatherManager.instance.SetWeatherState(_playerData.dataOthers.weatherState);
+            WeatherManager.instance.SetWeatherState(_playerData.dataOthers.weatherState, _playerData.dataOthers.isRaining);
         }
         else
         {

@@ -235,6 +235,7 @@ public class PlayerData
     {
         public int weatherState;
         public int nextTutorialState;
+        [OptionalField] public bool isRaining;
 
         /// <summary>
         /// Tutorial and weather come from two managers, each checked on its own, so either value
@@ -249,6 +250,7 @@ public class PlayerData
             if (WeatherManager.instance != null)
             {
                 weatherState = WeatherManager.instance.WeatherState;
+                isRaining = WeatherManager.instance.IsRaining;
             }
         }
     }

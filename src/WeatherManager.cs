@@ -74,6 +74,11 @@ public class WeatherManager : MonoBehaviour
         }
     }
 
+    /// <summary>
+    /// The rain pair is on the layers, so a save can resume rain rather than winter.
+    /// </summary>
+    public bool IsRaining => _notMuch == _rainNotMuch;
+
     public static WeatherManager instance;
 
     /// <summary>
@@ -103,9 +108,16 @@ public class WeatherManager : MonoBehaviour
         _aLotMaterial = _snowALotMaterial;
     }
 
-    public void SetWeatherState(int weatherStep)
+    public void SetWeatherState(int weatherStep, bool isRaining = false)
     {
         _weatherStep = weatherStep;
+        if (isRaining)
+        {
+            _notMuch = _rainNotMuch;
+            _aLot = _rainALot;
+            _notMuchMaterial = _rainNotMuchMaterial;
+            _aLotMaterial = _rainALotMaterial;
+        }
         ContinueTheWeather();
     }
     
@@ -199,8 +211,8 @@ public class WeatherManager : MonoBehaviour
 
     IEnumerator WinterIsComingAnimationSequel()
     {
-        // Step 0 is a fresh start and plays the fade. Any other step jumps the alpha to 1 with no
-        // fade.
+        // Step 0 is a fresh start and plays the fade. Any other step jumps to the fade's end with
+        // no fade.
         if (_weatherStep == 0)
         {
             StartCoroutine(FreezeScreenAnimation(0.1f, 1));
@@ -209,7 +221,7 @@ public class WeatherManager : MonoBehaviour
         }
         else
         {
-            JumpIntoFreezeScreenStep(1);
+            JumpIntoFreezeScreenStep(0.1f);
         }
 
         StartCoroutine(StartSnowing(-0.1f, _notMuch, _notMuchMaterial, true));
@@ -228,7 +240,7 @@ public class WeatherManager : MonoBehaviour
         }
         else
         {
-            JumpIntoFreezeScreenStep(1);
+            JumpIntoFreezeScreenStep(0.1f);
         }
 
         // Rain uses the same step numbers as winter with a speed 16 times faster.
@@ -411,15 +423,15 @@ public class WeatherManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Puts a layer straight into its end state. Coming layers go to the top at canvasHeight with
-    /// the given speed and zero angle, and leaving layers are hidden.
+    /// Puts a layer straight into its end state. Coming layers go to -canvasHeight, where a slide
+    /// ends, with the given speed and zero angle, and leaving layers are hidden.
     /// </summary>
     void JumpIntoSnowStep(float movingSpeed, RectTransform movingObject, Material materialll, bool _isComing)
     {
         if (_isComing)
         {
             movingObject.gameObject.SetActive(true);
-            movingObject.anchoredPosition = new Vector2(0, _canvasHeight);
+            movingObject.anchoredPosition = new Vector2(0, -_canvasHeight);
             // Layers are told apart by comparing materials. Any material other than the current
             // heavy one goes to the light-layer fields.
             if (materialll == _aLotMaterial)
@@ -601,6 +613,13 @@ public class WeatherManager : MonoBehaviour
             yield return StartCoroutine(ChangeValuesOfMaterials(10, _notMuchMaterial, 0.1f, -0.1f));
             yield return StartCoroutine(StartSnowing(-0.1f, _notMuch, _notMuchMaterial, false));
             yield return StartCoroutine(StartSnowing(-0.1f, _aLot, _aLotMaterial, false));
+            // The frost, the winter tint and the blizzard loop go with the snow.
+            JumpIntoFreezeScreenStep(0);
+            _frozenColorImage.gameObject.SetActive(false);
+            if (_tempCoroutine2 != null)
+            {
+                StopCoroutine(_tempCoroutine2);
+            }
         }
     }
 
@@ -612,12 +631,16 @@ public class WeatherManager : MonoBehaviour
         _aLot.gameObject.SetActive(false);
         _notMuch.gameObject.SetActive(false);
         _frozenScreen.gameObject.SetActive(false);
+        // The tints and a flash cut short go too; the sequels turn them on again.
+        _frozenColorImage.gameObject.SetActive(false);
+        _stormColorImage.gameObject.SetActive(false);
+        _thunder.gameObject.SetActive(false);
     }
 
     /// <summary>
     /// Routes a saved step to a sequel. Steps 0 and below reset to 0 and start nothing, 1 runs
     /// WinterIsComing, 2 to 6 run WinterIsHere, 7 and 8 run WinterGone, and 9 and above start
-    /// nothing. Rain steps are routed to the winter methods too.
+    /// nothing. Rain runs RainIsComing at 1; it has no end, so 2 to 8 run RainIsHere with its sound.
     /// </summary>
     public void ContinueTheWeather()
     {
@@ -627,7 +650,19 @@ public class WeatherManager : MonoBehaviour
         }
         else if (_weatherStep < 2)
         {
-            WinterIsComing();
+            if (IsRaining)
+            {
+                RainIsComing();
+            }
+            else
+            {
+                WinterIsComing();
+            }
+        }
+        else if (_weatherStep < 9 && IsRaining)
+        {
+            StartCoroutine(RainSound());
+            RainIsHere();
         }
         else if (_weatherStep < 7)
         {
