@@ -24,8 +24,6 @@ public static class GameHost
 
     public static void Start()
     {
-        // A restart: the last run's objects go, so the game's singletons are set anew.
-        foreach (GameObject go in Object.FindObjectsByType<GameObject>(FindObjectsInactive.Include)) Object.DestroyImmediate(go);
         Engine.Reset();
         InputState.Reset();
         AssetBundle.UnloadAllAssetBundles(true);
