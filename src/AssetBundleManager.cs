@@ -112,7 +112,8 @@ public class AssetBundleManager : MonoBehaviour
         _languageSelectionBeginning.SetActive(false);
         _isBeginning = false;
         _currentCardInABundleIndex = dabm.currentCardInABundleIndex;
-        _currentBundleIndex = dabm.currentBundleIndex;
+        // The shuffled order is not saved: a save from a later pass resumes in the first pass's last bundles.
+        _currentBundleIndex = Mathf.Min(dabm.currentBundleIndex, _bundleCount - 1);
         Debug.Log("_currentBundleIndex: "+_currentBundleIndex);
         _currentBundleIndex -= 2;
         _currentCardInABundleIndex--;
@@ -134,6 +135,7 @@ public class AssetBundleManager : MonoBehaviour
     /// </summary>
     private void ShuffleBundles()
     {
+        int loaded = _shuffledBundleIndices[_shuffledBundleIndices.Count - 1];
         if (_shuffledBundleIndices.Count > _bundleCount + 3)
         {
             _shuffledBundleIndices.RemoveRange(0, (_shuffledBundleIndices.Count - (_bundleCount - 2)));
@@ -143,8 +145,9 @@ public class AssetBundleManager : MonoBehaviour
         // Appends a fresh random order of 1.._bundleCount; the first pass from Awake used
         // 0.._bundleCount-1, and LoadAssetBundle adds one to build the file name.
         List<int> order = Enumerable.Range(1, _bundleCount).OrderBy(x => Random.value).ToList();
-        // A pass may not begin with the bundle that is still loaded, which cannot be loaded twice.
-        if (order[0] == _shuffledBundleIndices[_shuffledBundleIndices.Count - 1]) order.Reverse();
+        // The pass may not begin with the bundle still loaded, which cannot be loaded twice.
+        int first = _currentBundleIndex - _shuffledBundleIndices.Count, other = first == 0 ? 1 : 0;
+        if (order[first] == loaded) (order[first], order[other]) = (order[other], order[first]);
         _shuffledBundleIndices.AddRange(order);
     }
 

@@ -120,17 +120,21 @@ public class CoreTests : GameTest
     }
 
     [Fact]
-    public void LongPlayDrawsEveryBundleAndKeepsTheQueueInStep()
+    public void LongPlayDrawsEveryBundleKeepsTheQueueInStepAndResumes()
     {
         ResumeAfterTutorial();
         CardManager cm = CardManager.instance;
-        for (int i = 0; i < 30; i++)
+        for (int i = 0; i < 60; i++)
         {
             Run("swipe right", "wait 3");
             Assert.Equal(SceneBuilder.Get<List<CardNumberData>>(cm, "_inQueueCardsList").Count, SceneBuilder.Get<List<int>>(cm, "_inQueueCardsYears").Count);
         }
         // A new pass never asks for the bundle that is still loaded.
         Assert.DoesNotContain(GameHost.log, l => l.StartsWith("Error"));
-        Assert.True(cm.GetYear() > 115);
+        Assert.True(cm.GetYear() > 120);
+        // A save from a later pass loads.
+        StartGame();
+        Run("wait 4");
+        Assert.Equal(SaveSystem.LoadPlayer("0").dataCardManager.year - 1, SceneBuilder.Get<int>(CardManager.instance, "_year"));
     }
 }
