@@ -35,9 +35,9 @@ public static partial class SceneBuilder
 
         BuildDeath();
         BuildMinigames();
-        BuildTutorial();
         BuildWeather();
         BuildMap();
+        BuildTutorial();
         // Last, so that the map's commanders have started when GameManager.Start sets up the game.
         Add<GameManager>("GameManager");
     }
