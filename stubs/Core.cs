@@ -350,6 +350,8 @@ namespace UnityEngine
         // Resets the engine's static state (tests start each from nothing).
         public static void Reset()
         {
+            // The objects of the run before are gone, as in a new process: singletons see null.
+            foreach (var go in _objects) { go._destroyed = true; foreach (var c in go._components) c._destroyed = true; }
             _objects.Clear(); _destroyQueue.Clear(); _deferredAwake.Clear();
             _pendingScene = -1; _loading = 0;
             Time.time = 0; Time.frameCount = 0;
