@@ -55,9 +55,9 @@ public static partial class SceneBuilder
 
         BuildDeath();
         BuildMinigames();
-        BuildTutorial();
         BuildWeather();
         BuildMap();
+        BuildTutorial();
         // Last, so that the map's commanders have started when GameManager.Start sets up the game.
         var gm = Add<GameManager>("GameManager");
         Button("NewGameButton", c, () => gm.StartNewGame(1));
