@@ -105,7 +105,8 @@ public static partial class SceneBuilder
         Set(wars, "_farthestStates", new[] { a, b, a, b }.Select(s => (RectTransform)s.transform).ToArray());
         Set(wars, "_specialStates", new[] { cs });
         Set(wars, "_preMadeSoldierStates", new List<StateButton> { a, b, cs });
-        Set(wars, "_preMadeSoldierNum", new List<byte> { 8, 3, 3 });
+        // The tutorial trains two soldiers at the base (its plus hides above 5) and B sends three, then one.
+        Set(wars, "_preMadeSoldierNum", new List<byte> { 4, 4, 2 });
         Set(wars, "_camelot", a);
         Set(wars, "_numberOfOurStates", (short)2);
         Set(wars, "_totalNumberOFStates", (short)5);
@@ -165,10 +166,6 @@ public static partial class SceneBuilder
         Transform menu = _canvas.Find("Menu") ?? buttons.transform;
         Button("RightHandButton", menu, () => wars.RLHand_isR(true));
         Button("LeftHandButton", menu, () => wars.RLHand_isR(false));
-        Button("MapButton", _canvas, () => panel.SetActive(true), () => CardController.instance.MapStatus(true),
-            () => CardManager.instance.MapStatus(true), () => CardManager.instance.MapVisited());
-        Button("CardButton", buttons.transform, () => wars.ResetTool(true), () => panel.SetActive(false),
-            () => CardController.instance.MapStatus(false), () => CardManager.instance.MapStatus(false));
 
         // WorldMap sits on the map itself; _centerChild marks the map's centre.
         var world = map.AddComponent<WorldMap>();

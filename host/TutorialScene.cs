@@ -15,7 +15,7 @@ public static partial class SceneBuilder
     {
         var tm = Add<TutorialManager>("TutorialManager");
         var wars = Named<WarsManager>("WarsManager");
-        var viewport = Named<RectTransform>("MapViewport");
+        var panel = Named<RectTransform>("MapPanel");
         RectTransform a = Named<RectTransform>("A"), b = Named<RectTransform>("B"), c = Named<RectTransform>("C");
 
         // The text board at the top: the step's text (its Animator shows each new text) and OK.
@@ -32,7 +32,8 @@ public static partial class SceneBuilder
         // to the cards; each completes the steps that wait for it.
         void OpenMap(bool open)
         {
-            viewport.gameObject.SetActive(open);
+            if (!open) wars.ResetTool(true);
+            panel.gameObject.SetActive(open);
             WorldMap.instance.enabled = open;
             CardManager.instance.MapStatus(open);
             CardController.instance.MapStatus(open);
@@ -42,7 +43,7 @@ public static partial class SceneBuilder
         Rect(map.gameObject, 400, -860, 160, 160);
         map.interactable = false;
         var mapLock = UI("MapLock", map.transform, typeof(Image));
-        var card = Button("CardButton", viewport, () => OpenMap(false), () => tm.NextState(21), () => tm.NextState(29));
+        var card = Button("CardButton", Named<RectTransform>("MapButtons"), () => OpenMap(false), () => tm.NextState(21), () => tm.NextState(29));
         Rect(card.gameObject, -400, -860, 160, 160);
         card.interactable = false;
 
@@ -64,22 +65,13 @@ public static partial class SceneBuilder
         // [0] map Button, [1] the base A, [2] and [3] B (A's only own neighbour: it sends 3, then 1),
         // [4] card Button, [5] the enemy C next to A, [6] a map rect.
         Set(tm, "_targetRectTransforms", new[] { (RectTransform)map.transform, a, b, b, (RectTransform)card.transform, c, b });
-        // The base trains two soldiers (its plus hides above 5 in the tutorial) and B sends three,
-        // then one; after the year passes, the base's ten soldiers may attack with eight.
-        var premade = Get<List<StateButton>>(wars, "_preMadeSoldierStates");
-        Get<List<byte>>(wars, "_preMadeSoldierNum")[premade.IndexOf(a.GetComponent<StateButton>())] = 4;
-        Get<List<byte>>(wars, "_preMadeSoldierNum")[premade.IndexOf(b.GetComponent<StateButton>())] = 4;
-
         // Step 26's attack shows a war progress image.
         var progress = Add<Image>("WarProgress", Named<RectTransform>("Map"));
         progress.gameObject.SetActive(false);
         Set(wars, "_warProgressImage", new List<Image> { progress });
 
-        // Step 21 plays the third music track.
-        Set(Named<AudioManager>("AudioManager"), "_musicTracks", Enumerable.Range(0, 3).Select(i => AudioClip.CreateBlank("Music" + i)).ToArray());
-
         var hand = UI("PointerHand", _canvas, typeof(Animator), typeof(PointerHand));
         Rect(hand, 0, -600, 100, 100);
-        Set(hand.GetComponent<PointerHand>(), "_mapViewport", viewport);
+        Set(hand.GetComponent<PointerHand>(), "_mapViewport", Named<RectTransform>("MapViewport"));
     }
 }

@@ -60,7 +60,7 @@ public class MapTests : GameTest
     {
         ResumeAfterTutorial();
         string shown = Run("click MapButton", "wait 1", "click A");
-        Assert.Contains("text OneMove: 8", shown);
+        Assert.Contains("text OneMove: 4", shown);
         Assert.Contains("text Asleep: 0", shown);
         Assert.True(Get<bool>(State("B").GetComponent<StateInnerOutline>(), "_highlightActive"));
         Assert.True(Get<bool>(State("C").GetComponent<StateInnerOutline>(), "_highlightActive"));
@@ -75,33 +75,33 @@ public class MapTests : GameTest
         ResumeAfterTutorial();
         float[] before = CardManager.instance.GetPartysValue();
         string shown = Run("click MapButton", "wait 1", "click A", "click PlusButton", "click ConfirmButton", "wait 2");
-        Assert.Equal(9, Soldiers("A"));
+        Assert.Equal(5, Soldiers("A"));
         Assert.Contains("text Asleep: 1", shown);
         float[] after = CardManager.instance.GetPartysValue();
         Assert.Equal(before[1] - 0.1f, after[1], 3);
         Assert.Equal(before[3] - 0.1f, after[3], 3);
         Assert.Equal(before[2] + 0.1f, after[2], 3);
         var pack = (WarsManager.SoldierPackWM)WarsManager.instance.GetSoldierPack(State("A"));
-        Assert.Equal(8, pack.oneMoveAvailaible);
+        Assert.Equal(4, pack.oneMoveAvailaible);
         SwipeToNextYear();
-        Assert.Equal(9, pack.oneMoveAvailaible);
+        Assert.Equal(5, pack.oneMoveAvailaible);
     }
 
     [Fact]
     public void TheTapeDialChoosesHowManySoldiersMove()
     {
         ResumeAfterTutorial();
-        Send("A", "B", 5);
-        Assert.Equal(5, Soldiers("A"));
-        Assert.Equal(6, Soldiers("B"));
+        Send("A", "B", 1);
+        Assert.Equal(1, Soldiers("A"));
+        Assert.Equal(7, Soldiers("B"));
     }
 
     [Fact]
     public void AttackWonByTheRuleTakesTheStateAndDrawsItsLine()
     {
         ResumeAfterTutorial();
-        // Army 0.5: 3 defenders·1.5 = 4.5 < 5 sent. We lose 3·1.25 → 3; 3·0.5 → 1 retreats to F.
-        Send("A", "C", 3);
+        // Army 0.5: 2 defenders·1.5 = 3 < 4 sent. We lose 2·1.25 → 2; 2·0.5 → 1 retreats to F.
+        Send("A", "C");
         Assert.Equal("Player", Owner("C"));
         Assert.Equal(Color.white, State("C").stateImage.color);
         Assert.Equal(2, Soldiers("C"));
@@ -117,11 +117,11 @@ public class MapTests : GameTest
     public void AttackAtTheRulesEdgeIsLost()
     {
         ResumeAfterTutorial();
-        // 4.5 < 4 fails: the enemy loses 4·0.5 = 2, one of our 4 comes back.
-        Send("A", "C", 4);
+        // 3 < 3 sent fails: the enemy loses 3·0.5 → 1, none of our 3 comes back (3·0.25 → 0).
+        Send("A", "C", 1);
         Assert.Equal("Enemy", Owner("C"));
         Assert.Equal(1, Soldiers("C"));
-        Assert.Equal(5, Soldiers("A"));
+        Assert.Equal(1, Soldiers("A"));
         Assert.Contains("enemy's 1", Run("show"));
     }
 
@@ -141,7 +141,7 @@ public class MapTests : GameTest
         Restart();
         SwipeToNextYear();
         Assert.Equal("Enemy", Owner("A"));
-        Assert.Equal(3, Soldiers("A"));
+        Assert.Equal(2, Soldiers("A"));
         Assert.Contains(State("A"), Get<List<StateButton>>(Enemy, "_newMilitaryBases"));
         Assert.Equal(1, WarsManager.instance.NumberOfOurStates);
     }
