@@ -145,6 +145,8 @@ public static partial class SceneBuilder
         var plus = Button("PlusButton", plusGroup.transform, wars.ShowTempNewSoldier);
         var confirm = Button("ConfirmButton", plusGroup.transform, wars.ConfirmSoldier);
         plus.onClick.AddListener(() => confirm.gameObject.SetActive(true));
+        // Confirm shows only after plus or a chosen target.
+        confirm.gameObject.SetActive(false);
         Set(wars, "_mapToolPlus", plus.gameObject);
         Set(wars, "_mapToolConfirm", confirm.gameObject);
         var tape = UI("Tape", tool.transform);
