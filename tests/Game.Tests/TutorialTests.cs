@@ -161,4 +161,17 @@ public class TutorialTests : GameTest
         Delay(3.5f);
         Assert.False(GameHost.Find("TutorialBoard").activeSelf);
     }
+
+    [Fact]
+    public void ThreeYearsWithoutTheMapDrawTheReminderCard()
+    {
+        // After the tutorial the map stays shut; a queued card drawn three years on inserts the reminder.
+        ResumeAfterTutorial();
+        CardManager cm = CardManager.instance;
+        for (int i = 0; i < 30 && SceneBuilder.Get<CardNumberData>(cm, "_showCardNumbers").id != 800; i++)
+            Run("swipe right", "wait 3");
+        Assert.Equal(800, SceneBuilder.Get<CardNumberData>(cm, "_showCardNumbers").id);
+        Assert.True(cm.LastYearMapVisited + 2 < cm.GetYear());
+        Assert.Contains("text BackText: " + TutorialText(23), Run("show"));
+    }
 }
