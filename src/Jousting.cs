@@ -134,6 +134,14 @@ public class Jousting : MonoBehaviour
         {
             CardManager.instance.SetupForBlackjack(_cardTexts[10], _cardNums[10]);
             UIManager.instance.ShowMinigamesButton(true);
+
+            // The field, input and lance drift the tapping tutorial opened are put away again.
+            _fingerPressed.started -= TouchPressed;
+            _playerInputActions.Disable();
+            StopCoroutine(_coroutines[0]);
+            _coroutines.RemoveAt(0);
+            _parentRectTransform.gameObject.SetActive(false);
+            _partiesGameObject.SetActive(true);
             StartCoroutine(ActiveCardControllerWithDelay());
             StartCoroutine(SetBlackJackOrTutorialStatusWithDelay(false));
         }
@@ -558,11 +566,12 @@ public class Jousting : MonoBehaviour
             toggle.isOn = false;
         }
 
-        // Stopped coroutines remain in the list; a later StartTheGame appends after them.
+        // Stopped coroutines are dropped, so the next tapping tutorial's drift is at index 0.
         foreach(Coroutine coroutine in _coroutines)
         {
             StopCoroutine(coroutine);
         }
+        _coroutines.Clear();
 
         _joustingButton.interactable = true;
 

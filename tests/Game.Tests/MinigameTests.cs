@@ -160,6 +160,9 @@ public class MinigameTests : GameTest
         Run("wait 2");
         Assert.Equal("Your army is too weak to joust.", Question);
         Assert.Contains("button GetReadyJousting", ScreenText.Lines());
+        // The field the tap check opened is closed and the bars are back.
+        Assert.False(Get<RectTransform>(Joust, "_parentRectTransform").gameObject.activeSelf);
+        Assert.DoesNotContain(ScreenText.Lines(), l => l.Contains("(hidden)"));
         Swipes(1);
         Assert.False(Get<bool>(CardManager.instance, "_isBlackJackOrTutorialRunning"));
         Assert.Equal((0, 0), (MenuManager.instance.BlackJackPlayedCount, MenuManager.instance.JoustingPlayedCount));
@@ -189,18 +192,32 @@ public class MinigameTests : GameTest
         Assert.Contains("button GetReadyJousting", ScreenText.Lines());
     }
 
+    // How far the lance sinks in 0.3 s once three taps have lifted it.
+    float Sink()
+    {
+        Transform lance = Get<RectTransform>(Joust, "_ourLance");
+        Run("tap", "wait 0.2", "tap", "wait 0.2", "tap", "wait 0.2");
+        float angle = lance.eulerAngles.z;
+        Run("wait 0.3");
+        return angle - lance.eulerAngles.z;
+    }
+
     [Fact]
     public void JoustIsRiddenWithTaps()
     {
         StartAfterTutorial();
         RideOut(true);
-        float army = Bar(2);
+        float army = Bar(2), sink = Sink();
         GameObject field = Get<RectTransform>(Joust, "_parentRectTransform").gameObject;
         for (int i = 0; i < 80 && field.activeSelf; i++) Run("tap", "wait 0.3");
         Run("wait 2");
         Assert.False(field.activeSelf);
         Assert.True(Get<int>(Joust, "_ourScore") > 0);
         AssertJoustResult(army);
+        // In a second joust the tap check's drift is stopped too: the lance sinks as fast.
+        Swipes(2);
+        RideOut(true);
+        Assert.Equal(sink, Sink(), 3);
     }
 
     [Fact]
