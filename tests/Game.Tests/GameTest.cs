@@ -15,7 +15,9 @@ public abstract class GameTest : IDisposable
         DataDir = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(DataDir);
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
-        GameHost.realTime = Environment.GetEnvironmentVariable("TEST_REALTIME") == "1";
+        GameHost.realTime = false;
+        // Each test draws the same random numbers whatever ran before it.
+        UnityEngine.Random.InitState(1);
     }
 
     protected void StartGame() => GameHost.Start();
