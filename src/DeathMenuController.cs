@@ -88,7 +88,6 @@ public class DeathMenuController : MonoBehaviour
         // The country map is moved under the death menu so its regions show on this screen, and
         // RuleAsNewKing puts it back under the map.
         _country.SetParent(_deathMenu);
-        _yearsInPower.text = CardManager.instance.GetYearInPower().ToString();
         _conqueredStates.text = WarsManager.instance.GetConqueredStates().ToString();
         // Reset after the count is shown, so the successor's reign starts from zero conquered
         // regions.
@@ -176,6 +175,8 @@ public class DeathMenuController : MonoBehaviour
 
     public void KingComesToAvalon()
     {
+        // Read before entering Avalon resets the years in power to 0.
+        _yearsInPower.text = CardManager.instance.GetYearInPower().ToString();
         _avalonCardIndex = 1;
         _isPrepareToReturn = false;
         _yearsOfInAvalon = 0;

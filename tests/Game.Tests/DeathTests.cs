@@ -108,6 +108,19 @@ public class DeathTests : GameTest
     }
 
     [Fact]
+    public void DeathScreenShowsTheYearsInPowerOfTheDeadKing()
+    {
+        ResumeAfterTutorial();
+        for (int i = 0; i < 6; i++) Run("swipe right", "wait 3");    // two years turn
+        int years = Cards.GetYearInPower();
+        Assert.Equal(3, years);
+        Drive(2, 0.03f);
+        Run("swipe right", "wait 2");                // card 10110: army -5
+        PassAvalon();
+        Assert.Equal(years.ToString(), GameHost.Find("YearsInPower").GetComponent<RTLTextMeshPro>().text);
+    }
+
+    [Fact]
     public void SecondDeathGoesThroughAvalonAgain()
     {
         StartAfterTutorial();
