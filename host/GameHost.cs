@@ -53,6 +53,8 @@ public static class GameHost
 
     public static void Frames(int count)
     {
+        // The game's awaits come back on the frame loop, whichever thread drives it.
+        SynchronizationContext.SetSynchronizationContext(Engine.syncContext);
         for (int i = 0; i < count; i++)
         {
             Engine.Step();
@@ -73,6 +75,7 @@ public static class GameHost
         string[] a = line.Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries);
         if (a.Length == 0 || a[0].StartsWith("#")) return "";
         int errorsBefore = log.Count;
+        SynchronizationContext.SetSynchronizationContext(Engine.syncContext);
         switch (a[0])
         {
             case "drag": Drag(V(a[1], a[2]), V(a[3], a[4])); break;

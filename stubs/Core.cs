@@ -345,7 +345,7 @@ namespace UnityEngine
         static int _pendingScene = -1;
         static int _loading;
         static readonly List<MonoBehaviour> _deferredAwake = new List<MonoBehaviour>();
-        public static readonly FrameSynchronizationContext syncContext = new FrameSynchronizationContext();
+        public static FrameSynchronizationContext syncContext { get; private set; } = new FrameSynchronizationContext();
         public static Action<int> sceneBuilder;
 
         internal static IEnumerable<GameObject> AllObjects() => _objects.Where(o => !o._destroyed).ToList();
@@ -363,6 +363,8 @@ namespace UnityEngine
             _objects.Clear(); _destroyQueue.Clear(); _deferredAwake.Clear();
             _pendingScene = -1; _loading = 0;
             Time.time = 0; Time.frameCount = 0;
+            // Awaits still pending from a run before come back to the old context, which nothing pumps.
+            syncContext = new FrameSynchronizationContext();
             PlayerPrefs.Reset();
             SceneManager.Reset();
             Application.ResetLog();
