@@ -20,7 +20,7 @@ public class WeatherTests : GameTest
 
     // A game past the tutorial at main 2's card `card` (0 = main 1's last): the save the game
     // writes, with the tutorial at its end (32), the deck moved on and one bar or the weather step
-    // set, loaded by a restart. The seed keeps the next bundle from being the one still loaded.
+    // set, loaded by a restart.
     void StartFromSave(int card, int weather = 0, int bar = 0, float value = 0.5f)
     {
         string save = Path.Combine(DataDir, "SaveData", "0.sav");
@@ -36,19 +36,13 @@ public class WeatherTests : GameTest
         Directory.CreateDirectory(Path.GetDirectoryName(save));
         using (var stream = File.Create(save))
             new BinaryFormatter().Serialize(stream, data);
-        Random.InitState(5);
         Restart();
     }
 
-    // A load leaves the bars hidden, and the card stays locked after a new year while the money
-    // bar is hidden: the events of main 1's first cards show them, as in the intro.
     void Restart()
     {
         StartGame();
         Run("wait 4");
-        EventHandler.instance.PlayEvent((byte)TutorialEvents.ActiveAllPartyBars);
-        EventHandler.instance.PlayEvent((byte)TutorialEvents.ActiveSilverPartyBar);
-        Run("wait 1");
     }
 
     [Fact]
