@@ -117,6 +117,8 @@ public class WeatherManager : MonoBehaviour
             _aLot = _rainALot;
             _notMuchMaterial = _rainNotMuchMaterial;
             _aLotMaterial = _rainALotMaterial;
+            // As RainIsComing does: the frost is winter's only.
+            _frozenScreen.enabled = false;
         }
         ContinueTheWeather();
     }

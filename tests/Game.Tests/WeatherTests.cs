@@ -21,7 +21,7 @@ public class WeatherTests : GameTest
     // A game past the tutorial at main 2's card `card` (0 = main 1's last): the save the game
     // writes, with the tutorial at its end (32), the deck moved on and one bar or the weather step
     // set, loaded by a restart.
-    void StartFromSave(int card, int weather = 0, int bar = 0, float value = 0.5f)
+    void StartFromSave(int card, int weather = 0, int bar = 0, float value = 0.5f, bool raining = false)
     {
         string save = Path.Combine(DataDir, "SaveData", "0.sav");
         if (File.Exists(save)) File.Delete(save);
@@ -30,6 +30,7 @@ public class WeatherTests : GameTest
         var data = new PlayerData();
         data.dataOthers.nextTutorialState = 32;
         data.dataOthers.weatherState = weather;
+        data.dataOthers.isRaining = raining;
         data.dataAssetBundleManager.currentBundleIndex = 1;
         data.dataAssetBundleManager.currentCardInABundleIndex = 10 + card;
         data.dataCardManager.partysValue[bar] = value;
@@ -191,5 +192,10 @@ public class WeatherTests : GameTest
         Assert.False(Layer("_snowNotMuch").gameObject.activeSelf);
         Assert.False(Img("_frozenScreen").enabled);
         Assert.Equal(0, Played("Wind"));
+
+        // Heavy rain saved at step 8 comes back as rain too, with no frost.
+        StartFromSave(4, weather: 8, raining: true);
+        Assert.True(On(Img("_stormColorImage")));
+        Assert.False(Img("_frozenScreen").enabled);
     }
 }
