@@ -71,8 +71,9 @@ public class DeathMenuController : MonoBehaviour
 
     public void TurnOn()
     {
-        // Card input stays off while the death screen is up; RuleAsNewKing turns it back on.
-        CardController.instance.enabled = false;
+        // Card input stays off while the death screen is up, locked against the year's tax step
+        // that may end under it; RuleAsNewKing turns it back on.
+        CardController.instance.SetInputLocked(true);
         _deathMenu.gameObject.SetActive(true);
         KingIsDead();
     }
@@ -128,6 +129,7 @@ public class DeathMenuController : MonoBehaviour
         // after this point.
         _redState = new List<Image>();
         Debug.Log($"[ASSIST-DEBUG] DeathMenuController.RuleAsNewKing: enabling CardController at frame {Time.frameCount}");
+        CardController.instance.SetInputLocked(false);
         CardController.instance.enabled = true;
         WarsManager.instance.RedStatesBelongToOthers();
         StartCoroutine(CardManager.instance.OpenEyes());

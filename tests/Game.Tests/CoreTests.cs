@@ -127,6 +127,7 @@ public class CoreTests : GameTest
         for (int i = 0; i < 60; i++)
         {
             Run("swipe right", "wait 3");
+            if (GameHost.Find("DeathMenu").activeSelf) Run("click RuleAsNewKing", "wait 2");
             Assert.Equal(SceneBuilder.Get<List<CardNumberData>>(cm, "_inQueueCardsList").Count, SceneBuilder.Get<List<int>>(cm, "_inQueueCardsYears").Count);
         }
         // A new pass never asks for the bundle that is still loaded.

@@ -121,6 +121,23 @@ public class DeathTests : GameTest
     }
 
     [Fact]
+    public void DeathScreenAllowsNoSwipeWhenTheCardAfterTheDeathEndsTheYear()
+    {
+        ResumeAfterTutorial();
+        Run("swipe right", "wait 3", "swipe right", "wait 3");
+        Drive(2, 0.97f);
+        Run("swipe right", "wait 2");                // card 102: army +10, the year's second card
+        PassAvalon();                                // the card after the death is the third
+        int year = Year;
+        Run("wait 3", "swipe right", "wait 3");
+        Assert.Equal(10107, SceneBuilder.Get<CardNumberData>(Cards, "_showCardNumbers").id);
+        Assert.Equal(year, Year);
+        RuleAsNewKing();
+        Run("swipe right", "wait 3");
+        Assert.Equal(103, SceneBuilder.Get<CardNumberData>(Cards, "_showCardNumbers").id);
+    }
+
+    [Fact]
     public void SecondDeathGoesThroughAvalonAgain()
     {
         StartAfterTutorial();
