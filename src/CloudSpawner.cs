@@ -665,7 +665,8 @@ public class CloudSpawner : MonoBehaviour
         }
         
         cl.gameObject.SetActive(false);
-        activeClouds.Remove(cloudIndex);
+        // A cloud that drifted past the edge while bursting is back in the pool already.
+        if (!activeClouds.Remove(cloudIndex)) yield break;
         _poolQueue.Enqueue(cloudIndex);
 
         if(_chaosIsRunning && _poolQueue.Count == _poolSize && _timerSlider.value >= 1)

@@ -242,11 +242,14 @@ public class MinigameTests : GameTest
         StartAfterTutorial();
         for (int storm = 1; storm <= 2; storm++)
         {
-            TapClouds(5);
+            // The cloud that starts the storm is tapped again as it flies off.
+            Run("tap " + TapClouds(5)[^1]);
             Assert.Equal(storm, MenuManager.instance.ChaosCloudPlayedCount);
             // The first storm is played hard enough to reach 80, the second not at all.
             int score = PlayStorm(storm == 1 ? 400 : 0);
             Assert.Equal(storm == 1, score >= 80);
+            // It ended once every cloud was back in the pool, each once.
+            Assert.Equal(20, Get<Queue<int>>(Clouds, "_poolQueue").Distinct().Count());
             AssertResultCardInserted(score);
             Assert.Equal(storm, MenuManager.instance.ChaosCloudWins + MenuManager.instance.ChaosCloudLosts);
             Run("wait 3");
