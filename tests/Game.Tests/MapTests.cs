@@ -144,6 +144,9 @@ public class MapTests : GameTest
         Assert.Equal(2, Soldiers("A"));
         Assert.Contains(State("A"), Get<List<StateButton>>(Enemy, "_newMilitaryBases"));
         Assert.Equal(1, WarsManager.instance.NumberOfOurStates);
+        // The year's autosave came after the attack: its battle line comes back with a restart.
+        Restart();
+        Assert.Contains("battle lines: ours 1", Run("show"));
     }
 
     [Fact]
