@@ -561,6 +561,7 @@ public class CloudSpawner : MonoBehaviour
                 AudioManager.instance.PlaySFX(_dogCryingSFX);
 
                 _chaosMultiplier = 20;
+                _preChaosIsRunning = true;
 
                 StopCoroutine(_windChangerCoroutine);
                 StopCoroutine(_spawnerCoroutine);
@@ -636,6 +637,7 @@ public class CloudSpawner : MonoBehaviour
         AudioManager.instance.PlaySFX(_stampedeSFX);
 
         _chaosIsRunning = true;
+        _preChaosIsRunning = false;
         // From here the counter becomes the storm score, starting at 0.
         _cloudNeedToChaos = 0;
         // Storm rounds spawn every 0.1 seconds instead of every 5.
@@ -745,7 +747,7 @@ public class CloudSpawner : MonoBehaviour
         {
             // After 5 seconds without a tap, one counter light goes out every 2 seconds until all
             // 5 are back.
-            if(!_chaosIsRunning && _cloudNeedToChaos != 5 && Time.time - _lastCloudTappedIn > 5)
+            if(!_chaosIsRunning && !_preChaosIsRunning && _cloudNeedToChaos != 5 && Time.time - _lastCloudTappedIn > 5)
             {
                 _cloudCounter[_cloudNeedToChaos].color = _shadowColor;
                 _cloudNeedToChaos++;

@@ -242,8 +242,11 @@ public class MinigameTests : GameTest
         StartAfterTutorial();
         for (int storm = 1; storm <= 2; storm++)
         {
-            // The cloud that starts the storm is tapped again as it flies off.
-            Run("tap " + TapClouds(5)[^1]);
+            TapClouds(4);
+            Run("wait 3");
+            // The cloud that starts the storm is tapped again as it flies off, once the idle
+            // count-up has had its turn and before the storm begins: no second storm starts.
+            Run("wait 4", "tap " + TapClouds(1)[0]);
             Assert.Equal(storm, MenuManager.instance.ChaosCloudPlayedCount);
             // The first storm is played hard enough to reach 80, the second not at all.
             int score = PlayStorm(storm == 1 ? 400 : 0);
