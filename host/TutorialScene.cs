@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using System.Linq;
 using RTLTMPro;
 using TMPro;
@@ -65,10 +64,6 @@ public static partial class SceneBuilder
         // [0] map Button, [1] the base A, [2] and [3] B (A's only own neighbour: it sends 3, then 1),
         // [4] card Button, [5] the enemy C next to A, [6] a map rect.
         Set(tm, "_targetRectTransforms", new[] { (RectTransform)map.transform, a, b, b, (RectTransform)card.transform, c, b });
-        // Step 26's attack shows a war progress image.
-        var progress = Add<Image>("WarProgress", Named<RectTransform>("Map"));
-        progress.gameObject.SetActive(false);
-        Set(wars, "_warProgressImage", new List<Image> { progress });
 
         var hand = UI("PointerHand", _canvas, typeof(Animator), typeof(PointerHand));
         Rect(hand, 0, -600, 100, 100);

@@ -67,7 +67,9 @@ public class TutorialTests : GameTest
     [Fact]
     public void TutorialRunsFromTheThirdCardToItsEnd()
     {
-        PlayToTutorial();
+        // The left answers: no follow-up card, card 1002 queued for a later year.
+        StartGame();
+        Run("click StartButton", "wait 4", "swipe left", "wait 2", "swipe left", "wait 3", "swipe left", "wait 3");
         Assert.Equal((1, "MapButton"), (Step, Hand));
         Run("click MapButton");
         Assert.Equal((2, TutorialText(0)), (Step, Text));
@@ -97,9 +99,9 @@ public class TutorialTests : GameTest
         Delay(2.5f);
         Run("click OkButton");
         Assert.Equal((21, "CardButton"), (Step, Hand));
-        Run("click CardButton", "wait 40", "swipe right", "wait 3");
+        Run("click CardButton", "wait 40", "swipe left", "wait 3");
         Assert.Equal(22, Step);
-        Run("swipe right", "wait 3");
+        Run("swipe left", "wait 3");
         Assert.Equal((23, "MapButton", 10), (Step, Hand, Soldiers("A")));
         Run("click MapButton");
         Delay(2.5f);
