@@ -212,7 +212,8 @@ public class DeathMenuController : MonoBehaviour
         {
             if (_isQuizTime)
             {
-                if (_effectedParty != 0)
+                // A retry of the same party keeps its bar: a fade-out would end after the fade-in and hide it.
+                if (_effectedParty != 0 && _effectedParty != _cardNums[_avalonCardIndex].rightEventCard + _cardNums[_avalonCardIndex].leftEventCard)
                 {
                     CardManager.instance.ShowPartiesSlider((byte)(_effectedParty - 1), false);
                 }

@@ -72,7 +72,10 @@ public class DeathTests : GameTest
         Assert.True(SceneBuilder.Get<Image[]>(Cards, "_partyBackgrounds")[2].transform.parent.gameObject.activeSelf);
         Run("swipe left", "wait 1");                 // a wrong answer
         Assert.Equal(AvalonTexts[8].question, Question);
-        Run("swipe left", "wait 1", "swipe right", "wait 1");
+        Run("swipe left", "wait 1");                 // the quiz again, its bar still shown
+        Assert.Equal(AvalonTexts[7].question, Question);
+        Assert.True(SceneBuilder.Get<Image[]>(Cards, "_partyBackgrounds")[2].transform.parent.gameObject.activeSelf);
+        Run("swipe right", "wait 1");
         Assert.Equal(AvalonTexts[9].question, Question);
         Run("swipe right", "wait 3");
         Assert.True(frost.activeSelf);
