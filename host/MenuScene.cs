@@ -37,6 +37,8 @@ public static partial class SceneBuilder
 
         RTLTextMeshPro[] texts = Many<RTLTextMeshPro>("MenuText", 45, menu);
         Set(mm, "_textMeshProsHaveText", texts);
+        // The labels whose alignment follows the language.
+        Set(mm, "_textMeshPros", texts);
         Set(mm, "_textMeshProsNumbers", Many<RTLTextMeshPro>("MenuNumber", 15, menu));
         Set(mm, "_menuSliders", Many<Slider>("MenuSlider", 4, menu));
         Set(mm, "handButtonBorders", Many<Image>("HandButtonBorder", 2, menu).Select(i => i.gameObject).ToArray());

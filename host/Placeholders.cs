@@ -83,7 +83,7 @@ public static class Placeholders
         if (type == typeof(AudioClip)) return AudioClip.CreateBlank(name);
         if (type == typeof(Material)) return new Material(Shader.Find(name)) { name = name };
         if (type == typeof(Texture2D) || type == typeof(Texture)) return new Texture2D(2, 2) { name = name };
-        if (type == typeof(TMP_FontAsset)) return ScriptableObject.CreateInstance<TMP_FontAsset>();
+        if (type == typeof(TMP_FontAsset)) return new TMP_FontAsset { name = name };
         if (type == typeof(AudioMixer)) return new AudioMixer { name = name };
         if (type == typeof(Shader)) return Shader.Find(name);
         if (type.Assembly == typeof(GameManager).Assembly) return null;

@@ -30,8 +30,11 @@ public static partial class ScreenText
     public static List<string> Lines()
     {
         var lines = new List<string>();
-        foreach (TMP_Text t in Object.FindObjectsByType<TMP_Text>(FindObjectsInactive.Exclude))
-            if (t.enabled && !string.IsNullOrEmpty(t.text) && OnScreen(t.transform)) lines.Add("text " + t.gameObject.name + ": " + t.text.Replace("\n", " / "));
+        var texts = Object.FindObjectsByType<TMP_Text>(FindObjectsInactive.Exclude).Where(t => t.enabled && !string.IsNullOrEmpty(t.text) && OnScreen(t.transform)).ToList();
+        foreach (TMP_Text t in texts) lines.Add("text " + t.gameObject.name + ": " + t.text.Replace("\n", " / "));
+        // The listed texts' fonts and alignments, one line for each pair.
+        foreach (var g in texts.GroupBy(t => (t.font ? t.font.name : "none") + ", " + t.alignment))
+            lines.Add("font " + g.Key + ": " + Runs(g.Select(t => t.gameObject.name)));
         CardManager cm = CardManager.instance;
         if (cm != null)
         {
@@ -47,5 +50,21 @@ public static partial class ScreenText
         WeatherLines(lines);
         RecordedLines(lines);
         return lines;
+    }
+
+    // Names in order, a run of numbered names as one: MenuText0-44.
+    static string Runs(IEnumerable<string> names)
+    {
+        var parts = new List<string>();
+        string prefix = null;
+        int first = 0, last = 0;
+        foreach (string n in names)
+        {
+            string p = n.TrimEnd("0123456789".ToCharArray());
+            int.TryParse(n.Substring(p.Length), out int i);
+            if (p == prefix && i == last + 1) parts[^1] = p + first + "-" + (last = i);
+            else { parts.Add(n); prefix = p.Length < n.Length ? p : null; first = last = i; }
+        }
+        return string.Join(", ", parts);
     }
 }

@@ -95,18 +95,23 @@ public class MenuTests : GameTest
         StartGame();
         Run("click LanguageDropdown");
         var fonts = SceneBuilder.Get<TMP_FontAsset[]>(Menu, "_fontAssets");
-        var labels = SceneBuilder.Get<RTLTextMeshPro[]>(Menu, "_textMeshPros");
-        Assert.Equal("منو", Text("MenuText0"));
-        Assert.Same(fonts[1], Find("MenuText0").GetComponent<TMP_Text>().font);
-        Assert.Equal(TextAlignmentOptions.Right, labels[0].alignment);
+        TMP_Text label = Find("MenuText0").GetComponent<TMP_Text>();
+        Assert.Equal("منو", label.text);
+        Assert.Same(fonts[1], label.font);
+        Assert.Equal(TextAlignmentOptions.Right, label.alignment);
         Assert.True(Find("MenuNumber1").GetComponent<RTLTextMeshPro>().ForceFix);
         Assert.Contains("تاج", Run("click StartButton", "wait 4"));
+        // The open menu shows its labels right-aligned in the Persian font.
+        string screen = Run("click MenuButton", "wait 1");
+        Assert.Contains("text MenuText0: منو", screen);
+        Assert.Contains("font _fontAssets1, Right: MenuText0-44", screen);
         // During a fresh game the cards reload in the new language (a resumed game is mended in the core loop).
-        string screen = Run("click MenuButton", "wait 1", "click LanguageDropDown", "click EnglishButton", "wait 2");
+        screen = Run("click LanguageDropDown", "click EnglishButton", "wait 2");
         Assert.Contains("text Question: You wake as the new king", screen);
         Assert.Contains("text MenuText0: Menu", screen);
-        Assert.Same(fonts[0], Find("MenuText0").GetComponent<TMP_Text>().font);
-        Assert.Equal(TextAlignmentOptions.Left, labels[0].alignment);
+        Assert.Contains("font _fontAssets0, Left: MenuText0-44", screen);
+        Assert.Same(fonts[0], label.font);
+        Assert.Equal(TextAlignmentOptions.Left, label.alignment);
         Assert.Contains("text Question: Thank you, my king", Run("key esc", "wait 1", "swipe right", "wait 2"));
     }
 
@@ -116,9 +121,10 @@ public class MenuTests : GameTest
         StartPlaying();
         var fonts = SceneBuilder.Get<TMP_FontAsset[]>(Menu, "_fontAssets");
         TMP_Text text = Find("MenuText0").GetComponent<TMP_Text>();
-        Run("click FontDropDown");
+        Run("click MenuButton", "wait 1", "click FontDropDown");
         Assert.True(Find("FontList").activeSelf);
-        Run("click MedievalFontButton");
+        // The open menu's labels show in the medieval font.
+        Assert.Contains("font _fontAssets2, Left: MenuText0-44", Run("click MedievalFontButton"));
         Assert.Same(fonts[2], text.font);
         Assert.True(Find("MedievalFontToggle").GetComponent<Toggle>().isOn);
         Run("click MedievalFontToggle");
