@@ -42,6 +42,9 @@ public static class GameHost
         _lastScreen = ScreenText.Lines();
     }
 
+    // Logs from the first use, also where no game runs (a test of the save code alone).
+    static GameHost() => Application.logMessageReceived += OnLog;
+
     static readonly bool _verbose = Environment.GetEnvironmentVariable("HOST_VERBOSE") == "1";
 
     static void OnLog(string condition, string stackTrace, LogType type)
@@ -152,7 +155,7 @@ public static class GameHost
     {
         GameObject go = Find(name);
         if (go == null || !go.activeInHierarchy) { log.Add("Error: no active " + name); return; }
-        foreach (T h in go.GetComponents<T>()) send(h);
+        foreach (T h in go.GetComponents<T>()) if (h is Behaviour b && b.isActiveAndEnabled) send(h);
         Frames(1);
     }
 

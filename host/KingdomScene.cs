@@ -57,6 +57,7 @@ public static partial class SceneBuilder
         BuildMinigames();
         BuildWeather();
         BuildMap();
+        BuildClouds();
         BuildTutorial();
         // Last, so that the map's commanders have started when GameManager.Start sets up the game.
         var gm = Add<GameManager>("GameManager");

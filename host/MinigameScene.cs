@@ -13,7 +13,6 @@ public static partial class SceneBuilder
         var ui = _canvas.Find("UIManager").GetComponent<UIManager>();
         Set(ui, "_rightMinigame", BuildBlackjack());
         Set(ui, "_leftMinigame", BuildJousting());
-        BuildClouds();
     }
 
     // A minigame button at the screen's side, slid out (anchors [1]) until the game is set up,
@@ -86,14 +85,17 @@ public static partial class SceneBuilder
         return (RectTransform)button.transform;
     }
 
-    // The cloud storm over the map: a small pool of clouds, their shadows and the five-tap counter;
-    // the storm's panel (score, timer and score sliders) shows while a storm runs.
+    // The cloud storm over the map (built after it): a small pool of clouds, their shadows and the
+    // five-tap counter on the map's panel; the storm's panel (score, timer and score sliders) shows
+    // while a storm runs, the map's Buttons hide.
     static void BuildClouds()
     {
         var spawner = Add<CloudSpawner>("CloudSpawner");
+        Transform map = Named<RectTransform>("MapPanel");
         Set(spawner, "_poolSize", 20);
-        Set(spawner, "_cloudParent", Rect(UI("Clouds", _canvas), 0, 0, 1080, 1920));
-        Set(spawner, "_cloudShadowParent", Rect(UI("CloudShadows", _canvas), 0, 0, 1080, 1920));
+        Set(spawner, "_buttons", Named<RectTransform>("MapButtons").gameObject);
+        Set(spawner, "_cloudParent", Rect(UI("Clouds", map), 0, 0, 1080, 1920));
+        Set(spawner, "_cloudShadowParent", Rect(UI("CloudShadows", map), 0, 0, 1080, 1920));
         GameObject cloud = UI("Cloud", Prefabs, typeof(Image), typeof(Cloud), typeof(Animator));
         cloud.GetComponent<Animator>().enabled = false;
         Set(spawner, "_cloudPrefab", cloud.GetComponent<Image>());
@@ -104,7 +106,7 @@ public static partial class SceneBuilder
         Set(spawner, "_cloudSprites", Enumerable.Range(0, 3).Select(i => Sprite.CreateBlank("Cloud" + i, 200, 120)).ToArray());
         Set(spawner, "_cloudSpritesShadows", Enumerable.Range(0, 3).Select(i => Sprite.CreateBlank("CloudShadow" + i, 200, 120)).ToArray());
         Set(spawner, "_popSFX", new[] { AudioClip.CreateBlank("Pop") });
-        Image[] counter = Many<Image>("CloudCounter", 5, UI("CloudCounters", _canvas).transform);
+        Image[] counter = Many<Image>("CloudCounter", 5, UI("CloudCounters", map).transform);
         // Unlit until a tap lights one (the counter's shadow colour).
         foreach (Image i in counter) i.color = new Color(0, 0, 0, 0.3f);
         Set(spawner, "_cloudCounter", counter);

@@ -106,6 +106,7 @@ public class CoreTests : GameTest
         File.WriteAllText(SavePath, "not a save");
         StartGame();
         Assert.Contains("LOAD FAILED", File.ReadAllText(Path.Combine(DataDir, "error_log.txt")));
+        ExpectError("LOAD FAILED");
         Assert.True(GameHost.Find("StartButton").activeInHierarchy);
     }
 

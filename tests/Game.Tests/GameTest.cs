@@ -5,7 +5,8 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// Each test starts the program in its own data folder and fails when an exception was logged.
+// Each test starts the program in its own data folder and fails when an exception or an error it
+// does not expect was logged.
 public abstract class GameTest : IDisposable
 {
     protected readonly string DataDir;
@@ -16,6 +17,7 @@ public abstract class GameTest : IDisposable
         Directory.CreateDirectory(DataDir);
         Environment.SetEnvironmentVariable("GAME_DATA_DIR", DataDir);
         GameHost.realTime = false;
+        GameHost.log.Clear();
         // Each test draws the same random numbers whatever ran before it.
         UnityEngine.Random.InitState(1);
     }
@@ -41,12 +43,14 @@ public abstract class GameTest : IDisposable
         Run("wait 4");
     }
 
+    // A test that expects an error says so: the errors logged so far that hold this text.
+    protected void ExpectError(string text) => Assert.NotEqual(0, GameHost.log.RemoveAll(l => l.Contains(text)));
+
     protected string Run(params string[] commands) => string.Join("\n", commands.Select(GameHost.Run));
 
     public virtual void Dispose()
     {
-        string[] exceptions = GameHost.log.Where(l => l.StartsWith("Exception")).ToArray();
         Directory.Delete(DataDir, true);
-        Assert.Empty(exceptions);
+        Assert.Empty(GameHost.log);
     }
 }

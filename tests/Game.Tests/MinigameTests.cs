@@ -240,13 +240,16 @@ public class MinigameTests : GameTest
     public void TappedCloudsStartAStormThatEndsWithItsCardTwice()
     {
         StartAfterTutorial();
+        Run("click MapButton");
         for (int storm = 1; storm <= 2; storm++)
         {
             TapClouds(4);
             Run("wait 3");
-            // The cloud that starts the storm is tapped again as it flies off, once the idle
-            // count-up has had its turn and before the storm begins: no second storm starts.
-            Run("wait 4", "tap " + TapClouds(1)[0]);
+            string start = TapClouds(1)[0];
+            // The first storm's starting cloud is tapped again as it flies off, once the idle
+            // count-up has had its turn and before the storm begins: no second storm starts. (The
+            // second's, spawned at the top by the storm's down wind, is blown off at once.)
+            if (storm == 1) Run("wait 4", "tap " + start);
             Assert.Equal(storm, MenuManager.instance.ChaosCloudPlayedCount);
             // The first storm is played hard enough to reach 80, the second not at all.
             int score = PlayStorm(storm == 1 ? 400 : 0);
@@ -255,8 +258,9 @@ public class MinigameTests : GameTest
             Assert.Equal(20, Get<Queue<int>>(Clouds, "_poolQueue").Distinct().Count());
             AssertResultCardInserted(score);
             Assert.Equal(storm, MenuManager.instance.ChaosCloudWins + MenuManager.instance.ChaosCloudLosts);
-            Run("wait 3");
-            // Clouds spawn at the calm rate again.
+            // Clouds spawn at the calm rate again, one each 5 s (as slow as the idle count-up):
+            // four are in by 22 s.
+            Run("wait 22");
             Assert.Equal(5f, Get<float>(Clouds, "_spawnCooldown"));
         }
         Assert.Equal(1, MenuManager.instance.ChaosCloudWins);
@@ -266,11 +270,13 @@ public class MinigameTests : GameTest
     public void StormScoresOnePerCloudAndLosesThreeForAStormCloud()
     {
         StartAfterTutorial();
+        Run("click MapButton");
         TapClouds(5);
         Assert.True(Until(() => StormRunning, 8));
         int taps = 0;
         for (; Cloud(true) == null && taps < 300; taps++) TapClouds(1);
-        TapClouds(1, true);
+        // A second tap on the bursting storm cloud scores nothing.
+        Run("tap " + TapClouds(1, true)[0]);
         Assert.Equal(taps - 3, Get<int>(Clouds, "_cloudNeedToChaos"));
         Assert.Contains("text StormScore: " + (taps - 3), ScreenText.Lines());
     }
@@ -279,7 +285,10 @@ public class MinigameTests : GameTest
     public void TapsBeforeTheTutorialEndsOnlyCountDown()
     {
         StartGame();
+        // The clouds are on the map, which opens once the tutorial has started, four cards in.
         Run("click StartButton", "wait 4");
+        Swipes(4);
+        Run("click MapButton");
         TapClouds(7);
         Assert.False(StormRunning);
         Assert.Equal(0, Get<int>(Clouds, "_cloudNeedToChaos"));
@@ -294,6 +303,7 @@ public class MinigameTests : GameTest
     public void StormAfterTheMapZoomedOutAndInEnds()
     {
         StartAfterTutorial();
+        Run("click MapButton");
         // What WorldMap does past its 0.7 zoom switch, out and back in.
         Clouds.FadeOutClouds(.8f);
         Run("wait 1");

@@ -35,6 +35,7 @@ public class SaveTests : GameTest
         using (var stream = File.Create(SavePath))
             new BinaryFormatter().Serialize(stream, new System.Uri("http://localhost/"));
         Assert.Null(SaveSystem.LoadPlayer("0"));
+        ExpectError("Unexpected type in save file");
         Assert.True(File.Exists(SavePath));
     }
 }

@@ -122,7 +122,7 @@ public class TutorialTests : GameTest
         PlayToTutorial();
         Assert.True(File.Exists(Path.Combine(DataDir, "SaveData", "0.sav")));
         StartGame();
-        Run("click StartButton", "wait 4");
+        Run("wait 4");
         Assert.Equal((1, "MapButton"), (Step, Hand));
         Assert.True(Interactable("MapButton"));
         Run("click MapButton");
@@ -136,7 +136,7 @@ public class TutorialTests : GameTest
         PlayToStep22();
         Run("swipe right", "wait 3", "swipe right", "wait 3");
         StartGame();
-        Run("click StartButton", "wait 4");
+        Run("wait 4");
         Assert.Equal((23, "MapButton"), (Step, Hand));
         Run("click MapButton");
         Delay(2.5f);
