@@ -112,8 +112,8 @@ public class AssetBundleManager : MonoBehaviour
         _languageSelectionBeginning.SetActive(false);
         _isBeginning = false;
         _currentCardInABundleIndex = dabm.currentCardInABundleIndex;
-        // The shuffled order is not saved: a save from a later pass resumes in the first pass's last bundles.
-        _currentBundleIndex = Mathf.Min(dabm.currentBundleIndex, _bundleCount - 1);
+        _currentBundleIndex = dabm.currentBundleIndex;
+        if (dabm.shuffledBundleIndices != null) _shuffledBundleIndices = dabm.shuffledBundleIndices;
         Debug.Log("_currentBundleIndex: "+_currentBundleIndex);
         _currentBundleIndex -= 2;
         _currentCardInABundleIndex--;
@@ -798,6 +798,9 @@ public void InsertToCardsList(CardTextData ctd, CardNumberData cnd, bool countsT
             return _currentBundleIndex;
         }
     }
+    public List<int> ShuffledBundleIndices { get { return _shuffledBundleIndices; } }
     public int CurrentLanguageIndex { get { return _currentLanguageIndex; } }
-    public int CurrentCardInABundleIndex { get { return _currentCardInABundleIndex; } }
+    // Cards inserted into the main lists (death, mini-games) stay there after the past bundle is
+    // trimmed; a save counts only the bundles' own cards, which is all a load has.
+    public int CurrentCardInABundleIndex { get { return _currentCardInABundleIndex - (_numberCardList.Count - _cardCountInPastBundle - _CardCountInCurrentBundle); } }
 }

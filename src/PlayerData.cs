@@ -63,6 +63,7 @@ public class PlayerData
         public int currentBundleIndex;
         public int currentCardInABundleIndex;
         public int currentLanguageIndex;
+        [OptionalField] public List<int> shuffledBundleIndices;
 
         /// <summary>
         /// Without a manager instance all three indices stay 0.
@@ -74,6 +75,7 @@ public class PlayerData
                 currentBundleIndex = AssetBundleManager.instance.CurrentBundleIndex;
                 currentCardInABundleIndex = AssetBundleManager.instance.CurrentCardInABundleIndex;
                 currentLanguageIndex = AssetBundleManager.instance.CurrentLanguageIndex;
+                shuffledBundleIndices = AssetBundleManager.instance.ShuffledBundleIndices;
             }
         }
     }

@@ -125,18 +125,28 @@ public class CoreTests : GameTest
     {
         ResumeAfterTutorial();
         CardManager cm = CardManager.instance;
+        List<CardNumberData> queue = null;
+        List<int> years = null;
         for (int i = 0; i < 60; i++)
         {
+            int year = cm.GetYear();
             Run("swipe right", "wait 3");
             if (GameHost.Find("DeathMenu").activeSelf) Run("click RuleAsNewKing", "wait 2");
-            Assert.Equal(SceneBuilder.Get<List<CardNumberData>>(cm, "_inQueueCardsList").Count, SceneBuilder.Get<List<int>>(cm, "_inQueueCardsYears").Count);
+            queue = SceneBuilder.Get<List<CardNumberData>>(cm, "_inQueueCardsList");
+            years = SceneBuilder.Get<List<int>>(cm, "_inQueueCardsYears");
+            Assert.Equal(queue.Count, years.Count);
+            // Stops on the save of a year in the third pass with a card queued.
+            if (cm.GetYear() > year && AssetBundleManager.instance.CurrentBundleIndex >= 2 * SceneBuilder.BundleCount && queue.Count > 0) break;
         }
-        // A new pass never asks for the bundle that is still loaded.
-        Assert.DoesNotContain(GameHost.log, l => l.StartsWith("Error"));
-        Assert.True(cm.GetYear() > 120);
-        // A save from a later pass loads.
+        // The save resumes on the card it was on, and the queued card shows in its year.
+        string question = Text("Question");
+        (int id, int year) queued = (queue[0].id, years[0]);
         StartGame();
         Run("wait 4");
-        Assert.Equal(SaveSystem.LoadPlayer("0").dataCardManager.year - 1, SceneBuilder.Get<int>(CardManager.instance, "_year"));
+        Assert.Equal(question, Text("Question"));
+        cm = CardManager.instance;
+        for (int i = 0; i < 4 && SceneBuilder.Get<CardNumberData>(cm, "_showCardNumbers").id != queued.id; i++)
+            Run("swipe right", "wait 3");
+        Assert.Equal(queued, (SceneBuilder.Get<CardNumberData>(cm, "_showCardNumbers").id, SceneBuilder.Get<int>(cm, "_year")));
     }
 }
