@@ -151,9 +151,7 @@ public static partial class SceneBuilder
         Set(wars, "_mapToolConfirm", confirm.gameObject);
         var tape = UI("Tape", tool.transform);
         for (int i = 0; i <= 20; i++) Add<TextMeshProUGUI>("TapeNum" + i, tape.transform).text = i.ToString();
-        var tapeConfirm = Button("TapeConfirmButton", tool.transform, wars.ConfirmSoldier);
-        var tapeController = tape.AddComponent<TapeController>();
-        Set(tapeController, "_mapToolConfrimButton", tapeConfirm);
+        Set(tape.AddComponent<TapeController>(), "_mapToolConfrimButton", confirm);
         tape.SetActive(false);
         Set(wars, "_mapToolTape", tape);
         Button("CrossButton", panel.transform, () => wars.ResetTool(true));

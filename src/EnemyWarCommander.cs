@@ -131,7 +131,7 @@ public class EnemyWarCommander : MonoBehaviour
         }
         foreach (Image i in _deactiveLineHelpers)
         {
-            Destroy(i);
+            Destroy(i.gameObject);
         }
         _deactiveLineHelpers = new List<Image>();
         debugInt = 0;

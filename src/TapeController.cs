@@ -72,6 +72,8 @@ public class TapeController : MonoBehaviour
         _fingerPressed.started -= TouchPressed;
 
         _playerInputActions.Disable();
+        // The dial's rule holds only while it is open: plus mode confirms with the same Button.
+        _mapToolConfrimButton.interactable = true;
 
         if (WorldMap.instance != null)
         {
@@ -144,6 +146,7 @@ public class TapeController : MonoBehaviour
     {
         _soldierNum = sn;
         TapeAngle = sn * _degreesPerSoldier;
+        _mapToolConfrimButton.interactable = sn > 0;
 
         // Labels 0 to sn are shown; sn must be less than the child count or indexing fails.
         for (int i = 0; i <= sn; i++)

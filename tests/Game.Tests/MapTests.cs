@@ -91,6 +91,11 @@ public class MapTests : GameTest
     public void TheTapeDialChoosesHowManySoldiersMove()
     {
         ResumeAfterTutorial();
+        // The dial turned to 0 leaves confirm disabled: no battle, nobody moves.
+        Send("A", "C", 9);
+        Assert.Equal((4, 2), (Soldiers("A"), Soldiers("C")));
+        Assert.Empty(Get<System.Collections.IList>(WarsManager.instance, "_enemyActiveLineHelpers"));
+        Run("click CrossButton", "click CardButton", "wait 1");
         Send("A", "B", 1);
         Assert.Equal(1, Soldiers("A"));
         Assert.Equal(7, Soldiers("B"));
@@ -123,6 +128,13 @@ public class MapTests : GameTest
         Assert.Equal(1, Soldiers("C"));
         Assert.Equal(1, Soldiers("A"));
         Assert.Contains("enemy's 1", Run("show"));
+        // C plans on the weakened A and takes it in the third year; the done plan's line goes,
+        // with its label, the year after.
+        for (int i = 0; i < 3; i++) SwipeToNextYear();
+        Assert.Equal("Enemy", Owner("A"));
+        GameObject label = Get<List<Image>>(Enemy, "_deactiveLineHelpers")[0].transform.GetChild(0).gameObject;
+        SwipeToNextYear();
+        Assert.True(label == null);
     }
 
     [Fact]
