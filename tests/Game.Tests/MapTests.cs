@@ -30,7 +30,7 @@ public class MapTests : GameTest
 
     void SwipeToNextYear()
     {
-        Run("click CardButton", "wait 1");
+        if (GameHost.Find("CardButton").activeInHierarchy) Run("click CardButton", "wait 1");
         int year = CardManager.instance.GetYear();
         for (int i = 0; i < 10 && CardManager.instance.GetYear() == year; i++) Run("swipe right", "wait 3");
         Assert.Equal(year + 1, CardManager.instance.GetYear());
@@ -93,6 +93,7 @@ public class MapTests : GameTest
         ResumeAfterTutorial();
         // The dial turned to 0 leaves confirm disabled: no battle, nobody moves.
         Send("A", "C", 9);
+        ExpectError("ConfirmButton is not interactable");
         Assert.Equal((4, 2), (Soldiers("A"), Soldiers("C")));
         Assert.Empty(Get<System.Collections.IList>(WarsManager.instance, "_enemyActiveLineHelpers"));
         Run("click CrossButton", "click CardButton", "wait 1");
