@@ -32,8 +32,8 @@ public static partial class ScreenText
         var lines = new List<string>();
         var texts = Object.FindObjectsByType<TMP_Text>(FindObjectsInactive.Exclude).Where(t => t.enabled && !string.IsNullOrEmpty(t.text) && OnScreen(t.transform)).ToList();
         foreach (TMP_Text t in texts) lines.Add("text " + t.gameObject.name + ": " + t.text.Replace("\n", " / "));
-        // The listed texts' fonts and alignments, one line for each pair.
-        foreach (var g in texts.GroupBy(t => (t.font ? t.font.name : "none") + ", " + t.alignment))
+        // The fonts and alignments of the listed texts that have a font, one line for each pair.
+        foreach (var g in texts.Where(t => t.font).GroupBy(t => t.font.name + ", " + t.alignment))
             lines.Add("font " + g.Key + ": " + Runs(g.Select(t => t.gameObject.name)));
         CardManager cm = CardManager.instance;
         if (cm != null)
