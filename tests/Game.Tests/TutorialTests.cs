@@ -35,11 +35,10 @@ public class TutorialTests : GameTest
         Run("click StartButton", "wait 4", "swipe right", "wait 2", "swipe right", "wait 2", "swipe " + secondCard, "wait 3", "swipe right", "wait 3");
     }
 
-    // Steps 0 to 22: the map, training two soldiers, two moves from B to A, back to the cards.
-    void PlayToStep22()
+    // Steps 2 to 5: the map dragged and zoomed, the two OKs.
+    void MapIntro()
     {
-        PlayToTutorial();
-        Run("click MapButton", "drag 500 900 600 1000");
+        Run("drag 500 900 600 1000");
         Delay(1.5f);
         Run("scroll 1");
         Delay(1.5f);
@@ -47,6 +46,14 @@ public class TutorialTests : GameTest
         Delay(1);
         Run("click OkButton");
         Delay(1.5f);
+    }
+
+    // Steps 0 to 22: the map, training two soldiers, two moves from B to A, back to the cards.
+    void PlayToStep22()
+    {
+        PlayToTutorial();
+        Run("click MapButton");
+        MapIntro();
         Run("click A", "click PlusButton", "click OkButton", "click OkButton", "click OkButton",
             "click ConfirmButton", "click PlusButton", "click ConfirmButton", "click OkButton", "click CrossButton",
             "click B", "click A", "drag 540 300 540 500", "wait 1", "click ConfirmButton");
@@ -73,14 +80,7 @@ public class TutorialTests : GameTest
         Assert.Equal((1, "MapButton"), (Step, Hand));
         Run("click MapButton");
         Assert.Equal((2, TutorialText(0)), (Step, Text));
-        Run("drag 500 900 600 1000");
-        Delay(1.5f);
-        Run("scroll 1");
-        Delay(1.5f);
-        Run("click OkButton");
-        Delay(1);
-        Run("click OkButton");
-        Delay(1.5f);
+        MapIntro();
         Assert.Equal((6, "A"), (Step, Hand));
         Run("click B");
         Assert.Equal(6, Step);
