@@ -171,5 +171,7 @@ public class AudioManager : MonoBehaviour
     public void StopMusic()
     {
         _musicSource.Stop();
+        // Nothing plays now, so the next PlayMusic starts its track whichever it is.
+        _musicIndex = -1;
     }
 }

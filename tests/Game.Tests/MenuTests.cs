@@ -184,6 +184,20 @@ public class MenuTests : GameTest
     }
 
     [Fact]
+    public void MusicStoppedByACardPlaysAgainWhenACardAsksForIt()
+    {
+        StartAfterTutorial();
+        // Card 202 plays the main music on its right answer and stops the music on its left one.
+        EventHandler.instance.PlayEvent((byte)SFXEvents.MainMusic);
+        EventHandler.instance.PlayEvent((byte)SFXEvents.PlayMusicLess);
+        SceneBuilder.Set(AssetBundleManager.instance, "_currentCardInABundleIndex", 14);  // bundle 2's fifth card next
+        Run("swipe left", "wait 3");
+        Assert.Equal(202, SceneBuilder.Get<CardNumberData>(CardManager.instance, "_showCardNumbers").id);
+        Run("swipe right", "wait 3");
+        Assert.Equal("MusicSource: Play Music0", AudioSource.history.Last(r => r.source == "MusicSource").ToString());
+    }
+
+    [Fact]
     public void ReachingATargetSetsTheAchievementOnce()
     {
         StartPlaying();
