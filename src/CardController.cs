@@ -173,7 +173,7 @@ public class CardController : MonoBehaviour
                 }
             } else {
                 // A real re-enable starts from no direction, since OnDisable already hid every
-                // button and dropped the tilt coroutine.
+                // button and stopped the tilt coroutine.
                 _assistDirection = AssistDirection.None;
                 HideAllAssistButtonsInstant();
                 if(!_assistButtonsSuppressed) {
@@ -191,14 +191,19 @@ public class CardController : MonoBehaviour
 
         _fingerPressed.canceled -= TouchReleased;
         _fingerPressed.started -= TouchPressed;
+        // The release is no longer heard, so a press held now ends here without a choice.
+        _isPressed = false;
 
         _playerInputActions.Disable();
 
         if(_assistButtonsReady) {
             // The frame number feeds the blip check in OnEnable.
             _assistLastDisableFrame = Time.frameCount;
-            // Coroutines stop with the component, so only the handle is cleared here.
-            _assistTiltCoroutine = null;
+            // Disabling does not stop coroutines, so the tilt is stopped here with its handle.
+            if(_assistTiltCoroutine != null) {
+                StopCoroutine(_assistTiltCoroutine);
+                _assistTiltCoroutine = null;
+            }
             StopAssistButtonCoroutines();
             _assistAnimating = false;
             HideAllAssistButtonsInstant();

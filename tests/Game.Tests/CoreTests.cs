@@ -1,6 +1,8 @@
 using System.Collections.Generic;
 using System.IO;
 using TMPro;
+using UnityEngine;
+using UnityEngine.InputSystem;
 using UnityEngine.UI;
 using Xunit;
 
@@ -52,6 +54,34 @@ public class CoreTests : GameTest
         Assert.Equal("You wake as the new king. Will you take the crown?", Text("Question"));
         Run("click RightTriggerButton", "wait 1", "click RightConfirmButton", "wait 2");
         Assert.Equal("Thank you, my king. The crown suits you.", Text("Question"));
+    }
+
+    [Fact]
+    public void CardHeldWhenTheMenuOpensIsLetGoAndALaterTapPlaysNothing()
+    {
+        Begin();
+        Run("swipe right", "wait 1");
+        InputState.SetPointer(SceneBuilder.SwipeTarget().position);
+        InputState.SetPressed(true);
+        GameHost.Frames(2);
+        Run("key esc", "wait 1");                    // the menu opens while the card is held
+        InputState.SetPressed(false);
+        Run("wait 1", "key esc", "wait 2");
+        Run("tap LeftTriggerButton", "wait 2");      // a press beside the card, on its assist Button
+        Assert.Equal(12111, SceneBuilder.Get<CardNumberData>(CardManager.instance, "_showCardNumbers").id);  // still card 1001
+        Assert.Equal(0, GameHost.Find("Card").transform.eulerAngles.z, 3);
+    }
+
+    [Fact]
+    public void AssistTiltStopsWhileTheMenuIsOpen()
+    {
+        Begin();
+        Run("swipe right", "wait 1", "click RightTriggerButton", "key esc");
+        Transform card = GameHost.Find("Card").transform;
+        float tilt = card.eulerAngles.z;
+        Run("wait 1");
+        Assert.False(CardController.instance.enabled);
+        Assert.Equal(tilt, card.eulerAngles.z, 3);
     }
 
     [Fact]
