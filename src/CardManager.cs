@@ -409,6 +409,7 @@ public class CardManager : MonoBehaviour
             else
             {
                 _isKingDead = true;
+                _numberOfDeaths++;
                     
                 DeathMenuController.instance.KingComesToAvalon();
                 

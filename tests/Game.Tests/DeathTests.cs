@@ -50,6 +50,7 @@ public class DeathTests : GameTest
         Drive(3, 0.03f);
         Run("swipe right", "wait 2");                // card 2: money -5
         Assert.Equal(DeathCards[3 * 4 + 3].question, Question);
+        Assert.Equal(2, Cards.NumberOfDeaths);
     }
 
     [Fact]
