@@ -130,15 +130,16 @@ public class AssetBundleManager : MonoBehaviour
 
 
     /// <summary>
-    /// Once the list is long enough, old entries are trimmed to the last few and the index is moved
-    /// to match, so the list does not grow without bound during long play.
+    /// Once the list is long enough, old entries are trimmed to the last few (the bundle still loaded,
+    /// which a language change reads again, the last of them) and the index is moved to the first
+    /// new entry, so the list does not grow without bound during long play.
     /// </summary>
     private void ShuffleBundles()
     {
         int loaded = _shuffledBundleIndices[_shuffledBundleIndices.Count - 1];
         if (_shuffledBundleIndices.Count > _bundleCount + 3)
         {
-            _shuffledBundleIndices.RemoveRange(0, (_shuffledBundleIndices.Count - (_bundleCount - 2)));
+            _shuffledBundleIndices.RemoveRange(0, (_shuffledBundleIndices.Count - (_bundleCount - 1)));
             _currentBundleIndex = _bundleCount - 1;
         }
 
