@@ -1518,8 +1518,8 @@ public class CardManager : MonoBehaviour
            _partyBackgrounds[i].enabled = false; 
         }
 
-        // Passing 5 hides all backgrounds. Any other value re-enables that one index.
-        if (exceptPartyIndex != 5)
+        // Passing 4 (the default) or more hides all backgrounds. A party index re-enables that one.
+        if (exceptPartyIndex < 4)
         {
             _partyBackgrounds[exceptPartyIndex].enabled = true;
         }
