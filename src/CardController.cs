@@ -113,6 +113,7 @@ public class CardController : MonoBehaviour
 
         if(instance != null) {
             DestroyImmediate(gameObject);
+            return;
         }
         else {
             instance = this;
@@ -173,7 +174,13 @@ public class CardController : MonoBehaviour
                 }
             } else {
                 // A real re-enable starts from no direction, since OnDisable already hid every
-                // button and stopped the tilt coroutine.
+                // button and stopped the tilt coroutine; an engaged card goes back level.
+                if(_assistDirection != AssistDirection.None) {
+                    AssistDisengage();
+                    _cardTiltZ = 0f;
+                    _cardOffsetX = 0f;
+                    ApplyCardTransform();
+                }
                 _assistDirection = AssistDirection.None;
                 HideAllAssistButtonsInstant();
                 if(!_assistButtonsSuppressed) {

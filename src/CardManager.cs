@@ -1372,17 +1372,17 @@ public class CardManager : MonoBehaviour
             _partyBackgrounds[partySliderIndex].transform.parent.gameObject.SetActive(true);
             tempHiderColor = new Color(0,0,0,0.1f);
             _paritesFiller[partySliderIndex].color -= new Color(0, 0, 0, _paritesFiller[partySliderIndex].color.a);
-            _partyBackgrounds[partySliderIndex].color -= new Color(0, 0, 0, _paritesFiller[partySliderIndex].color.a);
-            _paritesIcon[partySliderIndex].color -= new Color(0, 0, 0, _paritesFiller[partySliderIndex].color.a);
-            _partyBorder[partySliderIndex].color -= new Color(0, 0, 0, _paritesFiller[partySliderIndex].color.a);
+            _partyBackgrounds[partySliderIndex].color -= new Color(0, 0, 0, _partyBackgrounds[partySliderIndex].color.a);
+            _paritesIcon[partySliderIndex].color -= new Color(0, 0, 0, _paritesIcon[partySliderIndex].color.a);
+            _partyBorder[partySliderIndex].color -= new Color(0, 0, 0, _partyBorder[partySliderIndex].color.a);
         }
         else
         {
             tempHiderColor = new Color(0,0,0,-0.1f);
             _paritesFiller[partySliderIndex].color -= new Color(0, 0, 0, _paritesFiller[partySliderIndex].color.a - 1);
-            _partyBackgrounds[partySliderIndex].color -= new Color(0, 0, 0, _paritesFiller[partySliderIndex].color.a - 1);
-            _paritesIcon[partySliderIndex].color -= new Color(0, 0, 0, _paritesFiller[partySliderIndex].color.a - 1);
-            _partyBorder[partySliderIndex].color -= new Color(0, 0, 0, _paritesFiller[partySliderIndex].color.a - 1);
+            _partyBackgrounds[partySliderIndex].color -= new Color(0, 0, 0, _partyBackgrounds[partySliderIndex].color.a - 1);
+            _paritesIcon[partySliderIndex].color -= new Color(0, 0, 0, _paritesIcon[partySliderIndex].color.a - 1);
+            _partyBorder[partySliderIndex].color -= new Color(0, 0, 0, _partyBorder[partySliderIndex].color.a - 1);
         }
 
         for (int i = 0; i < 10; i++)

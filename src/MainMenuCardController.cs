@@ -51,9 +51,9 @@ public class MainMenuCardController : MonoBehaviour
     {
         if(instance != null)
         {
-            // A second controller removes its whole object, but the rest of Awake still runs on it
-            // this frame.
+            // A second controller removes its whole object, and the rest of Awake does not run on it.
             DestroyImmediate(gameObject);
+            return;
         }
         else
         {

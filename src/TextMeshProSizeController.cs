@@ -20,8 +20,12 @@ public class TextMeshProSizeController : MonoBehaviour
     public static TextMeshProSizeController instance;
     void Awake()
     {
-        if (instance != null) DestroyImmediate(gameObject);
-        else instance = this;
+        if (instance != null)
+        {
+            DestroyImmediate(gameObject);
+            return;
+        }
+        instance = this;
 
         _textMeshPro = GetComponent<TextMeshProUGUI>();
         _layoutElement = GetComponent<LayoutElement>();

@@ -312,7 +312,7 @@ public class UIManager : MonoBehaviour
                 if (!CardManager.instance.ActiveInventories[targetIndex])
                 {
                     // question
-                    if (_tooltipCardTexts[0] == null) return;
+                    if (_tooltipCardTexts[0] == null) { _tooltipText.transform.parent.gameObject.SetActive(false); return; }
                 
                     _tooltipText.text = _tooltipCardTexts[0].question;
                 }
@@ -321,9 +321,9 @@ public class UIManager : MonoBehaviour
                     // Entries are grouped in threes. For example, index 7 gives (7+1)/3 = 2 and 7
                     // % 3 = 1, which selects the left answer of entry 2.
                     byte cardInventoryIndex = (byte)((targetIndex + 1) / 3);
-                    // Returning early here leaves the tooltip panel active, because it was shown
-                    // above before any text was set.
-                    if (cardInventoryIndex >= _tooltipCardTexts.Length || _tooltipCardTexts[cardInventoryIndex] == null) return;
+                    // Returning early hides the tooltip panel again, which was shown above before
+                    // any text was set.
+                    if (cardInventoryIndex >= _tooltipCardTexts.Length || _tooltipCardTexts[cardInventoryIndex] == null) { _tooltipText.transform.parent.gameObject.SetActive(false); return; }
                 
                     switch (targetIndex % 3)
                     {
@@ -358,7 +358,7 @@ public class UIManager : MonoBehaviour
             else
             {
                 byte cardIndex = (byte)((targetIndex + 1) / 3);
-                if (cardIndex >= _tooltipCardTexts.Length || _tooltipCardTexts[cardIndex] == null) return;
+                if (cardIndex >= _tooltipCardTexts.Length || _tooltipCardTexts[cardIndex] == null) { _tooltipText.transform.parent.gameObject.SetActive(false); return; }
                 
                 switch (targetIndex % 3)
                 {
