@@ -113,6 +113,7 @@ public class CardController : MonoBehaviour
 
         if(instance != null) {
             DestroyImmediate(gameObject);
+            return;
         }
         else {
             instance = this;
@@ -173,7 +174,13 @@ public class CardController : MonoBehaviour
                 }
             } else {
                 // A real re-enable starts from no direction, since OnDisable already hid every
-                // button and dropped the tilt coroutine.
+                // button and stopped the tilt coroutine; an engaged card goes back level.
+                if(_assistDirection != AssistDirection.None) {
+                    AssistDisengage();
+                    _cardTiltZ = 0f;
+                    _cardOffsetX = 0f;
+                    ApplyCardTransform();
+                }
                 _assistDirection = AssistDirection.None;
                 HideAllAssistButtonsInstant();
                 if(!_assistButtonsSuppressed) {
@@ -191,14 +198,19 @@ public class CardController : MonoBehaviour
 
         _fingerPressed.canceled -= TouchReleased;
         _fingerPressed.started -= TouchPressed;
+        // The release is no longer heard, so a press held now ends here without a choice.
+        _isPressed = false;
 
         _playerInputActions.Disable();
 
         if(_assistButtonsReady) {
             // The frame number feeds the blip check in OnEnable.
             _assistLastDisableFrame = Time.frameCount;
-            // Coroutines stop with the component, so only the handle is cleared here.
-            _assistTiltCoroutine = null;
+            // Disabling does not stop coroutines, so the tilt is stopped here with its handle.
+            if(_assistTiltCoroutine != null) {
+                StopCoroutine(_assistTiltCoroutine);
+                _assistTiltCoroutine = null;
+            }
             StopAssistButtonCoroutines();
             _assistAnimating = false;
             HideAllAssistButtonsInstant();

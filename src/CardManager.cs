@@ -409,6 +409,7 @@ public class CardManager : MonoBehaviour
             else
             {
                 _isKingDead = true;
+                _numberOfDeaths++;
                     
                 DeathMenuController.instance.KingComesToAvalon();
                 
@@ -1371,17 +1372,17 @@ public class CardManager : MonoBehaviour
             _partyBackgrounds[partySliderIndex].transform.parent.gameObject.SetActive(true);
             tempHiderColor = new Color(0,0,0,0.1f);
             _paritesFiller[partySliderIndex].color -= new Color(0, 0, 0, _paritesFiller[partySliderIndex].color.a);
-            _partyBackgrounds[partySliderIndex].color -= new Color(0, 0, 0, _paritesFiller[partySliderIndex].color.a);
-            _paritesIcon[partySliderIndex].color -= new Color(0, 0, 0, _paritesFiller[partySliderIndex].color.a);
-            _partyBorder[partySliderIndex].color -= new Color(0, 0, 0, _paritesFiller[partySliderIndex].color.a);
+            _partyBackgrounds[partySliderIndex].color -= new Color(0, 0, 0, _partyBackgrounds[partySliderIndex].color.a);
+            _paritesIcon[partySliderIndex].color -= new Color(0, 0, 0, _paritesIcon[partySliderIndex].color.a);
+            _partyBorder[partySliderIndex].color -= new Color(0, 0, 0, _partyBorder[partySliderIndex].color.a);
         }
         else
         {
             tempHiderColor = new Color(0,0,0,-0.1f);
             _paritesFiller[partySliderIndex].color -= new Color(0, 0, 0, _paritesFiller[partySliderIndex].color.a - 1);
-            _partyBackgrounds[partySliderIndex].color -= new Color(0, 0, 0, _paritesFiller[partySliderIndex].color.a - 1);
-            _paritesIcon[partySliderIndex].color -= new Color(0, 0, 0, _paritesFiller[partySliderIndex].color.a - 1);
-            _partyBorder[partySliderIndex].color -= new Color(0, 0, 0, _paritesFiller[partySliderIndex].color.a - 1);
+            _partyBackgrounds[partySliderIndex].color -= new Color(0, 0, 0, _partyBackgrounds[partySliderIndex].color.a - 1);
+            _paritesIcon[partySliderIndex].color -= new Color(0, 0, 0, _paritesIcon[partySliderIndex].color.a - 1);
+            _partyBorder[partySliderIndex].color -= new Color(0, 0, 0, _partyBorder[partySliderIndex].color.a - 1);
         }
 
         for (int i = 0; i < 10; i++)
@@ -1517,8 +1518,8 @@ public class CardManager : MonoBehaviour
            _partyBackgrounds[i].enabled = false; 
         }
 
-        // Passing 5 hides all backgrounds. Any other value re-enables that one index.
-        if (exceptPartyIndex != 5)
+        // Passing 4 (the default) or more hides all backgrounds. A party index re-enables that one.
+        if (exceptPartyIndex < 4)
         {
             _partyBackgrounds[exceptPartyIndex].enabled = true;
         }
