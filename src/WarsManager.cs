@@ -132,6 +132,7 @@ public class WarsManager : MonoBehaviour
     private List<StateButton> _stateButtonsList;
     private List<byte> _statesParentByte;
     private byte _numberAttackerSoldiers;
+    private byte _twoMoveSoldiersBeforeDispatch;
     private List<WarsManager.BattleHistoryRecord> _ourActiveLineHelpers = new List<WarsManager.BattleHistoryRecord>();
     private List<WarsManager.BattleHistoryRecord> _enemyActiveLineHelpers = new List<WarsManager.BattleHistoryRecord>();
     private List<Image> _deactiveLineHelpers = new List<Image>();
@@ -624,6 +625,8 @@ public class WarsManager : MonoBehaviour
 
         _armyValue = CardManager.instance.GetArmyValue();
         Sprite soldierSprite = GetSoldierPack(_attackerStateButton).image.sprite;
+        // Read before the removal, which may drop the state's pack: the sent pack keeps a move per two-move soldier.
+        _twoMoveSoldiersBeforeDispatch = _stateSoldierDictionary[_attackerStateButton].twoMoveAvailable;
         RemoveSoldierFromState(_attackerStateButton, dispatchSoldiers);
         _numberAttackerSoldiers = dispatchSoldiers;
         if (_targetStateButton.transform.parent == _countries[0])
@@ -701,7 +704,7 @@ public class WarsManager : MonoBehaviour
         pack.countt = dispatchSoldiers;
         pack.numText.text = pack.countt.ToString();
         if (_magicalSaddle & isOurTransferPack)
-            pack.oneMoveAvailaible = (byte)Mathf.Min(_stateSoldierDictionary[originState].twoMoveAvailable, dispatchSoldiers);
+            pack.oneMoveAvailaible = (byte)Mathf.Min(_twoMoveSoldiersBeforeDispatch, dispatchSoldiers);
         else
             pack.oneMoveAvailaible = 0;
         Debug.Log("before error: " + originState);
@@ -1010,8 +1013,9 @@ public class WarsManager : MonoBehaviour
             availabeSoldierPackIndex = PrepareTransferingPack(dispatchSoldiers, originState, true);
             ResetTool(true);
         }
+        // An attack's unprepared pack is the beaten enemy's retreat, not ours.
         else if (indexOFPreparedSoldier == -1)
-            availabeSoldierPackIndex = PrepareTransferingPack(dispatchSoldiers, originState, true);
+            availabeSoldierPackIndex = PrepareTransferingPack(dispatchSoldiers, originState, false);
         else
             availabeSoldierPackIndex = indexOFPreparedSoldier;
 

@@ -120,6 +120,26 @@ public class MapTests : GameTest
     }
 
     [Fact]
+    public void WithTheMagicalSaddleSentSoldiersKeepTheirSecondMove()
+    {
+        // A save with the saddle: the load wakes every soldier with two moves.
+        ResumeAfterTutorial();
+        SceneBuilder.Set(WarsManager.instance, "_magicalSaddle", true);
+        SaveSystem.SavePlayer("0");
+        Restart();
+        // A attacks C with all four; C's retreating defender reaches F.
+        Send("A", "C");
+        Assert.Equal(("Player", 2, 1), (Owner("C"), Soldiers("C"), Soldiers("F")));
+        // Three of B's four go to A with a move left; the one staying keeps both.
+        Run("click CardButton", "wait 1");
+        Send("B", "A", 1);
+        var a = (WarsManager.SoldierPackWM)WarsManager.instance.GetSoldierPack(State("A"));
+        var b = (WarsManager.SoldierPackWM)WarsManager.instance.GetSoldierPack(State("B"));
+        Assert.Equal((3, 3), (a.countt, a.oneMoveAvailaible));
+        Assert.Equal((1, 1, 1), (b.countt, b.oneMoveAvailaible, b.twoMoveAvailable));
+    }
+
+    [Fact]
     public void AttackAtTheRulesEdgeIsLost()
     {
         ResumeAfterTutorial();
