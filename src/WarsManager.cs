@@ -655,7 +655,7 @@ public class WarsManager : MonoBehaviour
                 {
                     if (neighbor.transform.parent != _targetStateButton.transform.parent) continue;
                     int soldiersInNeighbor = GetSoldiersNumberInState(neighbor);
-                    if (soldiersInNeighbor < 100)
+                    if (soldiersInNeighbor < 30)
                     {
                         Debug.Log("They Retreated to " + neighbor);
                         _enemyWinDeadLostRetretedSoldiers = (byte)Math.Min(30 - soldiersInNeighbor, retreatingSoldiers);

@@ -120,6 +120,16 @@ public class MapTests : GameTest
     }
 
     [Fact]
+    public void BeatenDefendersRetreatOnlyToANeighbourWithRoom()
+    {
+        ResumeAfterTutorial();
+        // F, C's first neighbour of its own, is full (30 or more): the one retreating goes to D.
+        WarsManager.instance.AddSoldierToState(State("F"), 40);
+        Send("A", "C");
+        Assert.Equal(("Player", 40, 1), (Owner("C"), Soldiers("F"), Soldiers("D")));
+    }
+
+    [Fact]
     public void WithTheMagicalSaddleSentSoldiersKeepTheirSecondMove()
     {
         // A save with the saddle: the load wakes every soldier with two moves.
