@@ -1697,6 +1697,7 @@ public class WarsManager : MonoBehaviour
 
     private void ConqueredState(StateButton conqState)
     {
+        _numberOfOurStates++;
         conqState.transform.parent = _countries[0].transform;
         conqState.stateImage.color = Color.white;
         if (MapEventsHandler.instance != null)

@@ -113,6 +113,7 @@ public class MapTests : GameTest
         Assert.Equal(2, Soldiers("C"));
         Assert.Equal(1, Soldiers("F"));
         Assert.Equal(new List<int> { 10010 }, MapEventsHandler.instance.GetPendingStartCardIds());
+        Assert.Equal(3, WarsManager.instance.NumberOfOurStates);
         Assert.Contains("battle lines: ours 0, enemy's 1 shown", Run("click EnemyLinesButton"));
         Assert.True(Get<bool>(State("C").GetComponent<StateInnerOutline>(), "_highlightActive"));
         Assert.Contains("battle lines: ours 0, enemy's 1", Run("click EnemyLinesButton"));
