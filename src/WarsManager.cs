@@ -1330,11 +1330,7 @@ public class WarsManager : MonoBehaviour
             if (targetOutline != null)
                 targetOutline.SetConquestWipe(1f, wipeDirection, attackerLineColor, wipeFillColor, attackerCountryOutline);
             packTransform.gameObject.SetActive(false);
-            tempTargetStateButton.transform.parent = attackerState.transform.parent;
-            tempTargetStateButton.stateImage.color = Color.white;
-            if (MapEventsHandler.instance != null)
-                MapEventsHandler.instance.OnStateConquered(tempTargetStateButton);
-            UpdateFarthestStates(tempTargetStateButton);
+            ConqueredState(tempTargetStateButton);
             AddSoldierToState(tempTargetStateButton, numberAttackerSoldiers, 0);
             if (targetOutline != null)
                 targetOutline.ClearConquestWipe();

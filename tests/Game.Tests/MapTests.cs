@@ -198,7 +198,7 @@ public class MapTests : GameTest
     {
         ResumeAfterTutorial();
         Send("B", "D");
-        Assert.Equal("Player", Owner("D"));
+        Assert.Equal(("Player", 3), (Owner("D"), WarsManager.instance.NumberOfOurStates));
         Run("click CardButton", "wait 1", "swipe right", "wait 3");
         Assert.Equal(10031, CardManager.instance.CurrentCardNumbers.id);
         // Intro, then question 1 right and question 2 left: both worthy.
