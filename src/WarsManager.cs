@@ -1482,7 +1482,10 @@ public class WarsManager : MonoBehaviour
         }
         _ourHighlightedBattleStates.Clear();
         for (int i = 0; i < _ourActiveLineHelpers.Count; i++)
+        {
+            _ourActiveLineHelpers[i].line.gameObject.SetActive(false);
             _deactiveLineHelpers.Add(_ourActiveLineHelpers[i].line);
+        }
         _ourActiveLineHelpers = new List<WarsManager.BattleHistoryRecord>();
 
         for (int i = 0; i < _enemyHighlightedBattleStates.Count; i++)
@@ -1492,7 +1495,10 @@ public class WarsManager : MonoBehaviour
         }
         _enemyHighlightedBattleStates.Clear();
         for (int i = 0; i < _enemyActiveLineHelpers.Count; i++)
+        {
+            _enemyActiveLineHelpers[i].line.gameObject.SetActive(false);
             _deactiveLineHelpers.Add(_enemyActiveLineHelpers[i].line);
+        }
         _enemyActiveLineHelpers = new List<WarsManager.BattleHistoryRecord>();
 
         if (_isWarBegins)
@@ -1610,6 +1616,7 @@ public class WarsManager : MonoBehaviour
         {
             line = _deactiveLineHelpers[0];
             _deactiveLineHelpers.RemoveAt(0);
+            line.gameObject.SetActive(true);
         }
         else
         {

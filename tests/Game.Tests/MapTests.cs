@@ -118,6 +118,10 @@ public class MapTests : GameTest
         Assert.True(Get<bool>(State("C").GetComponent<StateInnerOutline>(), "_highlightActive"));
         Assert.Contains("battle lines: ours 0, enemy's 1", Run("click EnemyLinesButton"));
         Assert.Contains("battle lines: ours 0 shown", Run("click OurLinesButton"));
+        // The year after, the box shows no line of the year before.
+        SwipeToNextYear();
+        Run("click MapButton", "wait 1", "click EnemyLinesButton");
+        Assert.Empty(GameHost.Find("EnemyLines").GetComponentsInChildren<Image>());
     }
 
     [Fact]
