@@ -579,7 +579,7 @@ public class TutorialManager : MonoBehaviour
                 NextState(_nextTutorialState);
                 break;
             case 19:
-                _nextTutorialState = 13;
+                _nextTutorialState = 16;
                 NextState(_nextTutorialState);
                 break;
             case 25:

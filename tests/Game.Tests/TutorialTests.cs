@@ -48,8 +48,8 @@ public class TutorialTests : GameTest
         Delay(1.5f);
     }
 
-    // Steps 0 to 22: the map, training two soldiers, two moves from B to A, back to the cards.
-    void PlayToStep22()
+    // Steps 0 to 18: the map, training two soldiers, three sent from B to A, B and A selected again.
+    void PlayToStep19()
     {
         PlayToTutorial();
         Run("click MapButton");
@@ -58,7 +58,14 @@ public class TutorialTests : GameTest
             "click ConfirmButton", "click PlusButton", "click ConfirmButton", "click OkButton", "click CrossButton",
             "click B", "click A", "drag 540 300 540 500", "wait 1", "click ConfirmButton");
         Delay(2.5f);
-        Run("click B", "click A", "wait 1", "click ConfirmButton");
+        Run("click B", "click A", "wait 1");
+    }
+
+    // Steps 0 to 22: the second move of one soldier from B to A, back to the cards.
+    void PlayToStep22()
+    {
+        PlayToStep19();
+        Run("click ConfirmButton");
         Delay(2.5f);
         Run("click OkButton", "click CardButton", "wait 40");
     }
@@ -149,6 +156,22 @@ public class TutorialTests : GameTest
         Assert.Equal(200, Step);
         Delay(2.5f);
         Assert.Equal((24, "A"), (Step, Hand));
+    }
+
+    [Fact]
+    public void CancellingTheSecondDispatchRewindsToTheSecondRound()
+    {
+        PlayToStep19();
+        Assert.Equal((19, 1), (Step, Soldiers("B")));
+        // The cross, locked since step 13 (a load leaves it open), cancels the selection.
+        GameHost.Find("CrossButton").GetComponent<Button>().interactable = true;
+        Run("click CrossButton");
+        Delay(2.5f);
+        // Not the first round again: B, with one soldier left, could never send its three.
+        Assert.Equal((17, "B"), (Step, Hand));
+        Run("click B", "click A", "wait 1", "click ConfirmButton");
+        Delay(2.5f);
+        Assert.Equal(20, Step);
     }
 
     [Fact]
