@@ -410,9 +410,9 @@ public class WorldMap : MonoBehaviour
                     else
                     {
                         _map.localScale = Vector3.one * .7f;
-                        // Reverses the shift just applied and moves the same amount the other way
-                        // again.
-                        _map.position -= 2 * (Vector3)moveToCenter;
+                        // Adds the shift for the scale change from newScale back to 0.7, so the
+                        // point under the fingers stays put.
+                        _map.position += (Vector3)localPoint * (newScale - .7f);
                     }
                 }
             }

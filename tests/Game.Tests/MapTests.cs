@@ -56,6 +56,21 @@ public class MapTests : GameTest
     }
 
     [Fact]
+    public void PinchingOutOfTheWarRoomAtItsCornerStopsAt07AroundTheFingers()
+    {
+        ResumeAfterTutorial();
+        // The war room panned to its corner: at 0.7 the map would not fill the view, so the pinch holds 0.7.
+        Run("click MapButton", "wait 1", "scroll -100", "drag 540 960 2000 960", "drag 540 960 540 2500");
+        Transform map = WorldMap.instance.transform;
+        Vector3 underFingers = map.InverseTransformPoint(new Vector3(540, 960));
+        Run("pinch 300");
+        Assert.Equal(0.7f, WorldMap.instance.CurrentMapScale, 3);
+        Assert.True(GameHost.Find("WarRoom").activeSelf);
+        Vector3 now = map.TransformPoint(underFingers);
+        Assert.Equal((540f, 960f), ((float)System.Math.Round(now.x), (float)System.Math.Round(now.y)));
+    }
+
+    [Fact]
     public void SelectingOwnStatePulsesNeighboursAndShowsItsSoldiers()
     {
         ResumeAfterTutorial();
