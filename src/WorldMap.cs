@@ -134,8 +134,8 @@ public class WorldMap : MonoBehaviour
 
     private void OnEnable()
     {
-        // While the tutorial ban is set, enabling is refused and no handlers are attached, which
-        // is why OnDisable also skips detaching.
+        // While the tutorial ban is set, enabling is refused and no handlers are attached;
+        // OnDisable detaches whatever the ban, which may have been set while the map was enabled.
         if (!_tutorialBan)
         {
             _playerInputActions.Enable();
@@ -157,17 +157,14 @@ public class WorldMap : MonoBehaviour
 
     private void OnDisable()
     {
-        if (!_tutorialBan)
-        {
-            _fingerPressed.canceled -= TouchReleased;
-            _fingerPressed.started -= TouchPressed;
+        _fingerPressed.canceled -= TouchReleased;
+        _fingerPressed.started -= TouchPressed;
 
-            _secondFingerPressed.canceled -= SecondTouchReleased;
-            _secondFingerPressed.started -= SecondTouchPressed;
-            _mouseScroll.performed -= OnMouseScroll;
+        _secondFingerPressed.canceled -= SecondTouchReleased;
+        _secondFingerPressed.started -= SecondTouchPressed;
+        _mouseScroll.performed -= OnMouseScroll;
 
-            _playerInputActions.Disable();
-        }
+        _playerInputActions.Disable();
     }
 
 

@@ -71,6 +71,18 @@ public class MapTests : GameTest
     }
 
     [Fact]
+    public void AMapClosedUnderTheTutorialBanTakesEachScrollOnceWhenReopened()
+    {
+        ResumeAfterTutorial();
+        Run("click MapButton", "wait 1");
+        WorldMap.instance.SetTutorialBan(true);
+        Run("click CardButton", "wait 1");
+        WorldMap.instance.SetTutorialBan(false);
+        Run("click MapButton", "wait 1");
+        Assert.Contains("map scale 0.50, war room", Run("scroll -100"));
+    }
+
+    [Fact]
     public void SelectingOwnStatePulsesNeighboursAndShowsItsSoldiers()
     {
         ResumeAfterTutorial();
