@@ -34,8 +34,12 @@ public class TapeController : MonoBehaviour
     void Awake()
     {
         // Only the first instance survives; later copies destroy their own object.
-        if (instance != null) DestroyImmediate(gameObject);
-        else instance = this;
+        if (instance != null)
+        {
+            DestroyImmediate(gameObject);
+            return;
+        }
+        instance = this;
 
         _playerInputActions = new PlayerInputActions();
         _fingerMovement = _playerInputActions.Player.FingerMovement;
@@ -113,6 +117,8 @@ public class TapeController : MonoBehaviour
     }
     void TouchPressed(InputAction.CallbackContext context)
     {
+        // A new press ends the last release's snap, so two snaps never add their steps together.
+        StopAllCoroutines();
         _firstAngle = TapeAngle;
         _fingerFirstPosition = _fingerMovement.ReadValue<Vector2>();
         _isPressed = true;

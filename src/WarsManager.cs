@@ -757,7 +757,7 @@ public class WarsManager : MonoBehaviour
         bool angleSet = false;
         foreach (StateButton neighbor in state.neighborStates)
         {
-            if (neighbor.transform.parent != transform)
+            if (neighbor.transform.parent != _countries[0])
             {
                 SetSoldierSpriteAngle(state, neighbor);
                 angleSet = true;
@@ -1040,7 +1040,7 @@ public class WarsManager : MonoBehaviour
             animationTimePassed += Time.deltaTime;
             yield return null;
         }
-        packTransform.position += warAnimationMovement * (animationTime - animationTimePassed);
+        packTransform.position += warAnimationMovement * (animationTime - animationTimePassed) / animationTime;
         UpdateSoldierSiblingIndex(packTransform);
         Debug.Log("_transferingSoldierPack[availabeSoldierPackIndex].countt: " + pack.countt);
         Debug.Log("_transferingSoldierPack[availabeSoldierPackIndex].oneMoveAvailaible: " + pack.oneMoveAvailaible);
@@ -1176,7 +1176,7 @@ public class WarsManager : MonoBehaviour
                     targetOutline.SetConquestWipe(AdvanceWipe(step), wipeDirection, attackerLineColor, wipeFillColor, attackerCountryOutline);
                 yield return null;
             }
-            Vector3 lastStep = warAnimationMovement * (animationTime - animationTimePassed);
+            Vector3 lastStep = warAnimationMovement * (animationTime - animationTimePassed) / animationTime;
             packTransform.position += lastStep;
             warProgressTransform.position += lastStep;
             UpdateSoldierSiblingIndex(packTransform);
@@ -1225,7 +1225,7 @@ public class WarsManager : MonoBehaviour
                             targetOutline.SetConquestWipe(AdvanceWipe(step), wipeDirection, attackerLineColor, wipeFillColor, attackerCountryOutline);
                         yield return null;
                     }
-                    warProgressTransform.position += warAnimationMovement * (animationTime - animationTimePassed);
+                    warProgressTransform.position += warAnimationMovement * (animationTime - animationTimePassed) / animationTime;
                     if (targetOutline != null)
                         targetOutline.SetConquestWipe(1f, wipeDirection, attackerLineColor, wipeFillColor, attackerCountryOutline);
                     packTransform.gameObject.SetActive(false);
@@ -1271,7 +1271,7 @@ public class WarsManager : MonoBehaviour
                             targetOutline.SetConquestWipe(AdvanceWipe(step), wipeDirection, attackerLineColor, wipeFillColor, attackerCountryOutline);
                         yield return null;
                     }
-                    warProgressTransform.position += warAnimationMovement * (animationTime - animationTimePassed);
+                    warProgressTransform.position += warAnimationMovement * (animationTime - animationTimePassed) / animationTime;
                     if (targetOutline != null)
                         targetOutline.ClearConquestWipe();
                     if (targetCountryOutline != null)
@@ -1299,7 +1299,7 @@ public class WarsManager : MonoBehaviour
                     targetOutline.SetConquestWipe(AdvanceWipe(step), wipeDirection, attackerLineColor, wipeFillColor, attackerCountryOutline);
                 yield return null;
             }
-            Vector3 lastStep = warAnimationMovement * (animationTime - animationTimePassed);
+            Vector3 lastStep = warAnimationMovement * (animationTime - animationTimePassed) / animationTime;
             packTransform.position += lastStep;
             warProgressTransform.position += lastStep;
             UpdateSoldierSiblingIndex(packTransform);
@@ -1326,7 +1326,7 @@ public class WarsManager : MonoBehaviour
                     targetOutline.SetConquestWipe(AdvanceWipe(step), wipeDirection, attackerLineColor, wipeFillColor, attackerCountryOutline);
                 yield return null;
             }
-            warProgressTransform.position += warAnimationMovement * (animationTime - animationTimePassed);
+            warProgressTransform.position += warAnimationMovement * (animationTime - animationTimePassed) / animationTime;
             if (targetOutline != null)
                 targetOutline.SetConquestWipe(1f, wipeDirection, attackerLineColor, wipeFillColor, attackerCountryOutline);
             packTransform.gameObject.SetActive(false);

@@ -576,8 +576,9 @@ public class WorldMap : MonoBehaviour
 
     public void SetPinchMultiplier(string f)
     {
-        // If parsing fails, TryParse sets the multiplier to 0, which stops pinch zoom.
-        float.TryParse(f, out _pinchMultiplier);
+        // Read with a dot whatever the locale; text that does not parse leaves the multiplier as it was.
+        if (float.TryParse(f, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float multiplier))
+            _pinchMultiplier = multiplier;
     }
 
     public void CloudChaosNeedsFullView()
