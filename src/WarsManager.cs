@@ -132,6 +132,7 @@ public class WarsManager : MonoBehaviour
     private List<StateButton> _stateButtonsList;
     private List<byte> _statesParentByte;
     private byte _numberAttackerSoldiers;
+    private byte _twoMoveSoldiersBeforeDispatch;
     private List<WarsManager.BattleHistoryRecord> _ourActiveLineHelpers = new List<WarsManager.BattleHistoryRecord>();
     private List<WarsManager.BattleHistoryRecord> _enemyActiveLineHelpers = new List<WarsManager.BattleHistoryRecord>();
     private List<Image> _deactiveLineHelpers = new List<Image>();
@@ -624,6 +625,8 @@ public class WarsManager : MonoBehaviour
 
         _armyValue = CardManager.instance.GetArmyValue();
         Sprite soldierSprite = GetSoldierPack(_attackerStateButton).image.sprite;
+        // Read before the removal, which may drop the state's pack: the sent pack keeps a move per two-move soldier.
+        _twoMoveSoldiersBeforeDispatch = _stateSoldierDictionary[_attackerStateButton].twoMoveAvailable;
         RemoveSoldierFromState(_attackerStateButton, dispatchSoldiers);
         _numberAttackerSoldiers = dispatchSoldiers;
         if (_targetStateButton.transform.parent == _countries[0])
@@ -652,7 +655,7 @@ public class WarsManager : MonoBehaviour
                 {
                     if (neighbor.transform.parent != _targetStateButton.transform.parent) continue;
                     int soldiersInNeighbor = GetSoldiersNumberInState(neighbor);
-                    if (soldiersInNeighbor < 100)
+                    if (soldiersInNeighbor < 30)
                     {
                         Debug.Log("They Retreated to " + neighbor);
                         _enemyWinDeadLostRetretedSoldiers = (byte)Math.Min(30 - soldiersInNeighbor, retreatingSoldiers);
@@ -701,7 +704,7 @@ public class WarsManager : MonoBehaviour
         pack.countt = dispatchSoldiers;
         pack.numText.text = pack.countt.ToString();
         if (_magicalSaddle & isOurTransferPack)
-            pack.oneMoveAvailaible = (byte)Mathf.Min(_stateSoldierDictionary[originState].twoMoveAvailable, dispatchSoldiers);
+            pack.oneMoveAvailaible = (byte)Mathf.Min(_twoMoveSoldiersBeforeDispatch, dispatchSoldiers);
         else
             pack.oneMoveAvailaible = 0;
         Debug.Log("before error: " + originState);
@@ -754,7 +757,7 @@ public class WarsManager : MonoBehaviour
         bool angleSet = false;
         foreach (StateButton neighbor in state.neighborStates)
         {
-            if (neighbor.transform.parent != transform)
+            if (neighbor.transform.parent != _countries[0])
             {
                 SetSoldierSpriteAngle(state, neighbor);
                 angleSet = true;
@@ -1010,8 +1013,9 @@ public class WarsManager : MonoBehaviour
             availabeSoldierPackIndex = PrepareTransferingPack(dispatchSoldiers, originState, true);
             ResetTool(true);
         }
+        // An attack's unprepared pack is the beaten enemy's retreat, not ours.
         else if (indexOFPreparedSoldier == -1)
-            availabeSoldierPackIndex = PrepareTransferingPack(dispatchSoldiers, originState, true);
+            availabeSoldierPackIndex = PrepareTransferingPack(dispatchSoldiers, originState, false);
         else
             availabeSoldierPackIndex = indexOFPreparedSoldier;
 
@@ -1036,7 +1040,7 @@ public class WarsManager : MonoBehaviour
             animationTimePassed += Time.deltaTime;
             yield return null;
         }
-        packTransform.position += warAnimationMovement * (animationTime - animationTimePassed);
+        packTransform.position += warAnimationMovement * (animationTime - animationTimePassed) / animationTime;
         UpdateSoldierSiblingIndex(packTransform);
         Debug.Log("_transferingSoldierPack[availabeSoldierPackIndex].countt: " + pack.countt);
         Debug.Log("_transferingSoldierPack[availabeSoldierPackIndex].oneMoveAvailaible: " + pack.oneMoveAvailaible);
@@ -1172,7 +1176,7 @@ public class WarsManager : MonoBehaviour
                     targetOutline.SetConquestWipe(AdvanceWipe(step), wipeDirection, attackerLineColor, wipeFillColor, attackerCountryOutline);
                 yield return null;
             }
-            Vector3 lastStep = warAnimationMovement * (animationTime - animationTimePassed);
+            Vector3 lastStep = warAnimationMovement * (animationTime - animationTimePassed) / animationTime;
             packTransform.position += lastStep;
             warProgressTransform.position += lastStep;
             UpdateSoldierSiblingIndex(packTransform);
@@ -1221,7 +1225,7 @@ public class WarsManager : MonoBehaviour
                             targetOutline.SetConquestWipe(AdvanceWipe(step), wipeDirection, attackerLineColor, wipeFillColor, attackerCountryOutline);
                         yield return null;
                     }
-                    warProgressTransform.position += warAnimationMovement * (animationTime - animationTimePassed);
+                    warProgressTransform.position += warAnimationMovement * (animationTime - animationTimePassed) / animationTime;
                     if (targetOutline != null)
                         targetOutline.SetConquestWipe(1f, wipeDirection, attackerLineColor, wipeFillColor, attackerCountryOutline);
                     packTransform.gameObject.SetActive(false);
@@ -1267,7 +1271,7 @@ public class WarsManager : MonoBehaviour
                             targetOutline.SetConquestWipe(AdvanceWipe(step), wipeDirection, attackerLineColor, wipeFillColor, attackerCountryOutline);
                         yield return null;
                     }
-                    warProgressTransform.position += warAnimationMovement * (animationTime - animationTimePassed);
+                    warProgressTransform.position += warAnimationMovement * (animationTime - animationTimePassed) / animationTime;
                     if (targetOutline != null)
                         targetOutline.ClearConquestWipe();
                     if (targetCountryOutline != null)
@@ -1295,7 +1299,7 @@ public class WarsManager : MonoBehaviour
                     targetOutline.SetConquestWipe(AdvanceWipe(step), wipeDirection, attackerLineColor, wipeFillColor, attackerCountryOutline);
                 yield return null;
             }
-            Vector3 lastStep = warAnimationMovement * (animationTime - animationTimePassed);
+            Vector3 lastStep = warAnimationMovement * (animationTime - animationTimePassed) / animationTime;
             packTransform.position += lastStep;
             warProgressTransform.position += lastStep;
             UpdateSoldierSiblingIndex(packTransform);
@@ -1322,15 +1326,11 @@ public class WarsManager : MonoBehaviour
                     targetOutline.SetConquestWipe(AdvanceWipe(step), wipeDirection, attackerLineColor, wipeFillColor, attackerCountryOutline);
                 yield return null;
             }
-            warProgressTransform.position += warAnimationMovement * (animationTime - animationTimePassed);
+            warProgressTransform.position += warAnimationMovement * (animationTime - animationTimePassed) / animationTime;
             if (targetOutline != null)
                 targetOutline.SetConquestWipe(1f, wipeDirection, attackerLineColor, wipeFillColor, attackerCountryOutline);
             packTransform.gameObject.SetActive(false);
-            tempTargetStateButton.transform.parent = attackerState.transform.parent;
-            tempTargetStateButton.stateImage.color = Color.white;
-            if (MapEventsHandler.instance != null)
-                MapEventsHandler.instance.OnStateConquered(tempTargetStateButton);
-            UpdateFarthestStates(tempTargetStateButton);
+            ConqueredState(tempTargetStateButton);
             AddSoldierToState(tempTargetStateButton, numberAttackerSoldiers, 0);
             if (targetOutline != null)
                 targetOutline.ClearConquestWipe();
@@ -1482,7 +1482,10 @@ public class WarsManager : MonoBehaviour
         }
         _ourHighlightedBattleStates.Clear();
         for (int i = 0; i < _ourActiveLineHelpers.Count; i++)
+        {
+            _ourActiveLineHelpers[i].line.gameObject.SetActive(false);
             _deactiveLineHelpers.Add(_ourActiveLineHelpers[i].line);
+        }
         _ourActiveLineHelpers = new List<WarsManager.BattleHistoryRecord>();
 
         for (int i = 0; i < _enemyHighlightedBattleStates.Count; i++)
@@ -1492,7 +1495,10 @@ public class WarsManager : MonoBehaviour
         }
         _enemyHighlightedBattleStates.Clear();
         for (int i = 0; i < _enemyActiveLineHelpers.Count; i++)
+        {
+            _enemyActiveLineHelpers[i].line.gameObject.SetActive(false);
             _deactiveLineHelpers.Add(_enemyActiveLineHelpers[i].line);
+        }
         _enemyActiveLineHelpers = new List<WarsManager.BattleHistoryRecord>();
 
         if (_isWarBegins)
@@ -1610,6 +1616,7 @@ public class WarsManager : MonoBehaviour
         {
             line = _deactiveLineHelpers[0];
             _deactiveLineHelpers.RemoveAt(0);
+            line.gameObject.SetActive(true);
         }
         else
         {
@@ -1693,6 +1700,7 @@ public class WarsManager : MonoBehaviour
 
     private void ConqueredState(StateButton conqState)
     {
+        _numberOfOurStates++;
         conqState.transform.parent = _countries[0].transform;
         conqState.stateImage.color = Color.white;
         if (MapEventsHandler.instance != null)

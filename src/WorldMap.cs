@@ -134,8 +134,8 @@ public class WorldMap : MonoBehaviour
 
     private void OnEnable()
     {
-        // While the tutorial ban is set, enabling is refused and no handlers are attached, which
-        // is why OnDisable also skips detaching.
+        // While the tutorial ban is set, enabling is refused and no handlers are attached;
+        // OnDisable detaches whatever the ban, which may have been set while the map was enabled.
         if (!_tutorialBan)
         {
             _playerInputActions.Enable();
@@ -157,17 +157,14 @@ public class WorldMap : MonoBehaviour
 
     private void OnDisable()
     {
-        if (!_tutorialBan)
-        {
-            _fingerPressed.canceled -= TouchReleased;
-            _fingerPressed.started -= TouchPressed;
+        _fingerPressed.canceled -= TouchReleased;
+        _fingerPressed.started -= TouchPressed;
 
-            _secondFingerPressed.canceled -= SecondTouchReleased;
-            _secondFingerPressed.started -= SecondTouchPressed;
-            _mouseScroll.performed -= OnMouseScroll;
+        _secondFingerPressed.canceled -= SecondTouchReleased;
+        _secondFingerPressed.started -= SecondTouchPressed;
+        _mouseScroll.performed -= OnMouseScroll;
 
-            _playerInputActions.Disable();
-        }
+        _playerInputActions.Disable();
     }
 
 
@@ -410,9 +407,9 @@ public class WorldMap : MonoBehaviour
                     else
                     {
                         _map.localScale = Vector3.one * .7f;
-                        // Reverses the shift just applied and moves the same amount the other way
-                        // again.
-                        _map.position -= 2 * (Vector3)moveToCenter;
+                        // Adds the shift for the scale change from newScale back to 0.7, so the
+                        // point under the fingers stays put.
+                        _map.position += (Vector3)localPoint * (newScale - .7f);
                     }
                 }
             }
@@ -579,8 +576,9 @@ public class WorldMap : MonoBehaviour
 
     public void SetPinchMultiplier(string f)
     {
-        // If parsing fails, TryParse sets the multiplier to 0, which stops pinch zoom.
-        float.TryParse(f, out _pinchMultiplier);
+        // Read with a dot whatever the locale; text that does not parse leaves the multiplier as it was.
+        if (float.TryParse(f, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float multiplier))
+            _pinchMultiplier = multiplier;
     }
 
     public void CloudChaosNeedsFullView()

@@ -56,6 +56,33 @@ public class MapTests : GameTest
     }
 
     [Fact]
+    public void PinchingOutOfTheWarRoomAtItsCornerStopsAt07AroundTheFingers()
+    {
+        ResumeAfterTutorial();
+        // The war room panned to its corner: at 0.7 the map would not fill the view, so the pinch holds 0.7.
+        Run("click MapButton", "wait 1", "scroll -100", "drag 540 960 2000 960", "drag 540 960 540 2500");
+        Transform map = WorldMap.instance.transform;
+        Vector3 underFingers = map.InverseTransformPoint(new Vector3(540, 960));
+        Run("pinch 300");
+        Assert.Equal(0.7f, WorldMap.instance.CurrentMapScale, 3);
+        Assert.True(GameHost.Find("WarRoom").activeSelf);
+        Vector3 now = map.TransformPoint(underFingers);
+        Assert.Equal((540f, 960f), ((float)System.Math.Round(now.x), (float)System.Math.Round(now.y)));
+    }
+
+    [Fact]
+    public void AMapClosedUnderTheTutorialBanTakesEachScrollOnceWhenReopened()
+    {
+        ResumeAfterTutorial();
+        Run("click MapButton", "wait 1");
+        WorldMap.instance.SetTutorialBan(true);
+        Run("click CardButton", "wait 1");
+        WorldMap.instance.SetTutorialBan(false);
+        Run("click MapButton", "wait 1");
+        Assert.Contains("map scale 0.50, war room", Run("scroll -100"));
+    }
+
+    [Fact]
     public void SelectingOwnStatePulsesNeighboursAndShowsItsSoldiers()
     {
         ResumeAfterTutorial();
@@ -113,10 +140,45 @@ public class MapTests : GameTest
         Assert.Equal(2, Soldiers("C"));
         Assert.Equal(1, Soldiers("F"));
         Assert.Equal(new List<int> { 10010 }, MapEventsHandler.instance.GetPendingStartCardIds());
+        Assert.Equal(3, WarsManager.instance.NumberOfOurStates);
         Assert.Contains("battle lines: ours 0, enemy's 1 shown", Run("click EnemyLinesButton"));
         Assert.True(Get<bool>(State("C").GetComponent<StateInnerOutline>(), "_highlightActive"));
         Assert.Contains("battle lines: ours 0, enemy's 1", Run("click EnemyLinesButton"));
         Assert.Contains("battle lines: ours 0 shown", Run("click OurLinesButton"));
+        // The year after, the box shows no line of the year before.
+        SwipeToNextYear();
+        Run("click MapButton", "wait 1", "click EnemyLinesButton");
+        Assert.Empty(GameHost.Find("EnemyLines").GetComponentsInChildren<Image>());
+    }
+
+    [Fact]
+    public void BeatenDefendersRetreatOnlyToANeighbourWithRoom()
+    {
+        ResumeAfterTutorial();
+        // F, C's first neighbour of its own, is full (30 or more): the one retreating goes to D.
+        WarsManager.instance.AddSoldierToState(State("F"), 40);
+        Send("A", "C");
+        Assert.Equal(("Player", 40, 1), (Owner("C"), Soldiers("F"), Soldiers("D")));
+    }
+
+    [Fact]
+    public void WithTheMagicalSaddleSentSoldiersKeepTheirSecondMove()
+    {
+        // A save with the saddle: the load wakes every soldier with two moves.
+        ResumeAfterTutorial();
+        SceneBuilder.Set(WarsManager.instance, "_magicalSaddle", true);
+        SaveSystem.SavePlayer("0");
+        Restart();
+        // A attacks C with all four; C's retreating defender reaches F.
+        Send("A", "C");
+        Assert.Equal(("Player", 2, 1), (Owner("C"), Soldiers("C"), Soldiers("F")));
+        // Three of B's four go to A with a move left; the one staying keeps both.
+        Run("click CardButton", "wait 1");
+        Send("B", "A", 1);
+        var a = (WarsManager.SoldierPackWM)WarsManager.instance.GetSoldierPack(State("A"));
+        var b = (WarsManager.SoldierPackWM)WarsManager.instance.GetSoldierPack(State("B"));
+        Assert.Equal((3, 3), (a.countt, a.oneMoveAvailaible));
+        Assert.Equal((1, 1, 1), (b.countt, b.oneMoveAvailaible, b.twoMoveAvailable));
     }
 
     [Fact]
@@ -167,7 +229,7 @@ public class MapTests : GameTest
     {
         ResumeAfterTutorial();
         Send("B", "D");
-        Assert.Equal("Player", Owner("D"));
+        Assert.Equal(("Player", 3), (Owner("D"), WarsManager.instance.NumberOfOurStates));
         Run("click CardButton", "wait 1", "swipe right", "wait 3");
         Assert.Equal(10031, CardManager.instance.CurrentCardNumbers.id);
         // Intro, then question 1 right and question 2 left: both worthy.
