@@ -173,8 +173,9 @@ public class Jousting : MonoBehaviour
                 _partiesGameObject.SetActive(false);
             }
 
-            // Measured here rather than in Awake, so the shield's current layout height is used.
-            _ourShieldEachColorSize = (_ourShield.rect.height / 5);
+            // Measured here rather than in Awake, so the shield's current layout height is used,
+            // scaled to the world units of the positions it is compared with.
+            _ourShieldEachColorSize = (_ourShield.rect.height * _ourShield.lossyScale.y / 5);
             _ourDefaultPosition = _us.transform.position;
             _us.transform.position = _ourDefaultPosition;
 
@@ -235,7 +236,7 @@ public class Jousting : MonoBehaviour
         _roundIncreasing = _increasingValue;
 
         Vector3 moveSpeed = new(220 * UIManager.instance.GetCanvas().scaleFactor, 0, 0);
-        float shieldEachColorSize = (_enemyShield.rect.height / 5);
+        float shieldEachColorSize = (_enemyShield.rect.height * _enemyShield.lossyScale.y / 5);
 
         int direction = 1;
 
@@ -252,11 +253,11 @@ public class Jousting : MonoBehaviour
         while (_round < 3)
         {
 
-            // Lance tip counts only while its x lies within half the shield width of the shield
-            // centre; the y test below then picks the ring.
-            if (-_enemyShield.rect.width / 2 < _ourLancePoint.position.x - _enemyShield.position.x)
+            // Lance tip counts only while its x lies within half the shield width (scaled to world
+            // units) of the shield centre; the y test below then picks the ring.
+            if (-_enemyShield.rect.width * _enemyShield.lossyScale.x / 2 < _ourLancePoint.position.x - _enemyShield.position.x)
             {
-                if ( _enemyShield.rect.width / 2 > _ourLancePoint.position.x - _enemyShield.position.x)
+                if ( _enemyShield.rect.width * _enemyShield.lossyScale.x / 2 > _ourLancePoint.position.x - _enemyShield.position.x)
                 {
                     Debug.Log("In US");
 
@@ -291,9 +292,9 @@ public class Jousting : MonoBehaviour
                 }
             }
 
-            if (-_ourShield.rect.width / 2 < _enemyLancePoint.position.x - _ourShield.position.x)
+            if (-_ourShield.rect.width * _ourShield.lossyScale.x / 2 < _enemyLancePoint.position.x - _ourShield.position.x)
             {
-                if ( _ourShield.rect.width / 2 > _enemyLancePoint.position.x - _ourShield.position.x)
+                if ( _ourShield.rect.width * _ourShield.lossyScale.x / 2 > _enemyLancePoint.position.x - _ourShield.position.x)
                 {
                     Debug.Log("In Enemy");
 

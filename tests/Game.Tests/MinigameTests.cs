@@ -220,16 +220,21 @@ public class MinigameTests : GameTest
         Assert.Equal(sink, Sink(), 3);
     }
 
-    [Fact]
-    public void UntappedLanceScoresNothingAndRidersTurnOnTheTurnPoints()
+    // Also on a screen half the reference size, where the canvas is scaled by 0.5 (as its scaler
+    // sets it): the untapped lance passes under the shield as it does at full size.
+    [Theory, InlineData(1f), InlineData(0.5f)]
+    public void UntappedLanceScoresNothingAndRidersTurnOnTheTurnPoints(float canvasScale)
     {
         StartAfterTutorial();
+        Canvas canvas = UIManager.instance.GetCanvas();
+        canvas.scaleFactor = canvasScale;
+        canvas.transform.localScale = Vector3.one * canvasScale;
         RideOut(false);
         float army = Bar(2);
         // The return pass ends on the left turn point: the frame after the turn, one step right of it.
         Assert.True(Until(() => Get<float>(Joust, "_roundIncreasing") == 4f, 30));
         float turn = Get<RectTransform[]>(Joust, "_turnPoints")[0].position.x;
-        Assert.Equal(turn + 220 * Time.deltaTime, Get<RectTransform>(Joust, "_us").position.x, 2);
+        Assert.Equal(turn + 220 * canvasScale * Time.deltaTime, Get<RectTransform>(Joust, "_us").position.x, 2);
         Assert.True(Until(() => !Get<RectTransform>(Joust, "_parentRectTransform").gameObject.activeSelf, 30));
         Run("wait 2");
         Assert.Equal(0, Get<int>(Joust, "_ourScore"));
