@@ -368,9 +368,9 @@ public class Jousting : MonoBehaviour
                     yield return null;
                 }
 
-                // Only the x component of this offset matters for landing on the turn point, but
-                // Vector3.one applies the same amount to y and z too.
-                moveSpeedValue = (_turnPoints[nextTurnPoint].position.x - _us.position.x) * Vector3.one;
+                // The offset is along x only, so the riders land on the turn point and keep their
+                // height.
+                moveSpeedValue = (_turnPoints[nextTurnPoint].position.x - _us.position.x) * Vector3.right;
                 _us.position += moveSpeedValue;
                 _enemy.position -= moveSpeedValue;
 
