@@ -287,6 +287,34 @@ public class MinigameTests : GameTest
     }
 
     [Fact]
+    public void StormCloudsComeInAboutOneSpawnInFifteen()
+    {
+        StartAfterTutorial();
+        Run("click MapButton");
+        TapClouds(5);
+        Assert.True(Until(() => StormRunning, 8));
+        // Each cloud that comes on while the storm's timer runs is a spawn; the ordinary ones are
+        // tapped, so the pool keeps turning.
+        Cloud[] pool = Get<Cloud[]>(Clouds, "_pool");
+        bool[] shown = pool.Select(c => c.gameObject.activeInHierarchy).ToArray();
+        int spawns = 0, storms = 0;
+        while (Get<Slider>(Clouds, "_timerSlider").value < 1)
+        {
+            if (Cloud(false) != null) Run("tap " + Cloud(false).name);
+            else GameHost.Frames(1);
+            for (int i = 0; i < pool.Length; i++)
+            {
+                bool on = pool[i].gameObject.activeInHierarchy;
+                if (on && !shown[i]) { spawns++; if (pool[i].isStorm) storms++; }
+                shown[i] = on;
+            }
+        }
+        // About one in fifteen, not one in the three cloud sprites.
+        Assert.True(spawns > 60, spawns + " spawns");
+        Assert.InRange(storms, 1, spawns / 8);
+    }
+
+    [Fact]
     public void TapsBeforeTheTutorialEndsOnlyCountDown()
     {
         StartGame();
