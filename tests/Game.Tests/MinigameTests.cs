@@ -220,16 +220,21 @@ public class MinigameTests : GameTest
         Assert.Equal(sink, Sink(), 3);
     }
 
-    [Fact]
-    public void UntappedLanceScoresNothingAndRidersTurnOnTheTurnPoints()
+    // Also on a screen half the reference size, where the canvas is scaled by 0.5 (as its scaler
+    // sets it): the untapped lance passes under the shield as it does at full size.
+    [Theory, InlineData(1f), InlineData(0.5f)]
+    public void UntappedLanceScoresNothingAndRidersTurnOnTheTurnPoints(float canvasScale)
     {
         StartAfterTutorial();
+        Canvas canvas = UIManager.instance.GetCanvas();
+        canvas.scaleFactor = canvasScale;
+        canvas.transform.localScale = Vector3.one * canvasScale;
         RideOut(false);
         float army = Bar(2);
         // The return pass ends on the left turn point: the frame after the turn, one step right of it.
         Assert.True(Until(() => Get<float>(Joust, "_roundIncreasing") == 4f, 30));
         float turn = Get<RectTransform[]>(Joust, "_turnPoints")[0].position.x;
-        Assert.Equal(turn + 220 * Time.deltaTime, Get<RectTransform>(Joust, "_us").position.x, 2);
+        Assert.Equal(turn + 220 * canvasScale * Time.deltaTime, Get<RectTransform>(Joust, "_us").position.x, 2);
         Assert.True(Until(() => !Get<RectTransform>(Joust, "_parentRectTransform").gameObject.activeSelf, 30));
         Run("wait 2");
         Assert.Equal(0, Get<int>(Joust, "_ourScore"));
@@ -279,6 +284,34 @@ public class MinigameTests : GameTest
         Run("tap " + TapClouds(1, true)[0]);
         Assert.Equal(taps - 3, Get<int>(Clouds, "_cloudNeedToChaos"));
         Assert.Contains("text StormScore: " + (taps - 3), ScreenText.Lines());
+    }
+
+    [Fact]
+    public void StormCloudsComeInAboutOneSpawnInFifteen()
+    {
+        StartAfterTutorial();
+        Run("click MapButton");
+        TapClouds(5);
+        Assert.True(Until(() => StormRunning, 8));
+        // Each cloud that comes on while the storm's timer runs is a spawn; the ordinary ones are
+        // tapped, so the pool keeps turning.
+        Cloud[] pool = Get<Cloud[]>(Clouds, "_pool");
+        bool[] shown = pool.Select(c => c.gameObject.activeInHierarchy).ToArray();
+        int spawns = 0, storms = 0;
+        while (Get<Slider>(Clouds, "_timerSlider").value < 1)
+        {
+            if (Cloud(false) != null) Run("tap " + Cloud(false).name);
+            else GameHost.Frames(1);
+            for (int i = 0; i < pool.Length; i++)
+            {
+                bool on = pool[i].gameObject.activeInHierarchy;
+                if (on && !shown[i]) { spawns++; if (pool[i].isStorm) storms++; }
+                shown[i] = on;
+            }
+        }
+        // About one in fifteen, not one in the three cloud sprites.
+        Assert.True(spawns > 60, spawns + " spawns");
+        Assert.InRange(storms, 1, spawns / 8);
     }
 
     [Fact]
