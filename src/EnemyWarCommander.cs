@@ -865,8 +865,9 @@ public class EnemyWarCommander : MonoBehaviour
 
     }
     /// <summary>
-    /// Lost region's neighbours join that border list and are marked as border regions. At most one
-    /// plan attacking from it is dropped, with a blue line. A base there passes to the conqueror.
+    /// Lost region's neighbours of ours join that border list and are marked as border regions. At
+    /// most one plan attacking from it is dropped, with a blue line. A base there passes to the
+    /// conqueror.
     /// </summary>
     public void LostThisState(StateButton lostState, byte conquererIndex)
     {
@@ -878,7 +879,7 @@ public class EnemyWarCommander : MonoBehaviour
             {
                 foreach (StateButton j in lostState.neighborStates)
                 {
-                    if (!_inBorders[i].Contains(j))
+                    if (j.transform.parent == transform && !_inBorders[i].Contains(j))
                     {
                         _inBorders[i].Add(j);
                         j.isBorderState = true;
@@ -952,6 +953,8 @@ public class EnemyWarCommander : MonoBehaviour
         }
         _stateSoldierDictionary[originState].oneMoveAvailaible -= soldiers;
         _stateSoldierDictionary[destinationState].countt += soldiers;
+        // A move keeps the total: RemoveSoldierFromState takes them off it as losses.
+        _totalnumberOfOurSoldiers += soldiers;
         RemoveSoldierFromState(originState, soldiers);
         // RemoveSoldierFromState may have deleted the origin entry when it reached zero, so it is
         // checked again before the label is written.
@@ -1032,8 +1035,10 @@ public class EnemyWarCommander : MonoBehaviour
     {
         if (_stateSoldierDictionary.ContainsKey(state))
         {
-            // Counts clamp at zero. An empty region returns its marker to the pool and loses its
-            // entry, so GetSoldiersNumberInState then reports 0.
+            // Counts clamp at zero, and the soldiers taken off leave the total. An empty region
+            // returns its marker to the pool and loses its entry, so GetSoldiersNumberInState then
+            // reports 0.
+            _totalnumberOfOurSoldiers -= (short)Mathf.Min(soldierNum, _stateSoldierDictionary[state].countt);
             _stateSoldierDictionary[state].countt = (byte)Mathf.Max(0, _stateSoldierDictionary[state].countt - soldierNum);
             _stateSoldierDictionary[state].numText.text = _stateSoldierDictionary[state].countt.ToString();
 

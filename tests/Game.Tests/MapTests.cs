@@ -129,9 +129,9 @@ public class MapTests : GameTest
         Assert.Equal(1, Soldiers("C"));
         Assert.Equal(1, Soldiers("A"));
         Assert.Contains("enemy's 1", Run("show"));
-        // C plans on the weakened A and takes it in the third year; the done plan's line goes,
-        // with its label, the year after.
-        for (int i = 0; i < 3; i++) SwipeToNextYear();
+        // C plans on the weakened A, drops the plan a year later (2 soldiers keep none), plans again
+        // and takes A in the fourth year; the done plan's line goes, with its label, the year after.
+        for (int i = 0; i < 4; i++) SwipeToNextYear();
         Assert.Equal("Enemy", Owner("A"));
         GameObject label = Get<List<Image>>(Enemy, "_deactiveLineHelpers")[0].transform.GetChild(0).gameObject;
         SwipeToNextYear();
@@ -241,5 +241,20 @@ public class MapTests : GameTest
         Assert.Equal(plans, Enemy.PlannedWars.Count);
         Assert.Contains(State("F"), Get<List<StateButton>>(Enemy, "_militaryBase"));
         Assert.Contains(State("A"), Get<List<StateButton>>(WarsManager.instance, "_militaryBase"));
+    }
+
+    // The enemy's own counts: its soldier total and its interior soldiers, against the map.
+    static int EnemyTotal => Get<short>(Enemy, "_totalnumberOfOurSoldiers");
+    static int EnemyInterior => Get<int>(Enemy, "_numberOfSoldierNotInBorder");
+    static int EnemySoldiers(bool interiorOnly) => Enemy.GetStateSoldierDictionary().Where(p => !interiorOnly || !p.Key.isBorderState).Sum(p => p.Value.countt);
+
+    [Fact]
+    public void AStateTakenFromTheEnemyCostsItsSoldiersAndBordersOnlyItsOwnStates()
+    {
+        ResumeAfterTutorial();
+        Send("A", "C");
+        // C's 2 defenders are gone (1 retreated to F); A, now bordering C, is ours, not the enemy's border.
+        Assert.Equal(1, EnemyTotal);
+        Assert.Equal(new[] { "D", "F" }, Enemy.InBorders[0].Select(s => s.name).OrderBy(n => n));
     }
 }
