@@ -37,8 +37,8 @@ public class EnemyWarCommander : MonoBehaviour
     [SerializeField] short _totalnumberOfOurSoldiers;
     /// <summary>
     /// Soldiers standing in regions that are not border regions. AddSoldierToState adds to it when
-    /// a build lands inside the country, and a move into a border region subtracts from it.
-    /// Transfers only run while it is above zero.
+    /// a build lands inside the country, and a move from inside into a border region subtracts
+    /// from it. Transfers only run while it is above zero.
     /// </summary>
     [SerializeField] int _numberOfSoldierNotInBorder;
     [SerializeField] StateButton _layer152;
@@ -832,15 +832,20 @@ public class EnemyWarCommander : MonoBehaviour
                 }
             }
         }
-        // The attacker stays a border region only when its first neighbour is foreign. It becomes
-        // interior when its first neighbour is ours.
+        // The attacker stays a border region while any neighbour other than the conquered one is
+        // foreign. Else it becomes interior, and its soldiers join the interior count.
+        attackerState.isBorderState = false;
         foreach (StateButton i in attackerState.neighborStates)
         {
-            if (i.transform.parent != transform)
+            if (i.transform.parent != transform && i != conqueredState)
             {
+                attackerState.isBorderState = true;
                 break;
             }
-            attackerState.isBorderState = false;
+        }
+        if (!attackerState.isBorderState)
+        {
+            _numberOfSoldierNotInBorder += GetSoldiersNumberInState(attackerState);
         }
         conqueredState.isBorderState = true;
         conqueredState.GetComponent<Image>().color = _color;
@@ -908,6 +913,8 @@ public class EnemyWarCommander : MonoBehaviour
         }
         if (_newMilitaryBases.Contains(lostState))
         {
+            _newMilitaryBasesTimers.RemoveAt(_newMilitaryBases.IndexOf(lostState));
+            _newMilitaryBasesTimersNumber.RemoveAt(_newMilitaryBases.IndexOf(lostState));
             _newMilitaryBases.Remove(lostState);
             WarsManager.instance.AddMilitaryBase(lostState, conquererIndex);
 
@@ -946,8 +953,9 @@ public class EnemyWarCommander : MonoBehaviour
         }
 
 
-        // Moving into a border region takes the soldiers out of the interior count.
-        if (destinationState.isBorderState)
+        // Moving from an interior region into a border region takes the soldiers out of the
+        // interior count.
+        if (destinationState.isBorderState && !originState.isBorderState)
         {
             _numberOfSoldierNotInBorder -= soldiers;
         }

@@ -257,4 +257,24 @@ public class MapTests : GameTest
         Assert.Equal(1, EnemyTotal);
         Assert.Equal(new[] { "D", "F" }, Enemy.InBorders[0].Select(s => s.name).OrderBy(n => n));
     }
+
+    [Fact]
+    public void TheEnemyTakingAStateKeepsItsCountsAndALostPendingBaseItsTimer()
+    {
+        ResumeAfterTutorial();
+        Send("A", "B");
+        SwipeToNextYear();
+        SwipeToNextYear();
+        // C took A with its 2 soldiers; all C's neighbours are the enemy's now, so C is interior.
+        Assert.Equal("Enemy", Owner("A"));
+        Assert.False(State("C").isBorderState);
+        Assert.Equal(EnemySoldiers(true), EnemyInterior);
+        Assert.Equal(EnemySoldiers(false), EnemyTotal);
+        // B takes back A, the enemy's base still counting down: its timer goes with it.
+        Send("B", "A");
+        Assert.Equal("Player", Owner("A"));
+        Assert.Empty(Get<System.Collections.IList>(Enemy, "_newMilitaryBasesTimers"));
+        Assert.Empty(Get<List<byte>>(Enemy, "_newMilitaryBasesTimersNumber"));
+        Assert.Equal(EnemySoldiers(false), EnemyTotal);
+    }
 }
