@@ -371,7 +371,7 @@ public class EnemyWarCommander : MonoBehaviour
                     else
                     {
                         _militaryBaseOrderedSoldiers[tempInt] += _needSoldierStatesScore[i];
-                        break;
+                        continue;
                     }
                 }
                 else
@@ -386,7 +386,7 @@ public class EnemyWarCommander : MonoBehaviour
                     {
                         _militaryBaseOrderedSoldiers[tempInt] += temp;
                         temp = 0;
-                        break;
+                        continue;
                     }
                 }
             }
@@ -403,7 +403,7 @@ public class EnemyWarCommander : MonoBehaviour
                 if (_militaryBaseOrderedSoldiers.Count == i)
                 {
                     temp -= i;
-                    _needSoldierStatesScore[0]++;
+                    _militaryBaseOrderedSoldiers[0]++;
                     i = 0;
                 }
                 else
