@@ -266,14 +266,21 @@ public class EnemyWarCommander : MonoBehaviour
                 tempByte = (byte)tempInt;
                 // A region that borders several nations appears in more than one list. Its entry
                 // is raised only when the new score is more than 2 above the stored one, so it is
-                // scored once rather than added again.
+                // scored once rather than added again. The total rises by the difference, and the
+                // raised entry moves up to keep the descending order.
                 if (_needSoldierStates.Contains(_inBorders[j][i]))
                 {
                     int j2 = _needSoldierStates.IndexOf(_inBorders[j][i]);
                     if (tempInt > _needSoldierStatesScore[j2] + 2)
                     {
-                        numberStatesScore -= _needSoldierStatesScore[j2] - 2;
+                        numberStatesScore += tempInt + 2 - _needSoldierStatesScore[j2];
                         _needSoldierStatesScore[j2] = (byte)(tempByte + 2);
+                        while (j2 > 0 && _needSoldierStatesScore[j2 - 1] < _needSoldierStatesScore[j2])
+                        {
+                            _needSoldierStatesScore.Reverse(j2 - 1, 2);
+                            _needSoldierStates.Reverse(j2 - 1, 2);
+                            j2--;
+                        }
                     }
                 }
                 else
