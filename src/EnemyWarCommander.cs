@@ -760,6 +760,7 @@ public class EnemyWarCommander : MonoBehaviour
                                         WarsManager.instance.RemoveSoldierFromState(pw.enemyState, (byte)(10 - dd));
                                         _enemySoldier -= (byte)(10 - dd);
                                         WarsManager.instance.AddSoldierToState(s, (byte)(10 - dd), 0);
+                                        _tempNum -= (byte)(10 - dd);
                                     }
 
 
