@@ -277,4 +277,16 @@ public class MapTests : GameTest
         Assert.Empty(Get<List<byte>>(Enemy, "_newMilitaryBasesTimersNumber"));
         Assert.Equal(EnemySoldiers(false), EnemyTotal);
     }
+
+    [Fact]
+    public void WithTwoBasesTheEnemyStillBuildsWithinItsMoney()
+    {
+        ResumeAfterTutorial();
+        Send("A", "B");
+        // C takes A in the second year; A, a base, is the enemy's from the fourth year's turn.
+        for (int i = 0; i < 4; i++) SwipeToNextYear();
+        Assert.Equal(new[] { "F", "A" }, Get<List<StateButton>>(Enemy, "_militaryBase").Select(s => s.name));
+        Assert.InRange(Get<int>(Enemy, "_money"), 0, 99);
+        Assert.Equal(EnemySoldiers(false), EnemyTotal);
+    }
 }
