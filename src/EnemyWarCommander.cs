@@ -37,8 +37,8 @@ public class EnemyWarCommander : MonoBehaviour
     [SerializeField] short _totalnumberOfOurSoldiers;
     /// <summary>
     /// Soldiers standing in regions that are not border regions. AddSoldierToState adds to it when
-    /// a build lands inside the country, and a move into a border region subtracts from it.
-    /// Transfers only run while it is above zero.
+    /// a build lands inside the country, and a move from inside into a border region subtracts
+    /// from it. Transfers only run while it is above zero.
     /// </summary>
     [SerializeField] int _numberOfSoldierNotInBorder;
     [SerializeField] StateButton _layer152;
@@ -266,14 +266,21 @@ public class EnemyWarCommander : MonoBehaviour
                 tempByte = (byte)tempInt;
                 // A region that borders several nations appears in more than one list. Its entry
                 // is raised only when the new score is more than 2 above the stored one, so it is
-                // scored once rather than added again.
+                // scored once rather than added again. The total rises by the difference, and the
+                // raised entry moves up to keep the descending order.
                 if (_needSoldierStates.Contains(_inBorders[j][i]))
                 {
                     int j2 = _needSoldierStates.IndexOf(_inBorders[j][i]);
                     if (tempInt > _needSoldierStatesScore[j2] + 2)
                     {
-                        numberStatesScore -= _needSoldierStatesScore[j2] - 2;
+                        numberStatesScore += tempInt + 2 - _needSoldierStatesScore[j2];
                         _needSoldierStatesScore[j2] = (byte)(tempByte + 2);
+                        while (j2 > 0 && _needSoldierStatesScore[j2 - 1] < _needSoldierStatesScore[j2])
+                        {
+                            _needSoldierStatesScore.Reverse(j2 - 1, 2);
+                            _needSoldierStates.Reverse(j2 - 1, 2);
+                            j2--;
+                        }
                     }
                 }
                 else
@@ -371,7 +378,7 @@ public class EnemyWarCommander : MonoBehaviour
                     else
                     {
                         _militaryBaseOrderedSoldiers[tempInt] += _needSoldierStatesScore[i];
-                        break;
+                        continue;
                     }
                 }
                 else
@@ -386,7 +393,7 @@ public class EnemyWarCommander : MonoBehaviour
                     {
                         _militaryBaseOrderedSoldiers[tempInt] += temp;
                         temp = 0;
-                        break;
+                        continue;
                     }
                 }
             }
@@ -403,7 +410,7 @@ public class EnemyWarCommander : MonoBehaviour
                 if (_militaryBaseOrderedSoldiers.Count == i)
                 {
                     temp -= i;
-                    _needSoldierStatesScore[0]++;
+                    _militaryBaseOrderedSoldiers[0]++;
                     i = 0;
                 }
                 else
@@ -753,6 +760,7 @@ public class EnemyWarCommander : MonoBehaviour
                                         WarsManager.instance.RemoveSoldierFromState(pw.enemyState, (byte)(10 - dd));
                                         _enemySoldier -= (byte)(10 - dd);
                                         WarsManager.instance.AddSoldierToState(s, (byte)(10 - dd), 0);
+                                        _tempNum -= (byte)(10 - dd);
                                     }
 
 
@@ -832,15 +840,20 @@ public class EnemyWarCommander : MonoBehaviour
                 }
             }
         }
-        // The attacker stays a border region only when its first neighbour is foreign. It becomes
-        // interior when its first neighbour is ours.
+        // The attacker stays a border region while any neighbour other than the conquered one is
+        // foreign. Else it becomes interior, and its soldiers join the interior count.
+        attackerState.isBorderState = false;
         foreach (StateButton i in attackerState.neighborStates)
         {
-            if (i.transform.parent != transform)
+            if (i.transform.parent != transform && i != conqueredState)
             {
+                attackerState.isBorderState = true;
                 break;
             }
-            attackerState.isBorderState = false;
+        }
+        if (!attackerState.isBorderState)
+        {
+            _numberOfSoldierNotInBorder += GetSoldiersNumberInState(attackerState);
         }
         conqueredState.isBorderState = true;
         conqueredState.GetComponent<Image>().color = _color;
@@ -865,8 +878,9 @@ public class EnemyWarCommander : MonoBehaviour
 
     }
     /// <summary>
-    /// Lost region's neighbours join that border list and are marked as border regions. At most one
-    /// plan attacking from it is dropped, with a blue line. A base there passes to the conqueror.
+    /// Lost region's neighbours of ours join that border list and are marked as border regions. At
+    /// most one plan attacking from it is dropped, with a blue line. A base there passes to the
+    /// conqueror.
     /// </summary>
     public void LostThisState(StateButton lostState, byte conquererIndex)
     {
@@ -878,7 +892,7 @@ public class EnemyWarCommander : MonoBehaviour
             {
                 foreach (StateButton j in lostState.neighborStates)
                 {
-                    if (!_inBorders[i].Contains(j))
+                    if (j.transform.parent == transform && !_inBorders[i].Contains(j))
                     {
                         _inBorders[i].Add(j);
                         j.isBorderState = true;
@@ -907,6 +921,8 @@ public class EnemyWarCommander : MonoBehaviour
         }
         if (_newMilitaryBases.Contains(lostState))
         {
+            _newMilitaryBasesTimers.RemoveAt(_newMilitaryBases.IndexOf(lostState));
+            _newMilitaryBasesTimersNumber.RemoveAt(_newMilitaryBases.IndexOf(lostState));
             _newMilitaryBases.Remove(lostState);
             WarsManager.instance.AddMilitaryBase(lostState, conquererIndex);
 
@@ -945,13 +961,16 @@ public class EnemyWarCommander : MonoBehaviour
         }
 
 
-        // Moving into a border region takes the soldiers out of the interior count.
-        if (destinationState.isBorderState)
+        // Moving from an interior region into a border region takes the soldiers out of the
+        // interior count.
+        if (destinationState.isBorderState && !originState.isBorderState)
         {
             _numberOfSoldierNotInBorder -= soldiers;
         }
         _stateSoldierDictionary[originState].oneMoveAvailaible -= soldiers;
         _stateSoldierDictionary[destinationState].countt += soldiers;
+        // A move keeps the total: RemoveSoldierFromState takes them off it as losses.
+        _totalnumberOfOurSoldiers += soldiers;
         RemoveSoldierFromState(originState, soldiers);
         // RemoveSoldierFromState may have deleted the origin entry when it reached zero, so it is
         // checked again before the label is written.
@@ -1032,8 +1051,10 @@ public class EnemyWarCommander : MonoBehaviour
     {
         if (_stateSoldierDictionary.ContainsKey(state))
         {
-            // Counts clamp at zero. An empty region returns its marker to the pool and loses its
-            // entry, so GetSoldiersNumberInState then reports 0.
+            // Counts clamp at zero, and the soldiers taken off leave the total. An empty region
+            // returns its marker to the pool and loses its entry, so GetSoldiersNumberInState then
+            // reports 0.
+            _totalnumberOfOurSoldiers -= (short)Mathf.Min(soldierNum, _stateSoldierDictionary[state].countt);
             _stateSoldierDictionary[state].countt = (byte)Mathf.Max(0, _stateSoldierDictionary[state].countt - soldierNum);
             _stateSoldierDictionary[state].numText.text = _stateSoldierDictionary[state].countt.ToString();
 

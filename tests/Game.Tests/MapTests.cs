@@ -191,9 +191,9 @@ public class MapTests : GameTest
         Assert.Equal(1, Soldiers("C"));
         Assert.Equal(1, Soldiers("A"));
         Assert.Contains("enemy's 1", Run("show"));
-        // C plans on the weakened A and takes it in the third year; the done plan's line goes,
-        // with its label, the year after.
-        for (int i = 0; i < 3; i++) SwipeToNextYear();
+        // C plans on the weakened A, drops the plan a year later (2 soldiers keep none), plans again
+        // and takes A in the fourth year; the done plan's line goes, with its label, the year after.
+        for (int i = 0; i < 4; i++) SwipeToNextYear();
         Assert.Equal("Enemy", Owner("A"));
         GameObject label = Get<List<Image>>(Enemy, "_deactiveLineHelpers")[0].transform.GetChild(0).gameObject;
         SwipeToNextYear();
@@ -303,5 +303,52 @@ public class MapTests : GameTest
         Assert.Equal(plans, Enemy.PlannedWars.Count);
         Assert.Contains(State("F"), Get<List<StateButton>>(Enemy, "_militaryBase"));
         Assert.Contains(State("A"), Get<List<StateButton>>(WarsManager.instance, "_militaryBase"));
+    }
+
+    // The enemy's own counts: its soldier total and its interior soldiers, against the map.
+    static int EnemyTotal => Get<short>(Enemy, "_totalnumberOfOurSoldiers");
+    static int EnemyInterior => Get<int>(Enemy, "_numberOfSoldierNotInBorder");
+    static int EnemySoldiers(bool interiorOnly) => Enemy.GetStateSoldierDictionary().Where(p => !interiorOnly || !p.Key.isBorderState).Sum(p => p.Value.countt);
+
+    [Fact]
+    public void AStateTakenFromTheEnemyCostsItsSoldiersAndBordersOnlyItsOwnStates()
+    {
+        ResumeAfterTutorial();
+        Send("A", "C");
+        // C's 2 defenders are gone (1 retreated to F); A, now bordering C, is ours, not the enemy's border.
+        Assert.Equal(1, EnemyTotal);
+        Assert.Equal(new[] { "D", "F" }, Enemy.InBorders[0].Select(s => s.name).OrderBy(n => n));
+    }
+
+    [Fact]
+    public void TheEnemyTakingAStateKeepsItsCountsAndALostPendingBaseItsTimer()
+    {
+        ResumeAfterTutorial();
+        Send("A", "B");
+        SwipeToNextYear();
+        SwipeToNextYear();
+        // C took A with its 2 soldiers; all C's neighbours are the enemy's now, so C is interior.
+        Assert.Equal("Enemy", Owner("A"));
+        Assert.False(State("C").isBorderState);
+        Assert.Equal(EnemySoldiers(true), EnemyInterior);
+        Assert.Equal(EnemySoldiers(false), EnemyTotal);
+        // B takes back A, the enemy's base still counting down: its timer goes with it.
+        Send("B", "A");
+        Assert.Equal("Player", Owner("A"));
+        Assert.Empty(Get<System.Collections.IList>(Enemy, "_newMilitaryBasesTimers"));
+        Assert.Empty(Get<List<byte>>(Enemy, "_newMilitaryBasesTimersNumber"));
+        Assert.Equal(EnemySoldiers(false), EnemyTotal);
+    }
+
+    [Fact]
+    public void WithTwoBasesTheEnemyStillBuildsWithinItsMoney()
+    {
+        ResumeAfterTutorial();
+        Send("A", "B");
+        // C takes A in the second year; A, a base, is the enemy's from the fourth year's turn.
+        for (int i = 0; i < 4; i++) SwipeToNextYear();
+        Assert.Equal(new[] { "F", "A" }, Get<List<StateButton>>(Enemy, "_militaryBase").Select(s => s.name));
+        Assert.InRange(Get<int>(Enemy, "_money"), 0, 99);
+        Assert.Equal(EnemySoldiers(false), EnemyTotal);
     }
 }
