@@ -1665,6 +1665,8 @@ public class WarsManager : MonoBehaviour
             if (_newMilitaryBases.Contains(lostState))
             {
                 AddMilitaryBase(lostState, _countryTransformToByteDictionary[attackerState.transform.parent]);
+                _newMilitaryBasesTimers.RemoveAt(_newMilitaryBases.IndexOf(lostState));
+                _newMilitaryBasesTimersNumber.RemoveAt(_newMilitaryBases.IndexOf(lostState));
                 _newMilitaryBases.Remove(lostState);
             }
             return;
