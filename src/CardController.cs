@@ -73,8 +73,8 @@ public class CardController : MonoBehaviour
     PlayerInputActions _playerInputActions;
     InputAction _fingerMovement, _fingerPressed;
     Vector2 _fingerFirstPoint, _fingerPosition;
-    short _cartDirection = 0;
-    Vector2 _defaultCartPosition;
+    short _cardDirection = 0;
+    Vector2 _defaultCardPosition;
     bool _isPressed;
     Vector3 _defaultPosition;
     float _initValueToMove;
@@ -123,7 +123,7 @@ public class CardController : MonoBehaviour
         _fingerMovement = _playerInputActions.Player.FingerMovement;
         _fingerPressed = _playerInputActions.Player.FingerPressed;
 
-        _defaultCartPosition = transform.position;
+        _defaultCardPosition = transform.position;
 
         _defaultPosition = transform.position;
 
@@ -279,7 +279,7 @@ public class CardController : MonoBehaviour
 
                 // Sound and party animations fire only on entering this side, not every frame held
                 // past the threshold.
-                if(_cartDirection != 1) {
+                if(_cardDirection != 1) {
                     CallRightCardSFX();
                     for(int i = 0; i < 4; i++) {
 
@@ -294,7 +294,7 @@ public class CardController : MonoBehaviour
                     }
                 }
 
-                _cartDirection = 1;
+                _cardDirection = 1;
                 _leftAnswerText.enabled = false;
                 _rightAnswerText.enabled = true;
 
@@ -329,7 +329,7 @@ public class CardController : MonoBehaviour
                 );
 
             if(_fingerFirstPoint.x - _fingerPosition.x > _initValueToMove * _swipeCommitMultiplier) {
-                if(_cartDirection != 2) {
+                if(_cardDirection != 2) {
                     CallLeftCardSFX();
                     for(int i = 0; i < 4; i++) {
 
@@ -342,7 +342,7 @@ public class CardController : MonoBehaviour
                     }
                 }
 
-                _cartDirection = 2;
+                _cardDirection = 2;
 
                 _rightAnswerText.enabled = false;
                 _leftAnswerText.enabled = true;
@@ -370,24 +370,24 @@ public class CardController : MonoBehaviour
             transform.eulerAngles = new Vector3(0, 0, 0);
 
             transform.position = new Vector3(
-                _defaultCartPosition.x,
+                _defaultCardPosition.x,
                 transform.position.y
                 );
         }
 
-        if(_cartDirection != 0) {
+        if(_cardDirection != 0) {
             for(int i = 0; i < 4; i++) {
 
-                // Picks the 0-3 block for right (_cartDirection 1) or 4-7 for left (2). Must run
-                // before _cartDirection is reset.
-                if(_isPartiesHaveValue[i + 4 * (_cartDirection - 1)]) {
+                // Picks the 0-3 block for right (_cardDirection 1) or 4-7 for left (2). Must run
+                // before _cardDirection is reset.
+                if(_isPartiesHaveValue[i + 4 * (_cardDirection - 1)]) {
                     _partiesAnimator[i].SetTrigger("GoDown");
                     _partiesAnimator[i].SetBool("isGoUp", false);
                 }
 
             }
         }
-        _cartDirection = 0;
+        _cardDirection = 0;
 
         _answerAnimator.SetBool("IsShowAnswer", false);
 
@@ -440,9 +440,9 @@ public class CardController : MonoBehaviour
             return;
         }
 
-        switch(_cartDirection) {
+        switch(_cardDirection) {
             case 0:
-                transform.position = _defaultCartPosition;
+                transform.position = _defaultCardPosition;
                 // A drag that moved the card delays the idle hint; a plain tap restarts it at
                 // once.
                 if(_pressMovedCard) {
@@ -452,14 +452,14 @@ public class CardController : MonoBehaviour
                 }
                 break;
             case 1:
-                transform.position = _defaultCartPosition;
+                transform.position = _defaultCardPosition;
                 _leftPartiesCircleAnimator.gameObject.SetActive(true);
                 _rightPartiesCircleAnimator.gameObject.SetActive(true);
                 _isBeginning = false;
                 CardManager.instance.NextCard(true);
                 break;
             case 2:
-                transform.position = _defaultCartPosition;
+                transform.position = _defaultCardPosition;
                 _leftPartiesCircleAnimator.gameObject.SetActive(true);
                 _rightPartiesCircleAnimator.gameObject.SetActive(true);
                 _isBeginning = false;
@@ -471,7 +471,7 @@ public class CardController : MonoBehaviour
         // drag.
         _fingerFirstPoint = _fingerMovement.ReadValue<Vector2>();
         
-        _cartDirection = 0;
+        _cardDirection = 0;
         CancelAnswer(true);
     }
 
@@ -1036,7 +1036,7 @@ public class CardController : MonoBehaviour
 
         // Reset so the next free-drag frame treats the reveal threshold as newly crossed and plays
         // the side SFX and party animations again.
-        _cartDirection = 0;
+        _cardDirection = 0;
 
         // Re-anchor the drag start so the card's current offset carries on under plain free drag
         // from here, using Update()'s own d = offset * 10 + baseDragDistance relationship.
