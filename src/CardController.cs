@@ -1040,13 +1040,13 @@ public class CardController : MonoBehaviour
 
         // Re-anchor the drag start so the card's current offset carries on under plain free drag
         // from here, using Update()'s own d = offset * 10 + baseDragDistance relationship.
-        float libreAnchor = _initValueToMove + cancelOffsetPx * 10f;
+        float freeDragAnchor = _initValueToMove + cancelOffsetPx * 10f;
 
         Vector2 current = _fingerMovement.ReadValue<Vector2>();
         // Only x is re-anchored; keeping the old y anchor leaves the vertical drag unchanged
         // across the handoff.
         _fingerFirstPoint = new Vector2(
-            wasRight ? current.x - libreAnchor : current.x + libreAnchor,
+            wasRight ? current.x - freeDragAnchor : current.x + freeDragAnchor,
             _fingerFirstPoint.y
         );
     }
