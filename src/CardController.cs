@@ -572,9 +572,9 @@ public class CardController : MonoBehaviour
         }
     }
 
-    public void MapStatus(bool b) {
-        Debug.Log($"[ASSIST-DEBUG] CardController.MapStatus({b}) called at frame {Time.frameCount}");
-        if(b) {
+    public void MapStatus(bool isOpen) {
+        Debug.Log($"[ASSIST-DEBUG] CardController.MapStatus({isOpen}) called at frame {Time.frameCount}");
+        if(isOpen) {
             _isMapOpen = true;
             enabled = false;
             HideSwipeCommitRing();

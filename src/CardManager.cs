@@ -1429,10 +1429,10 @@ public class CardManager : MonoBehaviour
         _showCardNumbers = cardNumberBlackjack;
     }
 
-    public void SetBlackJackOrTutorialStatus(bool b)
+    public void SetBlackJackOrTutorialStatus(bool isRunning)
     {
-        _isBlackJackOrTutorialRunning = b;
-        CardController.instance.SetAssistButtonsSuppressed(b);
+        _isBlackJackOrTutorialRunning = isRunning;
+        CardController.instance.SetAssistButtonsSuppressed(isRunning);
     }
 
     public void SetBlackJackQueueCard()//add blackjack card to queue
@@ -1446,14 +1446,14 @@ public class CardManager : MonoBehaviour
     {
     }
 
-    public void MapStatus(bool b)
+    public void MapStatus(bool isOpen)
     {
-        _isMapOpen = b;
+        _isMapOpen = isOpen;
     }
 
-    public void WriteInQuestion(string s)
+    public void WriteInQuestion(string text)
     {
-        _question.text = s;
+        _question.text = text;
         TextMeshProSizeController.instance.UpdateTMProWidth();
     }
 
@@ -1654,7 +1654,7 @@ public class CardManager : MonoBehaviour
     /// is locked and the map flag is held for the whole sequence, and the card canvas is raised
     /// above the rest in the meantime.
     /// </summary>
-    private IEnumerator MagicItemsAnimation(string s, int inventoryIndex)
+    private IEnumerator MagicItemsAnimation(string animatorTrigger, int inventoryIndex)
     {
         CardController.instance.SetInputLocked(true);
         MapStatus(true);
@@ -1663,7 +1663,7 @@ public class CardManager : MonoBehaviour
         yield return new WaitForSeconds(1f);
         _cardAnimator.enabled = true;
         AudioManager.instance.PlaySFX(_audioClips[0]);
-        _cardAnimator.SetTrigger(s);
+        _cardAnimator.SetTrigger(animatorTrigger);
         yield return new WaitForSeconds(6.1f);
         _cardAnimator.enabled = false;
         // The item flies over to its inventory slot; the slot lights up when it arrives.
@@ -1995,9 +1995,9 @@ public class CardManager : MonoBehaviour
         _warFlagAnimator.gameObject.SetActive(true);
     }
 
-    public void SetPermissionToCheckDeath(bool b)
+    public void SetPermissionToCheckDeath(bool permission)
     {
-        _permissionToCheckDeath = b;
+        _permissionToCheckDeath = permission;
     }
 
     public void EyeCloseOpenAnimation()
