@@ -161,7 +161,7 @@ public class CardManager : MonoBehaviour
     private Sprite _deathSprite;
     private bool _CancelReveal = false;
     private bool _cancelRightLeft = false;
-    private bool _shouldTurnOnAccesories = false;
+    private bool _shouldTurnOnAccessories = false;
     private bool _isLightOn;
     /// <summary>
     /// When false, NextCard skips the death check entirely, so bars can reach 0 or 1 without ending
@@ -894,9 +894,9 @@ public class CardManager : MonoBehaviour
     private void SetupCard()
     {
         //check if it is duo card to actived the accessories
-        if (_shouldTurnOnAccesories)
+        if (_shouldTurnOnAccessories)
         {
-            _shouldTurnOnAccesories = false;
+            _shouldTurnOnAccessories = false;
             _cardsAccessoryTransforms[0].gameObject.SetActive(true);
             _cardsAccessoryTransforms[1].gameObject.SetActive(true);
         }
@@ -1637,7 +1637,7 @@ public class CardManager : MonoBehaviour
     
     public void ShowCardAccessoriesOnNextCard()
     {
-        _shouldTurnOnAccesories = true;
+        _shouldTurnOnAccessories = true;
     }
     public void SetCardAccessoriesVisible(bool visible)
     {
