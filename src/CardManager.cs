@@ -1709,12 +1709,12 @@ public class CardManager : MonoBehaviour
 
     public List<int> GetInQueueCardsID()
     {
-        List<int> inQueueCardsList = new List<int>();
+        List<int> inQueueCardsIds = new List<int>();
         for (int i = 0; i < _inQueueCardsList.Count; i++)
         {
-            inQueueCardsList.Add(_inQueueCardsList[i].id);
+            inQueueCardsIds.Add(_inQueueCardsList[i].id);
         }
-        return inQueueCardsList;
+        return inQueueCardsIds;
     }
 
     /// <summary>
@@ -1962,19 +1962,19 @@ public class CardManager : MonoBehaviour
     {
         if (isActive)
         {
-            byte i;
+            byte sideOffset;
             if (isRight)
             {
-                i = 0;
+                sideOffset = 0;
             }
             else
             {
-                i = 4;
+                sideOffset = 4;
             }
 
             for (int j = 0; j < 4; j++)
             {
-                if(_affectedParties[j +i])
+                if(_affectedParties[j +sideOffset])
                     _paritesFiller[j].color = _partiesActiveColor;
                 else
                     _paritesFiller[j].color = _partiesDeactiveColor;
