@@ -230,7 +230,6 @@ public class CardManager : MonoBehaviour
         for (int i = 0; i < 16; i++)
         {
             _deathIndex[i] = i;
-            _deathIndex[i] = i;
         }
     }
     
