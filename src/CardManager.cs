@@ -2048,7 +2048,7 @@ public class CardManager : MonoBehaviour
         return _partyBackgrounds[partyIndex].transform.position;
     }
 
-    public float GeFillerAlpha(int index)
+    public float GetFillerAlpha(int index)
     {
         return _paritesFiller[index].color.a;
     }

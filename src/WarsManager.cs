@@ -1192,7 +1192,7 @@ public class WarsManager : MonoBehaviour
                     Debug.Log("Win");
                     StartCoroutine(DeadSoldiersAnimation(pack, ourWinDeadLostRetretedSoldiers));
                     yield return StartCoroutine(DeadSoldiersAnimation(GetSoldierPack(tempTargetStateButton), (byte)(soldiersInTargetState - enemyWinDeadLostRetretedSoldiers)));
-                    if (CardManager.instance.GeFillerAlpha(1) > 0.9f)
+                    if (CardManager.instance.GetFillerAlpha(1) > 0.9f)
                     {
                         CardController.instance.PartyGoUp(1);
                         CardManager.instance.AddToParty(1, 0.03f);
@@ -1309,7 +1309,7 @@ public class WarsManager : MonoBehaviour
             LostThisState(tempTargetStateButton, attackerState);
             yield return StartCoroutine(MoveSoldierIntoTarget());
 
-            if (CardManager.instance.GeFillerAlpha(2) > 0.9f)
+            if (CardManager.instance.GetFillerAlpha(2) > 0.9f)
             {
                 CardController.instance.PartyGoUp(1);
                 CardManager.instance.AddToParty(1, 0.03f);
@@ -1403,7 +1403,7 @@ public class WarsManager : MonoBehaviour
 
     private IEnumerator ArmyPartyScaler()
     {
-        if (CardManager.instance.GeFillerAlpha(2) > 0.9f)
+        if (CardManager.instance.GetFillerAlpha(2) > 0.9f)
         {
             float duration = 0.35f;
             float time = 0f;
