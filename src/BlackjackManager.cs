@@ -99,7 +99,7 @@ public class BlackjackManager : MonoBehaviour
         {
             CardManager.instance.SetupForBlackjack(_cardTexts[11], _cardNums[11]);
             StartCoroutine(ActiveCardControllerWithDelay(1.7f));
-            StartCoroutine(AddToPartyWithDelay(3, CardManager.instance.BlacJackWithdrawingMoney()));
+            StartCoroutine(AddToPartyWithDelay(3, CardManager.instance.BlackJackWithdrawingMoney()));
             return;
         }
         MenuManager.instance.BlackJackStarted();

@@ -170,7 +170,7 @@ public class CardManager : MonoBehaviour
     private bool _permissionToCheckDeath = true;
     /// <summary>
     /// Money bar (party 3) fill sampled before the swipe's effects apply, exposed by
-    /// BlacJackWithdrawingMoney.
+    /// BlackJackWithdrawingMoney.
     /// </summary>
     private float _lastChangeToMoney ;
     private int mapButtonAnimatorYearChangedHash;
@@ -2015,7 +2015,7 @@ public class CardManager : MonoBehaviour
         _activeHourGlassByEvent = true;
     }
 
-    public float BlacJackWithdrawingMoney()
+    public float BlackJackWithdrawingMoney()
     {
         return _lastChangeToMoney;
     }
