@@ -325,21 +325,21 @@ public class AssetBundleManager : MonoBehaviour
     /// <returns>
     /// (text data, number data)
     /// </returns>
-    public (CardTextData, CardNumberData) GetNextTimeCard(CardNumberData desieredCardNumberData)
+    public (CardTextData, CardNumberData) GetNextTimeCard(CardNumberData desiredCardNumberData)
     {
-        int id = _numberTimeCardList.IndexOf(desieredCardNumberData);
+        int id = _numberTimeCardList.IndexOf(desiredCardNumberData);
         return (_textTimeCardList[id], _numberTimeCardList[id]);
     }
-    public (CardTextData, CardNumberData) FindTheCard(CardNumberData desieredCardNumberData)
+    public (CardTextData, CardNumberData) FindTheCard(CardNumberData desiredCardNumberData)
     {
-        if (_numberTimeCardList.Contains(desieredCardNumberData))
+        if (_numberTimeCardList.Contains(desiredCardNumberData))
         {
-            int i = _numberTimeCardList.IndexOf(desieredCardNumberData);
+            int i = _numberTimeCardList.IndexOf(desiredCardNumberData);
             return (_textTimeCardList[i], _numberTimeCardList[i]);
         }
         else
         {
-            int i = _numberCardList.IndexOf(desieredCardNumberData);
+            int i = _numberCardList.IndexOf(desiredCardNumberData);
             return (_textCardList[i], _numberCardList[i]);
         }
 
@@ -619,26 +619,26 @@ public class AssetBundleManager : MonoBehaviour
 
             if (_isTutorialWantsCards)
             {
-                CardTextData[] toturialCardsTexArray = new CardTextData[14];
+                CardTextData[] tutorialCardsTexArray = new CardTextData[14];
                 path = Application.streamingAssetsPath + "/AssetBundles/" + _languageName + "tutorial";
                 request = AssetBundle.LoadFromFileAsync(path);
                 yield return request;
                 loadedAssetBundle = request.assetBundle;
-                toturialCardsTexArray = loadedAssetBundle.LoadAllAssets<CardTextData>()
+                tutorialCardsTexArray = loadedAssetBundle.LoadAllAssets<CardTextData>()
                     .OrderBy(asset => int.Parse(asset.name))
                     .ToArray();
                 _textTutorialBundle = loadedAssetBundle;
 
-                CardNumberData[] toturialNumArray = new CardNumberData[14];
+                CardNumberData[] tutorialNumArray = new CardNumberData[14];
                 path = Application.streamingAssetsPath + "/AssetBundles/tutorial";
                 request = AssetBundle.LoadFromFileAsync(path);
                 yield return request;
                 loadedAssetBundle = request.assetBundle;
-                toturialNumArray = loadedAssetBundle.LoadAllAssets<CardNumberData>()
+                tutorialNumArray = loadedAssetBundle.LoadAllAssets<CardNumberData>()
                     .OrderBy(asset => int.Parse(asset.name))
                     .ToArray();
                 _numTutorialBundle = loadedAssetBundle;
-                TutorialManager.instance.SetCardTextAndNum(toturialCardsTexArray, toturialNumArray);
+                TutorialManager.instance.SetCardTextAndNum(tutorialCardsTexArray, tutorialNumArray);
             }
         }
         else
@@ -656,16 +656,16 @@ public class AssetBundleManager : MonoBehaviour
 
             if (_isTutorialWantsCards)
             {
-                CardTextData[] toturialCardsTexArray = new CardTextData[14];
+                CardTextData[] tutorialCardsTexArray = new CardTextData[14];
                 path = Application.streamingAssetsPath + "/AssetBundles/" + _languageName + "tutorial";
                 request = AssetBundle.LoadFromFileAsync(path);
                 yield return request;
                 loadedAssetBundle = request.assetBundle;
-                toturialCardsTexArray = loadedAssetBundle.LoadAllAssets<CardTextData>()
+                tutorialCardsTexArray = loadedAssetBundle.LoadAllAssets<CardTextData>()
                     .OrderBy(asset => int.Parse(asset.name))
                     .ToArray();
                 _textTutorialBundle = loadedAssetBundle;
-                TutorialManager.instance.SetCardText(toturialCardsTexArray);
+                TutorialManager.instance.SetCardText(tutorialCardsTexArray);
             }
         }
 
