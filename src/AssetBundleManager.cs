@@ -266,7 +266,7 @@ public class AssetBundleManager : MonoBehaviour
             _CardCountInCurrentBundle = 0;
 
             // remove all time cards
-            int number = 0;
+            int timeCardCount = 0;
             // Assets are sorted by numeric name; names of three or more characters come first as
             // time cards, and this counts them until the first shorter name.
             for (int i = 0; i < _textTimeCardList.Count; i++)
@@ -275,11 +275,11 @@ public class AssetBundleManager : MonoBehaviour
                 {
                     break;
                 }
-                number++;
+                timeCardCount++;
             }
 
             // get the actual cards that counts toward year 
-            for (int i = number; i < _textTimeCardList.Count; i++)
+            for (int i = timeCardCount; i < _textTimeCardList.Count; i++)
             {
                 if (_textTimeCardList[i].name.Length > 3)
                 {
@@ -289,8 +289,8 @@ public class AssetBundleManager : MonoBehaviour
             }
 
             // then put them in their own category
-            _textCardList.AddRange(_textTimeCardList.GetRange(number, _CardCountInCurrentBundle));
-            _textTimeCardList.RemoveRange(number, _CardCountInCurrentBundle);
+            _textCardList.AddRange(_textTimeCardList.GetRange(timeCardCount, _CardCountInCurrentBundle));
+            _textTimeCardList.RemoveRange(timeCardCount, _CardCountInCurrentBundle);
         }
 
         // On the very first bundle there is no past bundle yet, so the current one stands in as
