@@ -239,7 +239,6 @@ public class AssetBundleManager : MonoBehaviour
     private void LoadCardsFromBundle(AssetBundle bundle, bool isNumber)
     {
         // we take the start index to distinct cards that we getting at the end 
-        int startPoint = _numberCardList.Count;
         int startPointT = _numberTimeCardList.Count;
         if (isNumber)
         {
