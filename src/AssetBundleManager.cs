@@ -426,7 +426,7 @@ public class AssetBundleManager : MonoBehaviour
         _currentLanguageIndex = newLanguageIndex;
         switch (_currentLanguageIndex)
         {
-            case 0:
+            case (int)_language.English:
                 _languageName = "en";
                 MenuManager.instance.CorrectTheFontAndAlignment(false, (byte)_currentLanguageIndex);
                 break;

@@ -36,7 +36,7 @@ public class EventHandler : MonoBehaviour
                 CardManager.instance.ShowPartiesSlider(1, true);
                 break;
             case (byte)TutorialEvents.ActiveAllPartyBars:
-                CardManager.instance.ShowPartiesSlider(0, true);
+                CardManager.instance.ShowPartiesSlider((byte)Parties.Land, true);
                 CardManager.instance.ShowPartiesSlider(3, true);
                 break;
             case (byte)TutorialEvents.PreGameCardPickUp:
