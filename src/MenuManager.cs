@@ -43,7 +43,7 @@ public class MenuManager : MonoBehaviour
     [SerializeField] private Toggle[] _medievalFontToggles;
     private int _longestYearInPower;
     private bool _isDropDownOpen = false;
-    private bool _isRightAlignemnt = false;
+    private bool _isRightAlignment = false;
     private bool _isMedievalFont = false;
     private byte _languageFontIndex;
 
@@ -55,7 +55,7 @@ public class MenuManager : MonoBehaviour
     int _blackJackLosts;
     int _joustingPlayedCount;
     int _joustingWins;
-    int _jousitngLosts;
+    int _joustingLosts;
     int _chaosCloudPlayedCount;
     int _chaosCloudWins;
     int _chaosCloudLosts;
@@ -141,7 +141,7 @@ public class MenuManager : MonoBehaviour
         }
     }
 
-    public void CorrectTheFontAndAlignment(bool isRightAlignemnt, byte languageIndex)
+    public void CorrectTheFontAndAlignment(bool isRightAlignment, byte languageIndex)
     {
         _languageFontIndex = languageIndex;
         // Any non-zero language index drops the medieval font, so that font only stays on for
@@ -152,8 +152,8 @@ public class MenuManager : MonoBehaviour
         }
         // Fonts and alignment are reapplied only when the direction changes, so switching between
         // two languages of the same direction keeps the old font assets.
-        if (_isRightAlignemnt == isRightAlignemnt) return;
-        _isRightAlignemnt = isRightAlignemnt;
+        if (_isRightAlignment == isRightAlignment) return;
+        _isRightAlignment = isRightAlignment;
         foreach (var tmp in _textMeshProsDontChangeAlignment)
         {
             if(tmp == null) continue;
@@ -164,7 +164,7 @@ public class MenuManager : MonoBehaviour
             if(tmp == null) continue;
             tmp.font = _fontAssets[languageIndex];
         }
-        if (isRightAlignemnt)
+        if (isRightAlignment)
         {
             foreach (var tmp in _textMeshPros)
             {
@@ -361,18 +361,18 @@ public class MenuManager : MonoBehaviour
     {
         _joustingWins += num;
         Achievements.UnlockWhenReached("JOUSTING_WINS", _joustingWins, 10);
-        if (_jousitngLosts != 0)
-            _textMeshProsNumbers[12].text = ((float)_joustingWins / _jousitngLosts).ToString("F1");
+        if (_joustingLosts != 0)
+            _textMeshProsNumbers[12].text = ((float)_joustingWins / _joustingLosts).ToString("F1");
         else
-            _textMeshProsNumbers[12].text = ((float)_joustingWins / ( _jousitngLosts + 1) ).ToString("F1");
+            _textMeshProsNumbers[12].text = ((float)_joustingWins / ( _joustingLosts + 1) ).ToString("F1");
     }
 
     public void JoustingLost(int num = 1)
     {
         if (num == 0)
             return;
-        _jousitngLosts += num;
-        _textMeshProsNumbers[12].text = ((float)_joustingWins / _jousitngLosts).ToString("F1");
+        _joustingLosts += num;
+        _textMeshProsNumbers[12].text = ((float)_joustingWins / _joustingLosts).ToString("F1");
     }
 
     public void ChaosCloudStarted(int num = 1)
@@ -453,7 +453,7 @@ public class MenuManager : MonoBehaviour
 
     public int JoustingWins => _joustingWins;
 
-    public int JousitngLosts => _jousitngLosts;
+    public int JoustingLosts => _joustingLosts;
 
     public int ChaosCloudWins => _chaosCloudWins;
 

@@ -220,7 +220,7 @@ public class PlayerData
 
                 joustingPlayedCount = MenuManager.instance.JoustingPlayedCount;
                 joustingWins = MenuManager.instance.JoustingWins;
-                jousitngLosts = MenuManager.instance.JousitngLosts;
+                jousitngLosts = MenuManager.instance.JoustingLosts;
 
                 choasCloudPlayedCount = MenuManager.instance.ChaosCloudPlayedCount;
                 chaosClousWin = MenuManager.instance.ChaosCloudWins;
