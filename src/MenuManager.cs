@@ -313,7 +313,7 @@ public class MenuManager : MonoBehaviour
             _longestYearInPower = newYearInPower;
             _textMeshProsNumbers[5].text = _longestYearInPower.ToString();
         }
-        Achievements.UnlockWhenReached("LONG_REIGN", _longestYearInPower, 50);
+        Achievements.UnlockWhenReached(Achievements.LongReign, _longestYearInPower, Achievements.LongReignYearsTarget);
     }
 
     public void UpdateYear(int year)
@@ -330,7 +330,7 @@ public class MenuManager : MonoBehaviour
     public void BlackJackWin(int num = 1)
     {
         _blackJackWins += num;
-        Achievements.UnlockWhenReached("BLACKJACK_WINS", _blackJackWins, 10);
+        Achievements.UnlockWhenReached(Achievements.BlackjackWins, _blackJackWins, Achievements.BlackjackWinsTarget);
         // With no losses the ratio is shown as the plain win count (dividing by 1), e.g. 3 wins
         // and 0 losses shows 3.0.
         if (_blackJackLosts != 0)
@@ -360,7 +360,7 @@ public class MenuManager : MonoBehaviour
     public void JoustingWin(int num = 1)
     {
         _joustingWins += num;
-        Achievements.UnlockWhenReached("JOUSTING_WINS", _joustingWins, 10);
+        Achievements.UnlockWhenReached(Achievements.JoustingWins, _joustingWins, Achievements.JoustingWinsTarget);
         if (_joustingLosts != 0)
             _textMeshProsNumbers[12].text = ((float)_joustingWins / _joustingLosts).ToString("F1");
         else
@@ -384,7 +384,7 @@ public class MenuManager : MonoBehaviour
     public void ChaosCloudWin(int num = 1)
     {
         _chaosCloudWins += num;
-        Achievements.UnlockWhenReached("CHAOS_CLOUD_WINS", _chaosCloudWins, 10);
+        Achievements.UnlockWhenReached(Achievements.ChaosCloudWins, _chaosCloudWins, Achievements.ChaosCloudWinsTarget);
         if (_chaosCloudLosts != 0)
             _textMeshProsNumbers[14].text = ((float)_chaosCloudWins / _chaosCloudLosts).ToString("F1");
         else
@@ -404,7 +404,7 @@ public class MenuManager : MonoBehaviour
     {
         // The counter is a ushort and wraps past 65535; the slider fills fully at 500 cards.
         _cardsSeen += num;
-        Achievements.UnlockWhenReached("CARDS_SEEN", _cardsSeen, 100);
+        Achievements.UnlockWhenReached(Achievements.CardsSeen, _cardsSeen, Achievements.CardsSeenTarget);
         _textMeshProsNumbers[1].text = _cardsSeen.ToString();
         _menuSliders[1].value = _cardsSeen / 500f;
     }
@@ -421,7 +421,7 @@ public class MenuManager : MonoBehaviour
     public void NewSoldiersTrained(int num = 1)
     {
         _numberOfTrainedSoldiers += num;
-        Achievements.UnlockWhenReached("SOLDIERS_TRAINED", _numberOfTrainedSoldiers, 100);
+        Achievements.UnlockWhenReached(Achievements.SoldiersTrained, _numberOfTrainedSoldiers, Achievements.SoldiersTrainedTarget);
         _textMeshProsNumbers[6].text = _numberOfTrainedSoldiers.ToString();
     }
 
