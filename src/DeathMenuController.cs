@@ -38,10 +38,10 @@ public class DeathMenuController : MonoBehaviour
 
     private byte _avalonCardIndex = 1;
     private bool _isPrepareToReturn;
-    private int _yearsOfInAvalon = 0;
+    private int _yearsInAvalon = 0;
 
     private bool _isQuizTime;
-    private byte _effectedParty;
+    private byte _affectedParty;
 
     public static DeathMenuController instance;
 
@@ -181,9 +181,9 @@ public class DeathMenuController : MonoBehaviour
         _yearsInPower.text = CardManager.instance.GetYearInPower().ToString();
         _avalonCardIndex = 1;
         _isPrepareToReturn = false;
-        _yearsOfInAvalon = 0;
+        _yearsInAvalon = 0;
         _isQuizTime = true;
-        _effectedParty = 0;
+        _affectedParty = 0;
     }
 
     /// <summary>
@@ -213,20 +213,20 @@ public class DeathMenuController : MonoBehaviour
             if (_isQuizTime)
             {
                 // A retry of the same party keeps its bar: a fade-out would end after the fade-in and hide it.
-                if (_effectedParty != 0 && _effectedParty != _cardNums[_avalonCardIndex].rightEventCard + _cardNums[_avalonCardIndex].leftEventCard)
+                if (_affectedParty != 0 && _affectedParty != _cardNums[_avalonCardIndex].rightEventCard + _cardNums[_avalonCardIndex].leftEventCard)
                 {
-                    CardManager.instance.ShowPartiesSlider((byte)(_effectedParty - 1), false);
+                    CardManager.instance.ShowPartiesSlider((byte)(_affectedParty - 1), false);
                 }
 
                 CardManager.instance.SetupForBlackjack(_cardTexts[_avalonCardIndex], _cardNums[_avalonCardIndex]);
                 _isQuizTime = false;
                 CardManager.instance.AddToYear(1);
-                _yearsOfInAvalon++;
+                _yearsInAvalon++;
 
                 // The party is the sum of both event values, which assumes one side holds zero.
                 // The slider index is one less than that sum.
-                _effectedParty = (byte)(_cardNums[_avalonCardIndex].rightEventCard + _cardNums[_avalonCardIndex].leftEventCard);
-                CardManager.instance.ShowPartiesSlider((byte)(_effectedParty - 1), true);
+                _affectedParty = (byte)(_cardNums[_avalonCardIndex].rightEventCard + _cardNums[_avalonCardIndex].leftEventCard);
+                CardManager.instance.ShowPartiesSlider((byte)(_affectedParty - 1), true);
             }
             else
             {
@@ -234,7 +234,7 @@ public class DeathMenuController : MonoBehaviour
                 {
                     // The previous card is checked because the index was already moved past the
                     // quiz card. A correct answer jumps to the last card.
-                    if (_cardNums[_avalonCardIndex - 1].rightEventCard == _effectedParty)
+                    if (_cardNums[_avalonCardIndex - 1].rightEventCard == _affectedParty)
                     {
                         CardManager.instance.SetupForBlackjack(_cardTexts[_cardTexts.Length - 1], _cardNums[_cardTexts.Length - 1]);
                         // Set to Length-1, so the += 1 below makes it equal Length and the next
@@ -249,7 +249,7 @@ public class DeathMenuController : MonoBehaviour
                 }
                 else
                 {
-                    if (_cardNums[_avalonCardIndex - 1].leftEventCard == _effectedParty)
+                    if (_cardNums[_avalonCardIndex - 1].leftEventCard == _affectedParty)
                     {
                         CardManager.instance.SetupForBlackjack(_cardTexts[_cardTexts.Length - 1], _cardNums[_cardTexts.Length - 1]);
                         _avalonCardIndex = (byte)(_cardNums.Length - 1);
