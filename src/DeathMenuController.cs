@@ -114,10 +114,10 @@ public class DeathMenuController : MonoBehaviour
             _redStatesBlinkingCoroutine = null;
         }
 
-        foreach (Image c in _redState)
+        foreach (Image stateImage in _redState)
         {
-            c.transform.localScale = new Vector3(1f, 1f, 1f);
-            c.color = Color.white;
+            stateImage.transform.localScale = new Vector3(1f, 1f, 1f);
+            stateImage.color = Color.white;
         }
 
         _country.SetParent(_map);
@@ -140,12 +140,12 @@ public class DeathMenuController : MonoBehaviour
     {
         // Each step moves green and blue by 0.05, so 20 steps take white down to red, and 20 steps
         // back undo it exactly.
-        Color tempColor = new Color(0, 0.05f, 0.05f, 0);
+        Color colorStep = new Color(0, 0.05f, 0.05f, 0);
 
-        foreach (Image c in _redState)
+        foreach (Image stateImage in _redState)
         {
-            c.transform.localScale = new Vector3(0.9f, 0.9f, 0.9f);
-            c.color = Color.white;
+            stateImage.transform.localScale = new Vector3(0.9f, 0.9f, 0.9f);
+            stateImage.color = Color.white;
         }
 
         while (_redStatesBlinking)
@@ -154,9 +154,9 @@ public class DeathMenuController : MonoBehaviour
 
             for (int i = 0; i < 20; i++)
             {
-                foreach (Image c in _redState)
+                foreach (Image stateImage in _redState)
                 {
-                    c.color -= tempColor;
+                    stateImage.color -= colorStep;
                 }
                 yield return new WaitForSeconds(0.05f);
             }
@@ -165,9 +165,9 @@ public class DeathMenuController : MonoBehaviour
 
             for (int i = 0; i < 20; i++)
             {
-                foreach (Image c in _redState)
+                foreach (Image stateImage in _redState)
                 {
-                    c.color += tempColor;
+                    stateImage.color += colorStep;
                 }
                 yield return new WaitForSeconds(0.05f);
             }
