@@ -50,7 +50,7 @@ public class GameManager : MonoBehaviour
 
         Cursor.SetCursor(cursorTexture, Vector2.zero, CursorMode.Auto);
 
-        StartCoroutine(TempPakShe());
+        StartCoroutine(WaitTwoSeconds());
     }
 
     /// <summary>
@@ -106,7 +106,7 @@ public class GameManager : MonoBehaviour
         SceneManager.LoadScene((int)SceneList.MainMenu);
     }
 
-    IEnumerator TempPakShe()
+    IEnumerator WaitTwoSeconds()
     {
         yield return new WaitForSeconds(2.0f);
     }
