@@ -363,13 +363,13 @@ public class UIManager : MonoBehaviour
                 switch (targetIndex % 3)
                 {
                     case 0:
-                        _tooltipText.text = _tooltipCardTexts[(byte)((targetIndex+1)/3)].rightAnswer;
+                        _tooltipText.text = _tooltipCardTexts[cardIndex].rightAnswer;
                         break;
                     case 1:
-                        _tooltipText.text = _tooltipCardTexts[(byte)((targetIndex+1)/3)].leftAnswer;
+                        _tooltipText.text = _tooltipCardTexts[cardIndex].leftAnswer;
                         break;
                     case 2:
-                        _tooltipText.text = _tooltipCardTexts[(byte)((targetIndex+1)/3)].question;
+                        _tooltipText.text = _tooltipCardTexts[cardIndex].question;
                         break;
                 }
             
