@@ -43,7 +43,7 @@ public class MenuManager : MonoBehaviour
     [SerializeField] private Toggle[] _medievalFontToggles;
     private int _longestYearInPower;
     private bool _isDropDownOpen = false;
-    private bool _isRightAlignemnt = false;
+    private bool _isRightAlignment = false;
     private bool _isMedievalFont = false;
     private byte _languageFontIndex;
 
@@ -55,7 +55,7 @@ public class MenuManager : MonoBehaviour
     int _blackJackLosts;
     int _joustingPlayedCount;
     int _joustingWins;
-    int _jousitngLosts;
+    int _joustingLosts;
     int _chaosCloudPlayedCount;
     int _chaosCloudWins;
     int _chaosCloudLosts;
@@ -141,7 +141,7 @@ public class MenuManager : MonoBehaviour
         }
     }
 
-    public void CorrectTheFontAndAlignment(bool isRightAlignemnt, byte languageIndex)
+    public void CorrectTheFontAndAlignment(bool isRightAlignment, byte languageIndex)
     {
         _languageFontIndex = languageIndex;
         // Any non-zero language index drops the medieval font, so that font only stays on for
@@ -152,8 +152,8 @@ public class MenuManager : MonoBehaviour
         }
         // Fonts and alignment are reapplied only when the direction changes, so switching between
         // two languages of the same direction keeps the old font assets.
-        if (_isRightAlignemnt == isRightAlignemnt) return;
-        _isRightAlignemnt = isRightAlignemnt;
+        if (_isRightAlignment == isRightAlignment) return;
+        _isRightAlignment = isRightAlignment;
         foreach (var tmp in _textMeshProsDontChangeAlignment)
         {
             if(tmp == null) continue;
@@ -164,7 +164,7 @@ public class MenuManager : MonoBehaviour
             if(tmp == null) continue;
             tmp.font = _fontAssets[languageIndex];
         }
-        if (isRightAlignemnt)
+        if (isRightAlignment)
         {
             foreach (var tmp in _textMeshPros)
             {
@@ -313,7 +313,7 @@ public class MenuManager : MonoBehaviour
             _longestYearInPower = newYearInPower;
             _textMeshProsNumbers[5].text = _longestYearInPower.ToString();
         }
-        Achievements.UnlockWhenReached("LONG_REIGN", _longestYearInPower, 50);
+        Achievements.UnlockWhenReached(Achievements.LongReign, _longestYearInPower, Achievements.LongReignYearsTarget);
     }
 
     public void UpdateYear(int year)
@@ -330,7 +330,7 @@ public class MenuManager : MonoBehaviour
     public void BlackJackWin(int num = 1)
     {
         _blackJackWins += num;
-        Achievements.UnlockWhenReached("BLACKJACK_WINS", _blackJackWins, 10);
+        Achievements.UnlockWhenReached(Achievements.BlackjackWins, _blackJackWins, Achievements.BlackjackWinsTarget);
         // With no losses the ratio is shown as the plain win count (dividing by 1), e.g. 3 wins
         // and 0 losses shows 3.0.
         if (_blackJackLosts != 0)
@@ -360,19 +360,19 @@ public class MenuManager : MonoBehaviour
     public void JoustingWin(int num = 1)
     {
         _joustingWins += num;
-        Achievements.UnlockWhenReached("JOUSTING_WINS", _joustingWins, 10);
-        if (_jousitngLosts != 0)
-            _textMeshProsNumbers[12].text = ((float)_joustingWins / _jousitngLosts).ToString("F1");
+        Achievements.UnlockWhenReached(Achievements.JoustingWins, _joustingWins, Achievements.JoustingWinsTarget);
+        if (_joustingLosts != 0)
+            _textMeshProsNumbers[12].text = ((float)_joustingWins / _joustingLosts).ToString("F1");
         else
-            _textMeshProsNumbers[12].text = ((float)_joustingWins / ( _jousitngLosts + 1) ).ToString("F1");
+            _textMeshProsNumbers[12].text = ((float)_joustingWins / ( _joustingLosts + 1) ).ToString("F1");
     }
 
     public void JoustingLost(int num = 1)
     {
         if (num == 0)
             return;
-        _jousitngLosts += num;
-        _textMeshProsNumbers[12].text = ((float)_joustingWins / _jousitngLosts).ToString("F1");
+        _joustingLosts += num;
+        _textMeshProsNumbers[12].text = ((float)_joustingWins / _joustingLosts).ToString("F1");
     }
 
     public void ChaosCloudStarted(int num = 1)
@@ -384,7 +384,7 @@ public class MenuManager : MonoBehaviour
     public void ChaosCloudWin(int num = 1)
     {
         _chaosCloudWins += num;
-        Achievements.UnlockWhenReached("CHAOS_CLOUD_WINS", _chaosCloudWins, 10);
+        Achievements.UnlockWhenReached(Achievements.ChaosCloudWins, _chaosCloudWins, Achievements.ChaosCloudWinsTarget);
         if (_chaosCloudLosts != 0)
             _textMeshProsNumbers[14].text = ((float)_chaosCloudWins / _chaosCloudLosts).ToString("F1");
         else
@@ -404,7 +404,7 @@ public class MenuManager : MonoBehaviour
     {
         // The counter is a ushort and wraps past 65535; the slider fills fully at 500 cards.
         _cardsSeen += num;
-        Achievements.UnlockWhenReached("CARDS_SEEN", _cardsSeen, 100);
+        Achievements.UnlockWhenReached(Achievements.CardsSeen, _cardsSeen, Achievements.CardsSeenTarget);
         _textMeshProsNumbers[1].text = _cardsSeen.ToString();
         _menuSliders[1].value = _cardsSeen / 500f;
     }
@@ -421,7 +421,7 @@ public class MenuManager : MonoBehaviour
     public void NewSoldiersTrained(int num = 1)
     {
         _numberOfTrainedSoldiers += num;
-        Achievements.UnlockWhenReached("SOLDIERS_TRAINED", _numberOfTrainedSoldiers, 100);
+        Achievements.UnlockWhenReached(Achievements.SoldiersTrained, _numberOfTrainedSoldiers, Achievements.SoldiersTrainedTarget);
         _textMeshProsNumbers[6].text = _numberOfTrainedSoldiers.ToString();
     }
 
@@ -453,7 +453,7 @@ public class MenuManager : MonoBehaviour
 
     public int JoustingWins => _joustingWins;
 
-    public int JousitngLosts => _jousitngLosts;
+    public int JoustingLosts => _joustingLosts;
 
     public int ChaosCloudWins => _chaosCloudWins;
 
