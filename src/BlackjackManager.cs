@@ -378,7 +378,7 @@ public class BlackjackManager : MonoBehaviour
         if (_availableCardIndices.Count == 0)
             ResetDeck();
         int pickedPos = Random.Range(0, _availableCardIndices.Count);
-        int cardRank = _availableCardIndices[pickedPos];
+        int cardIndex = _availableCardIndices[pickedPos];
         int lastPos = _availableCardIndices.Count - 1;
 
         // Swap-remove: the last entry fills the picked slot, so removal is O(1) and order does not
@@ -388,8 +388,8 @@ public class BlackjackManager : MonoBehaviour
 
         _lastDrawnCard = Instantiate(_baseCardPrefab.gameObject, _cardBox).GetComponent<RectTransform>();
 
-        int suit = cardRank / RanksPerSuit;
-        int rank = cardRank % RanksPerSuit;
+        int suit = cardIndex / RanksPerSuit;
+        int rank = cardIndex % RanksPerSuit;
         _lastDrawnCard.GetChild(1).GetChild(0).GetChild(1).gameObject.SetActive(rank < 10);
         _lastDrawnCard.GetChild(1).GetChild(0).GetChild(0).GetComponent<Image>().sprite = _shapesSprites[suit];
         switch (rank)
