@@ -107,7 +107,7 @@ public class CloudSpawner : MonoBehaviour
     private Animator _timerAnimator;
 
     private Color _shadowColor = new Color(0, 0, 0, 0.3f);
-    private bool _premissionToChaos;
+    private bool _permissionToChaos;
     private float _spawnCooldown = 5f;
     private float _lastCloudTappedIn;
     private WaitForSeconds _idleCounterWait;
@@ -285,7 +285,7 @@ public class CloudSpawner : MonoBehaviour
 
     public void TutorialEnds()
     {
-        _premissionToChaos = true;
+        _permissionToChaos = true;
     }
 
     private void ChangeTheWindInChaos()
@@ -554,7 +554,7 @@ public class CloudSpawner : MonoBehaviour
         {
             // The tap that would bring the count to zero starts the storm instead of popping, and
             // only after the tutorial has ended.
-            if(_cloudNeedToChaos == 1 && _premissionToChaos)
+            if(_cloudNeedToChaos == 1 && _permissionToChaos)
             {
                 // Start the chaos event
                 
