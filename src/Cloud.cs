@@ -24,9 +24,9 @@ public class Cloud : MonoBehaviour, IPointerDownHandler
             CloudSpawner.instance.CloudTapped(index);
     }
 
-    public void SetSprite(Sprite s)
+    public void SetSprite(Sprite sprite)
     {
-        image.sprite = s;
+        image.sprite = sprite;
     }
 
     public void SetColorWhite()

@@ -253,18 +253,18 @@ public class CloudSpawner : MonoBehaviour
         }
     }
 
-    public void FadeInClouds(float f)
+    public void FadeInClouds(float duration)
     {
         _spawnPermission = true;
 
-        StartCoroutine(FadeInAllRoutine(f));
+        StartCoroutine(FadeInAllRoutine(duration));
     }
 
-    public void FadeOutClouds(float f)
+    public void FadeOutClouds(float duration)
     {
         _spawnPermission = false;
 
-        StartCoroutine(FadeOutAllRoutine(f));
+        StartCoroutine(FadeOutAllRoutine(duration));
     }
 
     public void DespawnMe(GameObject gObj)
@@ -348,13 +348,13 @@ public class CloudSpawner : MonoBehaviour
                 // Picks one of sprites times chance values; the remainder chooses the sprite and a
                 // quotient of 0 marks a storm cloud. With 4 sprites and 15, values 0 to 3 out of
                 // 60 are storms.
-                int num = Random.Range(0, _cloudSprites.Length * _chanceOfStromCloudeInEvery);
-                it.SetSprite(_cloudSprites[num % _cloudSprites.Length]);
-                shadowPool[idx].sprite = _cloudSpritesShadows[num % _cloudSprites.Length];
+                int roll = Random.Range(0, _cloudSprites.Length * _chanceOfStromCloudeInEvery);
+                it.SetSprite(_cloudSprites[roll % _cloudSprites.Length]);
+                shadowPool[idx].sprite = _cloudSpritesShadows[roll % _cloudSprites.Length];
                 
                 it.image.enabled = true;
 
-                if(_chaosIsRunning && num / _cloudSprites.Length == 0)
+                if(_chaosIsRunning && roll / _cloudSprites.Length == 0)
                 {
                     it.isStorm = true;
                     it.image.color = Color.black;
