@@ -225,8 +225,7 @@ public class CloudSpawner : MonoBehaviour
 
     void Update()
     {
-        float dt = Time.deltaTime;
-        UpdateClouds(dt);
+        UpdateClouds(Time.deltaTime);
     }
 
     public void SetCardTextAndNum(CardTextData[] cardTexts, CardNumberData[] cardNums)
@@ -452,8 +451,7 @@ public class CloudSpawner : MonoBehaviour
 
         while (t < duration)
         {
-            float k = 1f - (t / duration);
-            c.a = k;
+            c.a = 1f - (t / duration);
 
             foreach (int i in lastFadedOutClouds)
             {
@@ -502,8 +500,7 @@ public class CloudSpawner : MonoBehaviour
 
         while (t < duration)
         {
-            float alpha = t / duration;
-            c.a = alpha;
+            c.a = t / duration;
 
             foreach (int i in lastFadedOutClouds)
             {
