@@ -51,8 +51,8 @@ public class WeatherManager : MonoBehaviour
     private Material _notMuchMaterial;
     private Material _aLotMaterial;
 
-    private Coroutine _tempCoroutine1;
-    private Coroutine _tempCoroutine2;
+    private Coroutine _windSoundCoroutine;
+    private Coroutine _blizzardSoundCoroutine;
     private int _weatherStep;
 
 
@@ -158,7 +158,7 @@ public class WeatherManager : MonoBehaviour
 
         // The handle is kept only so WinterIsHere can stop the wind loop. RainIsComing keeps no
         // handle for its sound loop.
-        _tempCoroutine1 = StartCoroutine(WindSound());
+        _windSoundCoroutine = StartCoroutine(WindSound());
         StartCoroutine(WinterIsComingAnimationSequel());
     }
 
@@ -172,7 +172,7 @@ public class WeatherManager : MonoBehaviour
         }
     }
 
-    IEnumerator Blizzardound()
+    IEnumerator BlizzardSound()
     {
         // Starts 5 s late so the wind still playing can fade out before the blizzard loops every 9
         // s.
@@ -253,11 +253,11 @@ public class WeatherManager : MonoBehaviour
     public void WinterIsHere()
     {
         _frozenColorImage.gameObject.SetActive(true);
-        if (_tempCoroutine1 != null)
+        if (_windSoundCoroutine != null)
         {
-            StopCoroutine(_tempCoroutine1);
+            StopCoroutine(_windSoundCoroutine);
         }
-        _tempCoroutine2 = StartCoroutine(Blizzardound());
+        _blizzardSoundCoroutine = StartCoroutine(BlizzardSound());
 
         StartCoroutine(WinterIsHereAnimationSequel());
     }
@@ -618,9 +618,9 @@ public class WeatherManager : MonoBehaviour
             // The frost, the winter tint and the blizzard loop go with the snow.
             JumpIntoFreezeScreenStep(0);
             _frozenColorImage.gameObject.SetActive(false);
-            if (_tempCoroutine2 != null)
+            if (_blizzardSoundCoroutine != null)
             {
-                StopCoroutine(_tempCoroutine2);
+                StopCoroutine(_blizzardSoundCoroutine);
             }
         }
     }
