@@ -428,15 +428,15 @@ public class WeatherManager : MonoBehaviour
     /// Puts a layer straight into its end state. Coming layers go to -canvasHeight, where a slide
     /// ends, with the given speed and zero angle, and leaving layers are hidden.
     /// </summary>
-    void JumpIntoSnowStep(float movingSpeed, RectTransform movingObject, Material materialll, bool _isComing)
+    void JumpIntoSnowStep(float movingSpeed, RectTransform movingObject, Material material, bool isComing)
     {
-        if (_isComing)
+        if (isComing)
         {
             movingObject.gameObject.SetActive(true);
             movingObject.anchoredPosition = new Vector2(0, -_canvasHeight);
             // Layers are told apart by comparing materials. Any material other than the current
             // heavy one goes to the light-layer fields.
-            if (materialll == _aLotMaterial)
+            if (material == _aLotMaterial)
             {
                 _aLotSpeed = movingSpeed;
                 _aLotAngle = 0;
@@ -467,32 +467,32 @@ public class WeatherManager : MonoBehaviour
         }
     }
 
-    IEnumerator FreezeScreenAnimation(float targetValue, float timee)
+    IEnumerator FreezeScreenAnimation(float targetValue, float duration)
     {
-        Color tempColor = new Color(0, 0, 0, targetValue);
+        Color fadeAmount = new Color(0, 0, 0, targetValue);
 
         _frozenScreen.gameObject.SetActive(true);
         float t = 0;
 
-        while (t < timee)
+        while (t < duration)
         {
             t += Time.deltaTime;
             // Adds a share of the target alpha each frame on top of the current alpha. The alpha
             // lands on the target only if the fade began at 0, so the last line snaps it. For
             // example, a 0.1 alpha faded toward 0.9 would overshoot to 1.0 and then snap back to
             // 0.9.
-            _frozenScreen.color += tempColor * (Time.deltaTime / timee);
+            _frozenScreen.color += fadeAmount * (Time.deltaTime / duration);
             yield return null;
         }
         _frozenScreen.color = new Color(_frozenScreen.color.r, _frozenScreen.color.g, _frozenScreen.color.b, targetValue);
     }
 
 
-    IEnumerator StartSnowing(float movingSpeed, RectTransform movingObject, Material materialll, bool _isComing)
+    IEnumerator StartSnowing(float movingSpeed, RectTransform movingObject, Material material, bool isComing)
     {
         float targetPosition;
 
-        if (_isComing)
+        if (isComing)
         {
             // A coming layer starts at y=0 and slides down by one canvas height. A leaving layer
             // slides from where it is down to -2 heights.
@@ -507,7 +507,7 @@ public class WeatherManager : MonoBehaviour
         movingObject.gameObject.SetActive(true);
 
         // Scrolling is frozen while the layer slides and resumes at movingSpeed once it arrives.
-        if (materialll == _aLotMaterial)
+        if (material == _aLotMaterial)
         {
             _aLotSpeed = 0;
             _aLotAngle = 0;
@@ -519,15 +519,15 @@ public class WeatherManager : MonoBehaviour
         }
         while (movingObject.anchoredPosition.y > targetPosition)
         {
-            Vector2 temp1 = movingObject.anchoredPosition;
+            Vector2 position = movingObject.anchoredPosition;
             // The 1690 factor turns a speed into pixels. At -0.1 that is about 169 px/s, and at
             // -1.6 about 2704 px/s. A speed of 0 or above never reaches the target, so the loop
             // never ends.
-            temp1.y += movingSpeed * Time.deltaTime * 1690;
-            movingObject.anchoredPosition = temp1;
+            position.y += movingSpeed * Time.deltaTime * 1690;
+            movingObject.anchoredPosition = position;
             yield return null;
         }
-        if (materialll == _aLotMaterial)
+        if (material == _aLotMaterial)
         {
             _aLotSpeed = movingSpeed;
         }
