@@ -55,7 +55,7 @@ public class Jousting : MonoBehaviour
     private float _roundDecreasing;
     private float _roundIncreasing;
 
-    private int _toturialIndex;
+    private int _tutorialIndex;
     private Animator _usAnimator;
     private Animator _soldierAnimator;
     private bool _warTutorialTappingCheck;
@@ -216,7 +216,7 @@ public class Jousting : MonoBehaviour
 
     public void PreGame()
     {
-        _toturialIndex = 1;
+        _tutorialIndex = 1;
         Debug.Log("PreGame");
         CardManager.instance.SetBlackJackOrTutorialStatus(true);
 
@@ -528,19 +528,19 @@ public class Jousting : MonoBehaviour
     }
     IEnumerator NextTutorialWithTimer()
     {
-        Debug.Log("_toturialIndex: " + _toturialIndex);
+        Debug.Log("_tutorialIndex: " + _tutorialIndex);
 
         // Shows the card at the current tutorial index, then advances it; card input comes back
         // half a second later so the new card is not swiped at once.
-        CardManager.instance.SetupForBlackjack(_cardTexts[_toturialIndex].question, _cardTexts[_toturialIndex].rightAnswer, _cardTexts[_toturialIndex].leftAnswer, _cardNums[_toturialIndex]);
-        _toturialIndex += 1;
+        CardManager.instance.SetupForBlackjack(_cardTexts[_tutorialIndex].question, _cardTexts[_tutorialIndex].rightAnswer, _cardTexts[_tutorialIndex].leftAnswer, _cardNums[_tutorialIndex]);
+        _tutorialIndex += 1;
         yield return new WaitForSeconds(0.5f);
         Debug.Log($"[ASSIST-DEBUG] Jousting.NextTutorialWithTimer: enabling CardController at frame {Time.frameCount}");
         CardController.instance.enabled = true;
     }
     public void CloseTheGame()
     {
-        _toturialIndex = 9;
+        _tutorialIndex = 9;
         // Unsubscribing before disabling keeps a later start from adding TouchPressed twice.
         _fingerPressed.started -= TouchPressed;
 
