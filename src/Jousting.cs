@@ -346,8 +346,8 @@ public class Jousting : MonoBehaviour
                 // Toggle layout per rider is three rounds of three slots: ours start at 0, the
                 // enemy's at 9. Round 2 with a score of 2 turns on slots 6 and 7 for us, or 15 and
                 // 16 for the enemy.
-                GiveTheirScrore(ourThisRunScore, _round, 0);
-                GiveTheirScrore(enemyThisRunScore, _round, 9);
+                GiveTheirScore(ourThisRunScore, _round, 0);
+                GiveTheirScore(enemyThisRunScore, _round, 9);
 
                 // Advancing the round here is what releases EnemyBot from its inner loop for this
                 // pass.
@@ -453,7 +453,7 @@ public class Jousting : MonoBehaviour
         while (b);
     }
 
-    private void GiveTheirScrore(byte score, byte round, byte who)
+    private void GiveTheirScore(byte score, byte round, byte who)
     {
         Debug.Log("Score: " + score + "Round: " + round + "Who: " + who);
 
