@@ -430,11 +430,11 @@ public class Jousting : MonoBehaviour
 
     }
 
-    private IEnumerator LancerChangingAngleAnimation(RectTransform lance, bool b, float v)
+    private IEnumerator LancerChangingAngleAnimation(RectTransform lance, bool repeat, float angleChange)
     {
         // The total angle change is split into six steps 0.025 s apart, so one call moves the
-        // lance by v over about 0.15 s.
-        v /= 6;
+        // lance by angleChange over about 0.15 s.
+        angleChange /= 6;
 
         do
         {
@@ -442,15 +442,15 @@ public class Jousting : MonoBehaviour
             {
                 float currentAngle = lance.eulerAngles.z;
 
-                // The lance angle is held between 2 and 62 degrees whatever the sign of v.
-                currentAngle = Mathf.Clamp(currentAngle + v, 2, 62);
+                // The lance angle is held between 2 and 62 degrees whatever the sign of angleChange.
+                currentAngle = Mathf.Clamp(currentAngle + angleChange, 2, 62);
 
                 lance.eulerAngles = new Vector3(0, lance.eulerAngles.y, currentAngle);
 
                 yield return new WaitForSeconds(0.025f);
             }
         }
-        while (b);
+        while (repeat);
     }
 
     private void GiveTheirScore(byte score, byte round, byte who)
