@@ -107,7 +107,7 @@ public class CloudSpawner : MonoBehaviour
     private Animator _timerAnimator;
 
     private Color _shadowColor = new Color(0, 0, 0, 0.3f);
-    private bool _premissionToChaos;
+    private bool _permissionToChaos;
     private float _spawnCooldown = 5f;
     private float _lastCloudTappedIn;
     private WaitForSeconds _idleCounterWait;
@@ -225,8 +225,7 @@ public class CloudSpawner : MonoBehaviour
 
     void Update()
     {
-        float dt = Time.deltaTime;
-        UpdateClouds(dt);
+        UpdateClouds(Time.deltaTime);
     }
 
     public void SetCardTextAndNum(CardTextData[] cardTexts, CardNumberData[] cardNums)
@@ -253,18 +252,18 @@ public class CloudSpawner : MonoBehaviour
         }
     }
 
-    public void FadeInClouds(float f)
+    public void FadeInClouds(float duration)
     {
         _spawnPermission = true;
 
-        StartCoroutine(FadeInAllRoutine(f));
+        StartCoroutine(FadeInAllRoutine(duration));
     }
 
-    public void FadeOutClouds(float f)
+    public void FadeOutClouds(float duration)
     {
         _spawnPermission = false;
 
-        StartCoroutine(FadeOutAllRoutine(f));
+        StartCoroutine(FadeOutAllRoutine(duration));
     }
 
     public void DespawnMe(GameObject gObj)
@@ -285,7 +284,7 @@ public class CloudSpawner : MonoBehaviour
 
     public void TutorialEnds()
     {
-        _premissionToChaos = true;
+        _permissionToChaos = true;
     }
 
     private void ChangeTheWindInChaos()
@@ -348,13 +347,13 @@ public class CloudSpawner : MonoBehaviour
                 // Picks one of sprites times chance values; the remainder chooses the sprite and a
                 // quotient of 0 marks a storm cloud. With 4 sprites and 15, values 0 to 3 out of
                 // 60 are storms.
-                int num = Random.Range(0, _cloudSprites.Length * _chanceOfStromCloudeInEvery);
-                it.SetSprite(_cloudSprites[num % _cloudSprites.Length]);
-                shadowPool[idx].sprite = _cloudSpritesShadows[num % _cloudSprites.Length];
+                int roll = Random.Range(0, _cloudSprites.Length * _chanceOfStromCloudeInEvery);
+                it.SetSprite(_cloudSprites[roll % _cloudSprites.Length]);
+                shadowPool[idx].sprite = _cloudSpritesShadows[roll % _cloudSprites.Length];
                 
                 it.image.enabled = true;
 
-                if(_chaosIsRunning && num / _cloudSprites.Length == 0)
+                if(_chaosIsRunning && roll / _cloudSprites.Length == 0)
                 {
                     it.isStorm = true;
                     it.image.color = Color.black;
@@ -452,8 +451,7 @@ public class CloudSpawner : MonoBehaviour
 
         while (t < duration)
         {
-            float k = 1f - (t / duration);
-            c.a = k;
+            c.a = 1f - (t / duration);
 
             foreach (int i in lastFadedOutClouds)
             {
@@ -502,8 +500,7 @@ public class CloudSpawner : MonoBehaviour
 
         while (t < duration)
         {
-            float alpha = t / duration;
-            c.a = alpha;
+            c.a = t / duration;
 
             foreach (int i in lastFadedOutClouds)
             {
@@ -554,7 +551,7 @@ public class CloudSpawner : MonoBehaviour
         {
             // The tap that would bring the count to zero starts the storm instead of popping, and
             // only after the tutorial has ended.
-            if(_cloudNeedToChaos == 1 && _premissionToChaos)
+            if(_cloudNeedToChaos == 1 && _permissionToChaos)
             {
                 // Start the chaos event
                 

@@ -55,7 +55,7 @@ public class Jousting : MonoBehaviour
     private float _roundDecreasing;
     private float _roundIncreasing;
 
-    private int _toturialIndex;
+    private int _tutorialIndex;
     private Animator _usAnimator;
     private Animator _soldierAnimator;
     private bool _warTutorialTappingCheck;
@@ -216,7 +216,7 @@ public class Jousting : MonoBehaviour
 
     public void PreGame()
     {
-        _toturialIndex = 1;
+        _tutorialIndex = 1;
         Debug.Log("PreGame");
         CardManager.instance.SetBlackJackOrTutorialStatus(true);
 
@@ -346,8 +346,8 @@ public class Jousting : MonoBehaviour
                 // Toggle layout per rider is three rounds of three slots: ours start at 0, the
                 // enemy's at 9. Round 2 with a score of 2 turns on slots 6 and 7 for us, or 15 and
                 // 16 for the enemy.
-                GiveTheirScrore(ourThisRunScore, _round, 0);
-                GiveTheirScrore(enemyThisRunScore, _round, 9);
+                GiveTheirScore(ourThisRunScore, _round, 0);
+                GiveTheirScore(enemyThisRunScore, _round, 9);
 
                 // Advancing the round here is what releases EnemyBot from its inner loop for this
                 // pass.
@@ -430,11 +430,11 @@ public class Jousting : MonoBehaviour
 
     }
 
-    private IEnumerator LancerChangingAngleAnimation(RectTransform lance, bool b, float v)
+    private IEnumerator LancerChangingAngleAnimation(RectTransform lance, bool repeat, float angleChange)
     {
         // The total angle change is split into six steps 0.025 s apart, so one call moves the
-        // lance by v over about 0.15 s.
-        v /= 6;
+        // lance by angleChange over about 0.15 s.
+        angleChange /= 6;
 
         do
         {
@@ -442,18 +442,18 @@ public class Jousting : MonoBehaviour
             {
                 float currentAngle = lance.eulerAngles.z;
 
-                // The lance angle is held between 2 and 62 degrees whatever the sign of v.
-                currentAngle = Mathf.Clamp(currentAngle + v, 2, 62);
+                // The lance angle is held between 2 and 62 degrees whatever the sign of angleChange.
+                currentAngle = Mathf.Clamp(currentAngle + angleChange, 2, 62);
 
                 lance.eulerAngles = new Vector3(0, lance.eulerAngles.y, currentAngle);
 
                 yield return new WaitForSeconds(0.025f);
             }
         }
-        while (b);
+        while (repeat);
     }
 
-    private void GiveTheirScrore(byte score, byte round, byte who)
+    private void GiveTheirScore(byte score, byte round, byte who)
     {
         Debug.Log("Score: " + score + "Round: " + round + "Who: " + who);
 
@@ -528,19 +528,19 @@ public class Jousting : MonoBehaviour
     }
     IEnumerator NextTutorialWithTimer()
     {
-        Debug.Log("_toturialIndex: " + _toturialIndex);
+        Debug.Log("_tutorialIndex: " + _tutorialIndex);
 
         // Shows the card at the current tutorial index, then advances it; card input comes back
         // half a second later so the new card is not swiped at once.
-        CardManager.instance.SetupForBlackjack(_cardTexts[_toturialIndex].question, _cardTexts[_toturialIndex].rightAnswer, _cardTexts[_toturialIndex].leftAnswer, _cardNums[_toturialIndex]);
-        _toturialIndex += 1;
+        CardManager.instance.SetupForBlackjack(_cardTexts[_tutorialIndex].question, _cardTexts[_tutorialIndex].rightAnswer, _cardTexts[_tutorialIndex].leftAnswer, _cardNums[_tutorialIndex]);
+        _tutorialIndex += 1;
         yield return new WaitForSeconds(0.5f);
         Debug.Log($"[ASSIST-DEBUG] Jousting.NextTutorialWithTimer: enabling CardController at frame {Time.frameCount}");
         CardController.instance.enabled = true;
     }
     public void CloseTheGame()
     {
-        _toturialIndex = 9;
+        _tutorialIndex = 9;
         // Unsubscribing before disabling keeps a later start from adding TouchPressed twice.
         _fingerPressed.started -= TouchPressed;
 
