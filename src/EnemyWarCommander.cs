@@ -119,7 +119,7 @@ public class EnemyWarCommander : MonoBehaviour
     /// <summary>
     /// One turn, in this order: pending bases, income, move budget, attacks, plan changes, then
     /// troop demand, moves and builds. Attack must run before the plans change, because it spends
-    /// oneMoveAvailaible that the transfers later use.
+    /// oneMoveAvailable that the transfers later use.
     /// </summary>
     public void YearChanged()
     {
@@ -167,7 +167,7 @@ public class EnemyWarCommander : MonoBehaviour
             Debug.Log(name);
             if (_stateSoldierDictionary.ContainsKey(_layer152))
             {
-                Debug.Log("_layer152: " + _stateSoldierDictionary[_layer152].countt.ToString());
+                Debug.Log("_layer152: " + _stateSoldierDictionary[_layer152].count.ToString());
             }
             else
             {
@@ -204,7 +204,7 @@ public class EnemyWarCommander : MonoBehaviour
     {
         foreach (var s in _stateSoldierDictionary)
         {
-            s.Value.oneMoveAvailaible = s.Value.countt;
+            s.Value.oneMoveAvailable = s.Value.count;
         }
     }
     /// <summary>
@@ -478,9 +478,9 @@ public class EnemyWarCommander : MonoBehaviour
                 // this turn are used.
                 if (!s1.Key.isBorderState)
                 {
-                    if (s1.Value.oneMoveAvailaible > 0)
+                    if (s1.Value.oneMoveAvailable > 0)
                     {
-                        temp2 = Math.Min(_needSoldierStatesScore[i], s1.Value.oneMoveAvailaible);
+                        temp2 = Math.Min(_needSoldierStatesScore[i], s1.Value.oneMoveAvailable);
                         // Keeps the list sorted by distance and capped at what the target needs. A
                         // nearer source takes over the quota of farther entries, cutting down or
                         // dropping them.
@@ -488,13 +488,13 @@ public class EnemyWarCommander : MonoBehaviour
                         {
                             if (theClosestStateToNeedStateByDistance[j].Item2 > Vector2.Distance(s1.Key.transform.position, _needSoldierStates[i].transform.position))
                             {
-                                if (s1.Value.oneMoveAvailaible > temp2)
+                                if (s1.Value.oneMoveAvailable > temp2)
                                 {
-                                    if (s1.Value.oneMoveAvailaible - temp2 < theClosestStateToNeedStateByDistance[j].Item3)
+                                    if (s1.Value.oneMoveAvailable - temp2 < theClosestStateToNeedStateByDistance[j].Item3)
                                     {
-                                        theClosestStateToNeedStateByDistance.Insert(j + 1, (theClosestStateToNeedStateByDistance[j].Item1, theClosestStateToNeedStateByDistance[j].Item2, (byte)(theClosestStateToNeedStateByDistance[j].Item3 - s1.Value.oneMoveAvailaible + temp2)));
+                                        theClosestStateToNeedStateByDistance.Insert(j + 1, (theClosestStateToNeedStateByDistance[j].Item1, theClosestStateToNeedStateByDistance[j].Item2, (byte)(theClosestStateToNeedStateByDistance[j].Item3 - s1.Value.oneMoveAvailable + temp2)));
                                         theClosestStateToNeedStateByDistance.RemoveAt(j);
-                                        temp2 = s1.Value.oneMoveAvailaible;
+                                        temp2 = s1.Value.oneMoveAvailable;
 
                                     }
                                     else
@@ -723,7 +723,7 @@ public class EnemyWarCommander : MonoBehaviour
             // 0.7). Every soldier of the attacker is used up for this turn's moves.
             if (_enemySoldier * (2.5f - 1.8f * _armyValue) < _ourSoldier)
             {
-                _stateSoldierDictionary[pw.ourState].oneMoveAvailaible -= _ourSoldier;
+                _stateSoldierDictionary[pw.ourState].oneMoveAvailable -= _ourSoldier;
                 Debug.Log("It's " + name + " & attacking on plan: " + pw);
                 if (_enemySoldier * (2.5f - 1.5f * _armyValue) < _ourSoldier)
                 {
@@ -967,8 +967,8 @@ public class EnemyWarCommander : MonoBehaviour
         {
             _numberOfSoldierNotInBorder -= soldiers;
         }
-        _stateSoldierDictionary[originState].oneMoveAvailaible -= soldiers;
-        _stateSoldierDictionary[destinationState].countt += soldiers;
+        _stateSoldierDictionary[originState].oneMoveAvailable -= soldiers;
+        _stateSoldierDictionary[destinationState].count += soldiers;
         // A move keeps the total: RemoveSoldierFromState takes them off it as losses.
         _totalnumberOfOurSoldiers += soldiers;
         RemoveSoldierFromState(originState, soldiers);
@@ -976,11 +976,11 @@ public class EnemyWarCommander : MonoBehaviour
         // checked again before the label is written.
         if (_stateSoldierDictionary.ContainsKey(originState))
         {
-            _stateSoldierDictionary[originState].numText.text = _stateSoldierDictionary[originState].countt.ToString();
+            _stateSoldierDictionary[originState].numText.text = _stateSoldierDictionary[originState].count.ToString();
 
 
         }
-        _stateSoldierDictionary[destinationState].numText.text = _stateSoldierDictionary[destinationState].countt.ToString();
+        _stateSoldierDictionary[destinationState].numText.text = _stateSoldierDictionary[destinationState].count.ToString();
     }
     /// <summary>
     /// New soldiers from building. They raise the total, and the interior count too when the region
@@ -997,14 +997,14 @@ public class EnemyWarCommander : MonoBehaviour
             _numberOfSoldierNotInBorder += soldiers;
         }
         _totalnumberOfOurSoldiers += soldiers;
-        _stateSoldierDictionary[state].countt += soldiers;
-        _stateSoldierDictionary[state].numText.text = _stateSoldierDictionary[state].countt.ToString();
+        _stateSoldierDictionary[state].count += soldiers;
+        _stateSoldierDictionary[state].numText.text = _stateSoldierDictionary[state].count.ToString();
     }
     public byte GetSoldiersNumberInState(StateButton state)
     {
         if (_stateSoldierDictionary.ContainsKey(state))
         {
-            return _stateSoldierDictionary[state].countt;
+            return _stateSoldierDictionary[state].count;
         }
         return 0;
     }
@@ -1027,7 +1027,7 @@ public class EnemyWarCommander : MonoBehaviour
         // RemoveSoldierFromState. The marker faces the last foreign neighbour found, or faces
         // forward when there is none.
         _stateSoldierDictionary[state].image.transform.parent.position = new Vector3(state.transform.position.x, state.transform.position.y);
-        _stateSoldierDictionary[state].countt = 0;
+        _stateSoldierDictionary[state].count = 0;
         foreach (StateButton i in state.neighborStates)
         {
 
@@ -1054,11 +1054,11 @@ public class EnemyWarCommander : MonoBehaviour
             // Counts clamp at zero, and the soldiers taken off leave the total. An empty region
             // returns its marker to the pool and loses its entry, so GetSoldiersNumberInState then
             // reports 0.
-            _totalnumberOfOurSoldiers -= (short)Mathf.Min(soldierNum, _stateSoldierDictionary[state].countt);
-            _stateSoldierDictionary[state].countt = (byte)Mathf.Max(0, _stateSoldierDictionary[state].countt - soldierNum);
-            _stateSoldierDictionary[state].numText.text = _stateSoldierDictionary[state].countt.ToString();
+            _totalnumberOfOurSoldiers -= (short)Mathf.Min(soldierNum, _stateSoldierDictionary[state].count);
+            _stateSoldierDictionary[state].count = (byte)Mathf.Max(0, _stateSoldierDictionary[state].count - soldierNum);
+            _stateSoldierDictionary[state].numText.text = _stateSoldierDictionary[state].count.ToString();
 
-            if (_stateSoldierDictionary[state].countt == 0)
+            if (_stateSoldierDictionary[state].count == 0)
             {
                 _stateSoldierDictionary[state].image.transform.parent.gameObject.SetActive(false);
                 WarsManager.instance.EnqeueSoldierInPool(_stateSoldierDictionary[state].image);

@@ -7,7 +7,7 @@ using UnityEngine.UI;
 public class SoldierPackWC
 {
     public Image image;
-    public byte countt;
-    public byte oneMoveAvailaible;
+    public byte count;
+    public byte oneMoveAvailable;
     public TMPro.TextMeshProUGUI numText;
 }

@@ -435,8 +435,8 @@ public class WarsManager : MonoBehaviour
         {
             foreach (SoldierPackWM pack in _inactiveSoldierPacks)
             {
-                pack.oneMoveAvailaible = pack.countt;
-                pack.twoMoveAvailable = pack.countt;
+                pack.oneMoveAvailable = pack.count;
+                pack.twoMoveAvailable = pack.count;
                 pack.zzz.SetActive(false);
             }
         }
@@ -444,7 +444,7 @@ public class WarsManager : MonoBehaviour
         {
             foreach (SoldierPackWM pack in _inactiveSoldierPacks)
             {
-                pack.oneMoveAvailaible = pack.countt;
+                pack.oneMoveAvailable = pack.count;
                 pack.twoMoveAvailable = 0;
                 pack.zzz.SetActive(false);
             }
@@ -483,7 +483,7 @@ public class WarsManager : MonoBehaviour
             _mapToolPlus.SetActive(false);
             _mapToolConfirm.SetActive(true);
             TapeController.instance.enabled = true;
-            TapeController.instance.SetSoldierNum(_stateSoldierDictionary[_attackerStateButton].oneMoveAvailaible);
+            TapeController.instance.SetSoldierNum(_stateSoldierDictionary[_attackerStateButton].oneMoveAvailable);
             return;
         }
 
@@ -509,7 +509,7 @@ public class WarsManager : MonoBehaviour
             _mapTool.gameObject.SetActive(true);
             _mapToolPlus.transform.parent.gameObject.SetActive(true);
             if (_stateSoldierDictionary.ContainsKey(statesData))
-                _mapToolPlus.SetActive(_stateSoldierDictionary[statesData].countt < 10);
+                _mapToolPlus.SetActive(_stateSoldierDictionary[statesData].count < 10);
         }
     }
 
@@ -519,12 +519,12 @@ public class WarsManager : MonoBehaviour
         {
             SoldierPackWM pack = _stateSoldierDictionary[_attackerStateButton];
             Debug.Log("SoldierStatueUIUpdater Yessssssssss");
-            Debug.Log("_stateSoldierDictionary[_attackerStateButton].countt: " + pack.countt);
-            Debug.Log("_stateSoldierDictionary[_attackerStateButton].oneMoveAvailaible: " + pack.oneMoveAvailaible);
+            Debug.Log("_stateSoldierDictionary[_attackerStateButton].count: " + pack.count);
+            Debug.Log("_stateSoldierDictionary[_attackerStateButton].oneMoveAvailable: " + pack.oneMoveAvailable);
             if (_magicalSaddle)
                 _twoEnergyText.text = pack.twoMoveAvailable.ToString();
-            _oneEnergyText.text = (pack.oneMoveAvailaible - pack.twoMoveAvailable).ToString();
-            _zzzText.text = (pack.countt - pack.oneMoveAvailaible).ToString();
+            _oneEnergyText.text = (pack.oneMoveAvailable - pack.twoMoveAvailable).ToString();
+            _zzzText.text = (pack.count - pack.oneMoveAvailable).ToString();
             return;
         }
         Debug.Log("SoldierStatueUIUpdater Noooooooo");
@@ -568,7 +568,7 @@ public class WarsManager : MonoBehaviour
             {
                 if (_stateSoldierDictionary.ContainsKey(_attackerStateButton))
                 {
-                    _stateSoldierDictionary[_attackerStateButton].numText.text = _stateSoldierDictionary[_attackerStateButton].countt.ToString();
+                    _stateSoldierDictionary[_attackerStateButton].numText.text = _stateSoldierDictionary[_attackerStateButton].count.ToString();
                     _stateSoldierDictionary[_attackerStateButton].numText.color = Color.white;
                 }
                 else if (_indexOfBoughtTransferingSoldierPack != -1)
@@ -701,12 +701,12 @@ public class WarsManager : MonoBehaviour
         pack.image.transform.parent.GetChild(0).gameObject.SetActive(true);
         pack.numText.gameObject.SetActive(true);
         pack.image.color = Color.white;
-        pack.countt = dispatchSoldiers;
-        pack.numText.text = pack.countt.ToString();
+        pack.count = dispatchSoldiers;
+        pack.numText.text = pack.count.ToString();
         if (_magicalSaddle & isOurTransferPack)
-            pack.oneMoveAvailaible = (byte)Mathf.Min(_twoMoveSoldiersBeforeDispatch, dispatchSoldiers);
+            pack.oneMoveAvailable = (byte)Mathf.Min(_twoMoveSoldiersBeforeDispatch, dispatchSoldiers);
         else
-            pack.oneMoveAvailaible = 0;
+            pack.oneMoveAvailable = 0;
         Debug.Log("before error: " + originState);
         pack.image.transform.parent.position = originState.transform.position;
         Debug.Log("availableIndex: " + availableIndex);
@@ -720,10 +720,10 @@ public class WarsManager : MonoBehaviour
             MakeASoldierPacket(state);
             _stateSoldierDictionary[state].zzz.SetActive(true);
         }
-        _stateSoldierDictionary[state].countt++;
+        _stateSoldierDictionary[state].count++;
         _inactiveSoldierPacks.Add(_stateSoldierDictionary[state]);
-        _stateSoldierDictionary[state].numText.text = _stateSoldierDictionary[state].countt.ToString();
-        _zzzText.text = (_stateSoldierDictionary[state].countt - _stateSoldierDictionary[state].oneMoveAvailaible).ToString();
+        _stateSoldierDictionary[state].numText.text = _stateSoldierDictionary[state].count.ToString();
+        _zzzText.text = (_stateSoldierDictionary[state].count - _stateSoldierDictionary[state].oneMoveAvailable).ToString();
     }
 
     public void AddSoldierToState(StateButton state, byte soldiersNum, byte havesecondMoveAvailabilty = 0)
@@ -736,11 +736,11 @@ public class WarsManager : MonoBehaviour
         if (!_stateSoldierDictionary.ContainsKey(state))
             MakeASoldierPacket(state);
         SoldierPackWM pack = _stateSoldierDictionary[state];
-        pack.countt += soldiersNum;
-        pack.oneMoveAvailaible += havesecondMoveAvailabilty;
+        pack.count += soldiersNum;
+        pack.oneMoveAvailable += havesecondMoveAvailabilty;
         _inactiveSoldierPacks.Add(pack);
-        pack.numText.text = pack.countt.ToString();
-        pack.zzz.SetActive(pack.oneMoveAvailaible == 0);
+        pack.numText.text = pack.count.ToString();
+        pack.zzz.SetActive(pack.oneMoveAvailable == 0);
     }
 
     private void MakeASoldierPacket(StateButton state)
@@ -753,7 +753,7 @@ public class WarsManager : MonoBehaviour
         pack.zzz = pack.image.transform.parent.GetChild(3).gameObject;
         pack.zzz.SetActive(false);
         pack.numText.gameObject.SetActive(true);
-        pack.countt = 0;
+        pack.count = 0;
         bool angleSet = false;
         foreach (StateButton neighbor in state.neighborStates)
         {
@@ -768,7 +768,7 @@ public class WarsManager : MonoBehaviour
             pack.image.sprite = _soldierSprites[0];
             pack.image.transform.eulerAngles = new Vector3(0f, 0f, 0f);
         }
-        pack.oneMoveAvailaible = 0;
+        pack.oneMoveAvailable = 0;
         pack.twoMoveAvailable = 0;
         UpdateSoldierSiblingIndex(pack.image.transform.parent);
         pack.image.color = Color.white;
@@ -779,9 +779,9 @@ public class WarsManager : MonoBehaviour
         if (_stateSoldierDictionary.ContainsKey(_attackerStateButton))
         {
             SoldierPackWM pack = _stateSoldierDictionary[_attackerStateButton];
-            pack.numText.text = (pack.countt + 1).ToString();
-            Debug.Log(pack.countt + 1);
-            Debug.Log((pack.countt + 1).ToString());
+            pack.numText.text = (pack.count + 1).ToString();
+            Debug.Log(pack.count + 1);
+            Debug.Log((pack.count + 1).ToString());
             pack.numText.color = Color.green;
         }
         else
@@ -811,12 +811,12 @@ public class WarsManager : MonoBehaviour
                 _mapToolConfirm.SetActive(false);
                 AddBoughtSoldierToState(_attackerStateButton);
                 _stateSoldierDictionary[_attackerStateButton].numText.color = Color.white;
-                if (_stateSoldierDictionary[_attackerStateButton].countt == 1)
+                if (_stateSoldierDictionary[_attackerStateButton].count == 1)
                 {
                     _transferingSoldierPack[_indexOfBoughtTransferingSoldierPack].image.transform.parent.gameObject.SetActive(false);
                     _indexOfBoughtTransferingSoldierPack = -1;
                 }
-                if (_stateSoldierDictionary[_attackerStateButton].countt > 5)
+                if (_stateSoldierDictionary[_attackerStateButton].count > 5)
                     _mapToolPlus.SetActive(false);
                 CardManager.instance.TurnOffAuxiliarySliders();
                 CardController.instance.PartiesGoDown();
@@ -859,9 +859,9 @@ public class WarsManager : MonoBehaviour
             _mapToolConfirm.SetActive(false);
             AddBoughtSoldierToState(_attackerStateButton);
             _stateSoldierDictionary[_attackerStateButton].numText.color = Color.white;
-            if (_stateSoldierDictionary[_attackerStateButton].countt == 1)
+            if (_stateSoldierDictionary[_attackerStateButton].count == 1)
                 _transferingSoldierPack[_indexOfBoughtTransferingSoldierPack].image.transform.parent.gameObject.SetActive(false);
-            if (_stateSoldierDictionary[_attackerStateButton].countt > 9)
+            if (_stateSoldierDictionary[_attackerStateButton].count > 9)
                 _mapToolPlus.SetActive(false);
             CardManager.instance.TurnOffAuxiliarySliders();
             CardController.instance.PartiesGoDown();
@@ -891,19 +891,19 @@ public class WarsManager : MonoBehaviour
         if (!_stateSoldierDictionary.ContainsKey(state))
             return;
         SoldierPackWM pack = _stateSoldierDictionary[state];
-        pack.countt = (byte)Mathf.Max(0, pack.countt - soldierNum);
-        pack.oneMoveAvailaible = (byte)Mathf.Max(0, pack.oneMoveAvailaible - soldierNum);
+        pack.count = (byte)Mathf.Max(0, pack.count - soldierNum);
+        pack.oneMoveAvailable = (byte)Mathf.Max(0, pack.oneMoveAvailable - soldierNum);
         if (_magicalSaddle)
             pack.twoMoveAvailable = (byte)Mathf.Max(0, pack.twoMoveAvailable - soldierNum);
-        pack.numText.text = pack.countt.ToString();
-        if (pack.countt == 0)
+        pack.numText.text = pack.count.ToString();
+        if (pack.count == 0)
         {
             pack.image.transform.parent.gameObject.SetActive(false);
             EnqeueSoldierInPool(pack.image);
             _stateSoldierDictionary.Remove(state);
             return;
         }
-        if (pack.oneMoveAvailaible == 0)
+        if (pack.oneMoveAvailable == 0)
             pack.zzz.SetActive(true);
     }
 
@@ -922,7 +922,7 @@ public class WarsManager : MonoBehaviour
     public byte GetSoldiersNumberInState(StateButton state)
     {
         if (state.transform.parent == _countries[0])
-            return _stateSoldierDictionary.ContainsKey(state) ? _stateSoldierDictionary[state].countt : (byte)0;
+            return _stateSoldierDictionary.ContainsKey(state) ? _stateSoldierDictionary[state].count : (byte)0;
         return _warCommandersList[_countryTransformToByteDictionary[state.transform.parent] - 1].GetSoldiersNumberInState(state);
     }
 
@@ -1042,9 +1042,9 @@ public class WarsManager : MonoBehaviour
         }
         packTransform.position += warAnimationMovement * (animationTime - animationTimePassed) / animationTime;
         UpdateSoldierSiblingIndex(packTransform);
-        Debug.Log("_transferingSoldierPack[availabeSoldierPackIndex].countt: " + pack.countt);
-        Debug.Log("_transferingSoldierPack[availabeSoldierPackIndex].oneMoveAvailaible: " + pack.oneMoveAvailaible);
-        AddSoldierToState(destinationState, pack.countt, pack.oneMoveAvailaible);
+        Debug.Log("_transferingSoldierPack[availabeSoldierPackIndex].count: " + pack.count);
+        Debug.Log("_transferingSoldierPack[availabeSoldierPackIndex].oneMoveAvailable: " + pack.oneMoveAvailable);
+        AddSoldierToState(destinationState, pack.count, pack.oneMoveAvailable);
         packTransform.gameObject.SetActive(false);
         destinationImage.color += _tempColor;
         yield return new WaitForSeconds(0.1f);
@@ -1249,7 +1249,7 @@ public class WarsManager : MonoBehaviour
                     {
                         packTransform.gameObject.SetActive(false);
                         RemoveSoldierFromState(tempTargetStateButton, enemyWinDeadLostRetretedSoldiers);
-                        pack.countt = ourWinDeadLostRetretedSoldiers;
+                        pack.count = ourWinDeadLostRetretedSoldiers;
                         StartCoroutine(TransferAnimation(attackerState, tempTargetStateButton, true, ourWinDeadLostRetretedSoldiers, availabeSoldierPackIndex, transferinfSoldierSprite));
                     }
                     else
@@ -1353,7 +1353,7 @@ public class WarsManager : MonoBehaviour
         deadSoldiersNum++;
         for (int i = 1; i < deadSoldiersNum; i++)
         {
-            soldierPack.numText.text = (soldierPack.countt - i).ToString();
+            soldierPack.numText.text = (soldierPack.count - i).ToString();
             yield return new WaitForSeconds(delay);
         }
         yield return new WaitForSeconds(0.25f);
@@ -1574,7 +1574,7 @@ public class WarsManager : MonoBehaviour
             if (!_countryTransformToByteDictionary.TryGetValue(_aEnemyStatesList[i].transform.parent, out byte enemyCountry) || enemyCountry == 0) continue;
             if (_stateSoldierDictionary.ContainsKey(state))
             {
-                soldiers = _stateSoldierDictionary[state].countt;
+                soldiers = _stateSoldierDictionary[state].count;
                 RemoveSoldierFromState(state, soldiers);
             }
             _warCommandersList[enemyCountry - 1].ConquerThisState(state, _aEnemyStatesList[i]);
@@ -1902,16 +1902,16 @@ public class WarsManager : MonoBehaviour
         {
             foreach (KeyValuePair<StateButton, SoldierPackWC> kvp in ewc.GetStateSoldierDictionary())
             {
-                if (soldierNumTOStateIDListDictionary.ContainsKey(kvp.Value.countt))
-                    soldierNumTOStateIDListDictionary[kvp.Value.countt].Add((short)_stateButtonsList.IndexOf(kvp.Key));
-                else soldierNumTOStateIDListDictionary.Add(kvp.Value.countt, new List<short>{(short)_stateButtonsList.IndexOf(kvp.Key)});
+                if (soldierNumTOStateIDListDictionary.ContainsKey(kvp.Value.count))
+                    soldierNumTOStateIDListDictionary[kvp.Value.count].Add((short)_stateButtonsList.IndexOf(kvp.Key));
+                else soldierNumTOStateIDListDictionary.Add(kvp.Value.count, new List<short>{(short)_stateButtonsList.IndexOf(kvp.Key)});
             }
         }
         foreach (KeyValuePair<StateButton, WarsManager.SoldierPackWM> kvp in _stateSoldierDictionary)
         {
-            if (soldierNumTOStateIDListDictionary.ContainsKey(kvp.Value.countt))
-                soldierNumTOStateIDListDictionary[kvp.Value.countt].Add((short)_stateButtonsList.IndexOf(kvp.Key));
-            else soldierNumTOStateIDListDictionary.Add(kvp.Value.countt, new List<short>{(short)_stateButtonsList.IndexOf(kvp.Key)});
+            if (soldierNumTOStateIDListDictionary.ContainsKey(kvp.Value.count))
+                soldierNumTOStateIDListDictionary[kvp.Value.count].Add((short)_stateButtonsList.IndexOf(kvp.Key));
+            else soldierNumTOStateIDListDictionary.Add(kvp.Value.count, new List<short>{(short)_stateButtonsList.IndexOf(kvp.Key)});
         }
         return soldierNumTOStateIDListDictionary;
     }

@@ -109,9 +109,9 @@ public class MapTests : GameTest
         Assert.Equal(before[3] - 0.1f, after[3], 3);
         Assert.Equal(before[2] + 0.1f, after[2], 3);
         var pack = (WarsManager.SoldierPackWM)WarsManager.instance.GetSoldierPack(State("A"));
-        Assert.Equal(4, pack.oneMoveAvailaible);
+        Assert.Equal(4, pack.oneMoveAvailable);
         SwipeToNextYear();
-        Assert.Equal(5, pack.oneMoveAvailaible);
+        Assert.Equal(5, pack.oneMoveAvailable);
     }
 
     [Fact]
@@ -177,8 +177,8 @@ public class MapTests : GameTest
         Send("B", "A", 1);
         var a = (WarsManager.SoldierPackWM)WarsManager.instance.GetSoldierPack(State("A"));
         var b = (WarsManager.SoldierPackWM)WarsManager.instance.GetSoldierPack(State("B"));
-        Assert.Equal((3, 3), (a.countt, a.oneMoveAvailaible));
-        Assert.Equal((1, 1, 1), (b.countt, b.oneMoveAvailaible, b.twoMoveAvailable));
+        Assert.Equal((3, 3), (a.count, a.oneMoveAvailable));
+        Assert.Equal((1, 1, 1), (b.count, b.oneMoveAvailable, b.twoMoveAvailable));
     }
 
     [Fact]
@@ -308,7 +308,7 @@ public class MapTests : GameTest
     // The enemy's own counts: its soldier total and its interior soldiers, against the map.
     static int EnemyTotal => Get<short>(Enemy, "_totalnumberOfOurSoldiers");
     static int EnemyInterior => Get<int>(Enemy, "_numberOfSoldierNotInBorder");
-    static int EnemySoldiers(bool interiorOnly) => Enemy.GetStateSoldierDictionary().Where(p => !interiorOnly || !p.Key.isBorderState).Sum(p => p.Value.countt);
+    static int EnemySoldiers(bool interiorOnly) => Enemy.GetStateSoldierDictionary().Where(p => !interiorOnly || !p.Key.isBorderState).Sum(p => p.Value.count);
 
     [Fact]
     public void AStateTakenFromTheEnemyCostsItsSoldiersAndBordersOnlyItsOwnStates()
