@@ -944,9 +944,9 @@ public class EnemyWarCommander : MonoBehaviour
         }
         return false;
     }
-    public void InWarWithStatus(short index, bool InWar)
+    public void InWarWithStatus(short index, bool inWar)
     {
-        _inWarWith[index] = InWar;
+        _inWarWith[index] = inWar;
         Debug.Log("name: " + name + "Index: " + index + "in war with: " + _inBorders[index][0].transform.parent);
     }
     public void CheckBorders(StateButton go, List<StateButton> listGO)
@@ -1061,7 +1061,7 @@ public class EnemyWarCommander : MonoBehaviour
             if (_stateSoldierDictionary[state].count == 0)
             {
                 _stateSoldierDictionary[state].image.transform.parent.gameObject.SetActive(false);
-                WarsManager.instance.EnqeueSoldierInPool(_stateSoldierDictionary[state].image);
+                WarsManager.instance.EnqueueSoldierInPool(_stateSoldierDictionary[state].image);
                 _stateSoldierDictionary.Remove(state);
             }
         }

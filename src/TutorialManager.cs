@@ -199,7 +199,7 @@ public class TutorialManager : MonoBehaviour
                 _nextTutorialState = 7;
                 // From step 6 onward, map selection goes through StateSelected below. WorldMap is
                 // switched off while the selection prompt is shown and switched back on at step 7.
-                WarsManager.instance.PremissionToSelectLifeTime(false);
+                WarsManager.instance.PermissionToSelectLifeTime(false);
                 WorldMap.instance.enabled = false;
                 PointerHand.instance.gameObject.SetActive(false);
                 _toturialText.text = _cardTexts[5].question;
@@ -268,7 +268,7 @@ public class TutorialManager : MonoBehaviour
                 break;
             case 13:
                 _nextTutorialState = 14;
-                WarsManager.instance.PremissionToSelectLifeTime(true);
+                WarsManager.instance.PermissionToSelectLifeTime(true);
                 _crossButton.interactable = false;
                 PointerHand.instance.gameObject.SetActive(true);
                 PointerHand.instance.SetTarget(_targetRectTransforms[2], true);
@@ -472,7 +472,7 @@ public class TutorialManager : MonoBehaviour
         // selected.
         if (!WarsManager.instance.PermissionToSelectOneTime)
         {
-            WarsManager.instance.PremissinTrue();
+            WarsManager.instance.PermissionTrue();
             return;
         }
         

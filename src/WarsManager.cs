@@ -141,10 +141,10 @@ public class WarsManager : MonoBehaviour
     private List<StateInnerOutline> _highlightedNeighborOutlines = new List<StateInnerOutline>();
     private List<SoldierPackWM> _inactiveSoldierPacks = new List<SoldierPackWM>();
     private byte _soldiersInTargetState;
-    private byte _enemyWinDeadLostRetretedSoldiers;
-    private byte _ourWinDeadLostRetretedSoldiers;
+    private byte _enemyWinDeadLostRetreatedSoldiers;
+    private byte _ourWinDeadLostRetreatedSoldiers;
     private bool _winOrLost;
-    private bool _premissionToSelectLifeTime = true;
+    private bool _permissionToSelectLifeTime = true;
     private bool _tutorial = true;
     private int textureWidth = 2048; // Texture resolution
     private int textureHeight = 2048;
@@ -226,7 +226,7 @@ public class WarsManager : MonoBehaviour
     [Tooltip("Same banding as _battleCrySFX above (independent band count - doesn't have to match), used instead of it when exactly 1 soldier is dispatched into a defended state.")]
     [SerializeField] private AudioClipPool[] _loneSoldierBattleCrySFX;
     private int _indexOfBoughtTransferingSoldierPack = -1;
-    private int _indexOfResetToolTransfeingSoldierPack = -1;
+    private int _indexOfResetToolTransferingSoldierPack = -1;
 
     #endregion
 
@@ -457,7 +457,7 @@ public class WarsManager : MonoBehaviour
     public void StateSelected(StateButton statesData)
     {
         Debug.Log("_permissionToSelect: " + _permissionToSelectOneTime);
-        if (!(_permissionToSelectOneTime && _premissionToSelectLifeTime))
+        if (!(_permissionToSelectOneTime && _permissionToSelectLifeTime))
         {
             _permissionToSelectOneTime = true;
             return;
@@ -502,7 +502,7 @@ public class WarsManager : MonoBehaviour
         LowLightNeighbors();
         _soldierStatus.gameObject.SetActive(true);
         _mapTool.gameObject.SetActive(true);
-        SoldierStatueUIUpdater();
+        SoldierStatusUIUpdater();
         if (_militaryBase.Contains(statesData))
         {
             Debug.Log("_militaryBase");
@@ -513,12 +513,12 @@ public class WarsManager : MonoBehaviour
         }
     }
 
-    private void SoldierStatueUIUpdater()
+    private void SoldierStatusUIUpdater()
     {
         if (_stateSoldierDictionary.ContainsKey(_attackerStateButton))
         {
             SoldierPackWM pack = _stateSoldierDictionary[_attackerStateButton];
-            Debug.Log("SoldierStatueUIUpdater Yessssssssss");
+            Debug.Log("SoldierStatusUIUpdater Yessssssssss");
             Debug.Log("_stateSoldierDictionary[_attackerStateButton].count: " + pack.count);
             Debug.Log("_stateSoldierDictionary[_attackerStateButton].oneMoveAvailable: " + pack.oneMoveAvailable);
             if (_magicalSaddle)
@@ -527,7 +527,7 @@ public class WarsManager : MonoBehaviour
             _zzzText.text = (pack.count - pack.oneMoveAvailable).ToString();
             return;
         }
-        Debug.Log("SoldierStatueUIUpdater Noooooooo");
+        Debug.Log("SoldierStatusUIUpdater Noooooooo");
         _twoEnergyText.text = "0";
         _oneEnergyText.text = "0";
         _zzzText.text = "0";
@@ -577,8 +577,8 @@ public class WarsManager : MonoBehaviour
                 }
                 else
                 {
-                    Debug.Log("                        _transferingSoldierPack[_indexOfResetToolTransfeingSoldierPack].image.transform.parent.gameObject.SetActive(false);");
-                    _transferingSoldierPack[_indexOfResetToolTransfeingSoldierPack].image.transform.parent.gameObject.SetActive(false);
+                    Debug.Log("                        _transferingSoldierPack[_indexOfResetToolTransferingSoldierPack].image.transform.parent.gameObject.SetActive(false);");
+                    _transferingSoldierPack[_indexOfResetToolTransferingSoldierPack].image.transform.parent.gameObject.SetActive(false);
                 }
                 CardManager.instance.TurnOffAuxiliarySliders();
                 CardController.instance.PartiesGoDown();
@@ -610,7 +610,7 @@ public class WarsManager : MonoBehaviour
             _permissionToSelectOneTime = false;
     }
 
-    public void PremissinTrue()
+    public void PermissionTrue()
     {
         _permissionToSelectOneTime = true;
     }
@@ -643,9 +643,9 @@ public class WarsManager : MonoBehaviour
             _winOrLost = true;
             _conqueredStatesInThisKing++;
             Debug.Log("We Win");
-            _ourWinDeadLostRetretedSoldiers = (byte)(_soldiersInTargetState * (2f - 1.5f * _armyValue));
-            Debug.Log("_ourWinDeadLostRetretedSoldiers: " + _ourWinDeadLostRetretedSoldiers);
-            _enemyWinDeadLostRetretedSoldiers = 0;
+            _ourWinDeadLostRetreatedSoldiers = (byte)(_soldiersInTargetState * (2f - 1.5f * _armyValue));
+            Debug.Log("_ourWinDeadLostRetreatedSoldiers: " + _ourWinDeadLostRetreatedSoldiers);
+            _enemyWinDeadLostRetreatedSoldiers = 0;
             byte retreatingSoldiers = (byte)(_soldiersInTargetState * (1f - _armyValue));
             Debug.Log("float of Number of Soldiers who retreated: " + (_soldiersInTargetState * (1f - _armyValue)));
             if (retreatingSoldiers > 0)
@@ -658,7 +658,7 @@ public class WarsManager : MonoBehaviour
                     if (soldiersInNeighbor < 30)
                     {
                         Debug.Log("They Retreated to " + neighbor);
-                        _enemyWinDeadLostRetretedSoldiers = (byte)Math.Min(30 - soldiersInNeighbor, retreatingSoldiers);
+                        _enemyWinDeadLostRetreatedSoldiers = (byte)Math.Min(30 - soldiersInNeighbor, retreatingSoldiers);
                         _retreatedToState = neighbor;
                         break;
                     }
@@ -670,10 +670,10 @@ public class WarsManager : MonoBehaviour
         {
             Debug.Log("We Lost");
             _winOrLost = false;
-            _enemyWinDeadLostRetretedSoldiers = (byte)(_numberAttackerSoldiers * _armyValue);
-            _ourWinDeadLostRetretedSoldiers = (byte)(_numberAttackerSoldiers * _armyValue / 2f);
-            Debug.Log("byte of Number of Our Soldiers who retreated: " + _ourWinDeadLostRetretedSoldiers);
-            Debug.Log("byte of Number of Enemy Soldiers who died: " + _enemyWinDeadLostRetretedSoldiers);
+            _enemyWinDeadLostRetreatedSoldiers = (byte)(_numberAttackerSoldiers * _armyValue);
+            _ourWinDeadLostRetreatedSoldiers = (byte)(_numberAttackerSoldiers * _armyValue / 2f);
+            Debug.Log("byte of Number of Our Soldiers who retreated: " + _ourWinDeadLostRetreatedSoldiers);
+            Debug.Log("byte of Number of Enemy Soldiers who died: " + _enemyWinDeadLostRetreatedSoldiers);
             _retreatedToState = _attackerStateButton;
         }
         StartCoroutine(WarAnimation(_stateSoldierDictionary.ContainsKey(_attackerStateButton), dispatchSoldiers, soldierSprite));
@@ -726,7 +726,7 @@ public class WarsManager : MonoBehaviour
         _zzzText.text = (_stateSoldierDictionary[state].count - _stateSoldierDictionary[state].oneMoveAvailable).ToString();
     }
 
-    public void AddSoldierToState(StateButton state, byte soldiersNum, byte havesecondMoveAvailabilty = 0)
+    public void AddSoldierToState(StateButton state, byte soldiersNum, byte haveSecondMoveAvailability = 0)
     {
         if (state.transform.parent != _countries[0])
         {
@@ -737,7 +737,7 @@ public class WarsManager : MonoBehaviour
             MakeASoldierPacket(state);
         SoldierPackWM pack = _stateSoldierDictionary[state];
         pack.count += soldiersNum;
-        pack.oneMoveAvailable += havesecondMoveAvailabilty;
+        pack.oneMoveAvailable += haveSecondMoveAvailability;
         _inactiveSoldierPacks.Add(pack);
         pack.numText.text = pack.count.ToString();
         pack.zzz.SetActive(pack.oneMoveAvailable == 0);
@@ -899,7 +899,7 @@ public class WarsManager : MonoBehaviour
         if (pack.count == 0)
         {
             pack.image.transform.parent.gameObject.SetActive(false);
-            EnqeueSoldierInPool(pack.image);
+            EnqueueSoldierInPool(pack.image);
             _stateSoldierDictionary.Remove(state);
             return;
         }
@@ -926,9 +926,9 @@ public class WarsManager : MonoBehaviour
         return _warCommandersList[_countryTransformToByteDictionary[state.transform.parent] - 1].GetSoldiersNumberInState(state);
     }
 
-    public void EnqeueSoldierInPool(Image so)
+    public void EnqueueSoldierInPool(Image soldierImage)
     {
-        _soldiersPool.Enqueue(so);
+        _soldiersPool.Enqueue(soldierImage);
     }
 
     public Image DequeueSoldierFromPool()
@@ -1004,23 +1004,23 @@ public class WarsManager : MonoBehaviour
 
     #region Animations
 
-    private IEnumerator TransferAnimation(StateButton destinationState, StateButton originState, bool wasItAttack, byte dispatchSoldiers, int indexOFPreparedSoldier, Sprite transferinfSoldierSprite)
+    private IEnumerator TransferAnimation(StateButton destinationState, StateButton originState, bool wasItAttack, byte dispatchSoldiers, int indexOfPreparedSoldier, Sprite transferingSoldierSprite)
     {
         Debug.Log("Transfering");
-        int availabeSoldierPackIndex;
+        int availableSoldierPackIndex;
         if (!wasItAttack)
         {
-            availabeSoldierPackIndex = PrepareTransferingPack(dispatchSoldiers, originState, true);
+            availableSoldierPackIndex = PrepareTransferingPack(dispatchSoldiers, originState, true);
             ResetTool(true);
         }
         // An attack's unprepared pack is the beaten enemy's retreat, not ours.
-        else if (indexOFPreparedSoldier == -1)
-            availabeSoldierPackIndex = PrepareTransferingPack(dispatchSoldiers, originState, false);
+        else if (indexOfPreparedSoldier == -1)
+            availableSoldierPackIndex = PrepareTransferingPack(dispatchSoldiers, originState, false);
         else
-            availabeSoldierPackIndex = indexOFPreparedSoldier;
+            availableSoldierPackIndex = indexOfPreparedSoldier;
 
-        SoldierPackWM pack = _transferingSoldierPack[availabeSoldierPackIndex];
-        pack.image.sprite = transferinfSoldierSprite;
+        SoldierPackWM pack = _transferingSoldierPack[availableSoldierPackIndex];
+        pack.image.sprite = transferingSoldierSprite;
         yield return new WaitForSeconds(0.1f);
 
         float animationTimePassed = 0f;
@@ -1042,8 +1042,8 @@ public class WarsManager : MonoBehaviour
         }
         packTransform.position += warAnimationMovement * (animationTime - animationTimePassed) / animationTime;
         UpdateSoldierSiblingIndex(packTransform);
-        Debug.Log("_transferingSoldierPack[availabeSoldierPackIndex].count: " + pack.count);
-        Debug.Log("_transferingSoldierPack[availabeSoldierPackIndex].oneMoveAvailable: " + pack.oneMoveAvailable);
+        Debug.Log("_transferingSoldierPack[availableSoldierPackIndex].count: " + pack.count);
+        Debug.Log("_transferingSoldierPack[availableSoldierPackIndex].oneMoveAvailable: " + pack.oneMoveAvailable);
         AddSoldierToState(destinationState, pack.count, pack.oneMoveAvailable);
         packTransform.gameObject.SetActive(false);
         destinationImage.color += _tempColor;
@@ -1052,20 +1052,20 @@ public class WarsManager : MonoBehaviour
             WorldMap.instance.enabled = true;
     }
 
-    private IEnumerator WarAnimation(bool AttackerHaveMoreSoldiers, byte dispatchSoldiers, Sprite transferinfSoldierSprite)
+    private IEnumerator WarAnimation(bool attackerHaveMoreSoldiers, byte dispatchSoldiers, Sprite transferingSoldierSprite)
     {
-        int availabeSoldierPackIndex = PrepareTransferingPack(dispatchSoldiers, _attackerStateButton, true);
-        _transferingSoldierPack[availabeSoldierPackIndex].image.sprite = transferinfSoldierSprite;
+        int availableSoldierPackIndex = PrepareTransferingPack(dispatchSoldiers, _attackerStateButton, true);
+        _transferingSoldierPack[availableSoldierPackIndex].image.sprite = transferingSoldierSprite;
         SetSoldierSpriteAngle(_attackerStateButton, _targetStateButton);
         SetSoldierSpriteAngle(_targetStateButton, _attackerStateButton);
 
         StateButton attackerState = _attackerStateButton;
         StateButton tempTargetStateButton = _targetStateButton;
         StateButton retreatedToState = _retreatedToState;
-        byte ourWinDeadLostRetretedSoldiers = _ourWinDeadLostRetretedSoldiers;
+        byte ourWinDeadLostRetreatedSoldiers = _ourWinDeadLostRetreatedSoldiers;
         byte numberAttackerSoldiers = _numberAttackerSoldiers;
         byte soldiersInTargetState = _soldiersInTargetState;
-        byte enemyWinDeadLostRetretedSoldiers = _enemyWinDeadLostRetretedSoldiers;
+        byte enemyWinDeadLostRetreatedSoldiers = _enemyWinDeadLostRetreatedSoldiers;
 
         int warProgressIndex = -1;
         for (int i = 0; i < _warProgressImage.Count; i++)
@@ -1084,7 +1084,7 @@ public class WarsManager : MonoBehaviour
         ResetTool(true);
 
         float animationTimePassed = 0f;
-        SoldierPackWM pack = _transferingSoldierPack[availabeSoldierPackIndex];
+        SoldierPackWM pack = _transferingSoldierPack[availableSoldierPackIndex];
         Transform packTransform = pack.image.transform.parent;
         Transform warProgressTransform = _warProgressImage[warProgressIndex].transform;
         packTransform.gameObject.SetActive(true);
@@ -1190,17 +1190,17 @@ public class WarsManager : MonoBehaviour
                 if (_winOrLost)
                 {
                     Debug.Log("Win");
-                    StartCoroutine(DeadSoldiersAnimation(pack, ourWinDeadLostRetretedSoldiers));
-                    yield return StartCoroutine(DeadSoldiersAnimation(GetSoldierPack(tempTargetStateButton), (byte)(soldiersInTargetState - enemyWinDeadLostRetretedSoldiers)));
+                    StartCoroutine(DeadSoldiersAnimation(pack, ourWinDeadLostRetreatedSoldiers));
+                    yield return StartCoroutine(DeadSoldiersAnimation(GetSoldierPack(tempTargetStateButton), (byte)(soldiersInTargetState - enemyWinDeadLostRetreatedSoldiers)));
                     if (CardManager.instance.GeFillerAlpha(1) > 0.9f)
                     {
                         CardController.instance.PartyGoUp(1);
                         CardManager.instance.AddToParty(1, 0.03f);
                     }
-                    if (enemyWinDeadLostRetretedSoldiers > 0)
+                    if (enemyWinDeadLostRetreatedSoldiers > 0)
                     {
-                        transferinfSoldierSprite = GetSoldierPack(tempTargetStateButton).image.sprite;
-                        StartCoroutine(TransferAnimation(retreatedToState, tempTargetStateButton, true, enemyWinDeadLostRetretedSoldiers, -1, transferinfSoldierSprite));
+                        transferingSoldierSprite = GetSoldierPack(tempTargetStateButton).image.sprite;
+                        StartCoroutine(TransferAnimation(retreatedToState, tempTargetStateButton, true, enemyWinDeadLostRetreatedSoldiers, -1, transferingSoldierSprite));
                         RemoveSoldierFromState(tempTargetStateButton, soldiersInTargetState);
                         LostThisState(tempTargetStateButton, attackerState);
                         yield return StartCoroutine(MoveSoldierIntoTarget());
@@ -1230,7 +1230,7 @@ public class WarsManager : MonoBehaviour
                         targetOutline.SetConquestWipe(1f, wipeDirection, attackerLineColor, wipeFillColor, attackerCountryOutline);
                     packTransform.gameObject.SetActive(false);
                     ConqueredState(tempTargetStateButton);
-                    AddSoldierToState(tempTargetStateButton, (byte)(numberAttackerSoldiers - ourWinDeadLostRetretedSoldiers), 0);
+                    AddSoldierToState(tempTargetStateButton, (byte)(numberAttackerSoldiers - ourWinDeadLostRetreatedSoldiers), 0);
                     if (targetOutline != null)
                         targetOutline.ClearConquestWipe();
                     if (targetCountryOutline != null)
@@ -1240,23 +1240,23 @@ public class WarsManager : MonoBehaviour
                 {
                     Debug.Log("Lost");
                     RecordFailedAttack(tempTargetStateButton, attackerState);
-                    StartCoroutine(DeadSoldiersAnimation(pack, (byte)(numberAttackerSoldiers - ourWinDeadLostRetretedSoldiers)));
-                    StartCoroutine(DeadSoldiersAnimation(GetSoldierPack(tempTargetStateButton), enemyWinDeadLostRetretedSoldiers));
+                    StartCoroutine(DeadSoldiersAnimation(pack, (byte)(numberAttackerSoldiers - ourWinDeadLostRetreatedSoldiers)));
+                    StartCoroutine(DeadSoldiersAnimation(GetSoldierPack(tempTargetStateButton), enemyWinDeadLostRetreatedSoldiers));
                     yield return new WaitForSeconds(3f);
                     Debug.Log(" RemoveSoldierFromState(_targetStateButton, soldiersInTargetState);: " + soldiersInTargetState);
-                    Debug.Log(" AddSoldierToState(_targetStateButton, (byte)(numberAttackerSoldiers - ourWinDeadLostRetretedSoldiers));: " + (numberAttackerSoldiers - ourWinDeadLostRetretedSoldiers));
-                    if (ourWinDeadLostRetretedSoldiers > 0)
+                    Debug.Log(" AddSoldierToState(_targetStateButton, (byte)(numberAttackerSoldiers - ourWinDeadLostRetreatedSoldiers));: " + (numberAttackerSoldiers - ourWinDeadLostRetreatedSoldiers));
+                    if (ourWinDeadLostRetreatedSoldiers > 0)
                     {
                         packTransform.gameObject.SetActive(false);
-                        RemoveSoldierFromState(tempTargetStateButton, enemyWinDeadLostRetretedSoldiers);
-                        pack.count = ourWinDeadLostRetretedSoldiers;
-                        StartCoroutine(TransferAnimation(attackerState, tempTargetStateButton, true, ourWinDeadLostRetretedSoldiers, availabeSoldierPackIndex, transferinfSoldierSprite));
+                        RemoveSoldierFromState(tempTargetStateButton, enemyWinDeadLostRetreatedSoldiers);
+                        pack.count = ourWinDeadLostRetreatedSoldiers;
+                        StartCoroutine(TransferAnimation(attackerState, tempTargetStateButton, true, ourWinDeadLostRetreatedSoldiers, availableSoldierPackIndex, transferingSoldierSprite));
                     }
                     else
                     {
                         yield return StartCoroutine(CollapsingSoldierAnimation(pack));
                         packTransform.gameObject.SetActive(false);
-                        RemoveSoldierFromState(tempTargetStateButton, enemyWinDeadLostRetretedSoldiers);
+                        RemoveSoldierFromState(tempTargetStateButton, enemyWinDeadLostRetreatedSoldiers);
                     }
 
                     warAnimationMovement *= -2f;
@@ -1586,10 +1586,10 @@ public class WarsManager : MonoBehaviour
         _aEnemyStatesList.Clear();
     }
 
-    private void ChangeCountriesRelations(short country1, short otherCountry1, short country2, short otherCountry2, bool RelattionsStatue)
+    private void ChangeCountriesRelations(short country1, short otherCountry1, short country2, short otherCountry2, bool relationsStatus)
     {
-        _warCommandersList[country1 - 1].InWarWithStatus(otherCountry1, RelattionsStatue);
-        _warCommandersList[country2 - 1].InWarWithStatus(otherCountry2, RelattionsStatue);
+        _warCommandersList[country1 - 1].InWarWithStatus(otherCountry1, relationsStatus);
+        _warCommandersList[country2 - 1].InWarWithStatus(otherCountry2, relationsStatus);
         Debug.Log(_countries[country1].name + " & " + _countries[country2].name + " are at War!");
     }
     #endregion
@@ -1871,7 +1871,7 @@ public class WarsManager : MonoBehaviour
     }
     #endregion
 
-    public void PremissionToSelectLifeTime(bool b) => _premissionToSelectLifeTime = b;
+    public void PermissionToSelectLifeTime(bool b) => _permissionToSelectLifeTime = b;
 
     #region Save Data
 

@@ -223,7 +223,7 @@ public class WorldMap : MonoBehaviour
     private IEnumerator PremissionTrue()
     {
         yield return new WaitForSeconds(.1f);
-        WarsManager.instance.PremissinTrue();
+        WarsManager.instance.PermissionTrue();
     }
 
     private void SecondTouchPressed(InputAction.CallbackContext context)
