@@ -301,49 +301,49 @@ public class WarsManager : MonoBehaviour
         Shader.SetGlobalFloat(HighlightHoldDurationShaderId, _neighborHighlightHoldDuration);
     }
 
-    public void SaveFound(PlayerData.DataWarsManager dcm)
+    public void SaveFound(PlayerData.DataWarsManager dwm)
     {
         InitializeYearActions();
         InitializeCountryTransformToNum();
         InitializeTransferingSoldierPacket(3);
-        _magicalSaddle = dcm.magicalSaddle;
+        _magicalSaddle = dwm.magicalSaddle;
         MagicSaddleActivate();
-        _numberOfOurStates = dcm.numberOfOurStates;
-        _isRightHand = dcm.isRightHand;
-        _conqueredStatesInThisKing = dcm.conqueredStatesInThisKing;
-        _statesParentByte = dcm.statesParentNumberList;
-        _tutorial = dcm.tutorial;
-        InitMap(dcm.statesParentNumberList);
-        foreach (byte soldiersNum in dcm.soldierNumTOStateIDListDictionary.Keys)
+        _numberOfOurStates = dwm.numberOfOurStates;
+        _isRightHand = dwm.isRightHand;
+        _conqueredStatesInThisKing = dwm.conqueredStatesInThisKing;
+        _statesParentByte = dwm.statesParentNumberList;
+        _tutorial = dwm.tutorial;
+        InitMap(dwm.statesParentNumberList);
+        foreach (byte soldiersNum in dwm.soldierNumTOStateIDListDictionary.Keys)
         {
-            foreach (short stateId in dcm.soldierNumTOStateIDListDictionary[soldiersNum])
+            foreach (short stateId in dwm.soldierNumTOStateIDListDictionary[soldiersNum])
                 AddSoldierToState(_stateButtonsList[stateId], soldiersNum, 0);
         }
         for (int i = 0; i < 4; i++)
-            _farthestStates[i] = _stateButtonsList[dcm.farthestStates[i]].GetComponent<RectTransform>();
+            _farthestStates[i] = _stateButtonsList[dwm.farthestStates[i]].GetComponent<RectTransform>();
         _borderStates = new List<StateButton>();
-        for (int i = 0; i < dcm.ourBorderStates.Count; i++)
-            _borderStates.Add(_stateButtonsList[dcm.ourBorderStates[i]]);
+        for (int i = 0; i < dwm.ourBorderStates.Count; i++)
+            _borderStates.Add(_stateButtonsList[dwm.ourBorderStates[i]]);
         for (int k = 0; k < _warCommandersList.Count; k++)
         {
             List<List<StateButton>> inBorders = new List<List<StateButton>>();
-            int bb = 0;
-            foreach (List<short> stateIds in dcm.enemyBorderStates[k])
+            int nationIndex = 0;
+            foreach (List<short> stateIds in dwm.enemyBorderStates[k])
             {
                 inBorders.Add(new List<StateButton>());
                 if (stateIds != null)
                     foreach (short stateId in stateIds)
-                        inBorders[bb].Add(_stateButtonsList[stateId]);
-                bb++;
+                        inBorders[nationIndex].Add(_stateButtonsList[stateId]);
+                nationIndex++;
             }
             _warCommandersList[k].SetInBorders(inBorders);
 
             List<List<StateButton>> warSides = new List<List<StateButton>>();
-            for (int s = 0; s < dcm.enemyWarSides[k].Count; s++)
+            for (int s = 0; s < dwm.enemyWarSides[k].Count; s++)
             {
                 warSides.Add(new List<StateButton>());
-                warSides[s].Add(_stateButtonsList[dcm.enemyWarSides[k][s][0]]);
-                warSides[s].Add(_stateButtonsList[dcm.enemyWarSides[k][s][1]]);
+                warSides[s].Add(_stateButtonsList[dwm.enemyWarSides[k][s][0]]);
+                warSides[s].Add(_stateButtonsList[dwm.enemyWarSides[k][s][1]]);
             }
             _warCommandersList[k].SetWarSides(warSides);
         }
@@ -357,8 +357,8 @@ public class WarsManager : MonoBehaviour
         _map.parent.gameObject.SetActive(false);
         ApplyHandLayout();
         InitializeMilitaryBases();
-        LoadBattleHistory(dcm.ourBattleHistory, true);
-        LoadBattleHistory(dcm.enemyBattleHistory, false);
+        LoadBattleHistory(dwm.ourBattleHistory, true);
+        LoadBattleHistory(dwm.enemyBattleHistory, false);
     }
 
     public void SaveNotFound()
@@ -454,7 +454,7 @@ public class WarsManager : MonoBehaviour
 
     #region Selection
 
-    public void StateSelected(StateButton statesData)
+    public void StateSelected(StateButton state)
     {
         Debug.Log("_permissionToSelect: " + _permissionToSelectOneTime);
         if (!(_permissionToSelectOneTime && _permissionToSelectLifeTime))
@@ -465,11 +465,11 @@ public class WarsManager : MonoBehaviour
         if (_targetStateButton != null)
             return;
 
-        if (_attackerStateButton != null && _attackerStateButton.neighborStates.Contains(statesData) && _stateSoldierDictionary.ContainsKey(_attackerStateButton))
+        if (_attackerStateButton != null && _attackerStateButton.neighborStates.Contains(state) && _stateSoldierDictionary.ContainsKey(_attackerStateButton))
         {
             Debug.Log("War || Transition");
             Debug.Log("Attacker: " + _attackerStateButton);
-            _targetStateButton = statesData;
+            _targetStateButton = state;
             Vector3 attackerPosition = _attackerStateButton.transform.position;
             Vector3 targetPosition = _targetStateButton.transform.position;
             _arrow.gameObject.SetActive(true);
@@ -487,29 +487,29 @@ public class WarsManager : MonoBehaviour
             return;
         }
 
-        WorldMap.instance.WatchPosition(statesData.transform.position, 2.2f);
-        if (statesData.transform.parent != _countries[0])
+        WorldMap.instance.WatchPosition(state.transform.position, 2.2f);
+        if (state.transform.parent != _countries[0])
         {
             ResetTool(true);
             return;
         }
-        if (_attackerStateButton == statesData)
+        if (_attackerStateButton == state)
             return;
 
-        Debug.Log("First: " + statesData);
+        Debug.Log("First: " + state);
         ResetTool(true);
-        _attackerStateButton = statesData;
+        _attackerStateButton = state;
         LowLightNeighbors();
         _soldierStatus.gameObject.SetActive(true);
         _mapTool.gameObject.SetActive(true);
         SoldierStatusUIUpdater();
-        if (_militaryBase.Contains(statesData))
+        if (_militaryBase.Contains(state))
         {
             Debug.Log("_militaryBase");
             _mapTool.gameObject.SetActive(true);
             _mapToolPlus.transform.parent.gameObject.SetActive(true);
-            if (_stateSoldierDictionary.ContainsKey(statesData))
-                _mapToolPlus.SetActive(_stateSoldierDictionary[statesData].count < 10);
+            if (_stateSoldierDictionary.ContainsKey(state))
+                _mapToolPlus.SetActive(_stateSoldierDictionary[state].count < 10);
         }
     }
 
@@ -1935,14 +1935,14 @@ public class WarsManager : MonoBehaviour
         for (int i = 0; i < _warCommandersList.Count; i++)
         {
             result.Add(new List<List<short>>());
-            int bb = 0;
+            int nationIndex = 0;
             foreach (List<StateButton> stateList in _warCommandersList[i].InBorders)
             {
                 result[i].Add(new List<short>());
                 if (stateList != null)
                     foreach (StateButton state in stateList)
-                        result[i][bb].Add((short)_stateButtonsList.IndexOf(state));
-                bb++;
+                        result[i][nationIndex].Add((short)_stateButtonsList.IndexOf(state));
+                nationIndex++;
             }
         }
         return result;
