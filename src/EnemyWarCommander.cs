@@ -125,13 +125,13 @@ public class EnemyWarCommander : MonoBehaviour
     {
         // Lines dropped last year turned orange, green or blue and stayed one year so the change
         // could be seen. Here they are destroyed, and the surviving plans are reset to white.
-        foreach (Image i in _activeLineHelpers)
+        foreach (Image line in _activeLineHelpers)
         {
-            i.color = Color.white;
+            line.color = Color.white;
         }
-        foreach (Image i in _deactiveLineHelpers)
+        foreach (Image line in _deactiveLineHelpers)
         {
-            Destroy(i.gameObject);
+            Destroy(line.gameObject);
         }
         _deactiveLineHelpers = new List<Image>();
         debugInt = 0;
@@ -459,9 +459,9 @@ public class EnemyWarCommander : MonoBehaviour
     void TransferSoldiers()
     {
         List<(StateButton, float, byte)> theClosestStateToNeedStateByDistance = new List<(StateButton, float, byte)>();
-        StateButton temp1;
-        byte temp2;
-        bool debugInt2 = true;
+        StateButton nextState;
+        byte soldiersToSend;
+        bool isNearestSoFar = true;
         for (int i = 0; i < _needSoldierStates.Count; i++)
         {
             theClosestStateToNeedStateByDistance.Clear();
@@ -480,7 +480,7 @@ public class EnemyWarCommander : MonoBehaviour
                 {
                     if (s1.Value.oneMoveAvailable > 0)
                     {
-                        temp2 = Math.Min(_needSoldierStatesScore[i], s1.Value.oneMoveAvailable);
+                        soldiersToSend = Math.Min(_needSoldierStatesScore[i], s1.Value.oneMoveAvailable);
                         // Keeps the list sorted by distance and capped at what the target needs. A
                         // nearer source takes over the quota of farther entries, cutting down or
                         // dropping them.
@@ -488,18 +488,18 @@ public class EnemyWarCommander : MonoBehaviour
                         {
                             if (theClosestStateToNeedStateByDistance[j].Item2 > Vector2.Distance(s1.Key.transform.position, _needSoldierStates[i].transform.position))
                             {
-                                if (s1.Value.oneMoveAvailable > temp2)
+                                if (s1.Value.oneMoveAvailable > soldiersToSend)
                                 {
-                                    if (s1.Value.oneMoveAvailable - temp2 < theClosestStateToNeedStateByDistance[j].Item3)
+                                    if (s1.Value.oneMoveAvailable - soldiersToSend < theClosestStateToNeedStateByDistance[j].Item3)
                                     {
-                                        theClosestStateToNeedStateByDistance.Insert(j + 1, (theClosestStateToNeedStateByDistance[j].Item1, theClosestStateToNeedStateByDistance[j].Item2, (byte)(theClosestStateToNeedStateByDistance[j].Item3 - s1.Value.oneMoveAvailable + temp2)));
+                                        theClosestStateToNeedStateByDistance.Insert(j + 1, (theClosestStateToNeedStateByDistance[j].Item1, theClosestStateToNeedStateByDistance[j].Item2, (byte)(theClosestStateToNeedStateByDistance[j].Item3 - s1.Value.oneMoveAvailable + soldiersToSend)));
                                         theClosestStateToNeedStateByDistance.RemoveAt(j);
-                                        temp2 = s1.Value.oneMoveAvailable;
+                                        soldiersToSend = s1.Value.oneMoveAvailable;
 
                                     }
                                     else
                                     {
-                                        temp2 += theClosestStateToNeedStateByDistance[j].Item3;
+                                        soldiersToSend += theClosestStateToNeedStateByDistance[j].Item3;
                                         theClosestStateToNeedStateByDistance.RemoveAt(j);
                                     }
 
@@ -507,19 +507,19 @@ public class EnemyWarCommander : MonoBehaviour
                             }
                             else
                             {
-                                theClosestStateToNeedStateByDistance.Insert(j + 1, (s1.Key, Vector2.Distance(s1.Key.transform.position, _needSoldierStates[i].transform.position), temp2));
-                                debugInt2 = false;
+                                theClosestStateToNeedStateByDistance.Insert(j + 1, (s1.Key, Vector2.Distance(s1.Key.transform.position, _needSoldierStates[i].transform.position), soldiersToSend));
+                                isNearestSoFar = false;
                                 break;
                             }
                         }
-                        // debugInt2 is still true when no farther entry broke out of the loop. In
+                        // isNearestSoFar is still true when no farther entry broke out of the loop. In
                         // that case the source is the nearest so far and goes to the front.
-                        if (debugInt2)
+                        if (isNearestSoFar)
                         {
-                            theClosestStateToNeedStateByDistance.Insert(0, (s1.Key, Vector2.Distance(s1.Key.transform.position, _needSoldierStates[i].transform.position), temp2));
+                            theClosestStateToNeedStateByDistance.Insert(0, (s1.Key, Vector2.Distance(s1.Key.transform.position, _needSoldierStates[i].transform.position), soldiersToSend));
 
                         }
-                        debugInt2 = true;
+                        isNearestSoFar = true;
                     }
                 }
             }
@@ -527,19 +527,19 @@ public class EnemyWarCommander : MonoBehaviour
             // ----------------------------------------------- transfer soldiers to new closest states
             foreach ((StateButton, float, byte) t1 in theClosestStateToNeedStateByDistance)
             {
-                temp1 = t1.Item1;
+                nextState = t1.Item1;
                 foreach (StateButton s1 in t1.Item1.neighborStates)
                 {
                     // It only steps into our own regions that stay at 10 soldiers or fewer after
                     // the move.
-                    if (s1.transform.parent == transform && GetSoldiersNumberInState(s1) + t1.Item3 <= 10 && Vector2.Distance(temp1.transform.position, _needSoldierStates[i].transform.position) > Vector2.Distance(s1.transform.position, _needSoldierStates[i].transform.position))
+                    if (s1.transform.parent == transform && GetSoldiersNumberInState(s1) + t1.Item3 <= 10 && Vector2.Distance(nextState.transform.position, _needSoldierStates[i].transform.position) > Vector2.Distance(s1.transform.position, _needSoldierStates[i].transform.position))
                     {
-                        temp1 = s1;
+                        nextState = s1;
                     }
                 }
-                if (temp1 != t1.Item1)
+                if (nextState != t1.Item1)
                 {
-                    AddSoldierToState(t1.Item1, temp1, t1.Item3);
+                    AddSoldierToState(t1.Item1, nextState, t1.Item3);
                 }
             }
         }
@@ -574,26 +574,26 @@ public class EnemyWarCommander : MonoBehaviour
     void FindNewTarget()
     {
         Debug.Log(name + " FindingNewTarget");
-        WarSides WhereIWant = new WarSides();
-        float IWantPurity = 0;
+        WarSides target = new WarSides();
+        float bestRatio = 0;
         for (int j = 0; j < _inBorders.Count; j++)
         {
             if (_inWarWith[j])
             {
-                foreach (StateButton i in _inBorders[j])
+                foreach (StateButton borderState in _inBorders[j])
                 {
-                    foreach (StateButton s in i.neighborStates)
+                    foreach (StateButton s in borderState.neighborStates)
                     {
                         if (s.transform.parent != transform)
                         {
                             // The division is between integers, so the ratio is truncated. When we
                             // have fewer soldiers than the enemy the ratio is 0, and that pair
                             // never beats the starting 0, so no plan is added.
-                            if (IWantPurity < (GetSoldiersNumberInState(i) + 1) / (WarsManager.instance.GetSoldiersNumberInState(s) + 1))
+                            if (bestRatio < (GetSoldiersNumberInState(borderState) + 1) / (WarsManager.instance.GetSoldiersNumberInState(s) + 1))
                             {
-                                IWantPurity = (GetSoldiersNumberInState(i) + 1) / (WarsManager.instance.GetSoldiersNumberInState(s) + 1);
-                                WhereIWant.ourState = i;
-                                WhereIWant.enemyState = s;
+                                bestRatio = (GetSoldiersNumberInState(borderState) + 1) / (WarsManager.instance.GetSoldiersNumberInState(s) + 1);
+                                target.ourState = borderState;
+                                target.enemyState = s;
 
                             }
                         }
@@ -601,21 +601,21 @@ public class EnemyWarCommander : MonoBehaviour
                 }
             }
         }
-        if (IWantPurity != 0)
+        if (bestRatio != 0)
         {
-            Debug.Log("pw attacker: " + WhereIWant.ourState + "pw defender: " + WhereIWant.enemyState);
-            _plannedWars.Add(WhereIWant);
-            Image n = Instantiate(_prefabLineHelper, _lineHelperBox);
-            n.color = Color.white;
-            n.transform.position = (WhereIWant.ourState.transform.position + WhereIWant.enemyState.transform.position) / 2;
-            Vector3 v = WhereIWant.ourState.transform.position - WhereIWant.enemyState.transform.position;
+            Debug.Log("pw attacker: " + target.ourState + "pw defender: " + target.enemyState);
+            _plannedWars.Add(target);
+            Image line = Instantiate(_prefabLineHelper, _lineHelperBox);
+            line.color = Color.white;
+            line.transform.position = (target.ourState.transform.position + target.enemyState.transform.position) / 2;
+            Vector3 direction = target.ourState.transform.position - target.enemyState.transform.position;
             // Points the line image from the enemy region toward ours. The +90 degrees lines up
             // the image's vertical axis with that direction.
-            n.transform.eulerAngles = new Vector3(0, 0, Mathf.Atan2(v.y, v.x) * Mathf.Rad2Deg + 90);
+            line.transform.eulerAngles = new Vector3(0, 0, Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg + 90);
 
-            _activeLineHelpers.Add(n);
-            n.transform.GetChild(0).GetComponent<TextMeshProUGUI>().text = _activeLineHelpers.Count.ToString() + name;
-            Debug.Log("LineHelper: " + _activeLineHelpers.Count.ToString() + name + " our: " + WhereIWant.ourState + " enemy: " + WhereIWant.enemyState);
+            _activeLineHelpers.Add(line);
+            line.transform.GetChild(0).GetComponent<TextMeshProUGUI>().text = _activeLineHelpers.Count.ToString() + name;
+            Debug.Log("LineHelper: " + _activeLineHelpers.Count.ToString() + name + " our: " + target.ourState + " enemy: " + target.enemyState);
         }
 
     }
@@ -679,22 +679,22 @@ public class EnemyWarCommander : MonoBehaviour
     void RemoveATarget()
     {
         Debug.Log(name + " RemoveATarget");
-        WarSides Who2Remove = _plannedWars[0];
+        WarSides planToRemove = _plannedWars[0];
         for (int i = 1; i < _plannedWars.Count; i++)
         {
-            if ((_plannedWars[i].ourState.neighborStates.Count + 1) / (_plannedWars[i].enemyState.neighborStates.Count + 1) > (Who2Remove.ourState.neighborStates.Count + 1) / (Who2Remove.enemyState.neighborStates.Count + 1))
+            if ((_plannedWars[i].ourState.neighborStates.Count + 1) / (_plannedWars[i].enemyState.neighborStates.Count + 1) > (planToRemove.ourState.neighborStates.Count + 1) / (planToRemove.enemyState.neighborStates.Count + 1))
             {
 
-                Who2Remove = _plannedWars[i];
+                planToRemove = _plannedWars[i];
 
             }
         }
         // The line and the plan share an index, so the line is taken out before the plan is
         // removed. Orange marks a plan dropped for lack of soldiers.
-        _deactiveLineHelpers.Add(_activeLineHelpers[_plannedWars.IndexOf(Who2Remove)]);
+        _deactiveLineHelpers.Add(_activeLineHelpers[_plannedWars.IndexOf(planToRemove)]);
         _deactiveLineHelpers[_deactiveLineHelpers.Count - 1].color = Color.orange;
-        _activeLineHelpers.RemoveAt(_plannedWars.IndexOf(Who2Remove));
-        _plannedWars.Remove(Who2Remove);
+        _activeLineHelpers.RemoveAt(_plannedWars.IndexOf(planToRemove));
+        _plannedWars.Remove(planToRemove);
 
 
     }
@@ -708,9 +708,9 @@ public class EnemyWarCommander : MonoBehaviour
     }
     void Attack()
     {
-        List<WarSides> tempList;
+        List<WarSides> wonPlans;
         Debug.Log(name + "pw.count: " + _plannedWars.Count);
-        tempList = new List<WarSides>();
+        wonPlans = new List<WarSides>();
 
         foreach (WarSides pw in _plannedWars)
         {
@@ -741,10 +741,10 @@ public class EnemyWarCommander : MonoBehaviour
                         {
                             if (s.transform.parent == pw.enemyState.transform.parent)
                             {
-                                int dd = WarsManager.instance.GetSoldiersNumberInState(s);
-                                if (dd < 10)
+                                int soldiersInNeighbor = WarsManager.instance.GetSoldiersNumberInState(s);
+                                if (soldiersInNeighbor < 10)
                                 {
-                                    if (dd + _tempNum <= 10)
+                                    if (soldiersInNeighbor + _tempNum <= 10)
                                     {
                                         Debug.Log("They Retreated to " + s);
 
@@ -757,10 +757,10 @@ public class EnemyWarCommander : MonoBehaviour
                                     else
                                     {
                                         Debug.Log("They Retreated to " + s);
-                                        WarsManager.instance.RemoveSoldierFromState(pw.enemyState, (byte)(10 - dd));
-                                        _enemySoldier -= (byte)(10 - dd);
-                                        WarsManager.instance.AddSoldierToState(s, (byte)(10 - dd), 0);
-                                        _tempNum -= (byte)(10 - dd);
+                                        WarsManager.instance.RemoveSoldierFromState(pw.enemyState, (byte)(10 - soldiersInNeighbor));
+                                        _enemySoldier -= (byte)(10 - soldiersInNeighbor);
+                                        WarsManager.instance.AddSoldierToState(s, (byte)(10 - soldiersInNeighbor), 0);
+                                        _tempNum -= (byte)(10 - soldiersInNeighbor);
                                     }
 
 
@@ -779,7 +779,7 @@ public class EnemyWarCommander : MonoBehaviour
 
                     // Removal waits until after the loop, because removing from _plannedWars
                     // inside the foreach would break the enumeration.
-                    tempList.Add(pw);
+                    wonPlans.Add(pw);
                 }
                 else
                 {
@@ -798,9 +798,9 @@ public class EnemyWarCommander : MonoBehaviour
                 }
             }
         }
-        foreach (WarSides i in tempList)
+        foreach (WarSides plan in wonPlans)
         {
-            RemoveThisTarget(i);
+            RemoveThisTarget(plan);
         }
 
     }
@@ -815,37 +815,37 @@ public class EnemyWarCommander : MonoBehaviour
     {
 
         _numberOfOurStates++;
-        byte temp;
-        bool checkMark = false;
+        byte neighborCountry;
+        bool spriteTurned = false;
         WarsManager.instance.LostThisState(conqueredState, attackerState);
-        foreach (StateButton i in conqueredState.neighborStates)
+        foreach (StateButton neighbor in conqueredState.neighborStates)
         {
 
 
             // One sprite turn is enough for the new region's marker, so only the first enemy
             // neighbour is used.
-            if (_inWarWith[WarsManager.instance.GetByteOfCountry(i.transform.parent)])
+            if (_inWarWith[WarsManager.instance.GetByteOfCountry(neighbor.transform.parent)])
             {
 
-                temp = WarsManager.instance.GetByteOfCountry(i.transform.parent);
-                WarsManager.instance.SetSoldierSpriteAngle(i, conqueredState);
-                if (!checkMark)
+                neighborCountry = WarsManager.instance.GetByteOfCountry(neighbor.transform.parent);
+                WarsManager.instance.SetSoldierSpriteAngle(neighbor, conqueredState);
+                if (!spriteTurned)
                 {
-                    checkMark = true;
-                    SetSoldierSpriteAngle(conqueredState, i);
+                    spriteTurned = true;
+                    SetSoldierSpriteAngle(conqueredState, neighbor);
                 }
-                if (!_inBorders[temp].Contains(conqueredState))
+                if (!_inBorders[neighborCountry].Contains(conqueredState))
                 {
-                    _inBorders[temp].Add(conqueredState);
+                    _inBorders[neighborCountry].Add(conqueredState);
                 }
             }
         }
         // The attacker stays a border region while any neighbour other than the conquered one is
         // foreign. Else it becomes interior, and its soldiers join the interior count.
         attackerState.isBorderState = false;
-        foreach (StateButton i in attackerState.neighborStates)
+        foreach (StateButton neighbor in attackerState.neighborStates)
         {
-            if (i.transform.parent != transform && i != conqueredState)
+            if (neighbor.transform.parent != transform && neighbor != conqueredState)
             {
                 attackerState.isBorderState = true;
                 break;
@@ -890,12 +890,12 @@ public class EnemyWarCommander : MonoBehaviour
         {
             if (_inBorders[i].Contains(lostState))
             {
-                foreach (StateButton j in lostState.neighborStates)
+                foreach (StateButton neighbor in lostState.neighborStates)
                 {
-                    if (j.transform.parent == transform && !_inBorders[i].Contains(j))
+                    if (neighbor.transform.parent == transform && !_inBorders[i].Contains(neighbor))
                     {
-                        _inBorders[i].Add(j);
-                        j.isBorderState = true;
+                        _inBorders[i].Add(neighbor);
+                        neighbor.isBorderState = true;
                     }
 
                 }
@@ -1021,23 +1021,23 @@ public class EnemyWarCommander : MonoBehaviour
     {
         _stateSoldierDictionary[state] = new SoldierPackWC();
         _stateSoldierDictionary[state].image = WarsManager.instance.DequeueSoldierFromPool();
-        bool check = false;
+        bool angleSet = false;
         _stateSoldierDictionary[state].numText = _stateSoldierDictionary[state].image.transform.parent.GetComponentInChildren<TextMeshProUGUI>(true);
         // A marker comes from WarsManager's shared pool and goes back there in
         // RemoveSoldierFromState. The marker faces the last foreign neighbour found, or faces
         // forward when there is none.
         _stateSoldierDictionary[state].image.transform.parent.position = new Vector3(state.transform.position.x, state.transform.position.y);
         _stateSoldierDictionary[state].count = 0;
-        foreach (StateButton i in state.neighborStates)
+        foreach (StateButton neighbor in state.neighborStates)
         {
 
-            if (i.transform.parent != transform)
+            if (neighbor.transform.parent != transform)
             {
-                SetSoldierSpriteAngle(state, i);
-                check = true;
+                SetSoldierSpriteAngle(state, neighbor);
+                angleSet = true;
             }
         }
-        if (!check)
+        if (!angleSet)
         {
             _stateSoldierDictionary[state].image.sprite = _soldierSprites[0];
             _stateSoldierDictionary[state].image.transform.eulerAngles = new Vector3(0, 0, 0);
@@ -1071,19 +1071,19 @@ public class EnemyWarCommander : MonoBehaviour
     /// Loads plans from pairs in which index 0 is our region and index 1 is the enemy region, each
     /// with its own line, in the same way FindNewTarget adds one.
     /// </summary>
-    public void SetWarSides(List<List<StateButton>> ws)
+    public void SetWarSides(List<List<StateButton>> warSides)
     {
-        foreach (List<StateButton> i in ws)
+        foreach (List<StateButton> sides in warSides)
         {
-            _plannedWars.Add(new WarSides() { ourState = i[0], enemyState = i[1] });
-            Image n = Instantiate(_prefabLineHelper, _lineHelperBox);
-            n.color = Color.white;
-            n.transform.position = (_plannedWars[_plannedWars.Count - 1].ourState.transform.position + _plannedWars[_plannedWars.Count - 1].enemyState.transform.position) / 2;
-            Vector3 v = _plannedWars[_plannedWars.Count - 1].ourState.transform.position - _plannedWars[_plannedWars.Count - 1].enemyState.transform.position;
-            n.transform.eulerAngles = new Vector3(0, 0, Mathf.Atan2(v.y, v.x) * Mathf.Rad2Deg + 90);
+            _plannedWars.Add(new WarSides() { ourState = sides[0], enemyState = sides[1] });
+            Image line = Instantiate(_prefabLineHelper, _lineHelperBox);
+            line.color = Color.white;
+            line.transform.position = (_plannedWars[_plannedWars.Count - 1].ourState.transform.position + _plannedWars[_plannedWars.Count - 1].enemyState.transform.position) / 2;
+            Vector3 direction = _plannedWars[_plannedWars.Count - 1].ourState.transform.position - _plannedWars[_plannedWars.Count - 1].enemyState.transform.position;
+            line.transform.eulerAngles = new Vector3(0, 0, Mathf.Atan2(direction.y, direction.x) * Mathf.Rad2Deg + 90);
 
-            _activeLineHelpers.Add(n);
-            n.transform.GetChild(0).GetComponent<TextMeshProUGUI>().text = _activeLineHelpers.Count.ToString() + name;
+            _activeLineHelpers.Add(line);
+            line.transform.GetChild(0).GetComponent<TextMeshProUGUI>().text = _activeLineHelpers.Count.ToString() + name;
             Debug.Log("LineHelper: " + _activeLineHelpers.Count.ToString() + name + " our: " + _plannedWars[_plannedWars.Count - 1].ourState + " enemy: " + _plannedWars[_plannedWars.Count - 1].enemyState);
 
 
@@ -1091,18 +1091,18 @@ public class EnemyWarCommander : MonoBehaviour
     }
     public List<Transform> GetBorderStates()
     {
-        List<Transform> temp = new List<Transform>();
-        foreach (List<StateButton> i in _inBorders)
+        List<Transform> borderStates = new List<Transform>();
+        foreach (List<StateButton> stateList in _inBorders)
         {
-            foreach (StateButton j in i)
+            foreach (StateButton state in stateList)
             {
-                if (!temp.Contains(j.transform))
+                if (!borderStates.Contains(state.transform))
                 {
-                    temp.Add(j.transform);
+                    borderStates.Add(state.transform);
                 }
             }
         }
-        return temp;
+        return borderStates;
     }
     /// <summary>
     /// Picks the sprite and Y flip from the quadrant of the enemy relative to the base. It does
@@ -1110,14 +1110,14 @@ public class EnemyWarCommander : MonoBehaviour
     /// </summary>
     public void SetSoldierSpriteAngle(StateButton baseStateButton, StateButton enemyStateButton)
     {
-        Vector2 tmp = enemyStateButton.transform.position - baseStateButton.transform.position;
+        Vector2 direction = enemyStateButton.transform.position - baseStateButton.transform.position;
         if (!_stateSoldierDictionary.ContainsKey(baseStateButton))
         {
             return;
         }
-        if (tmp.x < 0)
+        if (direction.x < 0)
         {
-            if (tmp.y < 0)
+            if (direction.y < 0)
             {
                 _stateSoldierDictionary[baseStateButton].image.sprite = _soldierSprites[0];
                 _stateSoldierDictionary[baseStateButton].image.transform.eulerAngles = new Vector3(0, 0, 0);
@@ -1131,7 +1131,7 @@ public class EnemyWarCommander : MonoBehaviour
         }
         else
         {
-            if (tmp.y < 0)
+            if (direction.y < 0)
             {
                 _stateSoldierDictionary[baseStateButton].image.sprite = _soldierSprites[0];
                 _stateSoldierDictionary[baseStateButton].image.transform.eulerAngles = new Vector3(0, 180, 0);
@@ -1156,9 +1156,9 @@ public class EnemyWarCommander : MonoBehaviour
 
     public List<WarSides> PlannedWars { get { return _plannedWars; } }
 
-    public void SetInBorders(List<List<StateButton>> lls)
+    public void SetInBorders(List<List<StateButton>> inBorders)
     {
-        _inBorders = lls;
+        _inBorders = inBorders;
     }
 
     public class WarSides
