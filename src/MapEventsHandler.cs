@@ -140,19 +140,19 @@ public class MapEventsHandler : MonoBehaviour
         }
 
         // every scene state with a start card must point at a real main card
-        foreach (FirstConquestCards conestCards in Object.FindObjectsByType<FirstConquestCards>(FindObjectsInactive.Include))
+        foreach (FirstConquestCards conquestCards in Object.FindObjectsByType<FirstConquestCards>(FindObjectsInactive.Include))
         {
-            if (conestCards.StartCardId == 0) continue;
+            if (conquestCards.StartCardId == 0) continue;
 
-            if (!_indexById.TryGetValue(conestCards.StartCardId, out int cardIndex))
+            if (!_indexById.TryGetValue(conquestCards.StartCardId, out int cardIndex))
             {
-                Debug.LogError($"{nameof(MapEventsHandler)}: {conestCards.name} starts map card {conestCards.StartCardId}, which isn't in the map bundle.", conestCards);
+                Debug.LogError($"{nameof(MapEventsHandler)}: {conquestCards.name} starts map card {conquestCards.StartCardId}, which isn't in the map bundle.", conquestCards);
                 continue;
             }
 
             if (!_mainCardIndices.Contains(cardIndex))
             {
-                Debug.LogError($"{nameof(MapEventsHandler)}: {conestCards.name} starts map card {conestCards.StartCardId}, which isn't a main card (first two digits must be even).", conestCards);
+                Debug.LogError($"{nameof(MapEventsHandler)}: {conquestCards.name} starts map card {conquestCards.StartCardId}, which isn't a main card (first two digits must be even).", conquestCards);
                 continue;
             }
         }
