@@ -347,15 +347,15 @@ public class EnemyWarCommander : MonoBehaviour
             }
             temp = 0;
             tempInt = 0;
-            List<StateButton> tempSBL = new List<StateButton>();
-            tempSBL.AddRange(_militaryBase);
+            List<StateButton> militaryBases = new List<StateButton>();
+            militaryBases.AddRange(_militaryBase);
             for (int i = 0; i < _needSoldierStates.Count; i++)
             {
-                for (int m = 0; m < tempSBL.Count; m++)
+                for (int m = 0; m < militaryBases.Count; m++)
                 {
                     // Chooses the nearest base that is not yet full. tempInt carries over from the
                     // previous region as the starting candidate.
-                    if (_militaryBaseOrderedSoldiers[m] != loopNumber * 10 && Vector2.Distance(tempSBL[m].transform.position, _needSoldierStates[i].transform.position) < Vector2.Distance(tempSBL[tempInt].transform.position, _needSoldierStates[i].transform.position))
+                    if (_militaryBaseOrderedSoldiers[m] != loopNumber * 10 && Vector2.Distance(militaryBases[m].transform.position, _needSoldierStates[i].transform.position) < Vector2.Distance(militaryBases[tempInt].transform.position, _needSoldierStates[i].transform.position))
                     {
                         tempInt = m;
                     }
