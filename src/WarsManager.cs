@@ -143,7 +143,7 @@ public class WarsManager : MonoBehaviour
     private byte _soldiersInTargetState;
     private byte _enemyWinDeadLostRetreatedSoldiers;
     private byte _ourWinDeadLostRetreatedSoldiers;
-    private bool _winOrLost;
+    private bool _attackWon;
     private bool _permissionToSelectLifeTime = true;
     private bool _tutorial = true;
     private int textureWidth = 2048; // Texture resolution
@@ -250,9 +250,9 @@ public class WarsManager : MonoBehaviour
     private List<SoldierPackWM> _transferingSoldierPack = new List<SoldierPackWM>();
     private Vector2 _screenSize;
 
-    public void TutorialStatus(bool b)
+    public void TutorialStatus(bool isTutorial)
     {
-        _tutorial = b;
+        _tutorial = isTutorial;
     }
     public bool Tutorial => _tutorial;
     public int ConqueredStatesInThisKing => _conqueredStatesInThisKing;
@@ -640,7 +640,7 @@ public class WarsManager : MonoBehaviour
         Debug.Log("_soldiersInTargetState" + _soldiersInTargetState);
         if (_soldiersInTargetState * (2f - 1f * _armyValue) < _numberAttackerSoldiers)
         {
-            _winOrLost = true;
+            _attackWon = true;
             _conqueredStatesInThisKing++;
             Debug.Log("We Win");
             _ourWinDeadLostRetreatedSoldiers = (byte)(_soldiersInTargetState * (2f - 1.5f * _armyValue));
@@ -669,7 +669,7 @@ public class WarsManager : MonoBehaviour
         else
         {
             Debug.Log("We Lost");
-            _winOrLost = false;
+            _attackWon = false;
             _enemyWinDeadLostRetreatedSoldiers = (byte)(_numberAttackerSoldiers * _armyValue);
             _ourWinDeadLostRetreatedSoldiers = (byte)(_numberAttackerSoldiers * _armyValue / 2f);
             Debug.Log("byte of Number of Our Soldiers who retreated: " + _ourWinDeadLostRetreatedSoldiers);
@@ -1187,7 +1187,7 @@ public class WarsManager : MonoBehaviour
 
             if (GetSoldiersNumberInState(tempTargetStateButton) > 0)
             {
-                if (_winOrLost)
+                if (_attackWon)
                 {
                     Debug.Log("Win");
                     StartCoroutine(DeadSoldiersAnimation(pack, ourWinDeadLostRetreatedSoldiers));
@@ -1777,9 +1777,9 @@ public class WarsManager : MonoBehaviour
 
     public void RLHand() => RLHand_isR(!_isRightHand);
 
-    public void RLHand_isR(bool b)
+    public void RLHand_isR(bool isRightHand)
     {
-        _isRightHand = b;
+        _isRightHand = isRightHand;
         ApplyHandLayout();
     }
 
@@ -1871,7 +1871,7 @@ public class WarsManager : MonoBehaviour
     }
     #endregion
 
-    public void PermissionToSelectLifeTime(bool b) => _permissionToSelectLifeTime = b;
+    public void PermissionToSelectLifeTime(bool permission) => _permissionToSelectLifeTime = permission;
 
     #region Save Data
 
