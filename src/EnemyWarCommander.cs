@@ -62,7 +62,7 @@ public class EnemyWarCommander : MonoBehaviour
     /// the enemy count and the win threshold is 1.45 times it.
     /// </summary>
     float _soldierPrefabHeight, _armyValue = 0.7f;
-    List<Queue<StateButton>> _tranferingPathsList = new List<Queue<StateButton>>();
+    List<Queue<StateButton>> _transferingPathsList = new List<Queue<StateButton>>();
     int debugInt;
     Dictionary<Transform, byte> _countryTransformToByte;
     List<Queue<StateButton>> _aStar;
