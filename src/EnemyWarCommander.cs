@@ -627,19 +627,19 @@ public class EnemyWarCommander : MonoBehaviour
         }
         bool changedTarget;
         int i;
-        float WhereIWantPurity2, WhereIWantPurity1;
-        WarSides WhereIWant = new WarSides();
+        float planRatio, bestRatio;
+        WarSides target = new WarSides();
         do
         {
             changedTarget = false;
             i = -1;
-            WhereIWantPurity2 = 1000;
-            WhereIWantPurity1 = -1000;
+            planRatio = 1000;
+            bestRatio = -1000;
             for (int j = 0; j < _plannedWars.Count; j++)
             {
-                if (WhereIWantPurity2 < (-(GetSoldiersNumberInState(_plannedWars[j].ourState) + 1) / (WarsManager.instance.GetSoldiersNumberInState(_plannedWars[j].enemyState) + 1)))
+                if (planRatio < (-(GetSoldiersNumberInState(_plannedWars[j].ourState) + 1) / (WarsManager.instance.GetSoldiersNumberInState(_plannedWars[j].enemyState) + 1)))
                 {
-                    WhereIWantPurity2 = (GetSoldiersNumberInState(_plannedWars[j].ourState) + 1) / (WarsManager.instance.GetSoldiersNumberInState(_plannedWars[j].enemyState) + 1);
+                    planRatio = (GetSoldiersNumberInState(_plannedWars[j].ourState) + 1) / (WarsManager.instance.GetSoldiersNumberInState(_plannedWars[j].enemyState) + 1);
                     i = j;
                 }
             }
@@ -647,27 +647,27 @@ public class EnemyWarCommander : MonoBehaviour
             {
                 if (_inWarWith[j])
                 {
-                    foreach (StateButton k in _inBorders[j])
+                    foreach (StateButton borderState in _inBorders[j])
                     {
-                        foreach (StateButton s in k.neighborStates)
+                        foreach (StateButton s in borderState.neighborStates)
                         {
                             if (s.transform.parent != transform)
                             {
-                                if (WhereIWantPurity1 < (GetSoldiersNumberInState(k) + 1) / (WarsManager.instance.GetSoldiersNumberInState(s) + 1))
+                                if (bestRatio < (GetSoldiersNumberInState(borderState) + 1) / (WarsManager.instance.GetSoldiersNumberInState(s) + 1))
                                 {
-                                    WhereIWantPurity1 = (GetSoldiersNumberInState(k) + 1) / (WarsManager.instance.GetSoldiersNumberInState(s) + 1);
-                                    WhereIWant.ourState = k;
-                                    WhereIWant.enemyState = s;
+                                    bestRatio = (GetSoldiersNumberInState(borderState) + 1) / (WarsManager.instance.GetSoldiersNumberInState(s) + 1);
+                                    target.ourState = borderState;
+                                    target.enemyState = s;
                                 }
                             }
                         }
                     }
                 }
             }
-            if (WhereIWantPurity1 > -WhereIWantPurity2)
+            if (bestRatio > -planRatio)
             {
                 changedTarget = true;
-                _plannedWars[i] = WhereIWant;
+                _plannedWars[i] = target;
 
             }
         } while (changedTarget);
