@@ -141,10 +141,10 @@ public class WarsManager : MonoBehaviour
     private List<StateInnerOutline> _highlightedNeighborOutlines = new List<StateInnerOutline>();
     private List<SoldierPackWM> _inactiveSoldierPacks = new List<SoldierPackWM>();
     private byte _soldiersInTargetState;
-    private byte _enemyWinDeadLostRetretedSoldiers;
-    private byte _ourWinDeadLostRetretedSoldiers;
-    private bool _winOrLost;
-    private bool _premissionToSelectLifeTime = true;
+    private byte _enemyWinDeadLostRetreatedSoldiers;
+    private byte _ourWinDeadLostRetreatedSoldiers;
+    private bool _attackWon;
+    private bool _permissionToSelectLifeTime = true;
     private bool _tutorial = true;
     private int textureWidth = 2048; // Texture resolution
     private int textureHeight = 2048;
@@ -226,7 +226,7 @@ public class WarsManager : MonoBehaviour
     [Tooltip("Same banding as _battleCrySFX above (independent band count - doesn't have to match), used instead of it when exactly 1 soldier is dispatched into a defended state.")]
     [SerializeField] private AudioClipPool[] _loneSoldierBattleCrySFX;
     private int _indexOfBoughtTransferingSoldierPack = -1;
-    private int _indexOfResetToolTransfeingSoldierPack = -1;
+    private int _indexOfResetToolTransferingSoldierPack = -1;
 
     #endregion
 
@@ -250,9 +250,9 @@ public class WarsManager : MonoBehaviour
     private List<SoldierPackWM> _transferingSoldierPack = new List<SoldierPackWM>();
     private Vector2 _screenSize;
 
-    public void TutorialStatus(bool b)
+    public void TutorialStatus(bool isTutorial)
     {
-        _tutorial = b;
+        _tutorial = isTutorial;
     }
     public bool Tutorial => _tutorial;
     public int ConqueredStatesInThisKing => _conqueredStatesInThisKing;
@@ -301,49 +301,49 @@ public class WarsManager : MonoBehaviour
         Shader.SetGlobalFloat(HighlightHoldDurationShaderId, _neighborHighlightHoldDuration);
     }
 
-    public void SaveFound(PlayerData.DataWarsManager dcm)
+    public void SaveFound(PlayerData.DataWarsManager dwm)
     {
         InitializeYearActions();
         InitializeCountryTransformToNum();
         InitializeTransferingSoldierPacket(3);
-        _magicalSaddle = dcm.magicalSaddle;
+        _magicalSaddle = dwm.magicalSaddle;
         MagicSaddleActivate();
-        _numberOfOurStates = dcm.numberOfOurStates;
-        _isRightHand = dcm.isRightHand;
-        _conqueredStatesInThisKing = dcm.conqueredStatesInThisKing;
-        _statesParentByte = dcm.statesParentNumberList;
-        _tutorial = dcm.tutorial;
-        InitMap(dcm.statesParentNumberList);
-        foreach (byte soldiersNum in dcm.soldierNumTOStateIDListDictionary.Keys)
+        _numberOfOurStates = dwm.numberOfOurStates;
+        _isRightHand = dwm.isRightHand;
+        _conqueredStatesInThisKing = dwm.conqueredStatesInThisKing;
+        _statesParentByte = dwm.statesParentNumberList;
+        _tutorial = dwm.tutorial;
+        InitMap(dwm.statesParentNumberList);
+        foreach (byte soldiersNum in dwm.soldierNumTOStateIDListDictionary.Keys)
         {
-            foreach (short stateId in dcm.soldierNumTOStateIDListDictionary[soldiersNum])
+            foreach (short stateId in dwm.soldierNumTOStateIDListDictionary[soldiersNum])
                 AddSoldierToState(_stateButtonsList[stateId], soldiersNum, 0);
         }
         for (int i = 0; i < 4; i++)
-            _farthestStates[i] = _stateButtonsList[dcm.farthestStates[i]].GetComponent<RectTransform>();
+            _farthestStates[i] = _stateButtonsList[dwm.farthestStates[i]].GetComponent<RectTransform>();
         _borderStates = new List<StateButton>();
-        for (int i = 0; i < dcm.ourBorderStates.Count; i++)
-            _borderStates.Add(_stateButtonsList[dcm.ourBorderStates[i]]);
+        for (int i = 0; i < dwm.ourBorderStates.Count; i++)
+            _borderStates.Add(_stateButtonsList[dwm.ourBorderStates[i]]);
         for (int k = 0; k < _warCommandersList.Count; k++)
         {
             List<List<StateButton>> inBorders = new List<List<StateButton>>();
-            int bb = 0;
-            foreach (List<short> stateIds in dcm.enemyBorderStates[k])
+            int nationIndex = 0;
+            foreach (List<short> stateIds in dwm.enemyBorderStates[k])
             {
                 inBorders.Add(new List<StateButton>());
                 if (stateIds != null)
                     foreach (short stateId in stateIds)
-                        inBorders[bb].Add(_stateButtonsList[stateId]);
-                bb++;
+                        inBorders[nationIndex].Add(_stateButtonsList[stateId]);
+                nationIndex++;
             }
             _warCommandersList[k].SetInBorders(inBorders);
 
             List<List<StateButton>> warSides = new List<List<StateButton>>();
-            for (int s = 0; s < dcm.enemyWarSides[k].Count; s++)
+            for (int s = 0; s < dwm.enemyWarSides[k].Count; s++)
             {
                 warSides.Add(new List<StateButton>());
-                warSides[s].Add(_stateButtonsList[dcm.enemyWarSides[k][s][0]]);
-                warSides[s].Add(_stateButtonsList[dcm.enemyWarSides[k][s][1]]);
+                warSides[s].Add(_stateButtonsList[dwm.enemyWarSides[k][s][0]]);
+                warSides[s].Add(_stateButtonsList[dwm.enemyWarSides[k][s][1]]);
             }
             _warCommandersList[k].SetWarSides(warSides);
         }
@@ -357,8 +357,8 @@ public class WarsManager : MonoBehaviour
         _map.parent.gameObject.SetActive(false);
         ApplyHandLayout();
         InitializeMilitaryBases();
-        LoadBattleHistory(dcm.ourBattleHistory, true);
-        LoadBattleHistory(dcm.enemyBattleHistory, false);
+        LoadBattleHistory(dwm.ourBattleHistory, true);
+        LoadBattleHistory(dwm.enemyBattleHistory, false);
     }
 
     public void SaveNotFound()
@@ -435,8 +435,8 @@ public class WarsManager : MonoBehaviour
         {
             foreach (SoldierPackWM pack in _inactiveSoldierPacks)
             {
-                pack.oneMoveAvailaible = pack.countt;
-                pack.twoMoveAvailable = pack.countt;
+                pack.oneMoveAvailable = pack.count;
+                pack.twoMoveAvailable = pack.count;
                 pack.zzz.SetActive(false);
             }
         }
@@ -444,7 +444,7 @@ public class WarsManager : MonoBehaviour
         {
             foreach (SoldierPackWM pack in _inactiveSoldierPacks)
             {
-                pack.oneMoveAvailaible = pack.countt;
+                pack.oneMoveAvailable = pack.count;
                 pack.twoMoveAvailable = 0;
                 pack.zzz.SetActive(false);
             }
@@ -454,10 +454,10 @@ public class WarsManager : MonoBehaviour
 
     #region Selection
 
-    public void StateSelected(StateButton statesData)
+    public void StateSelected(StateButton state)
     {
         Debug.Log("_permissionToSelect: " + _permissionToSelectOneTime);
-        if (!(_permissionToSelectOneTime && _premissionToSelectLifeTime))
+        if (!(_permissionToSelectOneTime && _permissionToSelectLifeTime))
         {
             _permissionToSelectOneTime = true;
             return;
@@ -465,11 +465,11 @@ public class WarsManager : MonoBehaviour
         if (_targetStateButton != null)
             return;
 
-        if (_attackerStateButton != null && _attackerStateButton.neighborStates.Contains(statesData) && _stateSoldierDictionary.ContainsKey(_attackerStateButton))
+        if (_attackerStateButton != null && _attackerStateButton.neighborStates.Contains(state) && _stateSoldierDictionary.ContainsKey(_attackerStateButton))
         {
             Debug.Log("War || Transition");
             Debug.Log("Attacker: " + _attackerStateButton);
-            _targetStateButton = statesData;
+            _targetStateButton = state;
             Vector3 attackerPosition = _attackerStateButton.transform.position;
             Vector3 targetPosition = _targetStateButton.transform.position;
             _arrow.gameObject.SetActive(true);
@@ -483,51 +483,51 @@ public class WarsManager : MonoBehaviour
             _mapToolPlus.SetActive(false);
             _mapToolConfirm.SetActive(true);
             TapeController.instance.enabled = true;
-            TapeController.instance.SetSoldierNum(_stateSoldierDictionary[_attackerStateButton].oneMoveAvailaible);
+            TapeController.instance.SetSoldierNum(_stateSoldierDictionary[_attackerStateButton].oneMoveAvailable);
             return;
         }
 
-        WorldMap.instance.WatchPosition(statesData.transform.position, 2.2f);
-        if (statesData.transform.parent != _countries[0])
+        WorldMap.instance.WatchPosition(state.transform.position, 2.2f);
+        if (state.transform.parent != _countries[0])
         {
             ResetTool(true);
             return;
         }
-        if (_attackerStateButton == statesData)
+        if (_attackerStateButton == state)
             return;
 
-        Debug.Log("First: " + statesData);
+        Debug.Log("First: " + state);
         ResetTool(true);
-        _attackerStateButton = statesData;
+        _attackerStateButton = state;
         LowLightNeighbors();
         _soldierStatus.gameObject.SetActive(true);
         _mapTool.gameObject.SetActive(true);
-        SoldierStatueUIUpdater();
-        if (_militaryBase.Contains(statesData))
+        SoldierStatusUIUpdater();
+        if (_militaryBase.Contains(state))
         {
             Debug.Log("_militaryBase");
             _mapTool.gameObject.SetActive(true);
             _mapToolPlus.transform.parent.gameObject.SetActive(true);
-            if (_stateSoldierDictionary.ContainsKey(statesData))
-                _mapToolPlus.SetActive(_stateSoldierDictionary[statesData].countt < 10);
+            if (_stateSoldierDictionary.ContainsKey(state))
+                _mapToolPlus.SetActive(_stateSoldierDictionary[state].count < 10);
         }
     }
 
-    private void SoldierStatueUIUpdater()
+    private void SoldierStatusUIUpdater()
     {
         if (_stateSoldierDictionary.ContainsKey(_attackerStateButton))
         {
             SoldierPackWM pack = _stateSoldierDictionary[_attackerStateButton];
-            Debug.Log("SoldierStatueUIUpdater Yessssssssss");
-            Debug.Log("_stateSoldierDictionary[_attackerStateButton].countt: " + pack.countt);
-            Debug.Log("_stateSoldierDictionary[_attackerStateButton].oneMoveAvailaible: " + pack.oneMoveAvailaible);
+            Debug.Log("SoldierStatusUIUpdater Yessssssssss");
+            Debug.Log("_stateSoldierDictionary[_attackerStateButton].count: " + pack.count);
+            Debug.Log("_stateSoldierDictionary[_attackerStateButton].oneMoveAvailable: " + pack.oneMoveAvailable);
             if (_magicalSaddle)
                 _twoEnergyText.text = pack.twoMoveAvailable.ToString();
-            _oneEnergyText.text = (pack.oneMoveAvailaible - pack.twoMoveAvailable).ToString();
-            _zzzText.text = (pack.countt - pack.oneMoveAvailaible).ToString();
+            _oneEnergyText.text = (pack.oneMoveAvailable - pack.twoMoveAvailable).ToString();
+            _zzzText.text = (pack.count - pack.oneMoveAvailable).ToString();
             return;
         }
-        Debug.Log("SoldierStatueUIUpdater Noooooooo");
+        Debug.Log("SoldierStatusUIUpdater Noooooooo");
         _twoEnergyText.text = "0";
         _oneEnergyText.text = "0";
         _zzzText.text = "0";
@@ -568,7 +568,7 @@ public class WarsManager : MonoBehaviour
             {
                 if (_stateSoldierDictionary.ContainsKey(_attackerStateButton))
                 {
-                    _stateSoldierDictionary[_attackerStateButton].numText.text = _stateSoldierDictionary[_attackerStateButton].countt.ToString();
+                    _stateSoldierDictionary[_attackerStateButton].numText.text = _stateSoldierDictionary[_attackerStateButton].count.ToString();
                     _stateSoldierDictionary[_attackerStateButton].numText.color = Color.white;
                 }
                 else if (_indexOfBoughtTransferingSoldierPack != -1)
@@ -577,8 +577,8 @@ public class WarsManager : MonoBehaviour
                 }
                 else
                 {
-                    Debug.Log("                        _transferingSoldierPack[_indexOfResetToolTransfeingSoldierPack].image.transform.parent.gameObject.SetActive(false);");
-                    _transferingSoldierPack[_indexOfResetToolTransfeingSoldierPack].image.transform.parent.gameObject.SetActive(false);
+                    Debug.Log("                        _transferingSoldierPack[_indexOfResetToolTransferingSoldierPack].image.transform.parent.gameObject.SetActive(false);");
+                    _transferingSoldierPack[_indexOfResetToolTransferingSoldierPack].image.transform.parent.gameObject.SetActive(false);
                 }
                 CardManager.instance.TurnOffAuxiliarySliders();
                 CardController.instance.PartiesGoDown();
@@ -610,7 +610,7 @@ public class WarsManager : MonoBehaviour
             _permissionToSelectOneTime = false;
     }
 
-    public void PremissinTrue()
+    public void PermissionTrue()
     {
         _permissionToSelectOneTime = true;
     }
@@ -640,12 +640,12 @@ public class WarsManager : MonoBehaviour
         Debug.Log("_soldiersInTargetState" + _soldiersInTargetState);
         if (_soldiersInTargetState * (2f - 1f * _armyValue) < _numberAttackerSoldiers)
         {
-            _winOrLost = true;
+            _attackWon = true;
             _conqueredStatesInThisKing++;
             Debug.Log("We Win");
-            _ourWinDeadLostRetretedSoldiers = (byte)(_soldiersInTargetState * (2f - 1.5f * _armyValue));
-            Debug.Log("_ourWinDeadLostRetretedSoldiers: " + _ourWinDeadLostRetretedSoldiers);
-            _enemyWinDeadLostRetretedSoldiers = 0;
+            _ourWinDeadLostRetreatedSoldiers = (byte)(_soldiersInTargetState * (2f - 1.5f * _armyValue));
+            Debug.Log("_ourWinDeadLostRetreatedSoldiers: " + _ourWinDeadLostRetreatedSoldiers);
+            _enemyWinDeadLostRetreatedSoldiers = 0;
             byte retreatingSoldiers = (byte)(_soldiersInTargetState * (1f - _armyValue));
             Debug.Log("float of Number of Soldiers who retreated: " + (_soldiersInTargetState * (1f - _armyValue)));
             if (retreatingSoldiers > 0)
@@ -658,7 +658,7 @@ public class WarsManager : MonoBehaviour
                     if (soldiersInNeighbor < 30)
                     {
                         Debug.Log("They Retreated to " + neighbor);
-                        _enemyWinDeadLostRetretedSoldiers = (byte)Math.Min(30 - soldiersInNeighbor, retreatingSoldiers);
+                        _enemyWinDeadLostRetreatedSoldiers = (byte)Math.Min(30 - soldiersInNeighbor, retreatingSoldiers);
                         _retreatedToState = neighbor;
                         break;
                     }
@@ -669,11 +669,11 @@ public class WarsManager : MonoBehaviour
         else
         {
             Debug.Log("We Lost");
-            _winOrLost = false;
-            _enemyWinDeadLostRetretedSoldiers = (byte)(_numberAttackerSoldiers * _armyValue);
-            _ourWinDeadLostRetretedSoldiers = (byte)(_numberAttackerSoldiers * _armyValue / 2f);
-            Debug.Log("byte of Number of Our Soldiers who retreated: " + _ourWinDeadLostRetretedSoldiers);
-            Debug.Log("byte of Number of Enemy Soldiers who died: " + _enemyWinDeadLostRetretedSoldiers);
+            _attackWon = false;
+            _enemyWinDeadLostRetreatedSoldiers = (byte)(_numberAttackerSoldiers * _armyValue);
+            _ourWinDeadLostRetreatedSoldiers = (byte)(_numberAttackerSoldiers * _armyValue / 2f);
+            Debug.Log("byte of Number of Our Soldiers who retreated: " + _ourWinDeadLostRetreatedSoldiers);
+            Debug.Log("byte of Number of Enemy Soldiers who died: " + _enemyWinDeadLostRetreatedSoldiers);
             _retreatedToState = _attackerStateButton;
         }
         StartCoroutine(WarAnimation(_stateSoldierDictionary.ContainsKey(_attackerStateButton), dispatchSoldiers, soldierSprite));
@@ -701,12 +701,12 @@ public class WarsManager : MonoBehaviour
         pack.image.transform.parent.GetChild(0).gameObject.SetActive(true);
         pack.numText.gameObject.SetActive(true);
         pack.image.color = Color.white;
-        pack.countt = dispatchSoldiers;
-        pack.numText.text = pack.countt.ToString();
+        pack.count = dispatchSoldiers;
+        pack.numText.text = pack.count.ToString();
         if (_magicalSaddle & isOurTransferPack)
-            pack.oneMoveAvailaible = (byte)Mathf.Min(_twoMoveSoldiersBeforeDispatch, dispatchSoldiers);
+            pack.oneMoveAvailable = (byte)Mathf.Min(_twoMoveSoldiersBeforeDispatch, dispatchSoldiers);
         else
-            pack.oneMoveAvailaible = 0;
+            pack.oneMoveAvailable = 0;
         Debug.Log("before error: " + originState);
         pack.image.transform.parent.position = originState.transform.position;
         Debug.Log("availableIndex: " + availableIndex);
@@ -720,13 +720,13 @@ public class WarsManager : MonoBehaviour
             MakeASoldierPacket(state);
             _stateSoldierDictionary[state].zzz.SetActive(true);
         }
-        _stateSoldierDictionary[state].countt++;
+        _stateSoldierDictionary[state].count++;
         _inactiveSoldierPacks.Add(_stateSoldierDictionary[state]);
-        _stateSoldierDictionary[state].numText.text = _stateSoldierDictionary[state].countt.ToString();
-        _zzzText.text = (_stateSoldierDictionary[state].countt - _stateSoldierDictionary[state].oneMoveAvailaible).ToString();
+        _stateSoldierDictionary[state].numText.text = _stateSoldierDictionary[state].count.ToString();
+        _zzzText.text = (_stateSoldierDictionary[state].count - _stateSoldierDictionary[state].oneMoveAvailable).ToString();
     }
 
-    public void AddSoldierToState(StateButton state, byte soldiersNum, byte havesecondMoveAvailabilty = 0)
+    public void AddSoldierToState(StateButton state, byte soldiersNum, byte haveSecondMoveAvailability = 0)
     {
         if (state.transform.parent != _countries[0])
         {
@@ -736,11 +736,11 @@ public class WarsManager : MonoBehaviour
         if (!_stateSoldierDictionary.ContainsKey(state))
             MakeASoldierPacket(state);
         SoldierPackWM pack = _stateSoldierDictionary[state];
-        pack.countt += soldiersNum;
-        pack.oneMoveAvailaible += havesecondMoveAvailabilty;
+        pack.count += soldiersNum;
+        pack.oneMoveAvailable += haveSecondMoveAvailability;
         _inactiveSoldierPacks.Add(pack);
-        pack.numText.text = pack.countt.ToString();
-        pack.zzz.SetActive(pack.oneMoveAvailaible == 0);
+        pack.numText.text = pack.count.ToString();
+        pack.zzz.SetActive(pack.oneMoveAvailable == 0);
     }
 
     private void MakeASoldierPacket(StateButton state)
@@ -753,7 +753,7 @@ public class WarsManager : MonoBehaviour
         pack.zzz = pack.image.transform.parent.GetChild(3).gameObject;
         pack.zzz.SetActive(false);
         pack.numText.gameObject.SetActive(true);
-        pack.countt = 0;
+        pack.count = 0;
         bool angleSet = false;
         foreach (StateButton neighbor in state.neighborStates)
         {
@@ -768,7 +768,7 @@ public class WarsManager : MonoBehaviour
             pack.image.sprite = _soldierSprites[0];
             pack.image.transform.eulerAngles = new Vector3(0f, 0f, 0f);
         }
-        pack.oneMoveAvailaible = 0;
+        pack.oneMoveAvailable = 0;
         pack.twoMoveAvailable = 0;
         UpdateSoldierSiblingIndex(pack.image.transform.parent);
         pack.image.color = Color.white;
@@ -779,9 +779,9 @@ public class WarsManager : MonoBehaviour
         if (_stateSoldierDictionary.ContainsKey(_attackerStateButton))
         {
             SoldierPackWM pack = _stateSoldierDictionary[_attackerStateButton];
-            pack.numText.text = (pack.countt + 1).ToString();
-            Debug.Log(pack.countt + 1);
-            Debug.Log((pack.countt + 1).ToString());
+            pack.numText.text = (pack.count + 1).ToString();
+            Debug.Log(pack.count + 1);
+            Debug.Log((pack.count + 1).ToString());
             pack.numText.color = Color.green;
         }
         else
@@ -811,12 +811,12 @@ public class WarsManager : MonoBehaviour
                 _mapToolConfirm.SetActive(false);
                 AddBoughtSoldierToState(_attackerStateButton);
                 _stateSoldierDictionary[_attackerStateButton].numText.color = Color.white;
-                if (_stateSoldierDictionary[_attackerStateButton].countt == 1)
+                if (_stateSoldierDictionary[_attackerStateButton].count == 1)
                 {
                     _transferingSoldierPack[_indexOfBoughtTransferingSoldierPack].image.transform.parent.gameObject.SetActive(false);
                     _indexOfBoughtTransferingSoldierPack = -1;
                 }
-                if (_stateSoldierDictionary[_attackerStateButton].countt > 5)
+                if (_stateSoldierDictionary[_attackerStateButton].count > 5)
                     _mapToolPlus.SetActive(false);
                 CardManager.instance.TurnOffAuxiliarySliders();
                 CardController.instance.PartiesGoDown();
@@ -859,9 +859,9 @@ public class WarsManager : MonoBehaviour
             _mapToolConfirm.SetActive(false);
             AddBoughtSoldierToState(_attackerStateButton);
             _stateSoldierDictionary[_attackerStateButton].numText.color = Color.white;
-            if (_stateSoldierDictionary[_attackerStateButton].countt == 1)
+            if (_stateSoldierDictionary[_attackerStateButton].count == 1)
                 _transferingSoldierPack[_indexOfBoughtTransferingSoldierPack].image.transform.parent.gameObject.SetActive(false);
-            if (_stateSoldierDictionary[_attackerStateButton].countt > 9)
+            if (_stateSoldierDictionary[_attackerStateButton].count > 9)
                 _mapToolPlus.SetActive(false);
             CardManager.instance.TurnOffAuxiliarySliders();
             CardController.instance.PartiesGoDown();
@@ -891,19 +891,19 @@ public class WarsManager : MonoBehaviour
         if (!_stateSoldierDictionary.ContainsKey(state))
             return;
         SoldierPackWM pack = _stateSoldierDictionary[state];
-        pack.countt = (byte)Mathf.Max(0, pack.countt - soldierNum);
-        pack.oneMoveAvailaible = (byte)Mathf.Max(0, pack.oneMoveAvailaible - soldierNum);
+        pack.count = (byte)Mathf.Max(0, pack.count - soldierNum);
+        pack.oneMoveAvailable = (byte)Mathf.Max(0, pack.oneMoveAvailable - soldierNum);
         if (_magicalSaddle)
             pack.twoMoveAvailable = (byte)Mathf.Max(0, pack.twoMoveAvailable - soldierNum);
-        pack.numText.text = pack.countt.ToString();
-        if (pack.countt == 0)
+        pack.numText.text = pack.count.ToString();
+        if (pack.count == 0)
         {
             pack.image.transform.parent.gameObject.SetActive(false);
-            EnqeueSoldierInPool(pack.image);
+            EnqueueSoldierInPool(pack.image);
             _stateSoldierDictionary.Remove(state);
             return;
         }
-        if (pack.oneMoveAvailaible == 0)
+        if (pack.oneMoveAvailable == 0)
             pack.zzz.SetActive(true);
     }
 
@@ -922,13 +922,13 @@ public class WarsManager : MonoBehaviour
     public byte GetSoldiersNumberInState(StateButton state)
     {
         if (state.transform.parent == _countries[0])
-            return _stateSoldierDictionary.ContainsKey(state) ? _stateSoldierDictionary[state].countt : (byte)0;
+            return _stateSoldierDictionary.ContainsKey(state) ? _stateSoldierDictionary[state].count : (byte)0;
         return _warCommandersList[_countryTransformToByteDictionary[state.transform.parent] - 1].GetSoldiersNumberInState(state);
     }
 
-    public void EnqeueSoldierInPool(Image so)
+    public void EnqueueSoldierInPool(Image soldierImage)
     {
-        _soldiersPool.Enqueue(so);
+        _soldiersPool.Enqueue(soldierImage);
     }
 
     public Image DequeueSoldierFromPool()
@@ -1004,23 +1004,23 @@ public class WarsManager : MonoBehaviour
 
     #region Animations
 
-    private IEnumerator TransferAnimation(StateButton destinationState, StateButton originState, bool wasItAttack, byte dispatchSoldiers, int indexOFPreparedSoldier, Sprite transferinfSoldierSprite)
+    private IEnumerator TransferAnimation(StateButton destinationState, StateButton originState, bool wasItAttack, byte dispatchSoldiers, int indexOfPreparedSoldier, Sprite transferingSoldierSprite)
     {
         Debug.Log("Transfering");
-        int availabeSoldierPackIndex;
+        int availableSoldierPackIndex;
         if (!wasItAttack)
         {
-            availabeSoldierPackIndex = PrepareTransferingPack(dispatchSoldiers, originState, true);
+            availableSoldierPackIndex = PrepareTransferingPack(dispatchSoldiers, originState, true);
             ResetTool(true);
         }
         // An attack's unprepared pack is the beaten enemy's retreat, not ours.
-        else if (indexOFPreparedSoldier == -1)
-            availabeSoldierPackIndex = PrepareTransferingPack(dispatchSoldiers, originState, false);
+        else if (indexOfPreparedSoldier == -1)
+            availableSoldierPackIndex = PrepareTransferingPack(dispatchSoldiers, originState, false);
         else
-            availabeSoldierPackIndex = indexOFPreparedSoldier;
+            availableSoldierPackIndex = indexOfPreparedSoldier;
 
-        SoldierPackWM pack = _transferingSoldierPack[availabeSoldierPackIndex];
-        pack.image.sprite = transferinfSoldierSprite;
+        SoldierPackWM pack = _transferingSoldierPack[availableSoldierPackIndex];
+        pack.image.sprite = transferingSoldierSprite;
         yield return new WaitForSeconds(0.1f);
 
         float animationTimePassed = 0f;
@@ -1042,9 +1042,9 @@ public class WarsManager : MonoBehaviour
         }
         packTransform.position += warAnimationMovement * (animationTime - animationTimePassed) / animationTime;
         UpdateSoldierSiblingIndex(packTransform);
-        Debug.Log("_transferingSoldierPack[availabeSoldierPackIndex].countt: " + pack.countt);
-        Debug.Log("_transferingSoldierPack[availabeSoldierPackIndex].oneMoveAvailaible: " + pack.oneMoveAvailaible);
-        AddSoldierToState(destinationState, pack.countt, pack.oneMoveAvailaible);
+        Debug.Log("_transferingSoldierPack[availableSoldierPackIndex].count: " + pack.count);
+        Debug.Log("_transferingSoldierPack[availableSoldierPackIndex].oneMoveAvailable: " + pack.oneMoveAvailable);
+        AddSoldierToState(destinationState, pack.count, pack.oneMoveAvailable);
         packTransform.gameObject.SetActive(false);
         destinationImage.color += _tempColor;
         yield return new WaitForSeconds(0.1f);
@@ -1052,20 +1052,20 @@ public class WarsManager : MonoBehaviour
             WorldMap.instance.enabled = true;
     }
 
-    private IEnumerator WarAnimation(bool AttackerHaveMoreSoldiers, byte dispatchSoldiers, Sprite transferinfSoldierSprite)
+    private IEnumerator WarAnimation(bool attackerHaveMoreSoldiers, byte dispatchSoldiers, Sprite transferingSoldierSprite)
     {
-        int availabeSoldierPackIndex = PrepareTransferingPack(dispatchSoldiers, _attackerStateButton, true);
-        _transferingSoldierPack[availabeSoldierPackIndex].image.sprite = transferinfSoldierSprite;
+        int availableSoldierPackIndex = PrepareTransferingPack(dispatchSoldiers, _attackerStateButton, true);
+        _transferingSoldierPack[availableSoldierPackIndex].image.sprite = transferingSoldierSprite;
         SetSoldierSpriteAngle(_attackerStateButton, _targetStateButton);
         SetSoldierSpriteAngle(_targetStateButton, _attackerStateButton);
 
         StateButton attackerState = _attackerStateButton;
         StateButton tempTargetStateButton = _targetStateButton;
         StateButton retreatedToState = _retreatedToState;
-        byte ourWinDeadLostRetretedSoldiers = _ourWinDeadLostRetretedSoldiers;
+        byte ourWinDeadLostRetreatedSoldiers = _ourWinDeadLostRetreatedSoldiers;
         byte numberAttackerSoldiers = _numberAttackerSoldiers;
         byte soldiersInTargetState = _soldiersInTargetState;
-        byte enemyWinDeadLostRetretedSoldiers = _enemyWinDeadLostRetretedSoldiers;
+        byte enemyWinDeadLostRetreatedSoldiers = _enemyWinDeadLostRetreatedSoldiers;
 
         int warProgressIndex = -1;
         for (int i = 0; i < _warProgressImage.Count; i++)
@@ -1084,7 +1084,7 @@ public class WarsManager : MonoBehaviour
         ResetTool(true);
 
         float animationTimePassed = 0f;
-        SoldierPackWM pack = _transferingSoldierPack[availabeSoldierPackIndex];
+        SoldierPackWM pack = _transferingSoldierPack[availableSoldierPackIndex];
         Transform packTransform = pack.image.transform.parent;
         Transform warProgressTransform = _warProgressImage[warProgressIndex].transform;
         packTransform.gameObject.SetActive(true);
@@ -1187,20 +1187,20 @@ public class WarsManager : MonoBehaviour
 
             if (GetSoldiersNumberInState(tempTargetStateButton) > 0)
             {
-                if (_winOrLost)
+                if (_attackWon)
                 {
                     Debug.Log("Win");
-                    StartCoroutine(DeadSoldiersAnimation(pack, ourWinDeadLostRetretedSoldiers));
-                    yield return StartCoroutine(DeadSoldiersAnimation(GetSoldierPack(tempTargetStateButton), (byte)(soldiersInTargetState - enemyWinDeadLostRetretedSoldiers)));
+                    StartCoroutine(DeadSoldiersAnimation(pack, ourWinDeadLostRetreatedSoldiers));
+                    yield return StartCoroutine(DeadSoldiersAnimation(GetSoldierPack(tempTargetStateButton), (byte)(soldiersInTargetState - enemyWinDeadLostRetreatedSoldiers)));
                     if (CardManager.instance.GetFillerAlpha(1) > 0.9f)
                     {
                         CardController.instance.PartyGoUp(1);
                         CardManager.instance.AddToParty(1, 0.03f);
                     }
-                    if (enemyWinDeadLostRetretedSoldiers > 0)
+                    if (enemyWinDeadLostRetreatedSoldiers > 0)
                     {
-                        transferinfSoldierSprite = GetSoldierPack(tempTargetStateButton).image.sprite;
-                        StartCoroutine(TransferAnimation(retreatedToState, tempTargetStateButton, true, enemyWinDeadLostRetretedSoldiers, -1, transferinfSoldierSprite));
+                        transferingSoldierSprite = GetSoldierPack(tempTargetStateButton).image.sprite;
+                        StartCoroutine(TransferAnimation(retreatedToState, tempTargetStateButton, true, enemyWinDeadLostRetreatedSoldiers, -1, transferingSoldierSprite));
                         RemoveSoldierFromState(tempTargetStateButton, soldiersInTargetState);
                         LostThisState(tempTargetStateButton, attackerState);
                         yield return StartCoroutine(MoveSoldierIntoTarget());
@@ -1230,7 +1230,7 @@ public class WarsManager : MonoBehaviour
                         targetOutline.SetConquestWipe(1f, wipeDirection, attackerLineColor, wipeFillColor, attackerCountryOutline);
                     packTransform.gameObject.SetActive(false);
                     ConqueredState(tempTargetStateButton);
-                    AddSoldierToState(tempTargetStateButton, (byte)(numberAttackerSoldiers - ourWinDeadLostRetretedSoldiers), 0);
+                    AddSoldierToState(tempTargetStateButton, (byte)(numberAttackerSoldiers - ourWinDeadLostRetreatedSoldiers), 0);
                     if (targetOutline != null)
                         targetOutline.ClearConquestWipe();
                     if (targetCountryOutline != null)
@@ -1240,23 +1240,23 @@ public class WarsManager : MonoBehaviour
                 {
                     Debug.Log("Lost");
                     RecordFailedAttack(tempTargetStateButton, attackerState);
-                    StartCoroutine(DeadSoldiersAnimation(pack, (byte)(numberAttackerSoldiers - ourWinDeadLostRetretedSoldiers)));
-                    StartCoroutine(DeadSoldiersAnimation(GetSoldierPack(tempTargetStateButton), enemyWinDeadLostRetretedSoldiers));
+                    StartCoroutine(DeadSoldiersAnimation(pack, (byte)(numberAttackerSoldiers - ourWinDeadLostRetreatedSoldiers)));
+                    StartCoroutine(DeadSoldiersAnimation(GetSoldierPack(tempTargetStateButton), enemyWinDeadLostRetreatedSoldiers));
                     yield return new WaitForSeconds(3f);
                     Debug.Log(" RemoveSoldierFromState(_targetStateButton, soldiersInTargetState);: " + soldiersInTargetState);
-                    Debug.Log(" AddSoldierToState(_targetStateButton, (byte)(numberAttackerSoldiers - ourWinDeadLostRetretedSoldiers));: " + (numberAttackerSoldiers - ourWinDeadLostRetretedSoldiers));
-                    if (ourWinDeadLostRetretedSoldiers > 0)
+                    Debug.Log(" AddSoldierToState(_targetStateButton, (byte)(numberAttackerSoldiers - ourWinDeadLostRetreatedSoldiers));: " + (numberAttackerSoldiers - ourWinDeadLostRetreatedSoldiers));
+                    if (ourWinDeadLostRetreatedSoldiers > 0)
                     {
                         packTransform.gameObject.SetActive(false);
-                        RemoveSoldierFromState(tempTargetStateButton, enemyWinDeadLostRetretedSoldiers);
-                        pack.countt = ourWinDeadLostRetretedSoldiers;
-                        StartCoroutine(TransferAnimation(attackerState, tempTargetStateButton, true, ourWinDeadLostRetretedSoldiers, availabeSoldierPackIndex, transferinfSoldierSprite));
+                        RemoveSoldierFromState(tempTargetStateButton, enemyWinDeadLostRetreatedSoldiers);
+                        pack.count = ourWinDeadLostRetreatedSoldiers;
+                        StartCoroutine(TransferAnimation(attackerState, tempTargetStateButton, true, ourWinDeadLostRetreatedSoldiers, availableSoldierPackIndex, transferingSoldierSprite));
                     }
                     else
                     {
                         yield return StartCoroutine(CollapsingSoldierAnimation(pack));
                         packTransform.gameObject.SetActive(false);
-                        RemoveSoldierFromState(tempTargetStateButton, enemyWinDeadLostRetretedSoldiers);
+                        RemoveSoldierFromState(tempTargetStateButton, enemyWinDeadLostRetreatedSoldiers);
                     }
 
                     warAnimationMovement *= -2f;
@@ -1353,7 +1353,7 @@ public class WarsManager : MonoBehaviour
         deadSoldiersNum++;
         for (int i = 1; i < deadSoldiersNum; i++)
         {
-            soldierPack.numText.text = (soldierPack.countt - i).ToString();
+            soldierPack.numText.text = (soldierPack.count - i).ToString();
             yield return new WaitForSeconds(delay);
         }
         yield return new WaitForSeconds(0.25f);
@@ -1574,7 +1574,7 @@ public class WarsManager : MonoBehaviour
             if (!_countryTransformToByteDictionary.TryGetValue(_aEnemyStatesList[i].transform.parent, out byte enemyCountry) || enemyCountry == 0) continue;
             if (_stateSoldierDictionary.ContainsKey(state))
             {
-                soldiers = _stateSoldierDictionary[state].countt;
+                soldiers = _stateSoldierDictionary[state].count;
                 RemoveSoldierFromState(state, soldiers);
             }
             _warCommandersList[enemyCountry - 1].ConquerThisState(state, _aEnemyStatesList[i]);
@@ -1586,10 +1586,10 @@ public class WarsManager : MonoBehaviour
         _aEnemyStatesList.Clear();
     }
 
-    private void ChangeCountriesRelations(short country1, short otherCountry1, short country2, short otherCountry2, bool RelattionsStatue)
+    private void ChangeCountriesRelations(short country1, short otherCountry1, short country2, short otherCountry2, bool relationsStatus)
     {
-        _warCommandersList[country1 - 1].InWarWithStatus(otherCountry1, RelattionsStatue);
-        _warCommandersList[country2 - 1].InWarWithStatus(otherCountry2, RelattionsStatue);
+        _warCommandersList[country1 - 1].InWarWithStatus(otherCountry1, relationsStatus);
+        _warCommandersList[country2 - 1].InWarWithStatus(otherCountry2, relationsStatus);
         Debug.Log(_countries[country1].name + " & " + _countries[country2].name + " are at War!");
     }
     #endregion
@@ -1777,9 +1777,9 @@ public class WarsManager : MonoBehaviour
 
     public void RLHand() => RLHand_isR(!_isRightHand);
 
-    public void RLHand_isR(bool b)
+    public void RLHand_isR(bool isRightHand)
     {
-        _isRightHand = b;
+        _isRightHand = isRightHand;
         ApplyHandLayout();
     }
 
@@ -1871,7 +1871,7 @@ public class WarsManager : MonoBehaviour
     }
     #endregion
 
-    public void PremissionToSelectLifeTime(bool b) => _premissionToSelectLifeTime = b;
+    public void PermissionToSelectLifeTime(bool permission) => _permissionToSelectLifeTime = permission;
 
     #region Save Data
 
@@ -1902,16 +1902,16 @@ public class WarsManager : MonoBehaviour
         {
             foreach (KeyValuePair<StateButton, SoldierPackWC> kvp in ewc.GetStateSoldierDictionary())
             {
-                if (soldierNumTOStateIDListDictionary.ContainsKey(kvp.Value.countt))
-                    soldierNumTOStateIDListDictionary[kvp.Value.countt].Add((short)_stateButtonsList.IndexOf(kvp.Key));
-                else soldierNumTOStateIDListDictionary.Add(kvp.Value.countt, new List<short>{(short)_stateButtonsList.IndexOf(kvp.Key)});
+                if (soldierNumTOStateIDListDictionary.ContainsKey(kvp.Value.count))
+                    soldierNumTOStateIDListDictionary[kvp.Value.count].Add((short)_stateButtonsList.IndexOf(kvp.Key));
+                else soldierNumTOStateIDListDictionary.Add(kvp.Value.count, new List<short>{(short)_stateButtonsList.IndexOf(kvp.Key)});
             }
         }
         foreach (KeyValuePair<StateButton, WarsManager.SoldierPackWM> kvp in _stateSoldierDictionary)
         {
-            if (soldierNumTOStateIDListDictionary.ContainsKey(kvp.Value.countt))
-                soldierNumTOStateIDListDictionary[kvp.Value.countt].Add((short)_stateButtonsList.IndexOf(kvp.Key));
-            else soldierNumTOStateIDListDictionary.Add(kvp.Value.countt, new List<short>{(short)_stateButtonsList.IndexOf(kvp.Key)});
+            if (soldierNumTOStateIDListDictionary.ContainsKey(kvp.Value.count))
+                soldierNumTOStateIDListDictionary[kvp.Value.count].Add((short)_stateButtonsList.IndexOf(kvp.Key));
+            else soldierNumTOStateIDListDictionary.Add(kvp.Value.count, new List<short>{(short)_stateButtonsList.IndexOf(kvp.Key)});
         }
         return soldierNumTOStateIDListDictionary;
     }
@@ -1935,14 +1935,14 @@ public class WarsManager : MonoBehaviour
         for (int i = 0; i < _warCommandersList.Count; i++)
         {
             result.Add(new List<List<short>>());
-            int bb = 0;
+            int nationIndex = 0;
             foreach (List<StateButton> stateList in _warCommandersList[i].InBorders)
             {
                 result[i].Add(new List<short>());
                 if (stateList != null)
                     foreach (StateButton state in stateList)
-                        result[i][bb].Add((short)_stateButtonsList.IndexOf(state));
-                bb++;
+                        result[i][nationIndex].Add((short)_stateButtonsList.IndexOf(state));
+                nationIndex++;
             }
         }
         return result;
