@@ -47,7 +47,7 @@ public class WorldMap : MonoBehaviour
 
     private Vector3 _centerOfViewport;
 
-    bool _premissionToZoom = true;
+    bool _permissionToZoom = true;
     private RectTransform _rectTransform;
 
     private Vector2 _screenCenter;
@@ -217,10 +217,10 @@ public class WorldMap : MonoBehaviour
             WarsManager.instance.WorldMapChanged(true);
             // WarsManager gets its permission back 0.1 seconds later, so the release that ended a
             // drag is not also handled as a tap.
-            StartCoroutine(PremissionTrue());
+            StartCoroutine(PermissionTrue());
         }
     }
-    private IEnumerator PremissionTrue()
+    private IEnumerator PermissionTrue()
     {
         yield return new WaitForSeconds(.1f);
         WarsManager.instance.PremissinTrue();
@@ -242,7 +242,7 @@ public class WorldMap : MonoBehaviour
 
     private void OnMouseScroll(InputAction.CallbackContext context)
     {
-        if (_premissionToZoom && !_cloudChaos)
+        if (_permissionToZoom && !_cloudChaos)
         {
             float scrollValue = context.ReadValue<float>();
             // Scroll values below 0.01 are ignored so tiny wheel noise does not nudge the zoom.
@@ -327,7 +327,7 @@ public class WorldMap : MonoBehaviour
     /// </summary>
     private void HandlePinchZoom()
     {
-        if (_premissionToZoom && !_cloudChaos)
+        if (_permissionToZoom && !_cloudChaos)
         {
             // محاسبه فاصله بین دو انگشت
             _fingerPosition = _fingerMovement.ReadValue<Vector2>();
@@ -481,7 +481,7 @@ public class WorldMap : MonoBehaviour
     {
         // Zoom input stays blocked until the animation finishes; a stopped coroutine never sets it
         // back, so every new animation must run to completion or be replaced by one that does.
-        _premissionToZoom = false;
+        _permissionToZoom = false;
         if (_watchPositionCoroutine != null)
         {
             StopCoroutine(_watchPositionCoroutine);
@@ -491,7 +491,7 @@ public class WorldMap : MonoBehaviour
     }
     public void WatchWithoutScale(Vector2 watchPos, float duration)
     {
-        _premissionToZoom = false;
+        _permissionToZoom = false;
         if (_watchPositionCoroutine != null)
         {
             StopCoroutine(_watchPositionCoroutine);
@@ -506,12 +506,12 @@ public class WorldMap : MonoBehaviour
 
         // محاسبه موقعیت نهایی بر اساس محاسبات 
         Vector3 oldPosition = transform.position;
-        Vector3 delteWithViewportCenter = _viewport.position - watchPos;
-        Vector3 delteWithWatchPointCenter = watchPos - _centerChild.position;
+        Vector3 deltaWithViewportCenter = _viewport.position - watchPos;
+        Vector3 deltaWithWatchPointCenter = watchPos - _centerChild.position;
         // Fraction the map shrinks by. Example: scale 1 to 2.2 gives -1.2, moving the point away
         // from the centre child to make up for the scale growing around it.
         float scaleChange = (initialScale - targetScale) / initialScale;
-        var targetPosition = oldPosition + delteWithViewportCenter + delteWithWatchPointCenter * scaleChange;
+        var targetPosition = oldPosition + deltaWithViewportCenter + deltaWithWatchPointCenter * scaleChange;
 
         // مقدار اولیه موقعیت
         Vector3 startPosition = transform.position;
@@ -536,7 +536,7 @@ public class WorldMap : MonoBehaviour
 
         transform.position = targetPosition;
         transform.localScale = Vector3.one * targetScale;
-        _premissionToZoom = true;
+        _permissionToZoom = true;
     }
 
     public void InstantWatchPosition(Vector3 watchPos, float targetScale = 2.2f)
@@ -544,16 +544,16 @@ public class WorldMap : MonoBehaviour
         float initialScale = transform.localScale.x;
 
         // محاسبه موقعیت نهایی بر اساس محاسبات 
-        Vector3 delteWithViewportCenter = _viewport.position - watchPos;
+        Vector3 deltaWithViewportCenter = _viewport.position - watchPos;
         float scaleChange = (initialScale - targetScale) / initialScale;
-        Vector3 delteWithWatchPointCenter = watchPos - _centerChild.position;
+        Vector3 deltaWithWatchPointCenter = watchPos - _centerChild.position;
 
-        transform.position += delteWithViewportCenter;
+        transform.position += deltaWithViewportCenter;
 
         // تغییر مقیاس
         transform.localScale = Vector3.one * targetScale;
-        transform.position += delteWithWatchPointCenter * scaleChange;
-        _premissionToZoom = true;
+        transform.position += deltaWithWatchPointCenter * scaleChange;
+        _permissionToZoom = true;
 
         return;
     }
