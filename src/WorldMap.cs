@@ -386,7 +386,7 @@ public class WorldMap : MonoBehaviour
 
             _map.localScale = Vector3.one * newScale;
 
-            _map.position -= (Vector3)moveToCenter;
+            _map.position -= moveToCenter;
 
             if (_warRoomShow)
             {
