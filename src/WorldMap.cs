@@ -574,10 +574,10 @@ public class WorldMap : MonoBehaviour
         get { return _map.localScale.x; }
     }
 
-    public void SetPinchMultiplier(string f)
+    public void SetPinchMultiplier(string multiplierText)
     {
         // Read with a dot whatever the locale; text that does not parse leaves the multiplier as it was.
-        if (float.TryParse(f, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float multiplier))
+        if (float.TryParse(multiplierText, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out float multiplier))
             _pinchMultiplier = multiplier;
     }
 
@@ -598,9 +598,9 @@ public class WorldMap : MonoBehaviour
         WarsManager.instance.LookCenter(false);
     }
 
-    public void SetTutorialBan(bool b)
+    public void SetTutorialBan(bool isBanned)
     {
-        _tutorialBan = b;
+        _tutorialBan = isBanned;
     }
 
     // ========================= Soldier Related =========================
