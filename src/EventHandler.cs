@@ -87,7 +87,7 @@ public class EventHandler : MonoBehaviour
                 Debug.Log("Event 24");
                 break;
             case (byte)TutorialEvents.IntroExcaliburHint:
-                TutorialManager.instance.ActiveToturial();
+                TutorialManager.instance.ActiveTutorial();
                 break;
             case (byte)TutorialEvents.ExcaliburTutorialRetry:
                 TutorialManager.instance.NextState((int)FirstConquestTutorialStates.EyeClose);
@@ -132,7 +132,7 @@ public class EventHandler : MonoBehaviour
             // tutorial.
             case (byte)TutorialEvents.EndOfIntroTutorial:
                 CardManager.instance.EyeCloseOpenAnimation();
-                TutorialManager.instance.ActiveToturial();
+                TutorialManager.instance.ActiveTutorial();
                 AudioManager.instance.PlaySFX(_yawnSFX);
                 break;
             case (byte)TutorialEvents.EndTutorialSetup:

@@ -42,7 +42,7 @@ public class TutorialManager : MonoBehaviour
     private byte _numberOfSoldierBought;
     private Animator _animator;
 
-    private bool _notEnoughCurrencyIsAcrive;
+    private bool _notEnoughCurrencyIsActive;
     private bool _isFirstSoldierMade;
 
     public static TutorialManager instance;
@@ -83,9 +83,9 @@ public class TutorialManager : MonoBehaviour
         _cardTexts = cardTexts;
     }
 
-    public void ActiveToturial()
+    public void ActiveTutorial()
     {
-        Debug.Log("ActiveToturial");
+        Debug.Log("ActiveTutorial");
         _nextTutorialState = 0;
 
         NextState(0);
@@ -99,7 +99,7 @@ public class TutorialManager : MonoBehaviour
     public async void NextState(int completedState)
     {
         // Only the step the tutorial is waiting for may advance it. Calls that report any other
-        // state are ignored, which lets the StateSelected, DispatchedSoilder and cancel handlers
+        // state are ignored, which lets the StateSelected, DispatchedSoldier and cancel handlers
         // call this freely.
         if (completedState != _nextTutorialState)
         {
@@ -602,9 +602,9 @@ public class TutorialManager : MonoBehaviour
     /// exact count they ask for and advance the tutorial when it is given; any other count returns
     /// false. From step 28 on, every dispatch is accepted, and any other state returns false.
     /// </summary>
-    public bool DispatchedSoilder(int n)
+    public bool DispatchedSoldier(int n)
     {
-        Debug.Log("DispatchedSoilder: " + n);
+        Debug.Log("DispatchedSoldier: " + n);
         Debug.Log("_nextTutorialState: " + _nextTutorialState);
         switch (_nextTutorialState)
         {
@@ -677,7 +677,7 @@ public class TutorialManager : MonoBehaviour
         NextState(_nextTutorialState);
     }
 
-    private void ChangeBoardPostion()
+    private void ChangeBoardPosition()
     {
         
     }
@@ -729,9 +729,9 @@ public class TutorialManager : MonoBehaviour
     {
         // While one warning is on screen, further warnings are dropped and not queued. The flag is
         // cleared after the three second display.
-        if (_notEnoughCurrencyIsAcrive)
+        if (_notEnoughCurrencyIsActive)
             return;
-        _notEnoughCurrencyIsAcrive = true;
+        _notEnoughCurrencyIsActive = true;
             _textBoard.gameObject.SetActive(true);
             // whichCurrency counts back from the end of the text array, so 1 picks the last entry.
             // It must be between 1 and _cardTexts.Length, or the index goes out of range.
@@ -744,7 +744,7 @@ public class TutorialManager : MonoBehaviour
 
             // This hides the board even if a tutorial step showed it in the meantime.
             _textBoard.gameObject.SetActive(false);
-            _notEnoughCurrencyIsAcrive = false;
+            _notEnoughCurrencyIsActive = false;
 
     }
 

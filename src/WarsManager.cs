@@ -829,7 +829,7 @@ public class WarsManager : MonoBehaviour
                 TutorialManager.instance.NextState(10);
                 return;
             }
-            if (TutorialManager.instance.DispatchedSoilder(TapeController.instance.DispatchedSoilderNum()))
+            if (TutorialManager.instance.DispatchedSoldier(TapeController.instance.DispatchedSoilderNum()))
             {
                 SendSoldiers(TapeController.instance.DispatchedSoilderNum());
                 _mapToolPlus.transform.parent.gameObject.SetActive(false);
