@@ -134,7 +134,7 @@ public class TapeController : MonoBehaviour
         _fingerFirstPosition = _fingerMovement.ReadValue<Vector2>();
 
         // Snaps to the angle of the selected soldier count after release.
-        StartCoroutine(BeOnAAngle(DispatchedSoilderNum() * _degreesPerSoldier));
+        StartCoroutine(BeOnAAngle(DispatchedSoldierNum() * _degreesPerSoldier));
     }
     IEnumerator BeOnAAngle(float targetAngle)
     {
@@ -164,7 +164,7 @@ public class TapeController : MonoBehaviour
             _numbersOnTape[i].SetActive(false);
         }
     }
-    public byte DispatchedSoilderNum()
+    public byte DispatchedSoldierNum()
     {
         // Rounds to the nearest 20-degree step by adding half a step: 29 degrees gives
         // floor(39/20)=1, 31 gives 2; result clamped to 0..soldierNum.

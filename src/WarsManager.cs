@@ -829,9 +829,9 @@ public class WarsManager : MonoBehaviour
                 TutorialManager.instance.NextState(10);
                 return;
             }
-            if (TutorialManager.instance.DispatchedSoldier(TapeController.instance.DispatchedSoilderNum()))
+            if (TutorialManager.instance.DispatchedSoldier(TapeController.instance.DispatchedSoldierNum()))
             {
-                SendSoldiers(TapeController.instance.DispatchedSoilderNum());
+                SendSoldiers(TapeController.instance.DispatchedSoldierNum());
                 _mapToolPlus.transform.parent.gameObject.SetActive(false);
                 _mapTool.gameObject.SetActive(false);
                 _arrow.rectTransform.localScale = Vector3.one;
@@ -874,7 +874,7 @@ public class WarsManager : MonoBehaviour
         }
         _mapToolPlus.SetActive(true);
         _mapToolConfirm.SetActive(false);
-        SendSoldiers(TapeController.instance.DispatchedSoilderNum());
+        SendSoldiers(TapeController.instance.DispatchedSoldierNum());
         _mapToolPlus.transform.parent.gameObject.SetActive(false);
         _mapTool.gameObject.SetActive(false);
         _arrow.rectTransform.localScale = Vector3.one;
