@@ -598,34 +598,35 @@ public class TutorialManager : MonoBehaviour
     }
 
     /// <summary>
-    /// This returns whether the dispatch of n soldiers is allowed. The guided steps accept only the
-    /// exact count they ask for and advance the tutorial when it is given; any other count returns
-    /// false. From step 28 on, every dispatch is accepted, and any other state returns false.
+    /// This returns whether the dispatch of soldierCount soldiers is allowed. The guided steps
+    /// accept only the exact count they ask for and advance the tutorial when it is given; any
+    /// other count returns false. From step 28 on, every dispatch is accepted, and any other state
+    /// returns false.
     /// </summary>
-    public bool DispatchedSoldier(int n)
+    public bool DispatchedSoldier(int soldierCount)
     {
-        Debug.Log("DispatchedSoldier: " + n);
+        Debug.Log("DispatchedSoldier: " + soldierCount);
         Debug.Log("_nextTutorialState: " + _nextTutorialState);
         switch (_nextTutorialState)
         {
             case 16:
-                if (n == 3)
+                if (soldierCount == 3)
                 {
                     NextState(_nextTutorialState);
                     return true;
                 }
                 return false;
             case 19:
-                if (n == 1)
+                if (soldierCount == 1)
                 {
                     NextState(_nextTutorialState);
                     return true;
                 }
                 return false;
             case 22:
-                // The threshold here is strict. For example, n = 2 is refused and n = 3 is
-                // accepted.
-                if (n > 2)
+                // The threshold here is strict. For example, soldierCount = 2 is refused and
+                // soldierCount = 3 is accepted.
+                if (soldierCount > 2)
                 {
                     NextState(_nextTutorialState);
                     return true;
@@ -633,7 +634,7 @@ public class TutorialManager : MonoBehaviour
                 return false;
             // learning how to use cards
             case 26:
-                if (n > 7)
+                if (soldierCount > 7)
                 {
                     NextState(_nextTutorialState);
                     return true;
@@ -654,17 +655,17 @@ public class TutorialManager : MonoBehaviour
     }
 
     /// <summary>
-    /// Calling this resumes the tutorial at step nTS. The counter is set to nTS - 1 and then that
-    /// step is completed, so its setup runs. For example, nTS = 20 replays case 19 and ends up
-    /// awaiting step 20.
+    /// Calling this resumes the tutorial at step nextTutorialState. The counter is set to
+    /// nextTutorialState - 1 and then that step is completed, so its setup runs. For example,
+    /// nextTutorialState = 20 replays case 19 and ends up awaiting step 20.
     /// </summary>
-    public void SetNextTutorialState(int nTS)
+    public void SetNextTutorialState(int nextTutorialState)
     {
-        Debug.Log("SetNextTutorialState: " + nTS);
-        _nextTutorialState = nTS;
+        Debug.Log("SetNextTutorialState: " + nextTutorialState);
+        _nextTutorialState = nextTutorialState;
         // When resuming past step 18, the confirm and map controls would stay locked, because the
         // steps that unlock them do not run again.
-        if (nTS > 18)
+        if (nextTutorialState > 18)
         {
             _confirmButton.interactable = true;
 
