@@ -148,18 +148,19 @@ public class TapeController : MonoBehaviour
             yield return new WaitForSeconds(.05f);
         }
     }
-    public void SetSoldierNum(int sn)
+    public void SetSoldierNum(int soldierNum)
     {
-        _soldierNum = sn;
-        TapeAngle = sn * _degreesPerSoldier;
-        _mapToolConfrimButton.interactable = sn > 0;
+        _soldierNum = soldierNum;
+        TapeAngle = soldierNum * _degreesPerSoldier;
+        _mapToolConfrimButton.interactable = soldierNum > 0;
 
-        // Labels 0 to sn are shown; sn must be less than the child count or indexing fails.
-        for (int i = 0; i <= sn; i++)
+        // Labels 0 to soldierNum are shown; soldierNum must be less than the child count or
+        // indexing fails.
+        for (int i = 0; i <= soldierNum; i++)
         {
             _numbersOnTape[i].SetActive(true);
         }
-        for (int i = sn + 1; i < _numbersOnTape.Length; i++)
+        for (int i = soldierNum + 1; i < _numbersOnTape.Length; i++)
         {
             _numbersOnTape[i].SetActive(false);
         }
