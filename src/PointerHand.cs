@@ -27,7 +27,7 @@ public class PointerHand : MonoBehaviour
     Animator _animator;
     bool _isTapping;
     Vector2 _defaultPosition;
-    Vector2 _adjusmentOutsideCircle;
+    Vector2 _adjustmentOutsideCircle;
 
     public static PointerHand instance;
 
@@ -60,7 +60,7 @@ public class PointerHand : MonoBehaviour
         centerScreen = _mapViewport.position;
         // Offsets the swing by the difference between the viewport's left and right anchor margins
         // (and bottom and top) in viewport size.
-        _adjusmentOutsideCircle = new Vector2((_mapViewport.anchorMin.x - (1 - _mapViewport.anchorMax.x)) * _mapViewport.rect.width,
+        _adjustmentOutsideCircle = new Vector2((_mapViewport.anchorMin.x - (1 - _mapViewport.anchorMax.x)) * _mapViewport.rect.width,
                                              (_mapViewport.anchorMin.y - (1 - _mapViewport.anchorMax.y)) * _mapViewport.rect.height);
     }
 
@@ -70,13 +70,13 @@ public class PointerHand : MonoBehaviour
         // frame.
         Vector2 targetScreen = RectTransformUtility.WorldToScreenPoint(null, _target.position);
 
-        float distFromCentriod = Vector2.Distance(targetScreen, centerScreen);
+        float distFromCentroid = Vector2.Distance(targetScreen, centerScreen);
         Vector2 dir = (targetScreen - centerScreen).normalized;
         // Subtracts 90 degrees so the sprite, drawn pointing up, faces the target.
         float angle = Mathf.Atan2(dir.y, dir.x) * Mathf.Rad2Deg - 90f;
         _pointer.rotation = Quaternion.Euler(0, 0, angle);
 
-        if (_isTargetInMap && distFromCentriod >= _radius * 4f * UIManager.instance.GetCanvas().scaleFactor)
+        if (_isTargetInMap && distFromCentroid >= _radius * 4f * UIManager.instance.GetCanvas().scaleFactor)
         {
             
             _reachedTheTarget = false;
@@ -139,7 +139,7 @@ public class PointerHand : MonoBehaviour
         // Maps the sine into 0 to 1 so the hand moves between shift and shift plus radius.
         float osc = (Mathf.Sin(t) + 1f) * 0.5f;
         float radius = Mathf.Lerp(minRadius, maxRadius, osc);
-        _pointer.localPosition = dir * radius + _adjusmentOutsideCircle;
+        _pointer.localPosition = dir * radius + _adjustmentOutsideCircle;
 
     }
 
