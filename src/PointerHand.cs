@@ -18,7 +18,7 @@ public class PointerHand : MonoBehaviour
     
     float _radius;
     Vector2 centerScreen;
-    float t;
+    float _swingPhase;
     RectTransform _pointer;
     Vector2 _rectSize;
     RectTransform _target;
@@ -126,7 +126,7 @@ public class PointerHand : MonoBehaviour
 
 
         //Move to and fro
-        t += Time.deltaTime * backForthSpeed * UIManager.instance.GetCanvas().scaleFactor;
+        _swingPhase += Time.deltaTime * backForthSpeed * UIManager.instance.GetCanvas().scaleFactor;
 
         // Horizontal directions move farther out by half the width-height difference, so the swing
         // follows a wide viewport's edge.
@@ -137,7 +137,7 @@ public class PointerHand : MonoBehaviour
         float minRadius = shift;
 
         // Maps the sine into 0 to 1 so the hand moves between shift and shift plus radius.
-        float osc = (Mathf.Sin(t) + 1f) * 0.5f;
+        float osc = (Mathf.Sin(_swingPhase) + 1f) * 0.5f;
         float radius = Mathf.Lerp(minRadius, maxRadius, osc);
         _pointer.localPosition = dir * radius + _adjustmentOutsideCircle;
 
