@@ -143,12 +143,12 @@ public class PointerHand : MonoBehaviour
 
     }
 
-    public void SetTarget(RectTransform tar, bool isInMap)
+    public void SetTarget(RectTransform target, bool isInMap)
     {
         _animator.SetBool("isTap", false);
         rippleMat.SetFloat("_Fade", 0);
         _reachedTheTarget = false;
-        _target = tar;
+        _target = target;
         _isTargetInMap = isInMap;
 
         Vector3 targetScreen = RectTransformUtility.WorldToScreenPoint(null, _target.position);
