@@ -206,8 +206,7 @@ public class PuzzleShapeOutline : MonoBehaviour
         // matrix grows downward.
         float originY = bounds.center.y + bounds.extents.y + margin;
         float maxChildAABBSpan = 1f;
-        int childCount2 = transform.childCount;
-        for (int i = 0; i < childCount2; i++)
+        for (int i = 0; i < childCount; i++)
         {
             Transform child = transform.GetChild(i);
             Image img = child.GetComponent<Image>();
