@@ -380,14 +380,14 @@ public class StateInnerOutline : MonoBehaviour
 
     public string DebugDescribe()
     {
-        bool mainTexImageBound = IsMaterialBound;
+        bool imageUsesInstance = IsMaterialBound;
 
         Color matColor = _materialInstance != null ? _materialInstance.GetColor(OutlineColorId) : Color.clear;
         float matThickness = _materialInstance != null ? _materialInstance.GetFloat(OutlineThicknessId) : -1f;
         string imageShaderName = _image != null && _image.material != null ? _image.material.shader.name : "<none>";
 
         return $"{name}: sourceAssigned={_outlineMaterialSource != null} " +
-               $"materialInstance={_materialInstance != null} imageUsesInstance={mainTexImageBound} imageShader={imageShaderName} " +
+               $"materialInstance={_materialInstance != null} imageUsesInstance={imageUsesInstance} imageShader={imageShaderName} " +
                $"matColor=({matColor.r:F2},{matColor.g:F2},{matColor.b:F2},{matColor.a:F2}) matThickness={matThickness} " +
                $"useCustomColor={_useCustomColor} useCustomThickness={_useCustomThickness}";
     }
