@@ -38,7 +38,7 @@ public class WeatherManager : MonoBehaviour
     private float width;
     private float _canvasHeight;
     /// <summary>
-    /// Never read or written in the shown code.
+    /// Not used.
     /// </summary>
     private bool _b;
     private float _aLotSnowOffsetX;
