@@ -347,9 +347,9 @@ public class CardManager : MonoBehaviour
     /// card and starts the swipe animation. The order matters: IsDead reads the pre-swipe fill
     /// amounts, while the slider coroutines only change fills after their first waits.
     /// </summary>
-    public void NextCard( bool isright)
+    public void NextCard( bool isRight)
     {
-        _isRight = isright;
+        _isRight = isRight;
         Debug.Log("NextCard");
         _lastChangeToMoney = _paritesFiller[3].fillAmount;
         // In the afterlife no bars move. A dead ruler's first swipe starts the entry light. Later
@@ -362,7 +362,7 @@ public class CardManager : MonoBehaviour
             }
             else
             {
-                if (DeathMenuController.instance.NextCard(isright))
+                if (DeathMenuController.instance.NextCard(isRight))
                 {
                     StartCoroutine(AvalonLight(false));
                 }
@@ -394,7 +394,7 @@ public class CardManager : MonoBehaviour
         
         // The death check is skipped in the afterlife and while _permissionToCheckDeath is off.
         // IsDead also sets up the death card texts and sprite as a side effect.
-        if (!_isInAvalon && _permissionToCheckDeath && IsDead(isright))
+        if (!_isInAvalon && _permissionToCheckDeath && IsDead(isRight))
         {
             //is true if the card is one of the death cards. sets the current card's animation to death card's animation
 
@@ -1191,7 +1191,7 @@ public class CardManager : MonoBehaviour
     /// re-enables input. When the money bar is mostly hidden (alpha below 0.9, as in the
     /// afterlife), the tax is skipped and only input is restored.
     /// </summary>
-    private IEnumerator AddToPartyWithDelay(byte partSliderIndex, float amount,bool isTaxes)
+    private IEnumerator AddToPartyWithDelay(byte partySliderIndex, float amount,bool isTaxes)
     {
         yield return new WaitForSeconds(1f);
 
@@ -1211,7 +1211,7 @@ public class CardManager : MonoBehaviour
             _taxesTextGameObject.SetTrigger("Tax");
             yield return new WaitForSeconds(0.5f);
             CardController.instance.PartyGoUp(3);
-            StartCoroutine(PartySlidersAnimation(partSliderIndex,amount));
+            StartCoroutine(PartySlidersAnimation(partySliderIndex,amount));
             yield return new WaitForSeconds(1f);
             _taxesTextGameObject.SetTrigger("Tax");
             _isNewYear = false;
@@ -1221,23 +1221,23 @@ public class CardManager : MonoBehaviour
         }
         else
         {
-            StartCoroutine(PartySlidersAnimation(partSliderIndex,amount));
+            StartCoroutine(PartySlidersAnimation(partySliderIndex,amount));
         }
     }
 
-    public void AddToParty(byte partSliderIndex, float amount)
+    public void AddToParty(byte partySliderIndex, float amount)
     {
         
-        StartCoroutine(PartySlidersAnimation(partSliderIndex, amount));
+        StartCoroutine(PartySlidersAnimation(partySliderIndex, amount));
     }
 
     /// <summary>
     /// Tints the bar, moves its fill in ten steps of 0.05 s, then fades back to the idle colour.
     /// </summary>
-    public IEnumerator PartySlidersAnimation(byte partSliderIndex,float value)
+    public IEnumerator PartySlidersAnimation(byte partySliderIndex,float value)
     {
         
-        var backgroundTempColor = _partyBackgrounds[partSliderIndex].color;
+        var backgroundTempColor = _partyBackgrounds[partySliderIndex].color;
         Color tempcolor;
         if (value > 0)
         {
@@ -1245,13 +1245,13 @@ public class CardManager : MonoBehaviour
             backgroundTempColor -= Color.green;
             // The change is clamped so the fill stays within 0..1. For example, at fill 0.9 a
             // +0.25 effect moves only +0.1.
-            value = Mathf.Min(1 - _paritesFiller[partSliderIndex].fillAmount, value);
+            value = Mathf.Min(1 - _paritesFiller[partySliderIndex].fillAmount, value);
         }
         else
         {
             tempcolor = _partiesActiveColor - Color.red;
             backgroundTempColor -= Color.red;
-            value = Mathf.Max(-_paritesFiller[partSliderIndex].fillAmount, value);
+            value = Mathf.Max(-_paritesFiller[partySliderIndex].fillAmount, value);
         }
 
         tempcolor /= 2f;
@@ -1260,8 +1260,8 @@ public class CardManager : MonoBehaviour
         backgroundTempColor = new Color(backgroundTempColor.r, backgroundTempColor.g, backgroundTempColor.b, 0);
         for (short i = 0; i < 2; i++)
         {
-            _paritesFiller[partSliderIndex].color -= tempcolor;
-            _partyBackgrounds[partSliderIndex].color -= backgroundTempColor;
+            _paritesFiller[partySliderIndex].color -= tempcolor;
+            _partyBackgrounds[partySliderIndex].color -= backgroundTempColor;
 
             yield return new WaitForSeconds(0.05f);
         }
@@ -1270,27 +1270,27 @@ public class CardManager : MonoBehaviour
         value /= 10;
         for(short i = 0;i< 10;i++)
         {
-            _paritesFiller[partSliderIndex].fillAmount += value;
+            _paritesFiller[partySliderIndex].fillAmount += value;
             
             yield return new WaitForSeconds(0.05f);
         }
         CardController.instance.PartiesGoDown();
         // The fade-back is taken from the colour the bar has now. The final assignment then snaps
         // to the exact idle colour.
-        tempcolor = _partiesDeactiveColor - _paritesFiller[partSliderIndex].color;
+        tempcolor = _partiesDeactiveColor - _paritesFiller[partySliderIndex].color;
         tempcolor /= 2f;
         for (short i = 0; i < 2; i++)
         {
-            _paritesFiller[partSliderIndex].color += tempcolor;
-            _partyBackgrounds[partSliderIndex].color += backgroundTempColor;
+            _paritesFiller[partySliderIndex].color += tempcolor;
+            _partyBackgrounds[partySliderIndex].color += backgroundTempColor;
 
             yield return new WaitForSeconds(0.05f);
         }
-        _paritesFiller[partSliderIndex].color = _partiesDeactiveColor;
+        _paritesFiller[partySliderIndex].color = _partiesDeactiveColor;
     }
 
 
-    public void ShowAchievementBanner(string achievmentString)
+    public void ShowAchievementBanner(string achievementString)
     {
        
     }
