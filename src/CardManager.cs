@@ -1237,31 +1237,31 @@ public class CardManager : MonoBehaviour
     public IEnumerator PartySlidersAnimation(byte partySliderIndex,float value)
     {
         
-        var backgroundTempColor = _partyBackgrounds[partySliderIndex].color;
-        Color tempcolor;
+        var backgroundColorStep = _partyBackgrounds[partySliderIndex].color;
+        Color fillerColorStep;
         if (value > 0)
         {
-            tempcolor = _partiesActiveColor - Color.green;
-            backgroundTempColor -= Color.green;
+            fillerColorStep = _partiesActiveColor - Color.green;
+            backgroundColorStep -= Color.green;
             // The change is clamped so the fill stays within 0..1. For example, at fill 0.9 a
             // +0.25 effect moves only +0.1.
             value = Mathf.Min(1 - _paritesFiller[partySliderIndex].fillAmount, value);
         }
         else
         {
-            tempcolor = _partiesActiveColor - Color.red;
-            backgroundTempColor -= Color.red;
+            fillerColorStep = _partiesActiveColor - Color.red;
+            backgroundColorStep -= Color.red;
             value = Mathf.Max(-_paritesFiller[partySliderIndex].fillAmount, value);
         }
 
-        tempcolor /= 2f;
-        backgroundTempColor /= 12;
-        tempcolor = new Color(tempcolor.r, tempcolor.g, tempcolor.b, 0);
-        backgroundTempColor = new Color(backgroundTempColor.r, backgroundTempColor.g, backgroundTempColor.b, 0);
+        fillerColorStep /= 2f;
+        backgroundColorStep /= 12;
+        fillerColorStep = new Color(fillerColorStep.r, fillerColorStep.g, fillerColorStep.b, 0);
+        backgroundColorStep = new Color(backgroundColorStep.r, backgroundColorStep.g, backgroundColorStep.b, 0);
         for (short i = 0; i < 2; i++)
         {
-            _paritesFiller[partySliderIndex].color -= tempcolor;
-            _partyBackgrounds[partySliderIndex].color -= backgroundTempColor;
+            _paritesFiller[partySliderIndex].color -= fillerColorStep;
+            _partyBackgrounds[partySliderIndex].color -= backgroundColorStep;
 
             yield return new WaitForSeconds(0.05f);
         }
@@ -1277,12 +1277,12 @@ public class CardManager : MonoBehaviour
         CardController.instance.PartiesGoDown();
         // The fade-back is taken from the colour the bar has now. The final assignment then snaps
         // to the exact idle colour.
-        tempcolor = _partiesDeactiveColor - _paritesFiller[partySliderIndex].color;
-        tempcolor /= 2f;
+        fillerColorStep = _partiesDeactiveColor - _paritesFiller[partySliderIndex].color;
+        fillerColorStep /= 2f;
         for (short i = 0; i < 2; i++)
         {
-            _paritesFiller[partySliderIndex].color += tempcolor;
-            _partyBackgrounds[partySliderIndex].color += backgroundTempColor;
+            _paritesFiller[partySliderIndex].color += fillerColorStep;
+            _partyBackgrounds[partySliderIndex].color += backgroundColorStep;
 
             yield return new WaitForSeconds(0.05f);
         }
@@ -1365,11 +1365,11 @@ public class CardManager : MonoBehaviour
     /// </summary>
     private IEnumerator ShowPartiesSliderAnimation(byte partySliderIndex, bool isShow)
     {
-        Color tempHiderColor;
+        Color fadeStep;
         if (isShow)
         {
             _partyBackgrounds[partySliderIndex].transform.parent.gameObject.SetActive(true);
-            tempHiderColor = new Color(0,0,0,0.1f);
+            fadeStep = new Color(0,0,0,0.1f);
             _paritesFiller[partySliderIndex].color -= new Color(0, 0, 0, _paritesFiller[partySliderIndex].color.a);
             _partyBackgrounds[partySliderIndex].color -= new Color(0, 0, 0, _partyBackgrounds[partySliderIndex].color.a);
             _paritesIcon[partySliderIndex].color -= new Color(0, 0, 0, _paritesIcon[partySliderIndex].color.a);
@@ -1377,7 +1377,7 @@ public class CardManager : MonoBehaviour
         }
         else
         {
-            tempHiderColor = new Color(0,0,0,-0.1f);
+            fadeStep = new Color(0,0,0,-0.1f);
             _paritesFiller[partySliderIndex].color -= new Color(0, 0, 0, _paritesFiller[partySliderIndex].color.a - 1);
             _partyBackgrounds[partySliderIndex].color -= new Color(0, 0, 0, _partyBackgrounds[partySliderIndex].color.a - 1);
             _paritesIcon[partySliderIndex].color -= new Color(0, 0, 0, _paritesIcon[partySliderIndex].color.a - 1);
@@ -1386,10 +1386,10 @@ public class CardManager : MonoBehaviour
 
         for (int i = 0; i < 10; i++)
         {
-            _paritesFiller[partySliderIndex].color += tempHiderColor;
-            _partyBackgrounds[partySliderIndex].color += tempHiderColor;
-            _paritesIcon[partySliderIndex].color += tempHiderColor;
-            _partyBorder[partySliderIndex].color += tempHiderColor;
+            _paritesFiller[partySliderIndex].color += fadeStep;
+            _partyBackgrounds[partySliderIndex].color += fadeStep;
+            _paritesIcon[partySliderIndex].color += fadeStep;
+            _partyBorder[partySliderIndex].color += fadeStep;
             yield return new WaitForSeconds(0.0125f);
         }
 
