@@ -1295,10 +1295,10 @@ public class CardManager : MonoBehaviour
        
     }
     
-    IEnumerator WaitAndTurnOff(GameObject gb, float t)
+    IEnumerator WaitAndTurnOff(GameObject target, float delay)
     {
-        yield return new WaitForSeconds(t);
-        gb.SetActive(false);
+        yield return new WaitForSeconds(delay);
+        target.SetActive(false);
     }
     
     
@@ -1926,30 +1926,30 @@ public class CardManager : MonoBehaviour
     /// Each text entry supplies three names (question, right answer, left answer). For the last
     /// entry, only as many names are written as the list length leaves over modulo 3.
     /// </summary>
-    public void SetCardTextName(CardTextData[] cTD)
+    public void SetCardTextName(CardTextData[] nameTextArray)
     {
-        int numberOfCards = cTD.Length - 1;
+        int numberOfCards = nameTextArray.Length - 1;
         for (int i = 0; i < numberOfCards; i++)
         {
-            _characterNamesList[3 * i] = cTD[i].question;
-            _characterNamesList[3 * i + 1] = cTD[i].rightAnswer;
-            _characterNamesList[3 * i + 2] = cTD[i].leftAnswer;
+            _characterNamesList[3 * i] = nameTextArray[i].question;
+            _characterNamesList[3 * i + 1] = nameTextArray[i].rightAnswer;
+            _characterNamesList[3 * i + 2] = nameTextArray[i].leftAnswer;
         }
 
         if (_characterNamesList.Count % 3 == 0)
         {
-            _characterNamesList[3 * numberOfCards] = cTD[numberOfCards].question;
-            _characterNamesList[3 * numberOfCards + 1] = cTD[numberOfCards].rightAnswer;
-            _characterNamesList[3 * numberOfCards + 2] = cTD[numberOfCards].leftAnswer;
+            _characterNamesList[3 * numberOfCards] = nameTextArray[numberOfCards].question;
+            _characterNamesList[3 * numberOfCards + 1] = nameTextArray[numberOfCards].rightAnswer;
+            _characterNamesList[3 * numberOfCards + 2] = nameTextArray[numberOfCards].leftAnswer;
         }
         else if (_characterNamesList.Count % 3 == 1)
         {
-            _characterNamesList[3 * numberOfCards] = cTD[numberOfCards].question;
+            _characterNamesList[3 * numberOfCards] = nameTextArray[numberOfCards].question;
         }
         else
         {
-            _characterNamesList[3 * numberOfCards] = cTD[numberOfCards].question;
-            _characterNamesList[3 * numberOfCards + 1] = cTD[numberOfCards].rightAnswer;
+            _characterNamesList[3 * numberOfCards] = nameTextArray[numberOfCards].question;
+            _characterNamesList[3 * numberOfCards + 1] = nameTextArray[numberOfCards].rightAnswer;
         }
     }
 
