@@ -1338,13 +1338,13 @@ public class CardManager : MonoBehaviour
     
     public void eventStoneOfTruth()
     {
-        foreach (GameObject party in _partiesCircle)
+        foreach (GameObject circle in _partiesCircle)
         {
-            party.GetComponent<Image>().sprite = _arrow;
-            RectTransform rt = party.GetComponent<RectTransform>();
+            circle.GetComponent<Image>().sprite = _arrow;
+            RectTransform circleRect = circle.GetComponent<RectTransform>();
             // Each call moves every circle 0.06 of its parent's width to the left.
-            rt.anchorMin -= new Vector2(0.06f, 0);
-            rt.anchorMax -= new Vector2(0.06f, 0);
+            circleRect.anchorMin -= new Vector2(0.06f, 0);
+            circleRect.anchorMax -= new Vector2(0.06f, 0);
         }
     }
 
@@ -1483,29 +1483,29 @@ public class CardManager : MonoBehaviour
     /// </summary>
     public IEnumerator EffectGlitch()
     {
-        List<GameObject> tempPartiesCircle = new List<GameObject>();
-        foreach (var Circle in _partiesCircle)//save the previous values
+        List<GameObject> circleClones = new List<GameObject>();
+        foreach (var circle in _partiesCircle)//save the previous values
         {
-            tempPartiesCircle.Add(Instantiate(Circle,Circle.transform.parent));
+            circleClones.Add(Instantiate(circle,circle.transform.parent));
         }
 
-        foreach (var tempParty in tempPartiesCircle)
+        foreach (var circleClone in circleClones)
         {
-            tempParty.SetActive(false);
+            circleClone.SetActive(false);
         }
         for (int j = 4; j < 100000; j++)
         {
             
-            tempPartiesCircle[j % 4].SetActive(true);
-            tempPartiesCircle[j % 4].transform.localScale = new Vector3(0.45f,0.45f,0.45f);
-            tempPartiesCircle[(j - 1) % 4].transform.localScale = new Vector3(0.6f,0.6f,0.6f);
-            tempPartiesCircle[(j - 2) % 4].transform.localScale = new Vector3(0.45f,0.45f,0.45f);
-            tempPartiesCircle[(j - 3) % 4].SetActive(false);
-            tempPartiesCircle[(j) % 4 + 4].SetActive(true);
-            tempPartiesCircle[(j) % 4 + 4].transform.localScale = new Vector3(0.45f,0.45f,0.45f);
-            tempPartiesCircle[(j - 1) % 4 + 4].transform.localScale = new Vector3(0.6f,0.6f,0.6f);
-            tempPartiesCircle[(j - 2) % 4 + 4].transform.localScale = new Vector3(0.45f,0.45f,0.45f);
-            tempPartiesCircle[(j - 3) % 4 + 4].SetActive(false);
+            circleClones[j % 4].SetActive(true);
+            circleClones[j % 4].transform.localScale = new Vector3(0.45f,0.45f,0.45f);
+            circleClones[(j - 1) % 4].transform.localScale = new Vector3(0.6f,0.6f,0.6f);
+            circleClones[(j - 2) % 4].transform.localScale = new Vector3(0.45f,0.45f,0.45f);
+            circleClones[(j - 3) % 4].SetActive(false);
+            circleClones[(j) % 4 + 4].SetActive(true);
+            circleClones[(j) % 4 + 4].transform.localScale = new Vector3(0.45f,0.45f,0.45f);
+            circleClones[(j - 1) % 4 + 4].transform.localScale = new Vector3(0.6f,0.6f,0.6f);
+            circleClones[(j - 2) % 4 + 4].transform.localScale = new Vector3(0.45f,0.45f,0.45f);
+            circleClones[(j - 3) % 4 + 4].SetActive(false);
             yield return new WaitForSeconds(0.2f);
         }
     }
