@@ -736,9 +736,9 @@ public class CardController : MonoBehaviour
     /// </summary>
     void RestartAssistBothCoroutine(IEnumerator routine) {
         StopAssistButtonCoroutines();
-        Coroutine c = StartCoroutine(routine);
-        _leftAssistButtonCoroutine = c;
-        _rightAssistButtonCoroutine = c;
+        Coroutine sharedCoroutine = StartCoroutine(routine);
+        _leftAssistButtonCoroutine = sharedCoroutine;
+        _rightAssistButtonCoroutine = sharedCoroutine;
     }
 
     IEnumerator AssistEngageSequence(bool isRight) {
@@ -808,9 +808,9 @@ public class CardController : MonoBehaviour
         _rightTriggerButton.interactable = true;
     }
 
-    void EnsureAssistMarker(GameObject go) {
-        if(go.GetComponent<CardAssistButtonMarker>() == null) {
-            go.AddComponent<CardAssistButtonMarker>();
+    void EnsureAssistMarker(GameObject buttonObject) {
+        if(buttonObject.GetComponent<CardAssistButtonMarker>() == null) {
+            buttonObject.AddComponent<CardAssistButtonMarker>();
         }
     }
 
