@@ -326,8 +326,8 @@ public class AssetBundleManager : MonoBehaviour
     /// </returns>
     public (CardTextData, CardNumberData) GetNextTimeCard(CardNumberData desiredCardNumberData)
     {
-        int id = _numberTimeCardList.IndexOf(desiredCardNumberData);
-        return (_textTimeCardList[id], _numberTimeCardList[id]);
+        int index = _numberTimeCardList.IndexOf(desiredCardNumberData);
+        return (_textTimeCardList[index], _numberTimeCardList[index]);
     }
     public (CardTextData, CardNumberData) FindTheCard(CardNumberData desiredCardNumberData)
     {
@@ -744,11 +744,11 @@ public void InsertToCardsList(CardTextData ctd, CardNumberData cnd, bool countsT
     public List<CardNumberData> FindNumberTimeCardList(List<int> ids)
     {
         List<CardNumberData> result = new List<CardNumberData>();
-        foreach (int i in ids)
+        foreach (int id in ids)
         {
             foreach(CardNumberData cnd in _numberTimeCardList)
             {
-                if (cnd.id == i)
+                if (cnd.id == id)
                 {
                     result.Add(cnd);
                     break;
