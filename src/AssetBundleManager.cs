@@ -703,38 +703,38 @@ public class AssetBundleManager : MonoBehaviour
     /// <summary>
     /// Removes the card from the cards that don't count toward the year, returns whether it was one of them
     /// </summary>
-    public bool ConsumeNotYearCard(CardNumberData cnd)
+    public bool ConsumeNotYearCard(CardNumberData cardNumberData)
     {
         // Remove returns false for cards never marked, so each marked card is reported only once.
-        return cnd != null && _notYearCards.Remove(cnd);
+        return cardNumberData != null && _notYearCards.Remove(cardNumberData);
     }
 
 /// <summary>
 /// Returns whether the card is still waiting in the deck, e.g. we need to know if jousting card is already in deck
 /// </summary>
-public bool IsCardWaitingInDeck(CardNumberData cnd)
+public bool IsCardWaitingInDeck(CardNumberData cardNumberData)
 {
     // Only the part of the deck from the read position on is searched, since earlier cards were
     // already served.
-    if (cnd == null || _currentCardInABundleIndex >= _numberCardList.Count)
+    if (cardNumberData == null || _currentCardInABundleIndex >= _numberCardList.Count)
         return false;
-    return _numberCardList.IndexOf(cnd, _currentCardInABundleIndex) >= 0;
+    return _numberCardList.IndexOf(cardNumberData, _currentCardInABundleIndex) >= 0;
 }
 
 /// <summary>
 /// The card is placed at the read position, so it is the next card GetNextRootCard returns; cards
 /// after it shift by one.
 /// </summary>
-public void InsertToCardsList(CardTextData ctd, CardNumberData cnd, bool countsTowardYear = true)
+public void InsertToCardsList(CardTextData cardTextData, CardNumberData cardNumberData, bool countsTowardYear = true)
     {
         // Tracked by reference, so the card manager can later ask ConsumeNotYearCard whether to
         // skip the year advance.
         if (!countsTowardYear)
-            _notYearCards.Add(cnd);
+            _notYearCards.Add(cardNumberData);
         StartCoroutine(CardManager.instance.AddNewCards(1));
 
-        _textCardList.Insert(_currentCardInABundleIndex, ctd);
-        _numberCardList.Insert(_currentCardInABundleIndex, cnd);
+        _textCardList.Insert(_currentCardInABundleIndex, cardTextData);
+        _numberCardList.Insert(_currentCardInABundleIndex, cardNumberData);
     }
 
     /// <summary>
@@ -746,11 +746,11 @@ public void InsertToCardsList(CardTextData ctd, CardNumberData cnd, bool countsT
         List<CardNumberData> result = new List<CardNumberData>();
         foreach (int id in ids)
         {
-            foreach(CardNumberData cnd in _numberTimeCardList)
+            foreach(CardNumberData cardNumberData in _numberTimeCardList)
             {
-                if (cnd.id == id)
+                if (cardNumberData.id == id)
                 {
-                    result.Add(cnd);
+                    result.Add(cardNumberData);
                     break;
                 }
             }
