@@ -321,15 +321,15 @@ public class MenuManager : MonoBehaviour
         _textMeshProsNumbers[4].text = year.ToString();
     }
 
-    public void BlackJackStarted(int num = 1)
+    public void BlackJackStarted(int count = 1)
     {
-        _blackJackPlayedCount += num;
+        _blackJackPlayedCount += count;
         _textMeshProsNumbers[9].text = _blackJackPlayedCount.ToString();
     }
 
-    public void BlackJackWin(int num = 1)
+    public void BlackJackWin(int count = 1)
     {
-        _blackJackWins += num;
+        _blackJackWins += count;
         Achievements.UnlockWhenReached(Achievements.BlackjackWins, _blackJackWins, Achievements.BlackjackWinsTarget);
         // With no losses the ratio is shown as the plain win count (dividing by 1), e.g. 3 wins
         // and 0 losses shows 3.0.
@@ -341,25 +341,25 @@ public class MenuManager : MonoBehaviour
 
     }
 
-    public void BlackJackLost(int num = 1)
+    public void BlackJackLost(int count = 1)
     {
         // Zero losses return early so the division below never runs with a zero loss count.
-        if (num == 0)
+        if (count == 0)
             return;
-        _blackJackLosts += num;
+        _blackJackLosts += count;
         // Shown as wins per loss with one decimal, e.g. 7 wins and 2 losses shows 3.5.
         _textMeshProsNumbers[10].text = ((float)_blackJackWins / _blackJackLosts).ToString("F1");
     }
 
-    public void JoustingStarted(int num = 1)
+    public void JoustingStarted(int count = 1)
     {
-        _joustingPlayedCount += num;
+        _joustingPlayedCount += count;
         _textMeshProsNumbers[11].text = _joustingPlayedCount.ToString();
     }
 
-    public void JoustingWin(int num = 1)
+    public void JoustingWin(int count = 1)
     {
-        _joustingWins += num;
+        _joustingWins += count;
         Achievements.UnlockWhenReached(Achievements.JoustingWins, _joustingWins, Achievements.JoustingWinsTarget);
         if (_joustingLosts != 0)
             _textMeshProsNumbers[12].text = ((float)_joustingWins / _joustingLosts).ToString("F1");
@@ -367,23 +367,23 @@ public class MenuManager : MonoBehaviour
             _textMeshProsNumbers[12].text = ((float)_joustingWins / ( _joustingLosts + 1) ).ToString("F1");
     }
 
-    public void JoustingLost(int num = 1)
+    public void JoustingLost(int count = 1)
     {
-        if (num == 0)
+        if (count == 0)
             return;
-        _joustingLosts += num;
+        _joustingLosts += count;
         _textMeshProsNumbers[12].text = ((float)_joustingWins / _joustingLosts).ToString("F1");
     }
 
-    public void ChaosCloudStarted(int num = 1)
+    public void ChaosCloudStarted(int count = 1)
     {
-        _chaosCloudPlayedCount += num;
+        _chaosCloudPlayedCount += count;
         _textMeshProsNumbers[13].text = _chaosCloudPlayedCount.ToString();
     }
 
-    public void ChaosCloudWin(int num = 1)
+    public void ChaosCloudWin(int count = 1)
     {
-        _chaosCloudWins += num;
+        _chaosCloudWins += count;
         Achievements.UnlockWhenReached(Achievements.ChaosCloudWins, _chaosCloudWins, Achievements.ChaosCloudWinsTarget);
         if (_chaosCloudLosts != 0)
             _textMeshProsNumbers[14].text = ((float)_chaosCloudWins / _chaosCloudLosts).ToString("F1");
@@ -392,35 +392,35 @@ public class MenuManager : MonoBehaviour
 
     }
 
-    public void ChaosCloudLost(int num = 1)
+    public void ChaosCloudLost(int count = 1)
     {
-        if (num == 0)
+        if (count == 0)
             return;
-        _chaosCloudLosts += num;
+        _chaosCloudLosts += count;
         _textMeshProsNumbers[14].text = ((float)_chaosCloudWins / _chaosCloudLosts).ToString("F1");
     }
 
-    public void NewCardSeen(ushort num = 1)
+    public void NewCardSeen(ushort count = 1)
     {
         // The counter is a ushort and wraps past 65535; the slider fills fully at 500 cards.
-        _cardsSeen += num;
+        _cardsSeen += count;
         Achievements.UnlockWhenReached(Achievements.CardsSeen, _cardsSeen, Achievements.CardsSeenTarget);
         _textMeshProsNumbers[1].text = _cardsSeen.ToString();
         _menuSliders[1].value = _cardsSeen / 500f;
     }
 
-    public void NewCharacterSeen(byte by = 1)
+    public void NewCharacterSeen(byte count = 1)
     {
         // The counter is a byte and wraps past 255, so the 500-based slider never goes past about
         // half.
-        _charactersSeen += by;
+        _charactersSeen += count;
         _textMeshProsNumbers[2].text = _charactersSeen.ToString();
         _menuSliders[2].value = _charactersSeen / 500f;
     }
 
-    public void NewSoldiersTrained(int num = 1)
+    public void NewSoldiersTrained(int count = 1)
     {
-        _numberOfTrainedSoldiers += num;
+        _numberOfTrainedSoldiers += count;
         Achievements.UnlockWhenReached(Achievements.SoldiersTrained, _numberOfTrainedSoldiers, Achievements.SoldiersTrainedTarget);
         _textMeshProsNumbers[6].text = _numberOfTrainedSoldiers.ToString();
     }
