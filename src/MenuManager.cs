@@ -260,14 +260,14 @@ public class MenuManager : MonoBehaviour
     /// Each card fills three consecutive text slots: question, right answer, left answer; card 2
     /// uses slots 6, 7 and 8.
     /// </summary>
-    public void SetMenuTexts(CardTextData[] cTD)
+    public void SetMenuTexts(CardTextData[] cardTexts)
     {
-        _menuTexts = cTD;
-        for (int i = 0; i < cTD.Length; i++)
+        _menuTexts = cardTexts;
+        for (int i = 0; i < cardTexts.Length; i++)
         {
-            SetMenuSlot(3 * i, cTD[i].question);
-            SetMenuSlot(3 * i + 1, cTD[i].rightAnswer);
-            SetMenuSlot(3 * i + 2, cTD[i].leftAnswer);
+            SetMenuSlot(3 * i, cardTexts[i].question);
+            SetMenuSlot(3 * i + 1, cardTexts[i].rightAnswer);
+            SetMenuSlot(3 * i + 2, cardTexts[i].leftAnswer);
         }
         // The counter lets readers notice a new text set without comparing strings.
         _menuTextsVersion++;
@@ -291,12 +291,12 @@ public class MenuManager : MonoBehaviour
         {
             return "";
         }
-        CardTextData cTD = _menuTexts[slot / 3];
+        CardTextData cardText = _menuTexts[slot / 3];
         switch (slot % 3)
         {
-            case 0: return cTD.question;
-            case 1: return cTD.rightAnswer;
-            default: return cTD.leftAnswer;
+            case 0: return cardText.question;
+            case 1: return cardText.rightAnswer;
+            default: return cardText.leftAnswer;
         }
     }
 

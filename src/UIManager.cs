@@ -45,10 +45,10 @@ public class UIManager : MonoBehaviour
     private PlayerInputActions _playerInputActions;
     private InputAction _escButton;
 
-    public void SetCardTextName(CardTextData[] cTD)
+    public void SetCardTextName(CardTextData[] cardTexts)
     {
 
-        _tooltipCardTexts = cTD;
+        _tooltipCardTexts = cardTexts;
     }
 
     public void ShowMinigamesButton(bool isShow)
