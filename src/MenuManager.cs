@@ -154,46 +154,46 @@ public class MenuManager : MonoBehaviour
         // two languages of the same direction keeps the old font assets.
         if (_isRightAlignment == isRightAlignment) return;
         _isRightAlignment = isRightAlignment;
-        foreach (var tmp in _textMeshProsDontChangeAlignment)
+        foreach (var textMeshPro in _textMeshProsDontChangeAlignment)
         {
-            if(tmp == null) continue;
-            tmp.font = _fontAssets[languageIndex];
+            if(textMeshPro == null) continue;
+            textMeshPro.font = _fontAssets[languageIndex];
         }
-        foreach (var tmp in _textMeshProsHaveText)
+        foreach (var textMeshPro in _textMeshProsHaveText)
         {
-            if(tmp == null) continue;
-            tmp.font = _fontAssets[languageIndex];
+            if(textMeshPro == null) continue;
+            textMeshPro.font = _fontAssets[languageIndex];
         }
         if (isRightAlignment)
         {
-            foreach (var tmp in _textMeshPros)
+            foreach (var textMeshPro in _textMeshPros)
             {
-                if(tmp == null) continue;
-                tmp.font = _fontAssets[languageIndex];
-                tmp.alignment = TextAlignmentOptions.Right;
+                if(textMeshPro == null) continue;
+                textMeshPro.font = _fontAssets[languageIndex];
+                textMeshPro.alignment = TextAlignmentOptions.Right;
             }
-            foreach (var tmp in _textMeshProsNumbers)
+            foreach (var textMeshPro in _textMeshProsNumbers)
             {
-                if(tmp == null) continue;
-                tmp.font = _fontAssets[languageIndex];
+                if(textMeshPro == null) continue;
+                textMeshPro.font = _fontAssets[languageIndex];
                 // ForceFix makes RTLTextMeshPro reshape the number texts for right-to-left display
                 // even when they hold only digits.
-                tmp.ForceFix = true;
+                textMeshPro.ForceFix = true;
             }
         }
         else
         {
-            foreach (var tmp in _textMeshPros)
+            foreach (var textMeshPro in _textMeshPros)
             {
-                if(tmp == null) continue;
-                tmp.font = _fontAssets[languageIndex];
-                tmp.alignment = TextAlignmentOptions.Left;
+                if(textMeshPro == null) continue;
+                textMeshPro.font = _fontAssets[languageIndex];
+                textMeshPro.alignment = TextAlignmentOptions.Left;
             }
-            foreach (var tmp in _textMeshProsNumbers)
+            foreach (var textMeshPro in _textMeshProsNumbers)
             {
-                if(tmp == null) continue;
-                tmp.font = _fontAssets[languageIndex];
-                tmp.ForceFix = false;
+                if(textMeshPro == null) continue;
+                textMeshPro.font = _fontAssets[languageIndex];
+                textMeshPro.ForceFix = false;
             }
         }
         // The medieval font is kept as the last entry of _fontAssets and overrides the language
@@ -231,28 +231,28 @@ public class MenuManager : MonoBehaviour
 
     private void ApplyFont(TMP_FontAsset font)
     {
-        foreach (var tmp in _textMeshProsDontChangeAlignment)
+        foreach (var textMeshPro in _textMeshProsDontChangeAlignment)
         {
-            if (tmp != null)
-                tmp.font = font;
+            if (textMeshPro != null)
+                textMeshPro.font = font;
         }
 
-        foreach (var tmp in _textMeshProsHaveText)
+        foreach (var textMeshPro in _textMeshProsHaveText)
         {
-            if (tmp != null)
-                tmp.font = font;
+            if (textMeshPro != null)
+                textMeshPro.font = font;
         }
 
-        foreach (var tmp in _textMeshPros)
+        foreach (var textMeshPro in _textMeshPros)
         {
-            if (tmp != null)
-                tmp.font = font;
+            if (textMeshPro != null)
+                textMeshPro.font = font;
         }
 
-        foreach (var tmp in _textMeshProsNumbers)
+        foreach (var textMeshPro in _textMeshProsNumbers)
         {
-            if (tmp != null)
-                tmp.font = font;
+            if (textMeshPro != null)
+                textMeshPro.font = font;
         }
     }
 
