@@ -55,17 +55,17 @@ public class AudioManager : MonoBehaviour
         sfxSlider.onValueChanged.AddListener(SetSFXVolume);
     }
 
-    public void PlayMusic(int i)
+    public void PlayMusic(int trackIndex)
     {
         // Requesting the track already playing does nothing, so it never restarts from the
         // beginning.
-        if (_musicIndex == i)
+        if (_musicIndex == trackIndex)
         {
             return;
         }
 
-        _musicSource.clip = _musicTracks[i];
-        _musicIndex = i;
+        _musicSource.clip = _musicTracks[trackIndex];
+        _musicIndex = trackIndex;
         _musicSource.Play();
     }
 
