@@ -139,11 +139,11 @@ public static class FrameRateSettings
         }
         else
         {
-            int i = Array.IndexOf(MaxFpsOptions, MaxFps);
+            int optionIndex = Array.IndexOf(MaxFpsOptions, MaxFps);
             // A saved cap missing from the options restarts the walk from the default cap instead
             // of index -1.
-            if (i < 0) i = Array.IndexOf(MaxFpsOptions, DefaultMaxFps);
-            SetMaxFps(MaxFpsOptions[Wrap(i + direction, MaxFpsOptions.Length)]);
+            if (optionIndex < 0) optionIndex = Array.IndexOf(MaxFpsOptions, DefaultMaxFps);
+            SetMaxFps(MaxFpsOptions[Wrap(optionIndex + direction, MaxFpsOptions.Length)]);
         }
     }
 
