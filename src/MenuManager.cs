@@ -146,7 +146,7 @@ public class MenuManager : MonoBehaviour
         _languageFontIndex = languageIndex;
         // Any non-zero language index drops the medieval font, so that font only stays on for
         // language 0.
-        if (languageIndex != 0 && _isMedievalFont)
+        if (languageIndex != (int)_language.English && _isMedievalFont)
         {
             SetMedievalFont(false);
         }
