@@ -146,7 +146,7 @@ public class MenuManager : MonoBehaviour
         _languageFontIndex = languageIndex;
         // Any non-zero language index drops the medieval font, so that font only stays on for
         // language 0.
-        if (languageIndex != 0 && _isMedievalFont)
+        if (languageIndex != (int)_language.English && _isMedievalFont)
         {
             SetMedievalFont(false);
         }
@@ -154,46 +154,46 @@ public class MenuManager : MonoBehaviour
         // two languages of the same direction keeps the old font assets.
         if (_isRightAlignment == isRightAlignment) return;
         _isRightAlignment = isRightAlignment;
-        foreach (var tmp in _textMeshProsDontChangeAlignment)
+        foreach (var textMeshPro in _textMeshProsDontChangeAlignment)
         {
-            if(tmp == null) continue;
-            tmp.font = _fontAssets[languageIndex];
+            if(textMeshPro == null) continue;
+            textMeshPro.font = _fontAssets[languageIndex];
         }
-        foreach (var tmp in _textMeshProsHaveText)
+        foreach (var textMeshPro in _textMeshProsHaveText)
         {
-            if(tmp == null) continue;
-            tmp.font = _fontAssets[languageIndex];
+            if(textMeshPro == null) continue;
+            textMeshPro.font = _fontAssets[languageIndex];
         }
         if (isRightAlignment)
         {
-            foreach (var tmp in _textMeshPros)
+            foreach (var textMeshPro in _textMeshPros)
             {
-                if(tmp == null) continue;
-                tmp.font = _fontAssets[languageIndex];
-                tmp.alignment = TextAlignmentOptions.Right;
+                if(textMeshPro == null) continue;
+                textMeshPro.font = _fontAssets[languageIndex];
+                textMeshPro.alignment = TextAlignmentOptions.Right;
             }
-            foreach (var tmp in _textMeshProsNumbers)
+            foreach (var textMeshPro in _textMeshProsNumbers)
             {
-                if(tmp == null) continue;
-                tmp.font = _fontAssets[languageIndex];
+                if(textMeshPro == null) continue;
+                textMeshPro.font = _fontAssets[languageIndex];
                 // ForceFix makes RTLTextMeshPro reshape the number texts for right-to-left display
                 // even when they hold only digits.
-                tmp.ForceFix = true;
+                textMeshPro.ForceFix = true;
             }
         }
         else
         {
-            foreach (var tmp in _textMeshPros)
+            foreach (var textMeshPro in _textMeshPros)
             {
-                if(tmp == null) continue;
-                tmp.font = _fontAssets[languageIndex];
-                tmp.alignment = TextAlignmentOptions.Left;
+                if(textMeshPro == null) continue;
+                textMeshPro.font = _fontAssets[languageIndex];
+                textMeshPro.alignment = TextAlignmentOptions.Left;
             }
-            foreach (var tmp in _textMeshProsNumbers)
+            foreach (var textMeshPro in _textMeshProsNumbers)
             {
-                if(tmp == null) continue;
-                tmp.font = _fontAssets[languageIndex];
-                tmp.ForceFix = false;
+                if(textMeshPro == null) continue;
+                textMeshPro.font = _fontAssets[languageIndex];
+                textMeshPro.ForceFix = false;
             }
         }
         // The medieval font is kept as the last entry of _fontAssets and overrides the language
@@ -231,28 +231,28 @@ public class MenuManager : MonoBehaviour
 
     private void ApplyFont(TMP_FontAsset font)
     {
-        foreach (var tmp in _textMeshProsDontChangeAlignment)
+        foreach (var textMeshPro in _textMeshProsDontChangeAlignment)
         {
-            if (tmp != null)
-                tmp.font = font;
+            if (textMeshPro != null)
+                textMeshPro.font = font;
         }
 
-        foreach (var tmp in _textMeshProsHaveText)
+        foreach (var textMeshPro in _textMeshProsHaveText)
         {
-            if (tmp != null)
-                tmp.font = font;
+            if (textMeshPro != null)
+                textMeshPro.font = font;
         }
 
-        foreach (var tmp in _textMeshPros)
+        foreach (var textMeshPro in _textMeshPros)
         {
-            if (tmp != null)
-                tmp.font = font;
+            if (textMeshPro != null)
+                textMeshPro.font = font;
         }
 
-        foreach (var tmp in _textMeshProsNumbers)
+        foreach (var textMeshPro in _textMeshProsNumbers)
         {
-            if (tmp != null)
-                tmp.font = font;
+            if (textMeshPro != null)
+                textMeshPro.font = font;
         }
     }
 
@@ -260,14 +260,14 @@ public class MenuManager : MonoBehaviour
     /// Each card fills three consecutive text slots: question, right answer, left answer; card 2
     /// uses slots 6, 7 and 8.
     /// </summary>
-    public void SetMenuTexts(CardTextData[] cTD)
+    public void SetMenuTexts(CardTextData[] cardTexts)
     {
-        _menuTexts = cTD;
-        for (int i = 0; i < cTD.Length; i++)
+        _menuTexts = cardTexts;
+        for (int i = 0; i < cardTexts.Length; i++)
         {
-            SetMenuSlot(3 * i, cTD[i].question);
-            SetMenuSlot(3 * i + 1, cTD[i].rightAnswer);
-            SetMenuSlot(3 * i + 2, cTD[i].leftAnswer);
+            SetMenuSlot(3 * i, cardTexts[i].question);
+            SetMenuSlot(3 * i + 1, cardTexts[i].rightAnswer);
+            SetMenuSlot(3 * i + 2, cardTexts[i].leftAnswer);
         }
         // The counter lets readers notice a new text set without comparing strings.
         _menuTextsVersion++;
@@ -291,12 +291,12 @@ public class MenuManager : MonoBehaviour
         {
             return "";
         }
-        CardTextData cTD = _menuTexts[slot / 3];
+        CardTextData cardText = _menuTexts[slot / 3];
         switch (slot % 3)
         {
-            case 0: return cTD.question;
-            case 1: return cTD.rightAnswer;
-            default: return cTD.leftAnswer;
+            case 0: return cardText.question;
+            case 1: return cardText.rightAnswer;
+            default: return cardText.leftAnswer;
         }
     }
 
@@ -321,15 +321,15 @@ public class MenuManager : MonoBehaviour
         _textMeshProsNumbers[4].text = year.ToString();
     }
 
-    public void BlackJackStarted(int num = 1)
+    public void BlackJackStarted(int count = 1)
     {
-        _blackJackPlayedCount += num;
+        _blackJackPlayedCount += count;
         _textMeshProsNumbers[9].text = _blackJackPlayedCount.ToString();
     }
 
-    public void BlackJackWin(int num = 1)
+    public void BlackJackWin(int count = 1)
     {
-        _blackJackWins += num;
+        _blackJackWins += count;
         Achievements.UnlockWhenReached(Achievements.BlackjackWins, _blackJackWins, Achievements.BlackjackWinsTarget);
         // With no losses the ratio is shown as the plain win count (dividing by 1), e.g. 3 wins
         // and 0 losses shows 3.0.
@@ -341,25 +341,25 @@ public class MenuManager : MonoBehaviour
 
     }
 
-    public void BlackJackLost(int num = 1)
+    public void BlackJackLost(int count = 1)
     {
         // Zero losses return early so the division below never runs with a zero loss count.
-        if (num == 0)
+        if (count == 0)
             return;
-        _blackJackLosts += num;
+        _blackJackLosts += count;
         // Shown as wins per loss with one decimal, e.g. 7 wins and 2 losses shows 3.5.
         _textMeshProsNumbers[10].text = ((float)_blackJackWins / _blackJackLosts).ToString("F1");
     }
 
-    public void JoustingStarted(int num = 1)
+    public void JoustingStarted(int count = 1)
     {
-        _joustingPlayedCount += num;
+        _joustingPlayedCount += count;
         _textMeshProsNumbers[11].text = _joustingPlayedCount.ToString();
     }
 
-    public void JoustingWin(int num = 1)
+    public void JoustingWin(int count = 1)
     {
-        _joustingWins += num;
+        _joustingWins += count;
         Achievements.UnlockWhenReached(Achievements.JoustingWins, _joustingWins, Achievements.JoustingWinsTarget);
         if (_joustingLosts != 0)
             _textMeshProsNumbers[12].text = ((float)_joustingWins / _joustingLosts).ToString("F1");
@@ -367,23 +367,23 @@ public class MenuManager : MonoBehaviour
             _textMeshProsNumbers[12].text = ((float)_joustingWins / ( _joustingLosts + 1) ).ToString("F1");
     }
 
-    public void JoustingLost(int num = 1)
+    public void JoustingLost(int count = 1)
     {
-        if (num == 0)
+        if (count == 0)
             return;
-        _joustingLosts += num;
+        _joustingLosts += count;
         _textMeshProsNumbers[12].text = ((float)_joustingWins / _joustingLosts).ToString("F1");
     }
 
-    public void ChaosCloudStarted(int num = 1)
+    public void ChaosCloudStarted(int count = 1)
     {
-        _chaosCloudPlayedCount += num;
+        _chaosCloudPlayedCount += count;
         _textMeshProsNumbers[13].text = _chaosCloudPlayedCount.ToString();
     }
 
-    public void ChaosCloudWin(int num = 1)
+    public void ChaosCloudWin(int count = 1)
     {
-        _chaosCloudWins += num;
+        _chaosCloudWins += count;
         Achievements.UnlockWhenReached(Achievements.ChaosCloudWins, _chaosCloudWins, Achievements.ChaosCloudWinsTarget);
         if (_chaosCloudLosts != 0)
             _textMeshProsNumbers[14].text = ((float)_chaosCloudWins / _chaosCloudLosts).ToString("F1");
@@ -392,35 +392,35 @@ public class MenuManager : MonoBehaviour
 
     }
 
-    public void ChaosCloudLost(int num = 1)
+    public void ChaosCloudLost(int count = 1)
     {
-        if (num == 0)
+        if (count == 0)
             return;
-        _chaosCloudLosts += num;
+        _chaosCloudLosts += count;
         _textMeshProsNumbers[14].text = ((float)_chaosCloudWins / _chaosCloudLosts).ToString("F1");
     }
 
-    public void NewCardSeen(ushort num = 1)
+    public void NewCardSeen(ushort count = 1)
     {
         // The counter is a ushort and wraps past 65535; the slider fills fully at 500 cards.
-        _cardsSeen += num;
+        _cardsSeen += count;
         Achievements.UnlockWhenReached(Achievements.CardsSeen, _cardsSeen, Achievements.CardsSeenTarget);
         _textMeshProsNumbers[1].text = _cardsSeen.ToString();
         _menuSliders[1].value = _cardsSeen / 500f;
     }
 
-    public void NewCharacterSeen(byte by = 1)
+    public void NewCharacterSeen(byte count = 1)
     {
         // The counter is a byte and wraps past 255, so the 500-based slider never goes past about
         // half.
-        _charactersSeen += by;
+        _charactersSeen += count;
         _textMeshProsNumbers[2].text = _charactersSeen.ToString();
         _menuSliders[2].value = _charactersSeen / 500f;
     }
 
-    public void NewSoldiersTrained(int num = 1)
+    public void NewSoldiersTrained(int count = 1)
     {
-        _numberOfTrainedSoldiers += num;
+        _numberOfTrainedSoldiers += count;
         Achievements.UnlockWhenReached(Achievements.SoldiersTrained, _numberOfTrainedSoldiers, Achievements.SoldiersTrainedTarget);
         _textMeshProsNumbers[6].text = _numberOfTrainedSoldiers.ToString();
     }
