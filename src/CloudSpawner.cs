@@ -147,29 +147,29 @@ public class CloudSpawner : MonoBehaviour
 
         for (int k = 0; k < initialActiveCount; k++)
         {
-            int idx = _poolQueue.Dequeue();
-            Cloud it = _pool[idx];
+            int cloudIndex = _poolQueue.Dequeue();
+            Cloud cloud = _pool[cloudIndex];
 
-            RectTransform rt = it.image.rectTransform;
+            RectTransform cloudRect = cloud.image.rectTransform;
             if (_cloudSprites != null && _cloudSprites.Length > 0)
             {
                 int spriteNum = Random.Range(0, _cloudSprites.Length);
-                it.SetSprite(_cloudSprites[spriteNum]);
+                cloud.SetSprite(_cloudSprites[spriteNum]);
                 // The shadow sprite array is indexed in step with the cloud sprites, so it must be
                 // at least as long.
-                shadowPool[idx].sprite = _cloudSpritesShadows[spriteNum];
+                shadowPool[cloudIndex].sprite = _cloudSpritesShadows[spriteNum];
             }
 
-            speeds[idx] = Random.Range(minSpeed, maxSpeed);
+            speeds[cloudIndex] = Random.Range(minSpeed, maxSpeed);
 
             float px = Random.Range(-_cloudParent.rect.width * 0.5f, _cloudParent.rect.width * 0.5f);
             float py = Random.Range(-_cloudParent.rect.height * 0.5f, _cloudParent.rect.height * 0.5f);
-            rt.anchoredPosition = new Vector2(px, py);
+            cloudRect.anchoredPosition = new Vector2(px, py);
 
-            it.gameObject.SetActive(true);
-            shadowPool[idx].gameObject.SetActive(true);
+            cloud.gameObject.SetActive(true);
+            shadowPool[cloudIndex].gameObject.SetActive(true);
 
-            activeClouds.Add(idx);
+            activeClouds.Add(cloudIndex);
         }
 
         _timerAnimator = _timerSlider.GetComponent<Animator>();
@@ -338,28 +338,28 @@ public class CloudSpawner : MonoBehaviour
         {
             if(_spawnPermission && _poolQueue.Count > 0)
             {
-                int idx = _poolQueue.Dequeue();
-                Cloud it = _pool[idx];
-                it.enabled = true;
+                int cloudIndex = _poolQueue.Dequeue();
+                Cloud cloud = _pool[cloudIndex];
+                cloud.enabled = true;
 
-                RectTransform rt = it.image.rectTransform;
+                RectTransform cloudRect = cloud.image.rectTransform;
 
                 // Picks one of sprites times chance values; the remainder chooses the sprite and a
                 // quotient of 0 marks a storm cloud. With 4 sprites and 15, values 0 to 3 out of
                 // 60 are storms.
                 int roll = Random.Range(0, _cloudSprites.Length * _chanceOfStromCloudeInEvery);
-                it.SetSprite(_cloudSprites[roll % _cloudSprites.Length]);
-                shadowPool[idx].sprite = _cloudSpritesShadows[roll % _cloudSprites.Length];
+                cloud.SetSprite(_cloudSprites[roll % _cloudSprites.Length]);
+                shadowPool[cloudIndex].sprite = _cloudSpritesShadows[roll % _cloudSprites.Length];
                 
-                it.image.enabled = true;
+                cloud.image.enabled = true;
 
                 if(_chaosIsRunning && roll / _cloudSprites.Length == 0)
                 {
-                    it.isStorm = true;
-                    it.image.color = Color.black;
+                    cloud.isStorm = true;
+                    cloud.image.color = Color.black;
                 }
 
-                speeds[idx] = Random.Range(minSpeed, maxSpeed);
+                speeds[cloudIndex] = Random.Range(minSpeed, maxSpeed);
 
                 Vector2 windDir = _windDir.normalized;
 
@@ -371,14 +371,14 @@ public class CloudSpawner : MonoBehaviour
                 // wind, so clouds drift across the screen.
                 float randomAngle = (angle + 180 + Random.Range(-range, range)) * Mathf.Deg2Rad;
                 Vector2 spawnPos = new Vector2(Mathf.Cos(randomAngle), Mathf.Sin(randomAngle)) * _radius;
-                rt.anchoredPosition = spawnPos;
+                cloudRect.anchoredPosition = spawnPos;
 
-                shadowPool[idx].rectTransform.anchoredPosition = spawnPos;
+                shadowPool[cloudIndex].rectTransform.anchoredPosition = spawnPos;
 
-                it.gameObject.SetActive(true);
-                shadowPool[idx].gameObject.SetActive(true);
+                cloud.gameObject.SetActive(true);
+                shadowPool[cloudIndex].gameObject.SetActive(true);
                 
-                activeClouds.Add(idx);
+                activeClouds.Add(cloudIndex);
             }
             else
             {
@@ -396,37 +396,37 @@ public class CloudSpawner : MonoBehaviour
         // Walks backwards because despawned clouds are removed from the list in place.
         for (int i = activeClouds.Count - 1; i >= 0; i--)
         {
-            int idx = activeClouds[i];
-            Cloud it = _pool[idx];
-            RectTransform rt = it.image.rectTransform;
+            int cloudIndex = activeClouds[i];
+            Cloud cloud = _pool[cloudIndex];
+            RectTransform cloudRect = cloud.image.rectTransform;
 
-            Vector2 pos = rt.anchoredPosition;
+            Vector2 pos = cloudRect.anchoredPosition;
 
-            float perl = (Mathf.PerlinNoise(timeNoise + noiseOffsets[idx], 0f) - 0.5f) * 2f;
+            float perl = (Mathf.PerlinNoise(timeNoise + noiseOffsets[cloudIndex], 0f) - 0.5f) * 2f;
 
             // Clouds move with the wind plus vertical Perlin wobble; each cloud's noise offset
             // keeps them out of step.
-            Vector2 desiredMovement = _windDir * speeds[idx] * _chaosMultiplier + 
+            Vector2 desiredMovement = _windDir * speeds[cloudIndex] * _chaosMultiplier + 
                                       Vector2.up * (perl * noiseStrength);
 
             pos += desiredMovement * dt;
-            rt.anchoredPosition = pos;
+            cloudRect.anchoredPosition = pos;
 
-            shadowPool[idx].rectTransform.anchoredPosition = pos; 
+            shadowPool[cloudIndex].rectTransform.anchoredPosition = pos; 
 
             if (pos.magnitude >= _despawnRadius)
             {
                 // Storm tint is cleared before returning to the pool so the next spawn starts as a
                 // normal white cloud.
-                if (it.isStorm)
+                if (cloud.isStorm)
                 {
-                    it.SetColorWhite();
-                    it.isStorm = false;
+                    cloud.SetColorWhite();
+                    cloud.isStorm = false;
                 }
-                it.gameObject.SetActive(false);
-                shadowPool[idx].gameObject.SetActive(false);
+                cloud.gameObject.SetActive(false);
+                shadowPool[cloudIndex].gameObject.SetActive(false);
 
-                _poolQueue.Enqueue(idx);
+                _poolQueue.Enqueue(cloudIndex);
                 activeClouds.RemoveAt(i);
 
                 // A full pool once the storm's time is up means the last cloud has left, which ends
@@ -447,16 +447,16 @@ public class CloudSpawner : MonoBehaviour
             lastFadedOutClouds.Add(i);
 
         float t = 0f;
-        Color c = _pool[0].image.color;
+        Color fadeColor = _pool[0].image.color;
 
         while (t < duration)
         {
-            c.a = 1f - (t / duration);
+            fadeColor.a = 1f - (t / duration);
 
             foreach (int i in lastFadedOutClouds)
             {
-                _pool[i].image.color = c;
-                shadowPool[i].color = c;
+                _pool[i].image.color = fadeColor;
+                shadowPool[i].color = fadeColor;
             }
 
             t += Time.deltaTime;
@@ -496,27 +496,27 @@ public class CloudSpawner : MonoBehaviour
         _poolQueue = new Queue<int>(System.Linq.Enumerable.Except(_poolQueue, lastFadedOutClouds));
 
         float t = 0f;
-        Color c = _pool[0].image.color;
+        Color fadeColor = _pool[0].image.color;
 
         while (t < duration)
         {
-            c.a = t / duration;
+            fadeColor.a = t / duration;
 
             foreach (int i in lastFadedOutClouds)
             {
-                _pool[i].image.color = c;
-                shadowPool[i].color = c;
+                _pool[i].image.color = fadeColor;
+                shadowPool[i].color = fadeColor;
             }
 
             t += Time.deltaTime;
             yield return null;
         }
 
-        c.a = 1;
+        fadeColor.a = 1;
         foreach (int i in lastFadedOutClouds)
         {
-            _pool[i].image.color = c;
-            shadowPool[i].color = c;
+            _pool[i].image.color = fadeColor;
+            shadowPool[i].color = fadeColor;
         }
 
         lastFadedOutClouds.Clear();
@@ -650,20 +650,20 @@ public class CloudSpawner : MonoBehaviour
 
     private IEnumerator CloudBurstAnimation(int cloudIndex)
     {
-        Cloud cl = _pool[cloudIndex];
-        cl.animator.enabled = true;
+        Cloud cloud = _pool[cloudIndex];
+        cloud.animator.enabled = true;
         shadowPool[cloudIndex].gameObject.SetActive(false);
 
         yield return new WaitForSeconds(0.4f);
-        cl.animator.enabled = false;
+        cloud.animator.enabled = false;
 
-        if(cl.isStorm)
+        if(cloud.isStorm)
         {
-            cl.SetColorWhite();
-            cl.isStorm = false;
+            cloud.SetColorWhite();
+            cloud.isStorm = false;
         }
         
-        cl.gameObject.SetActive(false);
+        cloud.gameObject.SetActive(false);
         // A cloud that drifted past the edge while bursting is back in the pool already.
         if (!activeClouds.Remove(cloudIndex)) yield break;
         _poolQueue.Enqueue(cloudIndex);
@@ -756,9 +756,9 @@ public class CloudSpawner : MonoBehaviour
 
     private void DeactiveAllCloudCounter()
     {
-        foreach(Image i in _cloudCounter)
+        foreach(Image counterImage in _cloudCounter)
         {
-            i.color = _shadowColor;
+            counterImage.color = _shadowColor;
         }
     }
 
