@@ -183,7 +183,7 @@ public class Jousting : MonoBehaviour
 
             _coroutines.Add(StartCoroutine(LancerChangingAngleAnimation(_ourLance, true, _decreasingValue)));
             _coroutines.Add(StartCoroutine(LancerChangingAngleAnimation(_enemyLance, true, _decreasingValue)));
-            _coroutines.Add(StartCoroutine(RUN()));
+            _coroutines.Add(StartCoroutine(RunTheJoust()));
 
             _coroutines.Add(StartCoroutine(EnemyBot()));
 
@@ -191,7 +191,7 @@ public class Jousting : MonoBehaviour
 
             Debug.Log("The Startttttt");
 
-            // Totals are reset after RUN is started; RUN waits three seconds before any scoring,
+            // Totals are reset after RunTheJoust is started; RunTheJoust waits three seconds before any scoring,
             // so nothing is lost.
             _ourScore = 0;
             _enemyScore = 0;
@@ -223,7 +223,7 @@ public class Jousting : MonoBehaviour
         StartCoroutine(NextTutorialWithTimer());
     }
 
-    private IEnumerator RUN()
+    private IEnumerator RunTheJoust()
     {
         byte ourThisRunScore = 0;
 
@@ -488,7 +488,7 @@ public class Jousting : MonoBehaviour
 
             Debug.Log("Entering Next While");
 
-            // This loop ends when RUN increments _round at the crossing.
+            // This loop ends when RunTheJoust increments _round at the crossing.
             while (currentRound == _round)
             {
                 // Above three ring-widths over our shield the bot lets the drift lower the lance;
