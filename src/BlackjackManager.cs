@@ -198,7 +198,7 @@ public class BlackjackManager : MonoBehaviour
         _questionAnimator.gameObject.SetActive(false);
         // _softAceCount is shared by the player and the dealer while dealing, so any dealer aces
         // are moved to _dealerAces after each dealer draw.
-        bool dealerAlreadyHadSoftAce = false;
+        bool playerHasSoftAce = false;
         CardManager.instance.SetupForBlackjack(_cardTexts[4].question.Replace("+", _playerScore.ToString()), _cardTexts[4].rightAnswer, _cardTexts[4].leftAnswer, _cardNums[4]);
         yield return new WaitForSeconds(1f);
         byte playerSoftAces = _softAceCount;
@@ -214,11 +214,11 @@ public class BlackjackManager : MonoBehaviour
         yield return HitIEnumerator(false);
         yield return HitIEnumerator();
         if (_softAceCount > 0)
-            dealerAlreadyHadSoftAce = true;
+            playerHasSoftAce = true;
         _dealerScore = DrawCard(_dealerScore);
         // A soft-ace count that went up on the dealer draw belongs to the dealer, so it is moved
         // over and the player's count goes back to what it was.
-        if (_softAceCount > 1 || (_softAceCount > 0 && !dealerAlreadyHadSoftAce))
+        if (_softAceCount > 1 || (_softAceCount > 0 && !playerHasSoftAce))
         {
             _softAceCount--;
             _dealerAces++;
