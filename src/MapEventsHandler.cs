@@ -323,7 +323,7 @@ public class MapEventsHandler : MonoBehaviour
 
         if (allWorthy)
         {
-            Achievements.Unlock("EXCALIBUR");
+            Achievements.Unlock(Achievements.Excalibur);
             // A null result, when there is no later main card, ends the sequence on the next card.
             SetNextCard(MainCardAfter(_runningStartCardId));
             CardManager.instance.PlayMagicItemAnimation(_excaliburAnimatorTrigger, _excaliburInventoryIndex);
