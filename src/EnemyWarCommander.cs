@@ -214,8 +214,8 @@ public class EnemyWarCommander : MonoBehaviour
     /// </summary>
     void WhoNeedSoldiers()
     {
-        int tempInt = 0, numberStatesScore = 0;
-        byte tempByte = 0;
+        int score = 0, numberStatesScore = 0;
+        byte scoreAsByte = 0;
         _needSoldierStates = new List<StateButton>();
         _needSoldierStatesScore = new List<byte>();
         // ___________________________________________ create Score
@@ -227,22 +227,22 @@ public class EnemyWarCommander : MonoBehaviour
                 // for each foreign neighbour, minus half the soldiers in each friendly neighbour,
                 // +4 per plan that attacks from here, minus twice our own soldiers. The result is
                 // clamped to 0..200 so it fits a byte.
-                tempInt = 2;
+                score = 2;
                 if (_inWarWith[j])
                 {
-                    tempInt += 4;
+                    score += 4;
                 }
 
                 foreach (StateButton s in _inBorders[j][i].neighborStates)
                 {
                     if (s.transform.parent != transform)
                     {
-                        tempInt += WarsManager.instance.GetSoldiersNumberInState(s);
-                        tempInt++;
+                        score += WarsManager.instance.GetSoldiersNumberInState(s);
+                        score++;
                     }
                     else
                     {
-                        tempInt -= GetSoldiersNumberInState(s) / 2;
+                        score -= GetSoldiersNumberInState(s) / 2;
                     }
                 }
 
@@ -250,57 +250,57 @@ public class EnemyWarCommander : MonoBehaviour
                 {
                     if (_inBorders[j][i] == s.ourState)
                     {
-                        tempInt += 4;
+                        score += 4;
                     }
                 }
-                tempInt -= GetSoldiersNumberInState(_inBorders[j][i]) * 2;
-                if (tempInt > 200)
+                score -= GetSoldiersNumberInState(_inBorders[j][i]) * 2;
+                if (score > 200)
                 {
-                    tempInt = 200;
+                    score = 200;
                 }
-                else if (tempInt < 0)
+                else if (score < 0)
                 {
-                    tempInt = 0;
+                    score = 0;
                 }
 
-                tempByte = (byte)tempInt;
+                scoreAsByte = (byte)score;
                 // A region that borders several nations appears in more than one list. Its entry
                 // is raised only when the new score is more than 2 above the stored one, so it is
                 // scored once rather than added again. The total rises by the difference, and the
                 // raised entry moves up to keep the descending order.
                 if (_needSoldierStates.Contains(_inBorders[j][i]))
                 {
-                    int j2 = _needSoldierStates.IndexOf(_inBorders[j][i]);
-                    if (tempInt > _needSoldierStatesScore[j2] + 2)
+                    int entryIndex = _needSoldierStates.IndexOf(_inBorders[j][i]);
+                    if (score > _needSoldierStatesScore[entryIndex] + 2)
                     {
-                        numberStatesScore += tempInt + 2 - _needSoldierStatesScore[j2];
-                        _needSoldierStatesScore[j2] = (byte)(tempByte + 2);
-                        while (j2 > 0 && _needSoldierStatesScore[j2 - 1] < _needSoldierStatesScore[j2])
+                        numberStatesScore += score + 2 - _needSoldierStatesScore[entryIndex];
+                        _needSoldierStatesScore[entryIndex] = (byte)(scoreAsByte + 2);
+                        while (entryIndex > 0 && _needSoldierStatesScore[entryIndex - 1] < _needSoldierStatesScore[entryIndex])
                         {
-                            _needSoldierStatesScore.Reverse(j2 - 1, 2);
-                            _needSoldierStates.Reverse(j2 - 1, 2);
-                            j2--;
+                            _needSoldierStatesScore.Reverse(entryIndex - 1, 2);
+                            _needSoldierStates.Reverse(entryIndex - 1, 2);
+                            entryIndex--;
                         }
                     }
                 }
                 else
                 {
-                    numberStatesScore += tempInt;
+                    numberStatesScore += score;
                     // Insertion sort: the region goes in front of the first entry with a lower
-                    // score. tempInt = -1 marks that it was inserted, so it is not also appended.
-                    for (int j2 = 0; j2 < _needSoldierStates.Count; j2++)
+                    // score. score = -1 marks that it was inserted, so it is not also appended.
+                    for (int entryIndex = 0; entryIndex < _needSoldierStates.Count; entryIndex++)
                     {
-                        if (_needSoldierStatesScore[j2] < tempInt)
+                        if (_needSoldierStatesScore[entryIndex] < score)
                         {
-                            _needSoldierStatesScore.Insert(j2, tempByte);
-                            _needSoldierStates.Insert(j2, _inBorders[j][i]);
-                            tempInt = -1;
+                            _needSoldierStatesScore.Insert(entryIndex, scoreAsByte);
+                            _needSoldierStates.Insert(entryIndex, _inBorders[j][i]);
+                            score = -1;
                             break;
                         }
                     }
-                    if (tempInt > -1)
+                    if (score > -1)
                     {
-                        _needSoldierStatesScore.Add(tempByte);
+                        _needSoldierStatesScore.Add(scoreAsByte);
                         _needSoldierStates.Add(_inBorders[j][i]);
                     }
                 }
@@ -312,7 +312,7 @@ public class EnemyWarCommander : MonoBehaviour
 
         // ___________________________________________ build them
         Debug.Log(name + " thanks " + _needSoldierStatesScore[0]);
-        byte temp = 0;
+        byte extraScore = 0;
         // When total demand is below what the money can buy (money/20), the spare is spread
         // evenly. Example: money 400 gives 20, and demand 5 gives 20/5+1 = 5 added to each score.
         if (numberStatesScore < (_money / 20))
@@ -321,13 +321,13 @@ public class EnemyWarCommander : MonoBehaviour
             {
                 numberStatesScore++;
             }
-            temp = (byte)((_money / 20) / numberStatesScore);
-            temp++;
+            extraScore = (byte)((_money / 20) / numberStatesScore);
+            extraScore++;
             numberStatesScore--;
             for (int i = 0; i < _needSoldierStates.Count; i++)
             {
-                _needSoldierStatesScore[i] += temp;
-                numberStatesScore += temp;
+                _needSoldierStatesScore[i] += extraScore;
+                numberStatesScore += extraScore;
             }
         }
 
@@ -345,71 +345,71 @@ public class EnemyWarCommander : MonoBehaviour
             {
                 loopNumber++;
             }
-            temp = 0;
-            tempInt = 0;
+            byte carriedScore = 0;
+            int baseIndex = 0;
             List<StateButton> militaryBases = new List<StateButton>();
             militaryBases.AddRange(_militaryBase);
             for (int i = 0; i < _needSoldierStates.Count; i++)
             {
                 for (int m = 0; m < militaryBases.Count; m++)
                 {
-                    // Chooses the nearest base that is not yet full. tempInt carries over from the
+                    // Chooses the nearest base that is not yet full. baseIndex carries over from the
                     // previous region as the starting candidate.
-                    if (_militaryBaseOrderedSoldiers[m] != loopNumber * 10 && Vector2.Distance(militaryBases[m].transform.position, _needSoldierStates[i].transform.position) < Vector2.Distance(militaryBases[tempInt].transform.position, _needSoldierStates[i].transform.position))
+                    if (_militaryBaseOrderedSoldiers[m] != loopNumber * 10 && Vector2.Distance(militaryBases[m].transform.position, _needSoldierStates[i].transform.position) < Vector2.Distance(militaryBases[baseIndex].transform.position, _needSoldierStates[i].transform.position))
                     {
-                        tempInt = m;
+                        baseIndex = m;
                     }
                 }
-                if (_militaryBaseOrderedSoldiers[tempInt] == loopNumber * 10)
+                if (_militaryBaseOrderedSoldiers[baseIndex] == loopNumber * 10)
                 {
                     break;
                 }
 
-                if (temp == 0)
+                if (carriedScore == 0)
                 {
-                    // The part of a score that does not fit in this base is carried in temp. i--
+                    // The part of a score that does not fit in this base is carried in carriedScore. i--
                     // reprocesses the same region so the remainder goes to the next nearest base.
-                    if (_militaryBaseOrderedSoldiers[tempInt] + _needSoldierStatesScore[i] > loopNumber * 10)
+                    if (_militaryBaseOrderedSoldiers[baseIndex] + _needSoldierStatesScore[i] > loopNumber * 10)
                     {
-                        temp = (byte)(_militaryBaseOrderedSoldiers[tempInt] + _needSoldierStatesScore[i] - (loopNumber * 10));
-                        _militaryBaseOrderedSoldiers[tempInt] = (byte)(loopNumber * 10);
+                        carriedScore = (byte)(_militaryBaseOrderedSoldiers[baseIndex] + _needSoldierStatesScore[i] - (loopNumber * 10));
+                        _militaryBaseOrderedSoldiers[baseIndex] = (byte)(loopNumber * 10);
                         i--;
                     }
                     else
                     {
-                        _militaryBaseOrderedSoldiers[tempInt] += _needSoldierStatesScore[i];
+                        _militaryBaseOrderedSoldiers[baseIndex] += _needSoldierStatesScore[i];
                         continue;
                     }
                 }
                 else
                 {
-                    if (_militaryBaseOrderedSoldiers[tempInt] + temp > loopNumber * 10)
+                    if (_militaryBaseOrderedSoldiers[baseIndex] + carriedScore > loopNumber * 10)
                     {
-                        temp = (byte)(_militaryBaseOrderedSoldiers[tempInt] + temp - (loopNumber * 10));
-                        _militaryBaseOrderedSoldiers[tempInt] = (byte)(loopNumber * 10);
+                        carriedScore = (byte)(_militaryBaseOrderedSoldiers[baseIndex] + carriedScore - (loopNumber * 10));
+                        _militaryBaseOrderedSoldiers[baseIndex] = (byte)(loopNumber * 10);
                         i--;
                     }
                     else
                     {
-                        _militaryBaseOrderedSoldiers[tempInt] += temp;
-                        temp = 0;
+                        _militaryBaseOrderedSoldiers[baseIndex] += carriedScore;
+                        carriedScore = 0;
                         continue;
                     }
                 }
             }
             // Money/100 is how many soldiers can be paid for at 100 each. Whatever is left after
             // the scaled orders is handed out one soldier per base in turn.
-            temp = (byte)(_money / 100);
+            byte affordableSoldiers = (byte)(_money / 100);
             for (int i = 0; i < _militaryBaseOrderedSoldiers.Count; i++)
             {
-                _militaryBaseOrderedSoldiers[i] = (byte)Math.Min(_militaryBaseOrderedSoldiers[i] / loopNumber, temp);
-                temp -= _militaryBaseOrderedSoldiers[i];
+                _militaryBaseOrderedSoldiers[i] = (byte)Math.Min(_militaryBaseOrderedSoldiers[i] / loopNumber, affordableSoldiers);
+                affordableSoldiers -= _militaryBaseOrderedSoldiers[i];
             }
-            for (byte i = 0; i < temp; i++)
+            for (byte i = 0; i < affordableSoldiers; i++)
             {
                 if (_militaryBaseOrderedSoldiers.Count == i)
                 {
-                    temp -= i;
+                    affordableSoldiers -= i;
                     _militaryBaseOrderedSoldiers[0]++;
                     i = 0;
                 }
@@ -424,15 +424,15 @@ public class EnemyWarCommander : MonoBehaviour
             // Rescales the scores so that they add up to roughly the soldiers free to move.
             // Example: total score 30 with 10 free soldiers divides each score by 3. The leftover
             // is then handed out one by one.
-            tempByte = (byte)(numberStatesScore / _numberOfSoldierNotInBorder);
+            byte scorePerSoldier = (byte)(numberStatesScore / _numberOfSoldierNotInBorder);
             numberStatesScore = _numberOfSoldierNotInBorder;
-            if (tempByte == 0)
+            if (scorePerSoldier == 0)
             {
-                tempByte = 1;
+                scorePerSoldier = 1;
             }
             for (int i = 0; i < _needSoldierStatesScore.Count; i++)
             {
-                _needSoldierStatesScore[i] /= tempByte;
+                _needSoldierStatesScore[i] /= scorePerSoldier;
                 numberStatesScore -= _needSoldierStatesScore[i];
 
             }
