@@ -202,9 +202,9 @@ public class EnemyWarCommander : MonoBehaviour
     }
     void AvailableSoldiers()
     {
-        foreach (var s in _stateSoldierDictionary)
+        foreach (var entry in _stateSoldierDictionary)
         {
-            s.Value.oneMoveAvailable = s.Value.count;
+            entry.Value.oneMoveAvailable = entry.Value.count;
         }
     }
     /// <summary>
@@ -233,22 +233,22 @@ public class EnemyWarCommander : MonoBehaviour
                     score += 4;
                 }
 
-                foreach (StateButton s in _inBorders[j][i].neighborStates)
+                foreach (StateButton neighbor in _inBorders[j][i].neighborStates)
                 {
-                    if (s.transform.parent != transform)
+                    if (neighbor.transform.parent != transform)
                     {
-                        score += WarsManager.instance.GetSoldiersNumberInState(s);
+                        score += WarsManager.instance.GetSoldiersNumberInState(neighbor);
                         score++;
                     }
                     else
                     {
-                        score -= GetSoldiersNumberInState(s) / 2;
+                        score -= GetSoldiersNumberInState(neighbor) / 2;
                     }
                 }
 
-                foreach (WarSides s in _plannedWars)
+                foreach (WarSides plan in _plannedWars)
                 {
-                    if (_inBorders[j][i] == s.ourState)
+                    if (_inBorders[j][i] == plan.ourState)
                     {
                         score += 4;
                     }
@@ -472,29 +472,29 @@ public class EnemyWarCommander : MonoBehaviour
                 break;
             }
             // ----------------------------------------------- find all closest states
-            foreach (KeyValuePair<StateButton, SoldierPackWC> s1 in _stateSoldierDictionary)
+            foreach (KeyValuePair<StateButton, SoldierPackWC> entry in _stateSoldierDictionary)
             {
                 // Border regions keep their troops. Only interior soldiers that can still move
                 // this turn are used.
-                if (!s1.Key.isBorderState)
+                if (!entry.Key.isBorderState)
                 {
-                    if (s1.Value.oneMoveAvailable > 0)
+                    if (entry.Value.oneMoveAvailable > 0)
                     {
-                        soldiersToSend = Math.Min(_needSoldierStatesScore[i], s1.Value.oneMoveAvailable);
+                        soldiersToSend = Math.Min(_needSoldierStatesScore[i], entry.Value.oneMoveAvailable);
                         // Keeps the list sorted by distance and capped at what the target needs. A
                         // nearer source takes over the quota of farther entries, cutting down or
                         // dropping them.
                         for (int j = theClosestStateToNeedStateByDistance.Count - 1; j >= 0; j--)
                         {
-                            if (theClosestStateToNeedStateByDistance[j].Item2 > Vector2.Distance(s1.Key.transform.position, _needSoldierStates[i].transform.position))
+                            if (theClosestStateToNeedStateByDistance[j].Item2 > Vector2.Distance(entry.Key.transform.position, _needSoldierStates[i].transform.position))
                             {
-                                if (s1.Value.oneMoveAvailable > soldiersToSend)
+                                if (entry.Value.oneMoveAvailable > soldiersToSend)
                                 {
-                                    if (s1.Value.oneMoveAvailable - soldiersToSend < theClosestStateToNeedStateByDistance[j].Item3)
+                                    if (entry.Value.oneMoveAvailable - soldiersToSend < theClosestStateToNeedStateByDistance[j].Item3)
                                     {
-                                        theClosestStateToNeedStateByDistance.Insert(j + 1, (theClosestStateToNeedStateByDistance[j].Item1, theClosestStateToNeedStateByDistance[j].Item2, (byte)(theClosestStateToNeedStateByDistance[j].Item3 - s1.Value.oneMoveAvailable + soldiersToSend)));
+                                        theClosestStateToNeedStateByDistance.Insert(j + 1, (theClosestStateToNeedStateByDistance[j].Item1, theClosestStateToNeedStateByDistance[j].Item2, (byte)(theClosestStateToNeedStateByDistance[j].Item3 - entry.Value.oneMoveAvailable + soldiersToSend)));
                                         theClosestStateToNeedStateByDistance.RemoveAt(j);
-                                        soldiersToSend = s1.Value.oneMoveAvailable;
+                                        soldiersToSend = entry.Value.oneMoveAvailable;
 
                                     }
                                     else
@@ -507,7 +507,7 @@ public class EnemyWarCommander : MonoBehaviour
                             }
                             else
                             {
-                                theClosestStateToNeedStateByDistance.Insert(j + 1, (s1.Key, Vector2.Distance(s1.Key.transform.position, _needSoldierStates[i].transform.position), soldiersToSend));
+                                theClosestStateToNeedStateByDistance.Insert(j + 1, (entry.Key, Vector2.Distance(entry.Key.transform.position, _needSoldierStates[i].transform.position), soldiersToSend));
                                 isNearestSoFar = false;
                                 break;
                             }
@@ -516,7 +516,7 @@ public class EnemyWarCommander : MonoBehaviour
                         // that case the source is the nearest so far and goes to the front.
                         if (isNearestSoFar)
                         {
-                            theClosestStateToNeedStateByDistance.Insert(0, (s1.Key, Vector2.Distance(s1.Key.transform.position, _needSoldierStates[i].transform.position), soldiersToSend));
+                            theClosestStateToNeedStateByDistance.Insert(0, (entry.Key, Vector2.Distance(entry.Key.transform.position, _needSoldierStates[i].transform.position), soldiersToSend));
 
                         }
                         isNearestSoFar = true;
@@ -525,21 +525,21 @@ public class EnemyWarCommander : MonoBehaviour
             }
 
             // ----------------------------------------------- transfer soldiers to new closest states
-            foreach ((StateButton, float, byte) t1 in theClosestStateToNeedStateByDistance)
+            foreach ((StateButton, float, byte) source in theClosestStateToNeedStateByDistance)
             {
-                nextState = t1.Item1;
-                foreach (StateButton s1 in t1.Item1.neighborStates)
+                nextState = source.Item1;
+                foreach (StateButton neighbor in source.Item1.neighborStates)
                 {
                     // It only steps into our own regions that stay at 10 soldiers or fewer after
                     // the move.
-                    if (s1.transform.parent == transform && GetSoldiersNumberInState(s1) + t1.Item3 <= 10 && Vector2.Distance(nextState.transform.position, _needSoldierStates[i].transform.position) > Vector2.Distance(s1.transform.position, _needSoldierStates[i].transform.position))
+                    if (neighbor.transform.parent == transform && GetSoldiersNumberInState(neighbor) + source.Item3 <= 10 && Vector2.Distance(nextState.transform.position, _needSoldierStates[i].transform.position) > Vector2.Distance(neighbor.transform.position, _needSoldierStates[i].transform.position))
                     {
-                        nextState = s1;
+                        nextState = neighbor;
                     }
                 }
-                if (nextState != t1.Item1)
+                if (nextState != source.Item1)
                 {
-                    AddSoldierToState(t1.Item1, nextState, t1.Item3);
+                    AddSoldierToState(source.Item1, nextState, source.Item3);
                 }
             }
         }
@@ -582,18 +582,18 @@ public class EnemyWarCommander : MonoBehaviour
             {
                 foreach (StateButton borderState in _inBorders[j])
                 {
-                    foreach (StateButton s in borderState.neighborStates)
+                    foreach (StateButton neighbor in borderState.neighborStates)
                     {
-                        if (s.transform.parent != transform)
+                        if (neighbor.transform.parent != transform)
                         {
                             // The division is between integers, so the ratio is truncated. When we
                             // have fewer soldiers than the enemy the ratio is 0, and that pair
                             // never beats the starting 0, so no plan is added.
-                            if (bestRatio < (GetSoldiersNumberInState(borderState) + 1) / (WarsManager.instance.GetSoldiersNumberInState(s) + 1))
+                            if (bestRatio < (GetSoldiersNumberInState(borderState) + 1) / (WarsManager.instance.GetSoldiersNumberInState(neighbor) + 1))
                             {
-                                bestRatio = (GetSoldiersNumberInState(borderState) + 1) / (WarsManager.instance.GetSoldiersNumberInState(s) + 1);
+                                bestRatio = (GetSoldiersNumberInState(borderState) + 1) / (WarsManager.instance.GetSoldiersNumberInState(neighbor) + 1);
                                 target.ourState = borderState;
-                                target.enemyState = s;
+                                target.enemyState = neighbor;
 
                             }
                         }
@@ -649,15 +649,15 @@ public class EnemyWarCommander : MonoBehaviour
                 {
                     foreach (StateButton borderState in _inBorders[j])
                     {
-                        foreach (StateButton s in borderState.neighborStates)
+                        foreach (StateButton neighbor in borderState.neighborStates)
                         {
-                            if (s.transform.parent != transform)
+                            if (neighbor.transform.parent != transform)
                             {
-                                if (bestRatio < (GetSoldiersNumberInState(borderState) + 1) / (WarsManager.instance.GetSoldiersNumberInState(s) + 1))
+                                if (bestRatio < (GetSoldiersNumberInState(borderState) + 1) / (WarsManager.instance.GetSoldiersNumberInState(neighbor) + 1))
                                 {
-                                    bestRatio = (GetSoldiersNumberInState(borderState) + 1) / (WarsManager.instance.GetSoldiersNumberInState(s) + 1);
+                                    bestRatio = (GetSoldiersNumberInState(borderState) + 1) / (WarsManager.instance.GetSoldiersNumberInState(neighbor) + 1);
                                     target.ourState = borderState;
-                                    target.enemyState = s;
+                                    target.enemyState = neighbor;
                                 }
                             }
                         }
@@ -737,29 +737,29 @@ public class EnemyWarCommander : MonoBehaviour
                     _tempNum = (byte)(_enemySoldier * (1f - _armyValue));
                     if (_tempNum > 0)
                     {
-                        foreach (StateButton s in pw.enemyState.neighborStates)
+                        foreach (StateButton neighbor in pw.enemyState.neighborStates)
                         {
-                            if (s.transform.parent == pw.enemyState.transform.parent)
+                            if (neighbor.transform.parent == pw.enemyState.transform.parent)
                             {
-                                int soldiersInNeighbor = WarsManager.instance.GetSoldiersNumberInState(s);
+                                int soldiersInNeighbor = WarsManager.instance.GetSoldiersNumberInState(neighbor);
                                 if (soldiersInNeighbor < 10)
                                 {
                                     if (soldiersInNeighbor + _tempNum <= 10)
                                     {
-                                        Debug.Log("They Retreated to " + s);
+                                        Debug.Log("They Retreated to " + neighbor);
 
                                         WarsManager.instance.RemoveSoldierFromState(pw.enemyState, _tempNum);
                                         _enemySoldier -= _tempNum;
 
-                                        WarsManager.instance.AddSoldierToState(s, _tempNum, 0);
+                                        WarsManager.instance.AddSoldierToState(neighbor, _tempNum, 0);
                                         break;
                                     }
                                     else
                                     {
-                                        Debug.Log("They Retreated to " + s);
+                                        Debug.Log("They Retreated to " + neighbor);
                                         WarsManager.instance.RemoveSoldierFromState(pw.enemyState, (byte)(10 - soldiersInNeighbor));
                                         _enemySoldier -= (byte)(10 - soldiersInNeighbor);
-                                        WarsManager.instance.AddSoldierToState(s, (byte)(10 - soldiersInNeighbor), 0);
+                                        WarsManager.instance.AddSoldierToState(neighbor, (byte)(10 - soldiersInNeighbor), 0);
                                         _tempNum -= (byte)(10 - soldiersInNeighbor);
                                     }
 
