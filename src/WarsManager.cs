@@ -1060,7 +1060,7 @@ public class WarsManager : MonoBehaviour
         SetSoldierSpriteAngle(_targetStateButton, _attackerStateButton);
 
         StateButton attackerState = _attackerStateButton;
-        StateButton tempTargetStateButton = _targetStateButton;
+        StateButton targetState = _targetStateButton;
         StateButton retreatedToState = _retreatedToState;
         byte ourWinDeadLostRetreatedSoldiers = _ourWinDeadLostRetreatedSoldiers;
         byte numberAttackerSoldiers = _numberAttackerSoldiers;
@@ -1093,19 +1093,19 @@ public class WarsManager : MonoBehaviour
         Vector3 soldierSize = pack.image.rectTransform.rect.size;
         soldierSize = new Vector3(soldierSize.x, soldierSize.x);
 
-        StateInnerOutline targetOutline = tempTargetStateButton.GetComponent<StateInnerOutline>();
-        PuzzleShapeOutline targetCountryOutline = tempTargetStateButton.transform.parent.GetComponent<PuzzleShapeOutline>();
-        Image targetImage = tempTargetStateButton.GetComponent<Image>();
+        StateInnerOutline targetOutline = targetState.GetComponent<StateInnerOutline>();
+        PuzzleShapeOutline targetCountryOutline = targetState.transform.parent.GetComponent<PuzzleShapeOutline>();
+        Image targetImage = targetState.GetComponent<Image>();
         PuzzleShapeOutline attackerCountryOutline = attackerState.transform.parent.GetComponent<PuzzleShapeOutline>();
         Color attackerLineColor = attackerCountryOutline != null ? attackerCountryOutline.outlineColor : Color.white;
         Color wipeFillColor = Color.white;
 
-        Vector3 warAnimationMovement = tempTargetStateButton.transform.position - attackerState.transform.position;
+        Vector3 warAnimationMovement = targetState.transform.position - attackerState.transform.position;
         Vector2 wipeDirection = warAnimationMovement;
         Vector2 conquestWipeDirNormalized = wipeDirection.sqrMagnitude > 1e-06f ? wipeDirection.normalized : Vector2.right;
         Transform worldMapTransform = WorldMap.instance.transform;
         Vector3[] corners = new Vector3[4];
-        (tempTargetStateButton.transform as RectTransform).GetWorldCorners(corners);
+        (targetState.transform as RectTransform).GetWorldCorners(corners);
         float minAlongDir = float.MaxValue;
         float maxAlongDir = float.MinValue;
         for (int i = 0; i < 4; i++)
@@ -1129,7 +1129,7 @@ public class WarsManager : MonoBehaviour
         // Moves the transfering soldier the rest of the way into the target state.
         IEnumerator MoveSoldierIntoTarget()
         {
-            Vector3 movement = tempTargetStateButton.transform.position - packTransform.position;
+            Vector3 movement = targetState.transform.position - packTransform.position;
             float moveTime = movement.magnitude / (soldierSize.magnitude * _map.localScale.x * UIManager.instance.GetCanvas().scaleFactor / 8f);
             float moveTimePassed = 0f;
             while (moveTime > moveTimePassed + Time.deltaTime)
@@ -1185,13 +1185,13 @@ public class WarsManager : MonoBehaviour
                 targetOutline.SetConquestWipe(AdvanceWipe(lastStep), wipeDirection, attackerLineColor, wipeFillColor, attackerCountryOutline);
             yield return new WaitForSeconds(0.1f);
 
-            if (GetSoldiersNumberInState(tempTargetStateButton) > 0)
+            if (GetSoldiersNumberInState(targetState) > 0)
             {
                 if (_attackWon)
                 {
                     Debug.Log("Win");
                     StartCoroutine(DeadSoldiersAnimation(pack, ourWinDeadLostRetreatedSoldiers));
-                    yield return StartCoroutine(DeadSoldiersAnimation(GetSoldierPack(tempTargetStateButton), (byte)(soldiersInTargetState - enemyWinDeadLostRetreatedSoldiers)));
+                    yield return StartCoroutine(DeadSoldiersAnimation(GetSoldierPack(targetState), (byte)(soldiersInTargetState - enemyWinDeadLostRetreatedSoldiers)));
                     if (CardManager.instance.GetFillerAlpha(1) > 0.9f)
                     {
                         CardController.instance.PartyGoUp(1);
@@ -1199,17 +1199,17 @@ public class WarsManager : MonoBehaviour
                     }
                     if (enemyWinDeadLostRetreatedSoldiers > 0)
                     {
-                        transferingSoldierSprite = GetSoldierPack(tempTargetStateButton).image.sprite;
-                        StartCoroutine(TransferAnimation(retreatedToState, tempTargetStateButton, true, enemyWinDeadLostRetreatedSoldiers, -1, transferingSoldierSprite));
-                        RemoveSoldierFromState(tempTargetStateButton, soldiersInTargetState);
-                        LostThisState(tempTargetStateButton, attackerState);
+                        transferingSoldierSprite = GetSoldierPack(targetState).image.sprite;
+                        StartCoroutine(TransferAnimation(retreatedToState, targetState, true, enemyWinDeadLostRetreatedSoldiers, -1, transferingSoldierSprite));
+                        RemoveSoldierFromState(targetState, soldiersInTargetState);
+                        LostThisState(targetState, attackerState);
                         yield return StartCoroutine(MoveSoldierIntoTarget());
                     }
                     else
                     {
-                        yield return StartCoroutine(CollapsingSoldierAnimation(GetSoldierPack(tempTargetStateButton)));
-                        RemoveSoldierFromState(tempTargetStateButton, soldiersInTargetState);
-                        LostThisState(tempTargetStateButton, attackerState);
+                        yield return StartCoroutine(CollapsingSoldierAnimation(GetSoldierPack(targetState)));
+                        RemoveSoldierFromState(targetState, soldiersInTargetState);
+                        LostThisState(targetState, attackerState);
                         yield return StartCoroutine(MoveSoldierIntoTarget());
                     }
 
@@ -1229,8 +1229,8 @@ public class WarsManager : MonoBehaviour
                     if (targetOutline != null)
                         targetOutline.SetConquestWipe(1f, wipeDirection, attackerLineColor, wipeFillColor, attackerCountryOutline);
                     packTransform.gameObject.SetActive(false);
-                    ConqueredState(tempTargetStateButton);
-                    AddSoldierToState(tempTargetStateButton, (byte)(numberAttackerSoldiers - ourWinDeadLostRetreatedSoldiers), 0);
+                    ConqueredState(targetState);
+                    AddSoldierToState(targetState, (byte)(numberAttackerSoldiers - ourWinDeadLostRetreatedSoldiers), 0);
                     if (targetOutline != null)
                         targetOutline.ClearConquestWipe();
                     if (targetCountryOutline != null)
@@ -1239,24 +1239,24 @@ public class WarsManager : MonoBehaviour
                 else
                 {
                     Debug.Log("Lost");
-                    RecordFailedAttack(tempTargetStateButton, attackerState);
+                    RecordFailedAttack(targetState, attackerState);
                     StartCoroutine(DeadSoldiersAnimation(pack, (byte)(numberAttackerSoldiers - ourWinDeadLostRetreatedSoldiers)));
-                    StartCoroutine(DeadSoldiersAnimation(GetSoldierPack(tempTargetStateButton), enemyWinDeadLostRetreatedSoldiers));
+                    StartCoroutine(DeadSoldiersAnimation(GetSoldierPack(targetState), enemyWinDeadLostRetreatedSoldiers));
                     yield return new WaitForSeconds(3f);
                     Debug.Log(" RemoveSoldierFromState(_targetStateButton, soldiersInTargetState);: " + soldiersInTargetState);
                     Debug.Log(" AddSoldierToState(_targetStateButton, (byte)(numberAttackerSoldiers - ourWinDeadLostRetreatedSoldiers));: " + (numberAttackerSoldiers - ourWinDeadLostRetreatedSoldiers));
                     if (ourWinDeadLostRetreatedSoldiers > 0)
                     {
                         packTransform.gameObject.SetActive(false);
-                        RemoveSoldierFromState(tempTargetStateButton, enemyWinDeadLostRetreatedSoldiers);
+                        RemoveSoldierFromState(targetState, enemyWinDeadLostRetreatedSoldiers);
                         pack.count = ourWinDeadLostRetreatedSoldiers;
-                        StartCoroutine(TransferAnimation(attackerState, tempTargetStateButton, true, ourWinDeadLostRetreatedSoldiers, availableSoldierPackIndex, transferingSoldierSprite));
+                        StartCoroutine(TransferAnimation(attackerState, targetState, true, ourWinDeadLostRetreatedSoldiers, availableSoldierPackIndex, transferingSoldierSprite));
                     }
                     else
                     {
                         yield return StartCoroutine(CollapsingSoldierAnimation(pack));
                         packTransform.gameObject.SetActive(false);
-                        RemoveSoldierFromState(tempTargetStateButton, enemyWinDeadLostRetreatedSoldiers);
+                        RemoveSoldierFromState(targetState, enemyWinDeadLostRetreatedSoldiers);
                     }
 
                     warAnimationMovement *= -2f;
@@ -1306,7 +1306,7 @@ public class WarsManager : MonoBehaviour
             WorldMap.instance.MoveWithSoldier(lastStep);
             if (targetOutline != null)
                 targetOutline.SetConquestWipe(AdvanceWipe(lastStep), wipeDirection, attackerLineColor, wipeFillColor, attackerCountryOutline);
-            LostThisState(tempTargetStateButton, attackerState);
+            LostThisState(targetState, attackerState);
             yield return StartCoroutine(MoveSoldierIntoTarget());
 
             if (CardManager.instance.GetFillerAlpha(2) > 0.9f)
@@ -1330,8 +1330,8 @@ public class WarsManager : MonoBehaviour
             if (targetOutline != null)
                 targetOutline.SetConquestWipe(1f, wipeDirection, attackerLineColor, wipeFillColor, attackerCountryOutline);
             packTransform.gameObject.SetActive(false);
-            ConqueredState(tempTargetStateButton);
-            AddSoldierToState(tempTargetStateButton, numberAttackerSoldiers, 0);
+            ConqueredState(targetState);
+            AddSoldierToState(targetState, numberAttackerSoldiers, 0);
             if (targetOutline != null)
                 targetOutline.ClearConquestWipe();
             if (targetCountryOutline != null)
