@@ -235,7 +235,7 @@ public class WarsManager : MonoBehaviour
     private bool _isTempNewSoldier = false;
     private float _warAnimationImageAngle;
     private float _armyValue;
-    private Color _tempColor;
+    private Color _transferDimColor;
     private TextMeshProUGUI _tempSoldiersNumText;
     private StateButton _retreatedToState;
     private float _soldierBuyingPrice;
@@ -296,7 +296,7 @@ public class WarsManager : MonoBehaviour
                 _stateButtonsList.AddRange(country.GetComponentsInChildren<StateButton>());
         }
         _statesParentByte = new List<byte>(new byte[_stateButtonsList.Count]);
-        _tempColor = new Color(0f, 0f, 0f, 0.3f);
+        _transferDimColor = new Color(0f, 0f, 0f, 0.3f);
         Shader.SetGlobalFloat(HighlightTransitionDurationShaderId, _neighborHighlightTransitionDuration);
         Shader.SetGlobalFloat(HighlightHoldDurationShaderId, _neighborHighlightHoldDuration);
     }
@@ -1028,7 +1028,7 @@ public class WarsManager : MonoBehaviour
         packTransform.gameObject.SetActive(true);
         Vector3 soldierSize = pack.image.GetComponent<RectTransform>().rect.size;
         Image destinationImage = destinationState.GetComponent<Image>();
-        destinationImage.color -= _tempColor;
+        destinationImage.color -= _transferDimColor;
         Vector3 warAnimationMovement = destinationState.transform.position - packTransform.position;
         float animationTime = warAnimationMovement.magnitude / (soldierSize.magnitude * _map.localScale.x * UIManager.instance.GetCanvas().scaleFactor / 8f);
         Debug.Log("TransformAnimationTime: " + animationTime);
@@ -1046,7 +1046,7 @@ public class WarsManager : MonoBehaviour
         Debug.Log("_transferingSoldierPack[availableSoldierPackIndex].oneMoveAvailable: " + pack.oneMoveAvailable);
         AddSoldierToState(destinationState, pack.count, pack.oneMoveAvailable);
         packTransform.gameObject.SetActive(false);
-        destinationImage.color += _tempColor;
+        destinationImage.color += _transferDimColor;
         yield return new WaitForSeconds(0.1f);
         if (!wasItAttack)
             WorldMap.instance.enabled = true;
