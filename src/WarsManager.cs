@@ -339,11 +339,11 @@ public class WarsManager : MonoBehaviour
             _warCommandersList[k].SetInBorders(inBorders);
 
             List<List<StateButton>> warSides = new List<List<StateButton>>();
-            for (int s = 0; s < dwm.enemyWarSides[k].Count; s++)
+            for (int i = 0; i < dwm.enemyWarSides[k].Count; i++)
             {
                 warSides.Add(new List<StateButton>());
-                warSides[s].Add(_stateButtonsList[dwm.enemyWarSides[k][s][0]]);
-                warSides[s].Add(_stateButtonsList[dwm.enemyWarSides[k][s][1]]);
+                warSides[i].Add(_stateButtonsList[dwm.enemyWarSides[k][i][0]]);
+                warSides[i].Add(_stateButtonsList[dwm.enemyWarSides[k][i][1]]);
             }
             _warCommandersList[k].SetWarSides(warSides);
         }
@@ -1521,7 +1521,7 @@ public class WarsManager : MonoBehaviour
         int dividedCount = _numberOfOurStates % (1 + _numberOfOurStates / 10) + 1;
         int seed = dividedCount;
         bool firstEnemyNeighbor = true;
-        for (int g = 0; g < dividedCount; g++)
+        for (int i = 0; i < dividedCount; i++)
         {
             StateButton enemyNeighbor = null;
             int index = seed % _borderStates.Count;
@@ -1745,7 +1745,7 @@ public class WarsManager : MonoBehaviour
         _newMilitaryBasesTimers[_newMilitaryBasesTimers.Count - 1].text = 2.ToString();
     }
 
-    public byte GetByteOfCountry(Transform t) => _countryTransformToByteDictionary[t];
+    public byte GetByteOfCountry(Transform country) => _countryTransformToByteDictionary[country];
 
     public void ShowLineHelpers(bool isOur)
     {
@@ -1827,10 +1827,10 @@ public class WarsManager : MonoBehaviour
         }
     }
 
-    private bool IsInsideKeptGroup(Transform t, Transform root)
+    private bool IsInsideKeptGroup(Transform target, Transform root)
     {
-        for (Transform p = t.parent; p != null && p != root; p = p.parent)
-            if (Array.IndexOf(_keepUnmirrored, p) >= 0)
+        for (Transform ancestor = target.parent; ancestor != null && ancestor != root; ancestor = ancestor.parent)
+            if (Array.IndexOf(_keepUnmirrored, ancestor) >= 0)
                 return true;
         return false;
     }
@@ -1838,11 +1838,11 @@ public class WarsManager : MonoBehaviour
     /// <summary>
     /// Flips only the sign of a transform's X scale, keeping its magnitude.
     /// </summary>
-    private static void SetScaleXSign(Transform t, float sign)
+    private static void SetScaleXSign(Transform target, float sign)
     {
-        Vector3 s = t.localScale;
-        s.x = Mathf.Abs(s.x) * sign;
-        t.localScale = s;
+        Vector3 scale = target.localScale;
+        scale.x = Mathf.Abs(scale.x) * sign;
+        target.localScale = scale;
     }
 
     public void ActiveCommanders() => _isWarBegins = true;
@@ -1898,9 +1898,9 @@ public class WarsManager : MonoBehaviour
     public Dictionary<byte, List<short>> GetSoldierNumTOStateIDListDictionary()
     {
         Dictionary<byte, List<short>> soldierNumTOStateIDListDictionary = new Dictionary<byte, List<short>>();
-        foreach (EnemyWarCommander ewc in _warCommandersList)
+        foreach (EnemyWarCommander commander in _warCommandersList)
         {
-            foreach (KeyValuePair<StateButton, SoldierPackWC> kvp in ewc.GetStateSoldierDictionary())
+            foreach (KeyValuePair<StateButton, SoldierPackWC> kvp in commander.GetStateSoldierDictionary())
             {
                 if (soldierNumTOStateIDListDictionary.ContainsKey(kvp.Value.count))
                     soldierNumTOStateIDListDictionary[kvp.Value.count].Add((short)_stateButtonsList.IndexOf(kvp.Key));
