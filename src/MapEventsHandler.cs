@@ -191,21 +191,21 @@ public class MapEventsHandler : MonoBehaviour
     // to one later still gets to play.
     public void OnStateConquered(StateButton state)
     {
-        FirstConquestCards fc = state.GetComponent<FirstConquestCards>();
-        if (fc == null || fc.StartCardId == 0) return;
+        FirstConquestCards conquestCards = state.GetComponent<FirstConquestCards>();
+        if (conquestCards == null || conquestCards.StartCardId == 0) return;
 
         short stateId = WarsManager.instance.GetStateId(state);
         // Marked before the bundle check, so a start card missing from the bundle never plays for
         // that state even after the bundle is fixed.
         if (!_triggeredStateIds.Add(stateId)) return;
 
-        if (!_indexById.ContainsKey(fc.StartCardId))
+        if (!_indexById.ContainsKey(conquestCards.StartCardId))
         {
-            Debug.LogError($"{nameof(MapEventsHandler)}: {state.name} starts map card {fc.StartCardId}, which isn't in the map bundle.", state);
+            Debug.LogError($"{nameof(MapEventsHandler)}: {state.name} starts map card {conquestCards.StartCardId}, which isn't in the map bundle.", state);
             return;
         }
 
-        _pendingStartCardIds.Add(fc.StartCardId);
+        _pendingStartCardIds.Add(conquestCards.StartCardId);
     }
 
     // Overrides the card TryGetNextCard hands out next, null included.
