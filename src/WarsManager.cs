@@ -844,13 +844,13 @@ public class WarsManager : MonoBehaviour
         _mapToolConfirm.SetActive(false);
         if (_isTempNewSoldier)
         {
-            float[] partysValue = CardManager.instance.GetPartysValue();
-            if (partysValue[1] < _soldierBuyingPrice)
+            float[] partiesValue = CardManager.instance.GetPartysValue();
+            if (partiesValue[1] < _soldierBuyingPrice)
             {
                 TutorialManager.instance.NotEnoughCurrenciesToTrainSoldier(1);
                 return;
             }
-            if (partysValue[3] < _soldierBuyingPrice)
+            if (partiesValue[3] < _soldierBuyingPrice)
             {
                 TutorialManager.instance.NotEnoughCurrenciesToTrainSoldier(2);
                 return;
