@@ -106,13 +106,13 @@ public class TapeController : MonoBehaviour
 
             // Horizontal drag is flipped when the dial is mirrored, so dragging feels the same
             // direction either way.
-            float angle = (transform.lossyScale.x < 0 ? -1 : 1) * (_fingerFirstPosition.x - _fingerPosition.x)
+            float dragDistance = (transform.lossyScale.x < 0 ? -1 : 1) * (_fingerFirstPosition.x - _fingerPosition.x)
                 + (_fingerFirstPosition.y - _fingerPosition.y);
 
             // Divided by the canvas scale factor so drag speed matches across resolutions; the
             // range runs from just under -10 to just under soldierNum*20+10, i.e. half a step
             // beyond each end.
-            TapeAngle = Mathf.Clamp(_firstAngle + angle * _tapeSpeed / UIManager.instance.GetCanvas().scaleFactor, -9.9f, _soldierNum * _degreesPerSoldier + 10 - 0.1f);
+            TapeAngle = Mathf.Clamp(_firstAngle + dragDistance * _tapeSpeed / UIManager.instance.GetCanvas().scaleFactor, -9.9f, _soldierNum * _degreesPerSoldier + 10 - 0.1f);
         }
     }
     void TouchPressed(InputAction.CallbackContext context)
