@@ -466,7 +466,7 @@ public class TutorialManager : MonoBehaviour
     /// This replaces normal map selection during the tutorial. In the guided steps only the
     /// highlighted territory is forwarded to WarsManager, and other taps are dropped.
     /// </summary>
-    public void StateSelected(StateButton sb)
+    public void StateSelected(StateButton state)
     {
         // When one-time permission is off, this call is spent to turn it back on, and nothing is
         // selected.
@@ -479,77 +479,77 @@ public class TutorialManager : MonoBehaviour
         switch (_nextTutorialState)
         {
             case 6:
-                if (sb.transform == _targetRectTransforms[1].transform)
+                if (state.transform == _targetRectTransforms[1].transform)
                 {
-                    WarsManager.instance.StateSelected(sb);
+                    WarsManager.instance.StateSelected(state);
                     NextState(6);
                 }
                 break;
             case 8:
-                if (sb.transform == _targetRectTransforms[2].transform)
+                if (state.transform == _targetRectTransforms[2].transform)
                 {
-                    WarsManager.instance.StateSelected(sb);
+                    WarsManager.instance.StateSelected(state);
                     NextState(8);
                 }
                 break;
             case 14:
-                if (sb.transform == _targetRectTransforms[2].transform)
+                if (state.transform == _targetRectTransforms[2].transform)
                 {
-                    WarsManager.instance.StateSelected(sb);
+                    WarsManager.instance.StateSelected(state);
                     NextState(14);
                 }
                 break;
             case 15:
-                if (sb.transform == _targetRectTransforms[1].transform)
+                if (state.transform == _targetRectTransforms[1].transform)
                 {
-                    WarsManager.instance.StateSelected(sb);
+                    WarsManager.instance.StateSelected(state);
                     NextState(15);
                 }
                 break;
             case 17:
-                if (sb.transform == _targetRectTransforms[3].transform)
+                if (state.transform == _targetRectTransforms[3].transform)
                 {
-                    WarsManager.instance.StateSelected(sb);
+                    WarsManager.instance.StateSelected(state);
                     NextState(17);
                 }
                 break;
             case 18:
-                if (sb.transform == _targetRectTransforms[1].transform)
+                if (state.transform == _targetRectTransforms[1].transform)
                 {
-                    WarsManager.instance.StateSelected(sb);
+                    WarsManager.instance.StateSelected(state);
                     NextState(18);
                 }
                 break;
             case 24:
-                if (sb.transform == _targetRectTransforms[1].transform)
+                if (state.transform == _targetRectTransforms[1].transform)
                 {
-                    WarsManager.instance.StateSelected(sb);
+                    WarsManager.instance.StateSelected(state);
                     NextState(24);
                 }
                 break;
             case 25:
-                if (sb.transform == _targetRectTransforms[5].transform)
+                if (state.transform == _targetRectTransforms[5].transform)
                 {
-                    WarsManager.instance.StateSelected(sb);
+                    WarsManager.instance.StateSelected(state);
                     NextState(25);
                 }
                 break;
             // From step 28 on, any territory may be selected freely, and the tutorial does not
             // advance.
             case 28:
-                WarsManager.instance.StateSelected(sb);
+                WarsManager.instance.StateSelected(state);
                 break;
             case 29:
-                WarsManager.instance.StateSelected(sb);
+                WarsManager.instance.StateSelected(state);
                 break;
             case 30:
-                WarsManager.instance.StateSelected(sb);
+                WarsManager.instance.StateSelected(state);
                 break;
             case 31:
-                WarsManager.instance.StateSelected(sb);
+                WarsManager.instance.StateSelected(state);
                 break;
             case 32:
-                WarsManager.instance.StateSelected(sb);
+                WarsManager.instance.StateSelected(state);
                 break;
         }
     }
