@@ -640,11 +640,11 @@ public class WorldMap : MonoBehaviour
             }
 
             // شدت آرام در پایان
-            float timeLeft = duration - fadeOutTime;
+            float fadeOutStartTime = duration - fadeOutTime;
             // The fade-out starts fadeOutTime before the end, so strength falls linearly to zero.
-            if (fadeOutTime > 0 && timer > timeLeft)
+            if (fadeOutTime > 0 && timer > fadeOutStartTime)
             {
-                float fadeOutProgress = (timer - timeLeft) / fadeOutTime;
+                float fadeOutProgress = (timer - fadeOutStartTime) / fadeOutTime;
                 currentStrength *= 1f - fadeOutProgress;
             }
 
