@@ -129,13 +129,13 @@ public class PuzzleShapeOutline : MonoBehaviour
         // Displays start hidden until RefreshOutline produces valid content.
         _fillDisplay.enabled = false;
 
-        GameObject go = new GameObject("Outline_" + name, typeof(RectTransform), typeof(RawImage));
-        _displayRect = go.GetComponent<RectTransform>();
+        GameObject outlineGo = new GameObject("Outline_" + name, typeof(RectTransform), typeof(RawImage));
+        _displayRect = outlineGo.GetComponent<RectTransform>();
         _displayRect.SetParent(_referenceParent, false);
         _displayRect.anchorMin = new Vector2(0.5f, 0.5f);
         _displayRect.anchorMax = new Vector2(0.5f, 0.5f);
         _displayRect.pivot = new Vector2(0.5f, 0.5f);
-        _outlineDisplay = go.GetComponent<RawImage>();
+        _outlineDisplay = outlineGo.GetComponent<RawImage>();
         _outlineDisplay.raycastTarget = false;
         // نمایشِ outline هم همین مکانیزم cutout رو داره - داینامیک
         // (AddCutout/RemoveCutout وسط رسم) نه فقط یه توقف/دوباره\u200Cشروع ثابت.
