@@ -220,17 +220,17 @@ public class PuzzleShapeOutline : MonoBehaviour
             float w = childRect.width * scale;
             float h = childRect.height * scale;
 
-            Sprite s = img.sprite;
-            Texture tex = s.texture;
+            Sprite sprite = img.sprite;
+            Texture tex = sprite.texture;
             Rect source = new Rect(
-                s.rect.x / tex.width, s.rect.y / tex.height,
-                s.rect.width / tex.width, s.rect.height / tex.height);
+                sprite.rect.x / tex.width, sprite.rect.y / tex.height,
+                sprite.rect.width / tex.width, sprite.rect.height / tex.height);
 
             Graphics.DrawTexture(new Rect(x, y, w, h), tex, source, 0, 0, 0, 0, Color.white);
             // Tracks the largest ratio of drawn pixels to sprite pixels, so the blur radius below
             // grows with the on-screen magnification of the sprites instead of staying fixed in
             // texture pixels.
-            if (s.rect.width > 0f) maxChildAABBSpan = Mathf.Max(maxChildAABBSpan, w / s.rect.width);
+            if (sprite.rect.width > 0f) maxChildAABBSpan = Mathf.Max(maxChildAABBSpan, w / sprite.rect.width);
         }
 
         GL.PopMatrix();
@@ -456,11 +456,11 @@ public class PuzzleShapeOutline : MonoBehaviour
             float w = childRect.width * pxPerUnitX;
             float h = childRect.height * pxPerUnitY;
 
-            Sprite s = img.sprite;
-            Texture tex = s.texture;
+            Sprite sprite = img.sprite;
+            Texture tex = sprite.texture;
             Rect source = new Rect(
-                s.rect.x / tex.width, s.rect.y / tex.height,
-                s.rect.width / tex.width, s.rect.height / tex.height);
+                sprite.rect.x / tex.width, sprite.rect.y / tex.height,
+                sprite.rect.width / tex.width, sprite.rect.height / tex.height);
 
             Graphics.DrawTexture(new Rect(x, y, w, h), tex, source, 0, 0, 0, 0, Color.white);
         }

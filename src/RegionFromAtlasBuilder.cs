@@ -66,11 +66,11 @@ public class RegionFromAtlasBuilder : MonoBehaviour
         }
 
         Debug.Log($"📦 {loadedSprites.Length} Sprite بارگذاری شد از Resources/{spriteFolderPath}:");
-        foreach (var s in loadedSprites)
+        foreach (var loadedSprite in loadedSprites)
         {
             // If two sprites share a name, the last one loaded wins.
-            spriteDict[s.name] = s;
-            Debug.Log($"\u2003✔️ Sprite: {s.name}");
+            spriteDict[loadedSprite.name] = loadedSprite;
+            Debug.Log($"\u2003✔️ Sprite: {loadedSprite.name}");
         }
 
         // Orders regions top row first, then left to right, which sets the creation order and
