@@ -129,13 +129,13 @@ public class PuzzleShapeOutline : MonoBehaviour
         // Displays start hidden until RefreshOutline produces valid content.
         _fillDisplay.enabled = false;
 
-        GameObject go = new GameObject("Outline_" + name, typeof(RectTransform), typeof(RawImage));
-        _displayRect = go.GetComponent<RectTransform>();
+        GameObject outlineGo = new GameObject("Outline_" + name, typeof(RectTransform), typeof(RawImage));
+        _displayRect = outlineGo.GetComponent<RectTransform>();
         _displayRect.SetParent(_referenceParent, false);
         _displayRect.anchorMin = new Vector2(0.5f, 0.5f);
         _displayRect.anchorMax = new Vector2(0.5f, 0.5f);
         _displayRect.pivot = new Vector2(0.5f, 0.5f);
-        _outlineDisplay = go.GetComponent<RawImage>();
+        _outlineDisplay = outlineGo.GetComponent<RawImage>();
         _outlineDisplay.raycastTarget = false;
         // نمایشِ outline هم همین مکانیزم cutout رو داره - داینامیک
         // (AddCutout/RemoveCutout وسط رسم) نه فقط یه توقف/دوباره\u200Cشروع ثابت.
@@ -220,17 +220,17 @@ public class PuzzleShapeOutline : MonoBehaviour
             float w = childRect.width * scale;
             float h = childRect.height * scale;
 
-            Sprite s = img.sprite;
-            Texture tex = s.texture;
+            Sprite sprite = img.sprite;
+            Texture tex = sprite.texture;
             Rect source = new Rect(
-                s.rect.x / tex.width, s.rect.y / tex.height,
-                s.rect.width / tex.width, s.rect.height / tex.height);
+                sprite.rect.x / tex.width, sprite.rect.y / tex.height,
+                sprite.rect.width / tex.width, sprite.rect.height / tex.height);
 
             Graphics.DrawTexture(new Rect(x, y, w, h), tex, source, 0, 0, 0, 0, Color.white);
             // Tracks the largest ratio of drawn pixels to sprite pixels, so the blur radius below
             // grows with the on-screen magnification of the sprites instead of staying fixed in
             // texture pixels.
-            if (s.rect.width > 0f) maxChildAABBSpan = Mathf.Max(maxChildAABBSpan, w / s.rect.width);
+            if (sprite.rect.width > 0f) maxChildAABBSpan = Mathf.Max(maxChildAABBSpan, w / sprite.rect.width);
         }
 
         GL.PopMatrix();
@@ -456,11 +456,11 @@ public class PuzzleShapeOutline : MonoBehaviour
             float w = childRect.width * pxPerUnitX;
             float h = childRect.height * pxPerUnitY;
 
-            Sprite s = img.sprite;
-            Texture tex = s.texture;
+            Sprite sprite = img.sprite;
+            Texture tex = sprite.texture;
             Rect source = new Rect(
-                s.rect.x / tex.width, s.rect.y / tex.height,
-                s.rect.width / tex.width, s.rect.height / tex.height);
+                sprite.rect.x / tex.width, sprite.rect.y / tex.height,
+                sprite.rect.width / tex.width, sprite.rect.height / tex.height);
 
             Graphics.DrawTexture(new Rect(x, y, w, h), tex, source, 0, 0, 0, 0, Color.white);
         }
