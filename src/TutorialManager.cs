@@ -281,7 +281,7 @@ public class TutorialManager : MonoBehaviour
                 PointerHand.instance.gameObject.SetActive(true);
                 PointerHand.instance.SetTarget(_targetRectTransforms[1], true);
                 // The camera watches the midpoint of the two highlighted territories. For example,
-                // world positions (0,0) and (4,2) give a focus point of (2,1) at a zoom of 1.6.
+                // world positions (0,0) and (4,2) give a focus point of (2,1), reached in 1.6 s.
                 WorldMap.instance.WatchWithoutScale((_targetRectTransforms[1].transform.position + _targetRectTransforms[2].transform.position) / 2f, 1.6f);
                 break;
             case 15:
