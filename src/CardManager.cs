@@ -1328,7 +1328,10 @@ public class CardManager : MonoBehaviour
 
     public void CorrectLanguage()
     {
-        // Looks up the same card again, in the current language, and redraws it.
+        // Looks up the same card again, in the current language, and redraws it. Only a card drawn
+        // from the deck is; a mini-game, map or death card keeps its texts until the next card.
+        if (!ReferenceEquals(_showCardTexts, _nextCardResult.Item1))
+            return;
         _nextCardResult = AssetBundleManager.instance.FindTheCard(_showCardNumbers);
         _showCardTexts = _nextCardResult.Item1;
         _showCardNumbers = _nextCardResult.Item2;
