@@ -28,6 +28,8 @@ public class AssetBundleManager : MonoBehaviour
     private List<CardNumberData> _numberCardList = new List<CardNumberData>();
     // Cards inserted into the main deck that don't count toward the year
     private readonly HashSet<CardNumberData> _notYearCards = new HashSet<CardNumberData>();
+    // Cards inserted into the main deck with their texts, which a language change's reload doesn't hold
+    private readonly Dictionary<CardNumberData, CardTextData> _insertedCards = new Dictionary<CardNumberData, CardTextData>();
 
     // this is for when time cards are added
     private List<CardTextData> _textTimeCardList = new List<CardTextData>();
@@ -402,6 +404,12 @@ public class AssetBundleManager : MonoBehaviour
         yield return StartCoroutine(LoadAssetBundle(_shuffledBundleIndices[_currentBundleIndex], numberToo,!numberToo));
         _currentBundleIndex++;
         yield return StartCoroutine(LoadAssetBundle(_shuffledBundleIndices[_currentBundleIndex], numberToo, !numberToo));
+        // On a language change the reloaded texts lack the inserted cards, so theirs go back at their numbers' indices.
+        for (int i = 0; !numberToo && i < _numberCardList.Count; i++)
+        {
+            if (_insertedCards.TryGetValue(_numberCardList[i], out CardTextData insertedText))
+                _textCardList.Insert(i, insertedText);
+        }
 
         // here we make the cardmanager to do corrections for the language 
         if (CardManager.instance.IsSetupped)
@@ -734,6 +742,7 @@ public void InsertToCardsList(CardTextData cardTextData, CardNumberData cardNumb
         StartCoroutine(CardManager.instance.AddNewCards(1));
 
         _textCardList.Insert(_currentCardInABundleIndex, cardTextData);
+        _insertedCards[cardNumberData] = cardTextData;
         _numberCardList.Insert(_currentCardInABundleIndex, cardNumberData);
     }
 

@@ -116,6 +116,25 @@ public class MenuTests : GameTest
     }
 
     [Fact]
+    public void LanguageSwitchDuringAMiniGameKeepsItsCardsAndGoesOn()
+    {
+        StartAfterTutorial();
+        // The invitation waits in the deck through the reload, then comes as it was.
+        Run("click GetReadyBlackJack", "click MenuButton", "wait 1", "click LanguageDropDown", "click PersianButton", "wait 2", "key esc", "wait 1");
+        Run("swipe left", "wait 2");
+        Assert.Equal("A stranger invites you to play cards for money.", Text("Question"));
+        Run("swipe right", "wait 3", "swipe right", "wait 3");
+        Assert.Equal("برای گرفتن ورق به راست بکش و برای ایستادن به چپ.", Text("Question"));
+        // A mini-game card stays as it is, and the game goes on in the new language.
+        // The language list is still open from the first change.
+        Run("click MenuButton", "wait 1", "click EnglishButton", "wait 2", "key esc", "wait 1");
+        Assert.Equal("برای گرفتن ورق به راست بکش و برای ایستادن به چپ.", Text("Question"));
+        Assert.False(SceneBuilder.Get<bool>(AssetBundleManager.instance, "_isLoading"));
+        Run("swipe right", "wait 3");
+        Assert.Equal("Beat the dealer's score to win money.", Text("Question"));
+    }
+
+    [Fact]
     public void MedievalFontTogglesAndDropDownsOpenAndClose()
     {
         StartPlaying();
