@@ -404,7 +404,8 @@ public class AssetBundleManager : MonoBehaviour
         yield return StartCoroutine(LoadAssetBundle(_shuffledBundleIndices[_currentBundleIndex], numberToo,!numberToo));
         _currentBundleIndex++;
         yield return StartCoroutine(LoadAssetBundle(_shuffledBundleIndices[_currentBundleIndex], numberToo, !numberToo));
-        // On a language change the reloaded texts lack the inserted cards, so theirs go back at their numbers' indices.
+        // On a language change the reloaded texts lack the inserted cards, so theirs go back at their
+        // numbers' indices.
         for (int i = 0; !numberToo && i < _numberCardList.Count; i++)
         {
             if (_insertedCards.TryGetValue(_numberCardList[i], out CardTextData insertedText))
